@@ -1,0 +1,245 @@
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Security;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using PELVOVAN.Apps.Administration.Properties;
+using PELVOVAN.CentralRepository;
+using PELVOVAN.Internal.Common;
+using PELVOVAN.Internal.Common.Utils;
+
+namespace PELVOVAN.Apps.Administration
+{
+	public sealed partial class LogonDialog : Window
+	{
+		public LogonDialog()
+		{
+			this.InitializeComponent();
+			Assembly assembly = base.GetType().Assembly;
+			object[] customAttributes = assembly.GetCustomAttributes(typeof(AssemblyProductAttribute), false);
+			if (customAttributes.Length == 1)
+			{
+				string str = ((AssemblyProductAttribute)customAttributes[0]).Product;
+				string str1 = "Microsoft ";
+				if (str != null && str.StartsWith(str1))
+				{
+					str = str.Remove(0, str1.Length - 1);
+				}
+				this.TitleText.Text = str;
+			}
+			if (string.IsNullOrEmpty(Settings.Default.LastLogOnName))
+			{
+				this.UserNameBox.Text = "ADMINISTRATOR";
+			}
+			else
+			{
+				this.UserNameBox.Text = Settings.Default.LastLogOnName;
+			}
+			// Match the saved language first. Setting SelectedItem here raises
+			// LanguageComboBox_SelectionChanged during construction, but because the tag equals
+			// the saved value, no restart prompt appears.
+			ComboBoxItem comboBoxItem = this.LanguageBox.Items.OfType<ComboBoxItem>().FirstOrDefault<ComboBoxItem>((ComboBoxItem cbitem) => cbitem.Tag.ToString() == Settings.Default.LastLogOnLanguage);
+			if (comboBoxItem != null)
+			{
+				this.LanguageBox.SelectedItem = comboBoxItem;
+				return;
+			}
+			// Without a saved match, fall back to the current culture: first an exact tag, then
+			// its neutral parent.
+			CultureInfo ietfLanguageTag = App.CurrentCulture;
+			comboBoxItem = this.LanguageBox.Items.OfType<ComboBoxItem>().FirstOrDefault<ComboBoxItem>((ComboBoxItem cbitem) => cbitem.Tag.ToString() == ietfLanguageTag.IetfLanguageTag);
+			if (comboBoxItem == null)
+			{
+				// Compare only the part before '-'. For example, a culture of "de-AT" has the
+				// parent "de", which picks the "de-DE" item.
+				comboBoxItem = this.LanguageBox.Items.OfType<ComboBoxItem>().FirstOrDefault<ComboBoxItem>((ComboBoxItem cbitem) => cbitem.Tag.ToString().Split(new char[] { '-' })[0] == ietfLanguageTag.Parent.IetfLanguageTag);
+			}
+			if (comboBoxItem == null)
+			{
+				// Index 1 is the English item in the XAML, so reordering the items changes this
+				// default.
+				this.LanguageBox.SelectedIndex = 1;
+				return;
+			}
+			this.LanguageBox.SelectedItem = comboBoxItem;
+		}
+
+		private void CancelButton_Click(object sender, RoutedEventArgs e)
+		{
+			base.DialogResult = new bool?(false);
+			base.Close();
+		}
+
+		/// <summary>
+		/// Returns true only on success. On success the user name is persisted for the next
+		/// prefill.
+		/// </summary>
+		public static bool TryLogOn(string userName, string password, bool suppressUI)
+		{
+			bool flag;
+			try
+			{
+				Mouse.OverrideCursor = Cursors.Wait;
+				// DoLogonInternal reports its own failures and catches every exception, so the
+				// only work left here is the cursor.
+				if (LogonDialog.DoLogonInternal(userName, password, suppressUI))
+				{
+					Mouse.OverrideCursor = null;
+					Settings.Default.LastLogOnName = userName;
+					Settings.Default.Save();
+					flag = true;
+				}
+				else
+				{
+					flag = false;
+				}
+			}
+			finally
+			{
+				// Resets the cursor on the failure path and if Save throws.
+				Mouse.OverrideCursor = null;
+			}
+			return flag;
+		}
+
+		private static bool DoLogonInternal(string userName, string password, bool suppressUI)
+		{
+			User user;
+			bool flag;
+			try
+			{
+				AuthenticationResult authenticationResult = CentralRepositoryFactory.OpenDataSession(userName, password, out user);
+				AuthenticationResult authenticationResult1 = authenticationResult;
+				if (authenticationResult1 == AuthenticationResult.Success)
+				{
+					// The session is already open here. The user is handed on only on success.
+					DetailsPageBase.cy(user);
+					flag = true;
+				}
+				else if (authenticationResult1 == AuthenticationResult.UserIsLockedOut || authenticationResult1 == AuthenticationResult.UserIsDisabled)
+				{
+					// Locked-out and disabled accounts get the same message resource as a wrong
+					// password.
+					string str = StringResourceHelper.GetString("strIncorrectUserNamePasswordWarning");
+					if (!suppressUI)
+					{
+						string str1 = StringResourceHelper.GetString("strCaption_Error");
+						MessageBox.Show(str, str1, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+					}
+					else
+					{
+						PELVOVANContainer.CurrentLog.Warn(str);
+						Console.WriteLine(str);
+					}
+					flag = false;
+				}
+				else if (authenticationResult1 == AuthenticationResult.InvalidUserNameOrPassword)
+				{
+					string str2 = StringResourceHelper.GetString("strInvalidUserNameOrPassword");
+					if (!suppressUI)
+					{
+						string str3 = StringResourceHelper.GetString("strCaption_Error");
+						MessageBox.Show(str2, str3, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+					}
+					else
+					{
+						PELVOVANContainer.CurrentLog.Warn(str2);
+						Console.WriteLine(str2);
+					}
+					flag = false;
+				}
+				else
+				{
+					string str4 = StringResourceHelper.GetString("strLogonFailed");
+					if (!suppressUI)
+					{
+						string str5 = StringResourceHelper.GetString("strCaption_Error");
+						MessageBox.Show(str4, str5, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+					}
+					else
+					{
+						PELVOVANContainer.CurrentLog.Warn(str4);
+						Console.WriteLine(str4);
+					}
+					flag = false;
+				}
+			}
+			catch (Exception exception1)
+			{
+				Exception exception = exception1;
+				string str6 = StringResourceHelper.GetString("strLogonFailed");
+				if (suppressUI)
+				{
+					ApplicationLogger.BuildErrorMessage(exception, str6);
+				}
+				else
+				{
+					ApplicationLogger.ShowErrorDialog(exception, str6, MessageBoxImage.Hand, true);
+				}
+				// Close any session left open by a failed attempt, so a later attempt starts
+				// fresh.
+				CentralRepositoryFactory.CloseDataSession();
+				flag = false;
+			}
+			return flag;
+		}
+
+		private void LanguageComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+		{
+			MessageBoxResult messageBoxResult = MessageBoxResult.None;
+			// AddedItems[0] assumes an item was selected. Clearing the selection would throw here.
+			if (Settings.Default.LastLogOnLanguage != ((ComboBoxItem)e.AddedItems[0]).Tag.ToString())
+			{
+				// When no language was ever saved, store it silently without asking for a restart.
+				if (!string.IsNullOrEmpty(Settings.Default.LastLogOnLanguage))
+				{
+					string str = StringResourceHelper.GetString("strSystemMustRestartOnLanguageChange");
+					string str1 = StringResourceHelper.GetString("strCaption_PELVOVANForAD");
+					messageBoxResult = MessageBox.Show(str, str1, MessageBoxButton.YesNo, MessageBoxImage.Question);
+				}
+				// Saved before restarting so the new process reads the chosen language.
+				Settings.Default.LastLogOnLanguage = ((ComboBoxItem)e.AddedItems[0]).Tag.ToString();
+				Settings.Default.Save();
+				if (messageBoxResult == MessageBoxResult.Yes)
+				{
+					// The using block only releases the Process handle. The new instance is
+					// started before this one shuts down.
+					using (Process.Start(string.Concat(Process.GetCurrentProcess().ProcessName, ".exe")))
+					{
+					}
+					ApplicationLogger.ShutdownApplication();
+				}
+			}
+		}
+
+		private void LogonDialog_Loaded(object sender, RoutedEventArgs e)
+		{
+			// The user name is usually prefilled, so the cursor starts in the password field.
+			this.PasswordBox.Focus();
+			this.PasswordBox.SelectAll();
+		}
+
+		private void OKButton_Click(object sender, RoutedEventArgs e)
+		{
+			if (LogonDialog.TryLogOn(this.UserNameBox.Text, this.PasswordBox.Password, false))
+			{
+				base.DialogResult = new bool?(true);
+				base.Close();
+			}
+		}
+
+		private void OnGotFocus(object sender, RoutedEventArgs e)
+		{
+			this.UserNameBox.SelectAll();
+		}
+
+		private void OnGotMouseCapture(object sender, MouseEventArgs e)
+		{
+			this.PasswordBox.SelectAll();
+		}
+	}
+}

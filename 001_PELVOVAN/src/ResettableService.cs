@@ -1,0 +1,8 @@
+public class ResettableService {
+    public static void ResetAllState() {
+        // Clears user service state and drops the cached repository, so the next GetInstance
+        // reloads groups from the central repository.
+        UserService.vy();
+        ReportingGroupRepository.ClearInstance();
+    }
+}

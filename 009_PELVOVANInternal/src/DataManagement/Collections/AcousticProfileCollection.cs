@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using System.Linq;
+using PELVOVAN.Internal.Common;
+using PELVOVAN.Internal.DataManagement.Core;
+using PELVOVAN.Internal.DataManagement.SharedClasses;
+
+namespace PELVOVAN.Internal.DataManagement.Collections
+{
+    //============================================================================
+    class AcousticProfileCollection
+        : UniqueObjectCollection<AcousticProfile, long>
+    //============================================================================
+    {
+        //----------------------------------------------------------------------------
+        public AcousticProfileCollection()
+        //----------------------------------------------------------------------------
+        {
+        }
+
+        //----------------------------------------------------------------------------
+        public AcousticProfileCollection(IEnumerable<AcousticProfile> c)
+            : base(c)
+        //----------------------------------------------------------------------------
+        {
+        }
+
+        //----------------------------------------------------------------------------
+        public bool Contains(SRLanguage c, InputDeviceType f)
+        //----------------------------------------------------------------------------
+        {
+            // Returns true on the first profile that matches both language and device. An empty
+            // collection gives false.
+            return this.Any(x => (x.Language == c && x.DeviceType == f));
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+using PELVOVAN.Internal.DataManagement.Core;
+using PELVOVAN.Internal.DataManagement.SharedClasses;
+
+namespace PELVOVAN.Internal.DataManagement.Collections
+{
+    //============================================================================
+    class SpeechRecognitionPackageCollection 
+        : PackageCollection<SpeechRecognitionPackage>
+    //============================================================================
+    {
+        //----------------------------------------------------------------------------
+        public SpeechRecognitionPackageCollection()
+        //----------------------------------------------------------------------------
+        {
+        }
+
+        //----------------------------------------------------------------------------
+        public SpeechRecognitionPackageCollection(int c)
+            : base(c)
+        //----------------------------------------------------------------------------
+        {
+        }
+
+        //----------------------------------------------------------------------------
+        public SpeechRecognitionPackageCollection(IEnumerable<SpeechRecognitionPackage> c)
+            : base(c)
+        //----------------------------------------------------------------------------
+        {
+        }
+
+    }
+}

@@ -1,0 +1,65 @@
+namespace PELVOVAN.Internal.DataManagement.Core
+{
+	internal abstract class PELVOVANDataSite<TConnection> : PELVOVANDataSite where TConnection : class, System.Data.IDbConnection
+	{
+		public override void Close()
+		{
+			try
+			{
+				// Close on a thread with no connection does nothing but clear the slot.
+				var flag = this.CustomDataBaseConnection != null;
+				if (flag)
+				{
+					var text = "Closing " + base.DataBaseConnectionInfo.InstanceName;
+					var prefix = PELVOVANDataSite.LinePrefix;
+					var message = text;
+					Logbook.Write(prefix, message, 5);
+					var customDataBaseConnection = this.CustomDataBaseConnection;
+					customDataBaseConnection.Dispose();
+				}
+			}
+			finally
+			{
+				// Runs even if logging or Dispose throws, so this thread never keeps a disposed
+				// connection.
+				this.CustomDataBaseConnection = default(TConnection);
+			}
+		}
+		public override bool Maintain(bool dropSiteIfLargerThanGB, bool rebuildIndicies, bool compressKeyTables)
+		{
+			return true;
+		}
+		protected TConnection CustomDataBaseConnection
+		{
+			get
+			{
+				return threadLocalDBConnection;
+			}
+			set
+			{
+				var flag = threadLocalDBConnection == value;
+				if (!flag)
+				{
+					threadLocalDBConnection = value;
+				}
+			}
+		}
+		protected override System.Data.IDbConnection DataBaseConnection
+		{
+			get
+			{
+				return this.CustomDataBaseConnection;
+			}
+		}
+		protected PELVOVANDataSite(DbConnectionInfo dataBaseConnection) : base(dataBaseConnection)
+		{
+		}
+		/// <summary>
+		/// ThreadStatic on a static field in a generic class: one slot per closed TConnection type
+		/// per thread, shared by all instances of that type. Other threads see null until they
+		/// assign their own.
+		/// </summary>
+		[System.ThreadStatic]
+		private static TConnection threadLocalDBConnection;
+	}
+}

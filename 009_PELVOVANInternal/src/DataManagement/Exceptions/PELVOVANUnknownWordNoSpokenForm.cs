@@ -1,0 +1,52 @@
+using PELVOVAN.Internal.Common.Exceptions;
+using System;
+using System.Runtime.Serialization;
+using System.Security.Permissions;
+
+namespace PELVOVAN.Internal.DataManagement.Exceptions
+{
+    /// <summary>
+    /// Raised when a character in an unknown word has no spoken form.
+    /// </summary>
+    [Serializable]
+    internal class PELVOVANUnknownWordNoSpokenForm : PELVOVANExceptionBase
+    {
+        private string _Grapheme;
+        /// <summary>
+        /// Gets the grapheme.
+        /// </summary>
+        /// <value>The grapheme.</value>
+        public string Grapheme
+        {
+            get { return _Grapheme; }
+        }
+        private void SetGrapheme(string grapheme) { _Grapheme = grapheme; }
+
+        private char _ProblematicCharacter;
+        public char ProblematicCharacter
+        {
+            get { return _ProblematicCharacter; }
+        }
+        private void SetProblematicCharacter(char problematicCharacter) { _ProblematicCharacter = problematicCharacter; }
+
+        /// <summary>
+        /// The character is kept so a caller can report or replace it.
+        /// </summary>
+        public PELVOVANUnknownWordNoSpokenForm(string grapheme, char problematicCharacter)
+            : base(String.Format("The unknown word '{0}' contains character '{1}' without a spoken form.", grapheme, problematicCharacter))
+        {
+            SetGrapheme(grapheme);
+            SetProblematicCharacter(problematicCharacter);
+        }
+
+        /// <summary>
+        /// Writes both values, but with no serialization constructor they cannot be restored.
+        /// </summary>
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue("Grapheme", Grapheme);
+            info.AddValue("ProblematicCharacter", ProblematicCharacter);
+        }
+    }
+}

@@ -1,0 +1,73 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using PELVOVAN.Reporting.FrontendRemote.Interfaces;
+using PELVOVAN.Reporting.Interfaces;
+
+namespace PELVOVAN.Remote
+{
+    class ThreadBasedSerializedCallbackEventsProcessor : ICallbackEventsProcessor
+    {
+        private Thread _thread;
+        private readonly Queue<TaskWithParameter> _taskQueue = new Queue<TaskWithParameter>();
+
+       
+
+        public void Start(IRemoteRecognizerEvents remoteRecognizerEvents)
+        {
+            _thread = new Thread(() => {
+                // The captured parameter is never reassigned in this code, so a non-null argument
+                // keeps the loop running for the thread's lifetime.
+                while(remoteRecognizerEvents != null)
+               {
+                  try
+                  {
+                     if (_taskQueue.Count > 1)
+                     {
+                        var currentTask = _taskQueue.Dequeue();
+                        var nextTask    = _taskQueue.Peek();
+                        if (!nextTask.TaskAction.Method.Equals(currentTask.TaskAction.Method))
+                        {
+                           currentTask.TaskAction(currentTask.TaskArgs);
+                           _taskQueue.Dequeue();
+                        }
+                     }
+
+                     // The queue should remain small if everything works as intended. In that case the remote code access is single threaded.
+
+                     // Maximize performance.
+                     Thread.Sleep(_taskQueue.Count > 2 ? 0 : _taskQueue.Count > 0 ? 100 : 300);
+                  }
+                  catch(InvalidOperationException e)
+                  {
+                     // Only the empty-queue error is tolerated; any other
+                     // InvalidOperationException is rethrown.
+                     if (!e.Message.Equals("Queue empty."))
+                        throw;
+                  }
+                  catch
+                  {
+                  }
+            }
+        });
+
+            // As a background thread it does not keep the process alive at shutdown.
+            _thread.IsBackground = true;
+            // ManagedThreadId is assigned when the Thread object is created, so the name carries
+            // the new thread's id before it starts.
+            _thread.Name = "SerializedCallbackEventsProcessor-" + _thread.ManagedThreadId;
+            _thread.Start();
+        }
+
+        public void Enqueue(TaskWithParameter taskWithParameter)
+        {
+            _taskQueue.Enqueue(taskWithParameter);
+        }
+
+        public void Stop()
+        {
+            // Join returns after at most one second, whether or not the thread has ended.
+            _thread.Join(TimeSpan.FromSeconds(1));
+        }
+    }
+}

@@ -1,0 +1,101 @@
+namespace PELVOVAN.Reporting.MicrophoneCalibration
+{
+    /// <summary>
+    /// The final states of the microphone calibration
+    /// </summary>
+    public enum CalibrationFinishStates
+    {
+        /// <summary>
+        /// The calibration was aborted
+        /// </summary>
+        Aborted,
+
+        /// <summary>
+        /// Calibration couldn't finish
+        /// </summary>
+        Failed,
+
+        /// <summary>
+        /// The calibration successfully finished
+        /// </summary>
+        Succeeded
+    }
+
+    /// <summary>
+    /// Possible error types within the calibration process
+    /// </summary>
+    public enum CalibrationErrors
+    {
+        /// <summary>
+        /// No error
+        /// </summary>
+        NoError,
+
+        /// <summary>
+        /// Calibration aborted
+        /// </summary>
+        Aborted,
+
+        /// <summary>
+        /// No signal was detected
+        /// </summary>
+        NoSignal,
+
+        /// <summary>
+        /// silence detection failed
+        /// </summary>
+        SilenceDetectionFailure,
+
+        /// <summary>
+        /// level detection failed 
+        /// </summary>
+        LevelDetectionFailure
+    }
+
+    /// <summary>
+    /// The results for the application when performing the calibration
+    /// </summary>
+    public enum MicrophoneCalibrationResult
+    {
+        /// <summary>
+        /// Microphone not calibrated
+        /// </summary>
+        NotCalibrated,
+
+        /// <summary>
+        /// The calibration was aborted
+        /// </summary>
+        Aborted,
+
+        /// <summary>
+        /// The microphone was calibrated successfully
+        /// </summary>
+        Calibrated,
+
+        /// <summary>
+        /// Cancel button was pressed
+        /// </summary>
+        Canceled,
+        
+        /// <summary>
+        /// Manual setting
+        /// </summary>
+        ManuallySet,
+
+        /// <summary>
+        /// Calibration failed
+        /// </summary>
+        Failed,
+
+        /// <summary>
+        /// Recommended setting
+        /// </summary>
+        RecommendedSetting,
+
+        /// <summary>
+        /// Recommended setting not available
+        /// </summary>
+        RecommendedSettingNotAvailable
+
+    }
+}

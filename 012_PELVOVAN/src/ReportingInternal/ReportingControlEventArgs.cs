@@ -1,0 +1,34 @@
+using System;
+using PELVOVAN.ReportingInternal;
+
+namespace PELVOVAN.ReportingInternal
+{
+    /// <summary>
+    /// Value is untyped, so each handler must cast it according to Source.
+    /// </summary>
+    internal class ReportingControlEventArgs : EventArgs
+    {
+        private ReportingControlItemType _source;
+
+        /// <summary>
+        /// The runtime type of this value depends on Source. Nothing here ties the two together.
+        /// </summary>
+        private object _value;
+
+        public ReportingControlEventArgs()
+        {
+        }
+
+        public ReportingControlItemType Source
+        {
+            get { return _source; }
+            set { _source = value; }
+        }
+
+        public object Value
+        {
+            get { return _value; }
+            set { _value = value; }
+        }
+    }
+}

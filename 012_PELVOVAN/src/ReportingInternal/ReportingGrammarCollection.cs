@@ -1,0 +1,65 @@
+using System;
+using System.IO;
+using PELVOVAN.Internal.Core;
+using PELVOVAN.ReportingInternal.Interfaces;
+
+namespace PELVOVAN.ReportingInternal
+{
+    /// <summary>
+    /// A thin wrapper that forwards to GrammarRepository. Each Add returns the Guid that the
+    /// repository assigns.
+    /// </summary>
+    internal class ReportingGrammarCollection : IReportingGrammarCollection
+    {
+        private GrammarRepository _grammarRepository;
+
+        internal ReportingGrammarCollection(GrammarRepository grammarRepository)
+        {
+            _grammarRepository = grammarRepository;
+        }
+
+        public void Activate(Guid guid, bool activate)
+        {
+            _grammarRepository.ActivateCustomGrammar(guid, activate);
+        }
+
+        #region IReportingGrammarCollection Members
+
+        public Guid Add(string filepath)
+        {
+            // The whole file is read into memory, and file I/O exceptions reach the caller
+            // unchanged.
+            var id = _grammarRepository.AddCustomGrammar(File.ReadAllBytes(filepath));
+            return id;
+        }
+
+        /// <summary>
+        /// Used to add a custom grammar.
+        /// </summary>
+        /// <param name="value">A grammar file containing one custom grammar</param>
+        /// <returns>The Guid that is automatically assigned to the grammar</returns>
+        public Guid Add(byte[] value)
+        {
+            return _grammarRepository.AddCustomGrammar(value);
+        }
+
+        public Guid Add(byte[] value, string grammarFile)
+        {
+            // A null or empty name keeps the repository's previous GrammarFile instead of clearing
+            // it.
+            if (!string.IsNullOrEmpty(grammarFile))
+            {
+                _grammarRepository.GrammarFile = grammarFile;
+            }
+
+            return Add(value);
+        }
+
+        public void Remove(Guid guid)
+        {
+            _grammarRepository.RemoveCustomGrammar(guid);
+        }
+
+        #endregion
+    }
+}
