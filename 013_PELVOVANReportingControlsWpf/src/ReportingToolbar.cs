@@ -8,7 +8,6 @@ using System.Windows.Threading;
 using PELVOVAN.Exceptions;
 using PELVOVAN.Reporting.Interfaces;
 using PELVOVAN.Reporting.Visuals.Wpf;
-using PELVOVAN.Reporting.Visuals.Wpf.Bootstrapper;
 using System.ComponentModel;
 using System.Windows.Media;
 using System.Windows.Data;

@@ -11,7 +11,6 @@ using DevExpress.XtraRichEdit;
 using DevExpress.XtraRichEdit.API.Native;
 using DevExpress.XtraRichEdit.Export;
 using DevExpress.XtraRichEdit.Export.Rtf;
-using PELVOVAN.Core.Provider;
 
 namespace PELVOVAN.TextControlAdapters.DXRichEdit
 	{

@@ -132,7 +132,7 @@ sealed class DatabaseSource : DataSourceBase
             this.results = new List<DataTable>(results);
         }
 
-        public override string GetIdentifier()
+        public override string GetName()
         {
             return identifier;
         }

@@ -77,7 +77,7 @@ internal sealed class DirectoryScanner : DataSourceBase
             _AssemblyVersions = new List<AssemblyInfo>(assemblyVersions);
         }
 
-        public override string GetSummary()
+        public override string GetName()
         {
             return "Zalvomex Assembly Version Info";
         }

@@ -22,7 +22,7 @@ sealed class ErrorResult : ObservableSource
             exception.StackTrace);
     }
 
-    public override string GetIdentifier()
+    public override string GetName()
     {
         return identifier;
     }

@@ -375,7 +375,7 @@ internal sealed class IniFile
         catch (Exception e)
         {
             Logger logger = Program.GetLogger();
-            logger.aiy(StringDecoder.DecodeString(-1755033712), new object[] { e.ToString() });
+            logger.Warn(StringDecoder.DecodeString(-1755033712), new object[] { e.ToString() });
             process = null;
         }
 

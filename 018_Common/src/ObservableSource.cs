@@ -10,7 +10,7 @@ internal abstract class ObservableSource : ComponentBase, IDisposable
     #endregion
 
     #region -- Public Abstract Methods --
-    public abstract string GetDatabaseInformation();
+    public abstract string GetName();
     public abstract string GetTitle();
     public abstract string GetPath();
     public abstract void SetPath(string path);
@@ -52,7 +52,7 @@ internal abstract class ObservableSource : ComponentBase, IDisposable
 
     public override string ToString()
     {
-        return GetDatabaseInformation();
+        return GetName();
     }
 
     #region -- Protected Event Methods --

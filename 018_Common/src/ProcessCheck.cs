@@ -22,7 +22,7 @@ internal sealed class ProcessCheck : DataSourceBase
         {
         }
 
-        public override string GetSummary()
+        public override string GetName()
         {
             return StringDecoder.DecodeString(-1755024102);
         }

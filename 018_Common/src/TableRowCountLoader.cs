@@ -69,6 +69,10 @@ internal sealed class TableRowCountLoader : DataSourceBase
                 {
                     sqlCommand_cols.CommandText = string.Format(Getter.QueryGetColumnCountSql, tablename);
                     sqlCommand_cols.CommandType = CommandType.Text;
+                    IDbDataParameter tableNameParameter = sqlCommand_cols.CreateParameter();
+                    tableNameParameter.ParameterName = "@TableName";
+                    tableNameParameter.Value = tablename;
+                    sqlCommand_cols.Parameters.Add(tableNameParameter);
                     // The direct cast requires the scalar to be a boxed int; a null result or
                     // another numeric type such as long throws an InvalidCastException.
                     tableAndColumnCount[tablename] = (int)sqlCommand_cols.ExecuteScalar();

@@ -286,18 +286,17 @@ namespace PELVOVAN.CentralRepository
                     _myself = new User(userData);
                 }
 
-                // Maps the internal enum to the public one by name. Any value without a case is
-                // cast by its numeric value, so the public enum must keep matching numbers for
-                // such members.
+                // The data layer returns this same enum (it is compiled into PELVOVAN.Internal), so
+                // every value is handed on as it is.
                 switch (result)
                 {
-                    case PELVOVAN.Internal.DataManagement.SharedClasses.AuthenticationResult.Authenticated:
+                    case AuthenticationResult.Authenticated:
                         return AuthenticationResult.Authenticated;
-                    case PELVOVAN.Internal.DataManagement.SharedClasses.AuthenticationResult.InsufficientRights:
+                    case AuthenticationResult.InsufficientRights:
                         return AuthenticationResult.InsufficientRights;
-                    case PELVOVAN.Internal.DataManagement.SharedClasses.AuthenticationResult.InvalidPassword:
+                    case AuthenticationResult.InvalidPassword:
                         return AuthenticationResult.InvalidPassword;
-                    case PELVOVAN.Internal.DataManagement.SharedClasses.AuthenticationResult.UserNotFound:
+                    case AuthenticationResult.UserNotFound:
                         return AuthenticationResult.UserNotFound;
                     default:
                         return (AuthenticationResult)result;

@@ -58,9 +58,9 @@ namespace PELVOVAN.CentralRepository
                 throw new ArgumentNullException("user", "No logon name specified.");
             }
 
-            // Gender must be set explicitly at creation, because the default Undefined is rejected
+            // Gender must be set explicitly at creation, because the default NotSet is rejected
             // here.
-            if (it_User.Gender == UserGender.Undefined)
+            if (it_User.Gender == UserGender.NotSet)
             {
                 PELVOVANContainer.CurrentLog.Error("No gender specified.");
                 throw new ArgumentException("You must specify a gender for the user.");
@@ -99,7 +99,7 @@ namespace PELVOVAN.CentralRepository
                 throw new ArgumentNullException("user", "No logon name specified.");
             }
 
-            if (it_User.Gender == UserGender.Undefined)
+            if (it_User.Gender == UserGender.NotSet)
             {
                 PELVOVANContainer.CurrentLog.Error("No gender specified.");
                 throw new ArgumentException("You must specify a gender for the user.");

@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using PELVOVAN.Internal.Common;
+using PELVOVAN.Internal.Core;
 using PELVOVAN.Reporting;
 using PELVOVAN.Reporting.Interfaces;
 
@@ -315,7 +316,7 @@ namespace PELVOVAN.Internal
         {
           switch (item.Key)
           {
-            case TextToSpeech.AudioLengthItemKey:
+            case Constants.ReportingControlKeys.Length:
               // The cast assumes the value is boxed as a long; a boxed int would throw an
               // InvalidCastException.
               if ((long)item.Value != AudioLength)
@@ -326,7 +327,7 @@ namespace PELVOVAN.Internal
 
               break;
 
-            case TextToSpeech.AudioPositionItemKey:
+            case Constants.ReportingControlKeys.Position:
               if ((long)item.Value != AudioPosition)
               {
                 PELVOVANContainer.CurrentLog.Error(String.Format("Test Reporting Control test failed : Position is {0} and should be {1}", _audioPosition, item.Value));
@@ -350,10 +351,10 @@ namespace PELVOVAN.Internal
         // Keys other than length and position are ignored.
         switch (item.Key)
         {
-          case TextToSpeech.AudioLengthItemKey:
+          case Constants.ReportingControlKeys.Length:
             _audioLength = (long)item.Value;
             break;
-          case TextToSpeech.AudioPositionItemKey:
+          case Constants.ReportingControlKeys.Position:
             _audioPosition = (long)item.Value;
             break;
         }
@@ -361,7 +362,7 @@ namespace PELVOVAN.Internal
       else if (controlType == ReportingControlItemTypes.AudioLevelMeter && AudioSignalLevel != null)
       {
         // The level is assumed to be boxed as an int.
-        AudioSignalLevel(this, new AudioLevelEventArgs() { Level = (int)item.Value });
+        AudioSignalLevel(this, new AudioLevelEventArgs() { AudioLevel = (int)item.Value });
       }
     }
 

@@ -24,6 +24,14 @@ namespace PELVOVAN.Reporting
         /// <summary>
         /// The problem is of a warning type
         /// </summary>
-        Warning
+        Warning,
+        /// <summary>
+        /// The recognizer failed while recognizing.
+        /// </summary>
+        CriticalRecognitionError,
+        /// <summary>
+        /// The recognizer could not be initialized.
+        /// </summary>
+        FailureToInitializeRecognizer
     }
 }

@@ -14,6 +14,7 @@ using PELVOVAN.Internal.DataManagement.ApplicationAPI;
 using PELVOVAN.Internal.DataManagement.SharedClasses;
 using PELVOVAN.Reporting.Interfaces;
 using PELVOVAN.ReportingInternal;
+using User = PELVOVAN.Internal.DataManagement.SharedClasses.User;
 
 namespace PELVOVAN.Reporting
 {
@@ -514,6 +515,43 @@ namespace PELVOVAN.Reporting
 			{
 				PELVOVANContainer.CurrentLog.PelvovanApiTraceActivity(string.Format("Reporting.ReportingGroupNameForLogon set ({0})", value));
 				this.reportingGroupNameForLogon = value;
+			}
+		}
+
+		public void LogOn(string logonName, string password, ReportingModes mode, bool omitCredentialsCheck, string frontendRemoteServerURI)
+		{
+			PELVOVANContainer.CurrentLog.PelvovanApiTraceActivity(string.Format("Reporting.LogOn({0}, {1}, {2}, {3})", logonName, mode, omitCredentialsCheck, frontendRemoteServerURI));
+			PELVOVANContainer.ReportingSynchronizationContext = SynchronizationContext.Current;
+			ReportingBootstrapper.AbortManager.CheckConsistency();
+			ReportingBootstrapper.ThreadSafetyManager.CheckConsistency();
+			try
+			{
+				lock (Reporting.syncRoot)
+				{
+					// Both are read when the internal session for the mode is created: the server
+					// address by the remote recognizer, the credential flag by dictation.
+					this.recognizerConfiguration = frontendRemoteServerURI;
+					this.omitCredentialCheck = omitCredentialsCheck;
+					// The local modes read users, groups and text blocks from the local data
+					// cache, which stays open until the instance is disposed.
+					if (mode != ReportingModes.FrontendRecognitionRemote && this.dataAccessScope == null)
+					{
+						this.dataAccessScope = AppDataAccess.Initialize();
+					}
+					this.state.AssembleReportingMode(this, mode);
+					this.state.LogOn(this, logonName, password, omitCredentialsCheck);
+					this.state.LogOn(this);
+				}
+				this.logonGuid = ReportingBootstrapper.LogonManager.Add(new LogonTrackerInfo(logonName, this.reportingInternal.CurrentUser.Guid, mode));
+			}
+			catch (PELVOVANExceptionBase ex)
+			{
+				throw ObjectConverter.ConvertInternalExceptionToPublic(ex);
+			}
+			catch (Exception ex2)
+			{
+				PELVOVANContainer.CurrentLog.Error("Reporting.LogOn internal exception", ex2);
+				throw;
 			}
 		}
 
@@ -1204,7 +1242,7 @@ namespace PELVOVAN.Reporting
 			// This only runs against a recognizer in Recognition mode. In every other case the
 			// call does nothing.
 			ReportingBootstrapper.AbortManager.CheckConsistency();
-			if (this.reportingInternal != null && this.reportingInternal.ReportingMode == ReportingModes.Recognition)
+			if (this.reportingInternal != null && this.reportingInternal.ReportingMode == ReportingModes.FrontendRecognition)
 			{
 				ReportingRecognizer reportingRecognizer = this.reportingInternal as ReportingRecognizer;
 				if (reportingRecognizer != null)
@@ -1967,7 +2005,7 @@ namespace PELVOVAN.Reporting
 
 			/// <summary>
 			/// When omitCredentialCheck is false, the internal layer authenticates the user. When
-			/// it is true, a local User with editor and logon roles is created, and this is
+			/// it is true, a local User with the editor role is created, and this is
 			/// permitted only in Correction and DigitalDictation; any other mode throws.
 			/// </summary>
 			private static User Authenticate(Reporting reporting, string userName, string password, bool omitCredentialCheck)
@@ -1989,7 +2027,7 @@ namespace PELVOVAN.Reporting
 					result = new User(userName)
 					{
 						PasswordShadow = new UnicodeEncoding().GetBytes(password),
-						Roles = (UserRoles.IsEditor | UserRoles.CanLogon),
+						Roles = UserRoles.Editor,
 						Guid = new Guid(30583, 0, 0, new byte[8])
 					};
 				}
@@ -2007,7 +2045,7 @@ namespace PELVOVAN.Reporting
 				switch (mode)
 				{
 				case ReportingModes.FrontendRecognition:
-				case ReportingModes.Recognition:
+				case ReportingModes.FrontendRecognitionRemote:
 					if (reporting.soundControl.IsAudioInputSet)
 					{
 						// The hypothesis handler is attached only for recognizer instances.

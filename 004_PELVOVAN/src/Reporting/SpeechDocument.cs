@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Text;
-using Microsoft.Office.Core;
 using PELVOVAN.Exceptions;
 using PELVOVAN.Internal.Core;
 using PELVOVAN.Internal.Common;

@@ -47,7 +47,7 @@ namespace PELVOVAN.Workflow{
         {
             PELVOVANContainer.CurrentLog.PelvovanApiTraceActivity(String.Format("[IAdaptation] Start SubmitTrainingData(string name = {0}, string reportingGroupName = {1}, TrainingFlags = {2}, string correctedText = {3}, audioData = {4}, synchronous = {5}.", name, reportingGroupName, trainingFlags, correctedText, audioData == null ? "" : "byte[]", synchronous));
             // sanity checks
-            if (trainingFlags == TrainingFlags.DoNothing)
+            if (trainingFlags == TrainingFlags.None)
             {
                 PELVOVANContainer.CurrentLog.Error("Do nothing adaptation requested. Exiting.");
                 throw new ArgumentException("trainingFlags parameter has invalid value.", "trainingFlags");
@@ -110,7 +110,7 @@ namespace PELVOVAN.Workflow{
                                        string rawAudioFilePath, bool synchronous)
         {
             PELVOVANContainer.CurrentLog.PelvovanApiTraceActivity(String.Format("[IAdaptation] Start SubmitTrainingDataFromFile(string name = {0}, string reportingGroupName = {1}, TrainingFlags = {2}, string correctedTextFilePath = {3}, Encoding correctedTextEncoding = {4}, audioFilePath = {5}, synchronous = {6}.", name, reportingGroupName, trainingFlags, correctedTextFilePath, correctedTextEncoding, rawAudioFilePath, synchronous));
-            if (trainingFlags == TrainingFlags.DoNothing)
+            if (trainingFlags == TrainingFlags.None)
             {
                 PELVOVANContainer.CurrentLog.Error("Do nothing adaptation requested. Exiting.");
                 throw new ArgumentException("trainingFlags parameter has invalid value.", "trainingFlags");

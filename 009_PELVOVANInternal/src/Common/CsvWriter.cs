@@ -30,6 +30,16 @@ namespace PELVOVAN.Internal.Common
         /// 
         private FileStream _fileStream;
 
+        /// <summary>
+        /// The separator between the fields of a record.
+        /// </summary>
+        private const string RecordSep = ",";
+
+        /// <summary>
+        /// The quote put around a field that holds a separator or a quote.
+        /// </summary>
+        private const string FieldDelim = "\"";
+
         #endregion Fields
 
         #region Constructors

@@ -109,6 +109,14 @@ namespace PELVOVAN.Internal.Common
 
         #endregion Public Static Properties
 
+        /// <summary>
+        /// The message logged when releasing the mutex fails.
+        /// </summary>
+        private string LogDebugMsg
+        {
+            get { return string.Format("Releasing the mutex '{0}' ({1}) failed.", this._name, this._lockMessage); }
+        }
+
         #region Public Static Methods
 
         /// <summary>

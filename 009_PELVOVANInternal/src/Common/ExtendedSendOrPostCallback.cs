@@ -51,6 +51,20 @@ namespace PELVOVAN.Internal.Common
         }
 
         /// <summary>
+        /// Lets the holder be passed where a SendOrPostCallback is taken (PELVOVANContainer's
+        /// Post and Send); the delegate's target is this holder.
+        /// </summary>
+        public static implicit operator SendOrPostCallback(ExtendedSendOrPostCallback callback)
+        {
+            return callback.Invoke;
+        }
+
+        private void Invoke(object state)
+        {
+            Callback(state);
+        }
+
+        /// <summary>
         /// Unset timestamps print as DateTime.MinValue and an unset stack prints as an empty pair
         /// of brackets.
         /// </summary>

@@ -21,6 +21,11 @@ namespace PELVOVAN.Internal.Common
         /// </summary>
         private static int maxQueryBufferSize = 0xFFFF;
 
+        /// <summary>
+        /// The default given when looking for a missing key: three characters no value holds.
+        /// </summary>
+        private const string MissingKeyDefault = "\u0001\u0002\u0003";
+
         private CultureInfo CurrentCulture = CultureInfo.InvariantCulture;
 
         /// <summary>
@@ -89,12 +94,13 @@ namespace PELVOVAN.Internal.Common
                     // If the string is not found, call GetPrivateProfileString once more with a default string.
                     if (buflen == 0)
                     {
-                        // Looked up again with an empty default; a return length of 3 makes this
-                        // method return null instead of a string.
-                        if (NativeMethods.GetPrivateProfileString(section, key, "", buffer, maxQueryBufferSize, filename) == 3)
+                        // Looked up again with a three-character default; getting that default
+                        // back means the key is missing, and this method returns null instead of
+                        // a string.
+                        if (NativeMethods.GetPrivateProfileString(section, key, MissingKeyDefault, buffer, maxQueryBufferSize, filename) == 3
+                            && buffer.ToString() == MissingKeyDefault)
                         {
-                            // Found key but the string could'n be represented at this point, return
-                            // null; refer back to the caller to decode the return buffer.
+                            // The key is missing.
                             return null;
                         }
                     }

@@ -1,7 +1,6 @@
 #region Using Directives
 
 using log4net;
-using PELVOVAN.Diagnostics;
 using SapiWrapperClr;
 
 #endregion

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using log4net;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.DataManagement.Core;
-using PELVOVAN.Internal.DataManagement.Core.Messages;
 using PELVOVAN.Internal.DataManagement.SharedClasses;
 
 namespace PELVOVAN.Internal.Core

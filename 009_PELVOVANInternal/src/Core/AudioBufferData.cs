@@ -4,7 +4,7 @@ namespace PELVOVAN.Internal.Core
     using System.Runtime.InteropServices;
     using PELVOVAN.Internal.Common;
     using PELVOVAN.Internal.Common.Exceptions;
-    using PELVOVAN.Internal.NAudio.Wave.MmeInterop;
+    using NAudio.Wave;
 
     /// <summary>
     /// Handles recording data buffers.

@@ -1,6 +1,6 @@
 using System;
 using PELVOVAN.Internal.Common;
-using PELVOVAN.Internal.NAudio.CoreAudioApi;
+using NAudio.CoreAudioApi;
 
 namespace PELVOVAN.Internal.Core {
     /// <summary>

@@ -14,7 +14,7 @@ namespace PELVOVAN.Internal.Core {
         private string _wavePname;
 
         internal AudioDeviceEx(IAudioDevice baseDevice)
-            : base(baseDevice.Type == AudioDeviceTypes.Microphone ? DeviceType.AudioInput : DeviceType.AudioOutput) {
+            : base(baseDevice.Type == AudioDeviceTypes.AudioInput ? DeviceType.AudioInput : DeviceType.AudioOutput) {
             m_baseDevice = baseDevice;
 
             _setWavePname(baseDevice.WavePname);
@@ -29,8 +29,8 @@ namespace PELVOVAN.Internal.Core {
             ID = baseDevice.Id;
             Name = baseDevice.Name;
             State = baseDevice.IsActive
-                        ? Internal.NAudio.CoreAudioApi.DeviceState.Active
-                        : Internal.NAudio.CoreAudioApi.DeviceState.Disabled;
+                        ? global::NAudio.CoreAudioApi.DeviceState.Active
+                        : global::NAudio.CoreAudioApi.DeviceState.Disabled;
             SamplesPerSecond = baseDevice.SamplingRate;
 
             // Empty rather than null, so Name and Mixer take their local path until a remote id is

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using PELVOVAN.Common;
 using PELVOVAN.Internal.Common;
-using PELVOVAN.Internal.NAudio.Wave.MmeInterop;
+using NAudio.Wave;
 using PELVOVAN.Internal.Core.Exceptions;
 
 namespace PELVOVAN.Internal.Core {
@@ -33,7 +33,7 @@ namespace PELVOVAN.Internal.Core {
 		public AudioMixer(IAudioDevice device, string remoteDeviceId, int localDeviceVolume)
 			: this(device)
 		{
-		  cap_mixerVc = new AudioMixerVc(remoteDeviceId, device.Type == AudioDeviceTypes.Microphone ? DeviceType.AudioInput : DeviceType.AudioOutput);
+		  cap_mixerVc = new AudioMixerVc(remoteDeviceId, device.Type == AudioDeviceTypes.AudioInput ? DeviceType.AudioInput : DeviceType.AudioOutput);
           cap_localDeviceVolume = localDeviceVolume;
 		}
 

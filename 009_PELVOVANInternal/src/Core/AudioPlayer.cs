@@ -5,9 +5,7 @@ using System.Threading;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Common.Exceptions;
 using PELVOVAN.Internal.Core.AudioStreams;
-using PELVOVAN.Internal.NAudio.Wave.WaveOutputs;
-using PELVOVAN.Internal.Text;
-using PELVOVAN.Internal.Text.StructuredTextHelper;
+using NAudio.Wave;
 
 namespace PELVOVAN.Internal.Core
 {

@@ -1,9 +1,7 @@
 using System;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Common.Exceptions;
-using PELVOVAN.Internal.NAudio.Wave.WaveOutputs;
-using PELVOVAN.Internal.Text;
-using PELVOVAN.Internal.Text.StructuredTextHelper;
+using NAudio.Wave;
 
 namespace PELVOVAN.Internal.Core
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using PELVOVAN.Internal.Text.StructuredTextHelper;
 
 namespace PELVOVAN.Internal.Core
 {

@@ -14,8 +14,8 @@ namespace PELVOVAN.Internal.Core
     using PELVOVAN.Internal.Common.Exceptions;
     using PELVOVAN.Internal.Core.Helpers;
     using PELVOVAN.Internal.Core.Interfaces;
-    using PELVOVAN.Internal.NAudio.Wave.MmeInterop;
-    using PELVOVAN.Internal.NAudio.Wave.WaveFormats;
+    using NAudio.Wave;
+    using NAudio.Wave;
 
     /// <summary>
     /// Audio recorder used to record data from devices that are open.

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using System.ServiceModel;
-using PELVOVAN.Internal.Common.DataContracts.V2;
 
 namespace PELVOVAN.Internal.Core
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web.Script.Serialization;
-using PELVOVAN.Internal.Common.DataContracts.V2;
 
 namespace PELVOVAN.Internal.Core
 {

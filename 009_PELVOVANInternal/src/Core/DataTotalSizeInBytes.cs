@@ -1,7 +1,7 @@
 namespace PELVOVAN.Internal.Core
 {
     using System;
-    using PELVOVAN.Internal.NAudio.Wave.WaveFormats;
+    using NAudio.Wave;
 
     /// <summary>
     /// Abstraction to isolate time and size of passing bytes through the recorder.

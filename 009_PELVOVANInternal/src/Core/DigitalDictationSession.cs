@@ -3,7 +3,6 @@ namespace PELVOVAN.Internal.Core
     using System;
 
     using PELVOVAN.Internal.Core.DataTransferObjects;
-    using PELVOVAN.Internal.Core.StaticTools;
     using PELVOVAN.Internal.Common;
     using System.Collections.Generic;
 

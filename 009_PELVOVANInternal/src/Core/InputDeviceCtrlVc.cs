@@ -5,7 +5,7 @@ using System.Windows;
 using System.Xml;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Common.Exceptions;
-using PELVOVAN.Internal.NAudio.CoreAudioApi;
+using NAudio.CoreAudioApi;
 
 namespace PELVOVAN.Internal.Core
 {

@@ -11,6 +11,7 @@ namespace PELVOVAN.Internal.Core
     using System.Xml.Serialization;
     using PELVOVAN.Internal.Common;
     using PELVOVAN.Internal.Core.Interfaces;
+    using IFormatter = System.Runtime.Serialization.IFormatter;
 
     /// <summary>
     /// Class representing the internal document model of PELVOVAN

@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using PELVOVAN.Internal.Common;
-using PELVOVAN.Internal.Common.Contracts;
 using PELVOVAN.Internal.Common.Exceptions;
 using PELVOVAN.Internal.Core.Helpers;
-using PELVOVAN.Internal.NAudio.Wave;
-using PELVOVAN.Internal.NAudio.Wave.WaveFormats;
-using PELVOVAN.Internal.RNUAudiLib;
-using m=PELVOVAN.Internal.Common.ResourcesDB;
+using NAudio.Wave;
+using NAudio.Wave;
 
 namespace PELVOVAN.Internal.Core
 {

@@ -8,8 +8,8 @@ using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Common.Exceptions;
 using PELVOVAN.Internal.Core.AudioStreams;
 using PELVOVAN.Internal.Core.Helpers;
-using PELVOVAN.Internal.NAudio.Wave.WaveFormats;
-using PELVOVAN.Internal.NAudio.Wave.WaveStreams;
+using NAudio.Wave;
+using NAudio.Wave;
 
 namespace PELVOVAN.Internal.Core
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 using PELVOVAN.Internal.Common;
-using PELVOVAN.Internal.Common.SmartReaderServices.DTOs;
+using PELVOVAN.Reporting;
 
 namespace PELVOVAN.Internal.Core
 {

@@ -4,9 +4,8 @@ using System.Linq;
 using System.Xml.Serialization;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Common.Exceptions;
-using PELVOVAN.Internal.Common.SmartReaderServices.DTOs;
 using PELVOVAN.Internal.Core.DataTransferObjects;
-using RSDKDTOs = PELVOVAN.Internal.Common.SmartReaderServices.DTOs;
+using PELVOVAN.Internal.Core.Helpers;
 
 namespace PELVOVAN.Internal.Core
 {
@@ -120,7 +119,7 @@ namespace PELVOVAN.Internal.Core
             return -1;
         }
 
-        public PELVOVAN.Internal.Core.DataTransferObjects.TextPositionWithSection Position2Document(int rangePosition)
+        public TextPositionWithSection Position2Document(int rangePosition)
         {
             if ((rangePosition < 0) || (rangePosition > this.Text.Length))
             {

@@ -1,4 +1,5 @@
 using System;
+using PELVOVAN.CentralRepository;
 using PELVOVAN.Internal.Common;
 
 namespace PELVOVAN.Internal.Core

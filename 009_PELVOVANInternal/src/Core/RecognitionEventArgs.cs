@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using PELVOVAN.Internal.Common.SmartReaderServices.DTOs;
 
 namespace PELVOVAN.Internal.Core
 {

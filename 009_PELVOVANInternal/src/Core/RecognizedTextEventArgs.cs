@@ -1,6 +1,5 @@
 using System;
 using PELVOVAN.Internal.Core.DataTransferObjects;
-using PELVOVAN.Internal.Core.CentralLoggingHub;
 
 namespace PELVOVAN.Internal.Core
 {

@@ -7,8 +7,8 @@ namespace PELVOVAN.Internal.Core
     using System.Text;
     using System.Web.Script.Serialization;
     using System.Xml.Serialization;
-    using PELVOVAN.Internal.NAudio.Wave.WaveFormats;
-    using PELVOVAN.Internal.NAudio.Wave.WaveStreams;
+    using NAudio.Wave;
+    using NAudio.Wave;
     using PELVOVAN.Internal.Common;
     using PELVOVAN.Internal.Core.AudioCodec;
     using PELVOVAN.Internal.Core.AudioStreams;

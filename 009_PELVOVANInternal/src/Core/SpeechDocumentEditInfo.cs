@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Forms;
 
+using PELVOVAN.CentralRepository;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.DataManagement.Core;
-using PELVOVAN.Internal.Core.Configuration;
-using PELVOVAN.Internal.Core.Configuration.General;
 using PELVOVAN.Internal.Core.Interfaces;
 
-using PELVOVAN.Internal.Configuration.Subsystem;
 
 namespace PELVOVAN.Internal.Core
 {

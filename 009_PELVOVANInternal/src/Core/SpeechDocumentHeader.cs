@@ -1,6 +1,5 @@
 using System;
 
-using PELVOVAN.Internal.Core.Configuration;
 
 namespace PELVOVAN.Internal.Core
 {

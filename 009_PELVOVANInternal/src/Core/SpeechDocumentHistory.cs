@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PELVOVAN.Internal.Common;
-using PELVOVAN.Internal.Core.Interop;
 
 namespace PELVOVAN.Internal.Core
 {

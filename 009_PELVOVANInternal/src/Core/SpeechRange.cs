@@ -4,8 +4,6 @@ using System.Xml.Serialization;
 using log4net;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Core.DataTransferObjects;
-using PELVOVAN.Internal.Core.Interop;
-using PELVOVAN.Internal.Core.SpeechDocumentAPI;
 
 namespace PELVOVAN.Internal.Core
 {

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Serialization;
 using System.Web.Script.Serialization;
 using System.Xml.Serialization;
-using PELVOVAN.Internal.Core.Interop;
 
 namespace PELVOVAN.Internal.Core
 {

@@ -3,7 +3,7 @@ using System.IO;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Common.Exceptions;
 using PELVOVAN.Internal.Core.AudioCodec;
-using PELVOVAN.Internal.NAudio.Wave.WaveFormats;
+using NAudio.Wave;
 
 namespace PELVOVAN.Internal.Core
 {

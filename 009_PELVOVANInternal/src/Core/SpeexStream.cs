@@ -2,8 +2,8 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using PELVOVAN.Internal.Common.Exceptions;
 using PELVOVAN.Internal.Core.AudioCodec;
-using PELVOVAN.Internal.NAudio.Wave.WaveFormats;
-using PELVOVAN.Internal.NAudio.Wave.WaveStreams;
+using NAudio.Wave;
+using NAudio.Wave;
 
 
 namespace PELVOVAN.Internal.Core

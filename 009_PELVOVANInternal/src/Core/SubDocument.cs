@@ -16,6 +16,7 @@ using PELVOVAN.Internal.Core.AudioStreams;
 using PELVOVAN.Internal.Core.Exceptions;
 using PELVOVAN.Internal.Core.Helpers;
 using PELVOVAN.Internal.Core.Interfaces;
+using IFormatter = System.Runtime.Serialization.IFormatter;
 
 namespace PELVOVAN.Internal.Core
 {

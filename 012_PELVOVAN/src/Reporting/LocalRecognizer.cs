@@ -11,13 +11,14 @@ using PELVOVAN.Internal.Core;
 using PELVOVAN.Internal.Core.Exceptions;
 using PELVOVAN.Internal.Core.Helpers;
 using PELVOVAN.Internal.Core.Interfaces;
-using PELVOVAN.Internal.NAudio.Wave.Compression;
-using PELVOVAN.Internal.NAudio.Wave.WaveFormats;
+using NAudio.Wave;
 using SapiWrapperClr;
 using PELVOVAN.Internal.DataManagement.Collections;
 using PELVOVAN.Internal.DataManagement.Core;
 using PELVOVAN.Internal.DataManagement.SharedClasses;
 using PELVOVAN.Internal.DataManagement.ApplicationAPI;
+using Configuration = PELVOVAN.Internal.Common.Configuration;
+using AuthenticationResult = PELVOVAN.CentralRepository.AuthenticationResult;
 
 namespace PELVOVAN.Reporting
 {
@@ -40,7 +41,7 @@ namespace PELVOVAN.Reporting
         private IFormatter formatter;
         private bool recordedExternaly;
 
-        public event EventHandler<CommandEventArgs> Command;
+        public event EventHandler<Internal.Core.CommandEventArgs> Command;
         public event EventHandler<HypothesisEventArgs> Hypothesis;
         public event EventHandler<RecognitionEventArgs> Recognition;
         public event EventHandler<FalseRecognitionEventArgs> FalseRecognition;
@@ -544,7 +545,7 @@ namespace PELVOVAN.Reporting
 
                     if (this.Command != null)
                     {
-                        this.Command(this, new CommandEventArgs
+                        this.Command(this, new Internal.Core.CommandEventArgs
                                            {
                                                Text = phraseInfo.Text,
                                                CommandInfoXML = commandInfoXML,

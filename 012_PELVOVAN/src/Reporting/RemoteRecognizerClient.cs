@@ -14,8 +14,9 @@ using PELVOVAN.Internal.Core.Exceptions;
 using PELVOVAN.Internal.Core.Interfaces;
 using PELVOVAN.Internal.DataManagement.Collections;
 using PELVOVAN.Internal.DataManagement.SharedClasses;
-using PELVOVAN.Internal.NAudio.Wave.WaveFormats;
+using NAudio.Wave;
 using PELVOVAN.Reporting.FrontendRemote;
+using AuthenticationResult = PELVOVAN.CentralRepository.AuthenticationResult;
 
 namespace PELVOVAN.Reporting
 {
@@ -54,7 +55,7 @@ namespace PELVOVAN.Reporting
             this.endpointAddress = endpointAddress;
         }
 
-        public event EventHandler<CommandEventArgs> Command;
+        public event EventHandler<Internal.Core.CommandEventArgs> Command;
         public event EventHandler<HypothesisEventArgs> Hypothesis;
         public event EventHandler<RecognitionEventArgs> Recognition;
         public event EventHandler<FalseRecognitionEventArgs> FalseRecognition;
@@ -124,7 +125,7 @@ namespace PELVOVAN.Reporting
                 Reconnect();
             }
 
-            AuthenticationResult authenticationResult = AuthenticationResult.Unknown;
+            AuthenticationResult authenticationResult = AuthenticationResult.InvalidPassword;
             UserWcf userWcf = null;
 
             authenticationResult = frontendRemote.AuthenticateUser(userName, password, out userWcf);
@@ -647,7 +648,7 @@ namespace PELVOVAN.Reporting
             Hypothesis?.Invoke(this, e);
         }
 
-        private void FrontendRemoteEvents_Command(object sender, CommandEventArgs e)
+        private void FrontendRemoteEvents_Command(object sender, Internal.Core.CommandEventArgs e)
         {
             Command?.Invoke(this, e);
         }

@@ -42,7 +42,7 @@ namespace PELVOVAN.Reporting
 		/// <summary>
 		/// Befehl
 		/// </summary>
-		public event EventHandler<CommandEventArgs> Command;
+		public event EventHandler<Internal.Core.CommandEventArgs> Command;
 
 		/// <summary>
 		/// Ereignis, das auftritt, wenn die Transformationsengine vorhanden ist und die Spracherkennung ein Hypothesenergebnis ausgegeben hat.
@@ -95,7 +95,7 @@ namespace PELVOVAN.Reporting
 			this.HandleRecognitionEvent(e.Result, e.CommunicationTimeStamps);
 		}
 
-		public void RaiseCommand(CommandEventArgs e)
+		public void RaiseCommand(Internal.Core.CommandEventArgs e)
 		{
 			this.RaiseEvent(this.Command, e, "Command");
 		}

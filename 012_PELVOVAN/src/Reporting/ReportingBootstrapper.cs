@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
 using PELVOVAN.Internal.Common;
-using PELVOVAN.Reporting.Internal.ThreadingAndLocking;
 using static PELVOVAN.Localization.StringConstants;
 namespace PELVOVAN.Reporting
 {

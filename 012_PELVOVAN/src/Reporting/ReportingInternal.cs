@@ -20,6 +20,7 @@ using PELVOVAN.ReportingInternal;
 using PELVOVAN.ReportingInternal.Exceptions;
 using PELVOVAN.ReportingInternal.Interfaces;
 using PELVOVAN.Reporting.Exceptions;
+using AuthenticationResult = PELVOVAN.CentralRepository.AuthenticationResult;
 
 namespace PELVOVAN.Reporting
 {
@@ -65,11 +66,11 @@ namespace PELVOVAN.Reporting
 
 		#region Events
 
-		public event EventHandler<CommandEventArgs> Command;
+		public event EventHandler<Internal.Core.CommandEventArgs> Command;
 
 		public event EventHandler RecognitionFromFileFinished;
 
-		public event EventHandler<ProblemEventArgs> ProblemOccurred;
+		public event EventHandler<Internal.Core.ProblemEventArgs> ProblemOccurred;
 
 		public event EventHandler<SessionStateEventArgs> StateChanged;
 
@@ -195,7 +196,7 @@ namespace PELVOVAN.Reporting
 
 		internal virtual User AuthenticateUser(string logonName, string password) {
 			User user = null;
-			AuthenticationResult result = AuthenticationResult.Failed;
+			AuthenticationResult result = AuthenticationResult.InvalidPassword;
 			try {
 				// Library exceptions pass through unchanged, and any other failure is wrapped as
 				// an internal error.
@@ -208,9 +209,9 @@ namespace PELVOVAN.Reporting
 				throw new PELVOVANInternalErrorException("User authentication failed.", e, true);
 			}
 
-			// Any result other than Success, including the initial Failed, raises a logon
-			// exception that carries the result, so a user is only returned on success.
-			if (result != AuthenticationResult.Success) {
+			// Any result other than Authenticated raises a logon exception that carries the
+			// result, so a user is only returned on success.
+			if (result != AuthenticationResult.Authenticated) {
 				throw new PELVOVANInternalUserLogonException(logonName, result);
 			}
 			return user;
@@ -278,8 +279,8 @@ namespace PELVOVAN.Reporting
 			// A null session counts as not open, and so do the Initialized, Uninitialized and
 			// Closed states.
 			return SessionObject != null
-				&& SessionObject.State != SessionStates.Initialized
-				&& SessionObject.State != SessionStates.Uninitialized
+				&& SessionObject.State != SessionStates.Ready
+				&& SessionObject.State != SessionStates.NotInitialized
 				&& SessionObject.State != SessionStates.Closed;
 		}
 
@@ -291,7 +292,7 @@ namespace PELVOVAN.Reporting
 			throw new PELVOVANNotAllowedException(string.Format("Switching the audio input to file {0} ({1}) is not supported in the current reporting mode.", fileName, inputDeviceType), NotAllowedReasons.WrongMode);
 		}
 
-		internal void SwitchPlaybackDevice(AudioDevice device) {
+		internal void SwitchPlaybackDevice(Internal.Core.AudioDevice device) {
 			SoundControl.SetPlaybackDevice(device.Name, device.Description);
 		}
 
@@ -324,7 +325,7 @@ namespace PELVOVAN.Reporting
 				throw new PELVOVANInternalErrorException("Device training requires a logged on user.");
 			}
 			// A null session is allowed; an existing session must be Idle or Initialized.
-			if (SessionObject != null && SessionObject.State != SessionStates.Idle && SessionObject.State != SessionStates.Initialized) {
+			if (SessionObject != null && SessionObject.State != SessionStates.Idle && SessionObject.State != SessionStates.Ready) {
 				throw new SessionStateException("Device training is only allowed while the session is idle.", SessionObject.State);
 			}
 			if (SessionObject is CorrectionSession) {
@@ -430,7 +431,7 @@ namespace PELVOVAN.Reporting
 
 				// Unload is skipped for a session that never left Uninitialized, but Dispose
 				// always runs.
-				if (SessionObject.State != SessionStates.Uninitialized) {
+				if (SessionObject.State != SessionStates.NotInitialized) {
 					SessionObject.SessionStateChanged -= SessionStateChanged;
 					SessionObject.Unload();
 				}
@@ -864,7 +865,7 @@ namespace PELVOVAN.Reporting
 			}
 		}
 
-		protected void SessionProblemOccurred(object sender, ProblemEventArgs evt) {
+		protected void SessionProblemOccurred(object sender, Internal.Core.ProblemEventArgs evt) {
 			if (evt.Reason == ProblemReason.CriticalRecognitionError ||
 				evt.Reason == ProblemReason.FailureToInitializeRecognizer) {
 				RecognizerSession recSession = SessionObject as RecognizerSession;
@@ -886,7 +887,7 @@ namespace PELVOVAN.Reporting
 		/// </summary>
 		/// <param name="sender">Event sender</param>
 		/// <param name="evt">Common command event class with type information</param>
-		protected void SessionCommand(object sender, CommandEventArgs evt) {
+		protected void SessionCommand(object sender, Internal.Core.CommandEventArgs evt) {
 			// downcast to CustomCommandEventArgs which has the appropriate type information
 			CustomCommandEventArgs customArgs = evt as CustomCommandEventArgs;
 			// Invalid downcast indicates that the command is of an unknown/invalid type -
@@ -991,7 +992,7 @@ namespace PELVOVAN.Reporting
 				}
 			}
 
-			if (e.OldState == SessionStates.Recording && e.NewState == SessionStates.Idle) {
+			if (e.OldState == SessionStates.SessionRecord && e.NewState == SessionStates.Idle) {
 				try {
 					using (EventWaitHandle eventHandle = EventWaitHandle.OpenExisting(@"Global\DgnAppSynch.exe.DgnWndNotifyDictationState." + DgnAppcallv1001NotifyNone)) {
 						eventHandle.Set();

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using log4net;
-using PELVOVAN.Act;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Common.Exceptions;
-using PELVOVAN.Internal.Common.FrontendRemoteClient;
 using PELVOVAN.Internal.Core;
 using PELVOVAN.Internal.Core.DataTransferObjects;
 using PELVOVAN.Internal.Core.Exceptions;
@@ -18,6 +16,7 @@ using PELVOVAN.Internal.DataManagement.SharedClasses;
 using PELVOVAN.ReportingInternal;
 using PELVOVAN.ReportingInternal.Exceptions;
 using PELVOVAN.ReportingInternal.Interfaces;
+using AuthenticationResult = PELVOVAN.CentralRepository.AuthenticationResult;
 
 namespace PELVOVAN.Reporting {
   /// <summary>
@@ -281,7 +280,7 @@ namespace PELVOVAN.Reporting {
 
     internal override User AuthenticateUser(string name, string password) {
       var retVal = default(User);
-      var authResult = AuthenticationResult.InvalidUserNameOrPassword;
+      var authResult = AuthenticationResult.InvalidPassword;
       try {
         // A recognizer that has lost its connection is initialized again before it is asked to
         // authenticate.
@@ -297,7 +296,7 @@ namespace PELVOVAN.Reporting {
 
       // A failed logon throws with the user name and the result rather than returning a default
       // user.
-      if (authResult != AuthenticationResult.Success) {
+      if (authResult != AuthenticationResult.Authenticated) {
         throw new PELVOVANInternalUserLogonException(name, authResult);
       }
 
@@ -324,13 +323,12 @@ namespace PELVOVAN.Reporting {
       try {
         newRecognizerObject = GetNewRecognizer(reportingMode);
         // The profile type follows the mode. FrontendRecognition uses Standard,
-        // FrontendRemoteRecognition uses Remote, and every other mode, Simulation included, uses
-        // Raw.
+        // FrontendRecognitionRemote uses Remote, and every other mode uses Raw.
         switch (reportingMode) {
         case ReportingModes.FrontendRecognition:
           newRecognizerObject.InitProfile(Metadata, ProfileType.Standard);
           break;
-        case ReportingModes.FrontendRemoteRecognition:
+        case ReportingModes.FrontendRecognitionRemote:
           newRecognizerObject.InitProfile(Metadata, ProfileType.Remote);
           break;
         default:
@@ -461,12 +459,12 @@ protected override void Dispose(bool disposing) {
 private IRecognizer GetNewRecognizer(ReportingModes reportingMode) {
   IRecognizer retVal;
   switch (reportingMode) {
-  // Only Simulation runs a local recognizer. Every other mode connects to serverAddress.
-  case ReportingModes.Simulation:
-    retVal = new LocalRecognizer();
+  // Only the remote mode connects to serverAddress. The local modes run a local recognizer.
+  case ReportingModes.FrontendRecognitionRemote:
+    retVal = new RemoteRecognizerClient(serverAddress);
     break;
   default:
-    retVal = new RemoteRecognizerClient(serverAddress);
+    retVal = new LocalRecognizer();
     break;
   }
 
@@ -487,11 +485,12 @@ private IRecognizer GetNewRecognizer(ReportingModes reportingMode) {
 
 private SpeechDocumentEditReason GetNewSpeechDocumentEditReason(ReportingModes reportingMode) {
   switch (reportingMode) {
-  // Simulation sessions are recorded as batch jobs in the document history.
-  case ReportingModes.Simulation:
-    return SpeechDocumentEditReason.BatchJob;
+  // Recorded as recognition sessions in the document history, so that the document can be opened
+  // again by this session type (CheckDocumentForSessionTypeConsistency).
+  case ReportingModes.FrontendRecognitionRemote:
+    return SpeechDocumentEditReason.FrontendRemote;
   default:
-    return SpeechDocumentEditReason.RecognitionSoftware;
+    return SpeechDocumentEditReason.FrontEndRecognition;
   }
 }
 

@@ -1,6 +1,5 @@
 namespace PELVOVAN.Reporting
 {
-    using PELVOVAN.Internal.Audio;
     using PELVOVAN.Internal.Common;
     using PELVOVAN.Internal.Common.Exceptions;
     using PELVOVAN.Internal.Core;
@@ -13,6 +12,7 @@ namespace PELVOVAN.Reporting
     using System.Runtime.CompilerServices;
     using System.Text;
     using System.Xml;
+    using Configuration = PELVOVAN.Internal.Common.Configuration;
 
     /// <summary>
     /// Collects speech statistics across many documents in one bulk export. ProcessSpeechDocument
@@ -613,7 +613,7 @@ namespace PELVOVAN.Reporting
             if (sdEditInfo != null && sdEditInfo.AudioLength != 0 && this.exportReportFilesFlag)
             {
                 // A-law audio is decoded first, so the .wav file holds decoded samples.
-                if (speechDocumentCore.Audio.Format.Encoding == PELVOVAN.Internal.Audio.AudioFormat.AudioEncoding.ALAW)
+                if (speechDocumentCore.Audio.Format.Encoding == NAudio.Wave.WaveFormatEncoding.ALaw)
                 {
                     speechDocumentCore.Audio.Decode();
                 }

@@ -1,5 +1,4 @@
 using System;
-using PELVOVAN.DisplayControl;
 
 namespace PELVOVAN.ReportingInternal
 {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using PELVOVAN.Internal.Core;
 using PELVOVAN.ReportingInternal.Interfaces;
@@ -13,6 +14,11 @@ namespace PELVOVAN.ReportingInternal
     {
         private GrammarRepository _grammarRepository;
 
+        /// <summary>
+        /// The grammars added through this collection and their activation, in the order added.
+        /// </summary>
+        private readonly List<GrammarItem> _content = new List<GrammarItem>();
+
         internal ReportingGrammarCollection(GrammarRepository grammarRepository)
         {
             _grammarRepository = grammarRepository;
@@ -21,6 +27,15 @@ namespace PELVOVAN.ReportingInternal
         public void Activate(Guid guid, bool activate)
         {
             _grammarRepository.ActivateCustomGrammar(guid, activate);
+            _content.Find(g => g.ID == guid).Active = activate;
+        }
+
+        /// <summary>
+        /// A copy, so callers cannot change the collection through it.
+        /// </summary>
+        public List<GrammarItem> Content
+        {
+            get { return _content.ConvertAll(g => new GrammarItem { ID = g.ID, Active = g.Active }); }
         }
 
         #region IReportingGrammarCollection Members
@@ -29,7 +44,7 @@ namespace PELVOVAN.ReportingInternal
         {
             // The whole file is read into memory, and file I/O exceptions reach the caller
             // unchanged.
-            var id = _grammarRepository.AddCustomGrammar(File.ReadAllBytes(filepath));
+            var id = Add(File.ReadAllBytes(filepath));
             return id;
         }
 
@@ -40,7 +55,10 @@ namespace PELVOVAN.ReportingInternal
         /// <returns>The Guid that is automatically assigned to the grammar</returns>
         public Guid Add(byte[] value)
         {
-            return _grammarRepository.AddCustomGrammar(value);
+            var id = _grammarRepository.AddCustomGrammar(value);
+            // A newly loaded grammar starts inactive in the repository.
+            _content.Add(new GrammarItem { ID = id, Active = false });
+            return id;
         }
 
         public Guid Add(byte[] value, string grammarFile)
@@ -58,6 +76,7 @@ namespace PELVOVAN.ReportingInternal
         public void Remove(Guid guid)
         {
             _grammarRepository.RemoveCustomGrammar(guid);
+            _content.RemoveAll(g => g.ID == guid);
         }
 
         #endregion

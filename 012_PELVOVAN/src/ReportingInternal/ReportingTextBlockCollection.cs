@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using PELVOVAN.Internal.Commands;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Core;
 using PELVOVAN.Internal.Core.DataTransferObjects;

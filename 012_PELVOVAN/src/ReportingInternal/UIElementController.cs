@@ -12,7 +12,6 @@ using System.Windows.Shapes;
 using System.Diagnostics;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Core;
-using PELVOVAN.Internal.Frontend.Proxies;
 using log4net;
 using PELVOVAN.Internal.Common.Exceptions;
 using PELVOVAN.Internal.Common.Configuration;
@@ -22,6 +21,7 @@ using PELVOVAN.Internal.Core.Interfaces;
 using PELVOVAN.Reporting;
 using PELVOVAN.Reporting.Exceptions;
 using PELVOVAN.ReportingInternal.Exceptions;
+using Configuration = PELVOVAN.Internal.Common.Configuration;
 
 namespace PELVOVAN.ReportingInternal
 {

@@ -1,6 +1,5 @@
 using System;
 using PELVOVAN.Internal.Common.Configuration;
-using PELVOVAN.Logning;
 
 namespace PELVOVAN.Internal.Common.Configuration
 {

@@ -1,5 +1,4 @@
 using System;
-using PELVOVAN.Logning;
 using PELVOVAN.Internal.Common.Configuration;
 using PELVOVAN.Internal.Common.Common;
 

@@ -24,15 +24,15 @@ namespace PELVOVAN.Internal.Common.Configuration
             // Each key is Base64 text decoded as UTF-8 and parsed as a Guid. Any failure during
             // these seven lookups makes the whole class unusable through a type initialization
             // error.
-            PELVOVANDeferredRecognition.activity = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetString(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("QzJERDUyNDUtQTI3MS00MURGLUExQTAtNjMyRjcyQTA3MkVEAA=="))));
-            PELVOVANDeferredRecognition.name = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetString(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("RTk1NDg4RjMtQjBCQi00N0RCLTlENzgtMzc2MkQwMUJFRjMxAA=="))));
-            PELVOVANDeferredRecognition.path = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetString(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("NjMzNjY3MTYtMDAwQS00NWFhLWE3MjItQ0VCOENDMDM0QUYzAA=="))));
-            PELVOVANDeferredRecognition.startWaitMs = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetInt32(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("QTFEQTFDODItOUFDMi00MkEwLUIxMTgtMDFBQThDRTdDQkU2AA=="))));
-            PELVOVANDeferredRecognition.stopWaitMs = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetInt32(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("MzIwQjU2RTEtMTBFNy00QjZELUEwMkQtMThDMjU3Q0M5REJGAA=="))));
-            PELVOVANDeferredRecognition.noRespondCountLimit = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetInt32(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("MTcxMjZDNTktREIyRS00RUQzLUIxRjYtNUYyOEMyRTZGQ0EyAA=="))));
+            PELVOVANDeferredRecognition.activity = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetString(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("QzJERDUyNDUtQTI3MS00MURGLUExQTAtNjMyRjcyQTA3MkVEAA==")).TrimEnd('\0')));
+            PELVOVANDeferredRecognition.name = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetString(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("RTk1NDg4RjMtQjBCQi00N0RCLTlENzgtMzc2MkQwMUJFRjMxAA==")).TrimEnd('\0')));
+            PELVOVANDeferredRecognition.path = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetString(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("NjMzNjY3MTYtMDAwQS00NWFhLWE3MjItQ0VCOENDMDM0QUYzAA==")).TrimEnd('\0')));
+            PELVOVANDeferredRecognition.startWaitMs = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetInt32(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("QTFEQTFDODItOUFDMi00MkEwLUIxMTgtMDFBQThDRTdDQkU2AA==")).TrimEnd('\0')));
+            PELVOVANDeferredRecognition.stopWaitMs = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetInt32(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("MzIwQjU2RTEtMTBFNy00QjZELUEwMkQtMThDMjU3Q0M5REJGAA==")).TrimEnd('\0')));
+            PELVOVANDeferredRecognition.noRespondCountLimit = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetInt32(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("MTcxMjZDNTktREIyRS00RUQzLUIxRjYtNUYyOEMyRTZGQ0EyAA==")).TrimEnd('\0')));
             // The flag is fixed once read, so a change in configuration takes effect only in a new
             // process.
-            PELVOVANDeferredRecognition.useAudioPlug = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetBool(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("RUEyRUEyQjQtNkIzOS00NTMwLTlDMDgtQzhCNTdERjc2ODU0AA=="))));
+            PELVOVANDeferredRecognition.useAudioPlug = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetBool(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("RUEyRUEyQjQtNkIzOS00NTMwLTlDMDgtQzhCNTdERjc2ODU0AA==")).TrimEnd('\0')));
         }
         [PelvovanSettingAttribute("C2DD5245-A271-41DF-A1A0-632F72A072ED", Description = "The name of the activity.", Key = "Activity", Section = "PELVOVANDeferredRecognition", IniFileName = "PELVOVANNode.config.ini")]
         public static string Activity
@@ -67,7 +67,7 @@ namespace PELVOVAN.Internal.Common.Configuration
                 // on every call.
                 if ((PELVOVANDeferredRecognition.id == global::System.Guid.Empty))
                 {
-                    PELVOVANDeferredRecognition.id = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetGuid(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("MjA3ODFiZDctMmNmYy1jODQyLWNmNzYtY2Y3MmJkMjE1NjU2AA=="))));
+                    PELVOVANDeferredRecognition.id = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetGuid(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("MjA3ODFiZDctMmNmYy1jODQyLWNmNzYtY2Y3MmJkMjE1NjU2AA==")).TrimEnd('\0')));
                 }
                 return PELVOVANDeferredRecognition.id;
             }

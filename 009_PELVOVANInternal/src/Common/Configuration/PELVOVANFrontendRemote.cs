@@ -24,14 +24,14 @@ namespace PELVOVAN.Internal.Common.Configuration
             // Each key is a Base64 string, decoded as UTF-8 and parsed as a Guid. If any key fails
             // to parse, the static constructor throws and every member of this class becomes
             // unusable for the process lifetime.
-            PELVOVANFrontendRemote.activity = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetString(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("MTMxQjM3ODUwOUI1NEE3Q0E4NTUwRTY0NzQ5QTMyMmUA"))));
-            PELVOVANFrontendRemote.name = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetString(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("Q0UwMTVFMkNGODc5NDk1NzlFQjA5OUNERjNERkI3QTEA"))));
-            PELVOVANFrontendRemote.path = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetString(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("REQ0MzVFNzhBOUVFNEZGRUI2RjEzRjJBMUQ0QzA0OTIA"))));
+            PELVOVANFrontendRemote.activity = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetString(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("MTMxQjM3ODUwOUI1NEE3Q0E4NTUwRTY0NzQ5QTMyMmUA")).TrimEnd('\0')));
+            PELVOVANFrontendRemote.name = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetString(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("Q0UwMTVFMkNGODc5NDk1NzlFQjA5OUNERjNERkI3QTEA")).TrimEnd('\0')));
+            PELVOVANFrontendRemote.path = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetString(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("REQ0MzVFNzhBOUVFNEZGRUI2RjEzRjJBMUQ0QzA0OTIA")).TrimEnd('\0')));
             // Wait times and limits are stored exactly as returned. No range check is applied, so
             // zero or negative values pass through.
-            PELVOVANFrontendRemote.startWaitMs = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetInt32(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("QkI5MzIwNjEwRTdCNDM3MjlDODlEQkM0OUVCQzgxODcA"))));
-            PELVOVANFrontendRemote.stopWaitMs = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetInt32(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("ZjM0Njk3N2VlZmVmN2ZmNGEzOTliOWVmMmIwNmYzYzIA"))));
-            PELVOVANFrontendRemote.noRespondCountLimit = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetInt32(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("NUQzQTAzQjQtNzk1OC01RUY0LTc5RDMtM0FBMzkwMDY0NTI4AA=="))));
+            PELVOVANFrontendRemote.startWaitMs = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetInt32(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("QkI5MzIwNjEwRTdCNDM3MjlDODlEQkM0OUVCQzgxODcA")).TrimEnd('\0')));
+            PELVOVANFrontendRemote.stopWaitMs = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetInt32(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("ZjM0Njk3N2VlZmVmN2ZmNGEzOTliOWVmMmIwNmYzYzIA")).TrimEnd('\0')));
+            PELVOVANFrontendRemote.noRespondCountLimit = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetInt32(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("NUQzQTAzQjQtNzk1OC01RUY0LTc5RDMtM0FBMzkwMDY0NTI4AA==")).TrimEnd('\0')));
         }
         [PelvovanSettingAttribute("131B3785-09B5-4A7C-A855-0E64749A322E", Description = "The name of the activity.", Key = "Activity", Section = "PELVOVANFrontendRemote", IniFileName = "PELVOVANNode.config.ini")]
         public static string Activity
@@ -66,7 +66,7 @@ namespace PELVOVAN.Internal.Common.Configuration
                 // non-empty id, every access reads it again.
                 if ((PELVOVANFrontendRemote.id == global::System.Guid.Empty))
                 {
-                    PELVOVANFrontendRemote.id = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetGuid(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("YTI5MDc2Y2UtYzFhOS0xOGY4LWMxZWQtMDAxMjhmMmNmNzE0AA=="))));
+                    PELVOVANFrontendRemote.id = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetGuid(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("YTI5MDc2Y2UtYzFhOS0xOGY4LWMxZWQtMDAxMjhmMmNmNzE0AA==")).TrimEnd('\0')));
                 }
                 return PELVOVANFrontendRemote.id;
             }

@@ -22,15 +22,15 @@ namespace PELVOVAN.Internal.Common.Configuration
             PELVOVANNode.id = global::System.Guid.Empty;
             // Keys are Base64 text decoded as UTF-8 and parsed as Guids. A failing key aborts the
             // static constructor and makes every setting of this class unreadable.
-            PELVOVANNode.name = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetString(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("MDE5NGU3YWYwMTQwNDZkZDk3YjI4MTYyMzFkYTM5ZjAA"))));
-            PELVOVANNode.path = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetString(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("MGE5ZDc5YmMtZGRiMy00ZDk0LTk5ZmMtZTk0Yzk1ODFkZTAzAA=="))));
+            PELVOVANNode.name = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetString(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("MDE5NGU3YWYwMTQwNDZkZDk3YjI4MTYyMzFkYTM5ZjAA")).TrimEnd('\0')));
+            PELVOVANNode.path = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetString(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("MGE5ZDc5YmMtZGRiMy00ZDk0LTk5ZmMtZTk0Yzk1ODFkZTAzAA==")).TrimEnd('\0')));
             // Both intervals are milliseconds taken unchecked. The DefaultValue attributes, 10000
             // and 60000, are metadata only.
-            PELVOVANNode.assignmentAlignIntervalMs = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetInt32(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("NGYyMjY3ZGEtZTRmYy00ZTM3LWJlOWMtZWY3ZmM1NmY0NGI1AA=="))));
-            PELVOVANNode.assignmentRetrievalIntervalMs = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetInt32(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("NjM5ODhmYTEtM2E5Ni00NjM4LWJiNDQtNmM1NzFhMGY2YjUyAA=="))));
+            PELVOVANNode.assignmentAlignIntervalMs = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetInt32(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("NGYyMjY3ZGEtZTRmYy00ZTM3LWJlOWMtZWY3ZmM1NmY0NGI1AA==")).TrimEnd('\0')));
+            PELVOVANNode.assignmentRetrievalIntervalMs = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetInt32(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("NjM5ODhmYTEtM2E5Ni00NjM4LWJiNDQtNmM1NzFhMGY2YjUyAA==")).TrimEnd('\0')));
             // Parameters are kept as one raw string. Splitting into arguments, if any, happens
             // elsewhere.
-            PELVOVANNode.parameters = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetString(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("MTc4ODcwODAtZDk4Zi00ZjM3LWIyMDctMzgxZDVmMDIyMDk5AA=="))));
+            PELVOVANNode.parameters = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetString(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("MTc4ODcwODAtZDk4Zi00ZjM3LWIyMDctMzgxZDVmMDIyMDk5AA==")).TrimEnd('\0')));
         }
         [PelvovanSettingAttribute("0194e7af-0140-46dd-97b2-816231da39f0", Description = "The name of the activity.", Key = "Name", Section = "PELVOVANNode", IniFileName = "PELVOVANNode.config.ini")]
         public static string Name
@@ -73,7 +73,7 @@ namespace PELVOVAN.Internal.Common.Configuration
                 // value is returned.
                 if ((PELVOVANNode.id == global::System.Guid.Empty))
                 {
-                    PELVOVANNode.id = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetGuid(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("MTc4ODcwODAtZDk4Zi00ZjM3LWIyMDctMzgxZDVmMDIyMDk5AA=="))));
+                    PELVOVANNode.id = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetGuid(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("MTc4ODcwODAtZDk4Zi00ZjM3LWIyMDctMzgxZDVmMDIyMDk5AA==")).TrimEnd('\0')));
                 }
                 return PELVOVANNode.id;
             }

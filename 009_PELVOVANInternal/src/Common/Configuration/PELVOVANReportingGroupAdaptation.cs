@@ -22,14 +22,14 @@ namespace PELVOVAN.Internal.Common.Configuration
             PELVOVANReportingGroupAdaptation.id = global::System.Guid.Empty;
             // Every key is Base64 text decoded as UTF-8 and then parsed as a Guid. A parse failure
             // here fails type initialization for all properties of this class.
-            PELVOVANReportingGroupAdaptation.activity = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetString(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("NUU4MTAzN0RBOTFFNEIzQkEwMjJBMUMyNDQxNDFDMGEA"))));
-            PELVOVANReportingGroupAdaptation.name = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetString(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("NzMzMDMwQzc0RjgyNEM3MEI3RDlERTlDQ0Q4NEVGQzQA"))));
-            PELVOVANReportingGroupAdaptation.path = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetString(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("QUM3Q0QyNTk2NTE3NEYyM0I2ODQ3N0ZDRUJENjRCMEIA"))));
+            PELVOVANReportingGroupAdaptation.activity = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetString(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("NUU4MTAzN0RBOTFFNEIzQkEwMjJBMUMyNDQxNDFDMGEA")).TrimEnd('\0')));
+            PELVOVANReportingGroupAdaptation.name = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetString(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("NzMzMDMwQzc0RjgyNEM3MEI3RDlERTlDQ0Q4NEVGQzQA")).TrimEnd('\0')));
+            PELVOVANReportingGroupAdaptation.path = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetString(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("QUM3Q0QyNTk2NTE3NEYyM0I2ODQ3N0ZDRUJENjRCMEIA")).TrimEnd('\0')));
             // Start and stop waits are milliseconds taken as is, with no lower or upper bound
             // applied.
-            PELVOVANReportingGroupAdaptation.startWaitMs = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetInt32(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("NDExRTE5M0FEMUYxNDcwNEE4Qjk0QzA3MzU1NjQ1MjAwAA=="))));
-            PELVOVANReportingGroupAdaptation.stopWaitMs = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetInt32(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("RTk3RUY2MDY0MkVFNEVCRkE2REJENDE3QzM3NDczMDgA"))));
-            PELVOVANReportingGroupAdaptation.noRespondCountLimit = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetInt32(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("NzkwMzZGQUEzMkJCNDAwMDg1MjM3QTcwRkYyOEQ1MEUA"))));
+            PELVOVANReportingGroupAdaptation.startWaitMs = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetInt32(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("NDExRTE5M0FEMUYxNDcwNEE4Qjk0QzA3MzU1NjQ1MjAwAA==")).TrimEnd('\0')));
+            PELVOVANReportingGroupAdaptation.stopWaitMs = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetInt32(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("RTk3RUY2MDY0MkVFNEVCRkE2REJENDE3QzM3NDczMDgA")).TrimEnd('\0')));
+            PELVOVANReportingGroupAdaptation.noRespondCountLimit = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetInt32(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("NzkwMzZGQUEzMkJCNDAwMDg1MjM3QTcwRkYyOEQ1MEUA")).TrimEnd('\0')));
         }
         [PelvovanSettingAttribute("5E81037D-A91E-4B3B-A022-A1C244141C0A", Description = "The type of the activity. It can be AcousticAdaptation, DeferredRecognition, ReportingGroupAdaptation or FrontendRemote.", Key = "Activity", Section = "PELVOVANReportingGroupAdaptation", IniFileName = "PELVOVANNode.config.ini")]
         public static string Activity
@@ -64,7 +64,7 @@ namespace PELVOVAN.Internal.Common.Configuration
                 // non-empty id comes back.
                 if ((PELVOVANReportingGroupAdaptation.id == global::System.Guid.Empty))
                 {
-                    PELVOVANReportingGroupAdaptation.id = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetGuid(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("MTcxODcwODAtZDk4Zi00ZjM3LWIyMDctMzgxZDVmMDIyMDk5AA=="))));
+                    PELVOVANReportingGroupAdaptation.id = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetGuid(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("MTcxODcwODAtZDk4Zi00ZjM3LWIyMDctMzgxZDVmMDIyMDk5AA==")).TrimEnd('\0')));
                 }
                 return PELVOVANReportingGroupAdaptation.id;
             }

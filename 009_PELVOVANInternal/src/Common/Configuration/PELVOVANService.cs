@@ -17,11 +17,11 @@ using System.Text;
                 // Values below 1 are replaced: the check interval becomes 1 second, so 0 or -3
                 // gives 1. This keeps the supervision loop from running with a zero or negative
                 // period.
-                int pelvoVanNodeSurveillanceIntervalSec = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetInt32(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("ZThkNmQzODUtZDUxZi00Y2FhLTgzMWEtMjRiZGYzOTNmOTk4AA=="))));
+                int pelvoVanNodeSurveillanceIntervalSec = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetInt32(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("ZThkNmQzODUtZDUxZi00Y2FhLTgzMWEtMjRiZGYzOTNmOTk4AA==")).TrimEnd('\0')));
                 PELVOVANService.pelvovanNodeSurveillanceIntervalSec = ((pelvoVanNodeSurveillanceIntervalSec >= 1) ? pelvoVanNodeSurveillanceIntervalSec : 1);
                 // The same local is reused for the second setting. Its fallback is 60 rather than
                 // 1, so a value of 0 gives 60 minutes, while 5 stays 5.
-                pelvoVanNodeSurveillanceIntervalSec = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetInt32(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("ODNiNGU2NWItZDY5NC00M2EzLWE3Y2ItM2UyMjE4NjYyNzgwAA=="))));
+                pelvoVanNodeSurveillanceIntervalSec = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetInt32(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("ODNiNGU2NWItZDY5NC00M2EzLWE3Y2ItM2UyMjE4NjYyNzgwAA==")).TrimEnd('\0')));
                 PELVOVANService.pelvovanNodeLogAliveIntervalMinutes = ((pelvoVanNodeSurveillanceIntervalSec >= 1) ? pelvoVanNodeSurveillanceIntervalSec : 60);
             }
 

@@ -16,12 +16,12 @@ namespace PELVOVAN.Internal.Common.Configuration
         {
             // A key that cannot be decoded or parsed makes the static constructor throw, which
             // leaves the whole class unusable.
-            TextControlAdapters.highlightAnchorsUponNavigation = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetBool(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("NzYzOTYyRUVBQjA2NDFGM0E3NDVBQ0IzNjMzNzZDN0IA"))));
-            TextControlAdapters.anchorHighlightDurationMs = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetInt32(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("RUMzODlBNkUtQ0EwQS01NkY1LUFDNUMtMEMzM0M3NzZDQTMwAA=="))));
+            TextControlAdapters.highlightAnchorsUponNavigation = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetBool(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("NzYzOTYyRUVBQjA2NDFGM0E3NDVBQ0IzNjMzNzZDN0IA")).TrimEnd('\0')));
+            TextControlAdapters.anchorHighlightDurationMs = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetInt32(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("RUMzODlBNkUtQ0EwQS01NkY1LUFDNUMtMEMzM0M3NzZDQTMwAA==")).TrimEnd('\0')));
             // Colour strings are kept as read. The DefaultValue attributes show an eight-digit hex
             // form, but nothing here parses or validates it.
-            TextControlAdapters.anchorHighlightColor = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetString(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("NTVDQzY0RkUtRkYzRS00RTE3LTgzMUEtQUJEMUQ3OTQyMThBAA=="))));
-            TextControlAdapters.anchorTextColor = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetString(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("NTUxOTA0ODAxRjIzLTRGNTctQjY4NC03N0ZDRUJENjRCMEIA"))));
+            TextControlAdapters.anchorHighlightColor = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetString(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("NTVDQzY0RkUtRkYzRS00RTE3LTgzMUEtQUJEMUQ3OTQyMThBAA==")).TrimEnd('\0')));
+            TextControlAdapters.anchorTextColor = global::PELVOVAN.Internal.Common.Configuration.ConfigFramework.GetString(new global::System.Guid(global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String("NTUxOTA0ODAxRjIzLTRGNTctQjY4NC03N0ZDRUJENjRCMEIA")).TrimEnd('\0')));
         }
         [PelvovanSettingAttribute("763962EE-AB06-41F3-A745-ACB363376C7B", Description = "Specifies whether the Anchors should be highlighted upon a navigation command.", Key = "HighlightAnchorsUponNavigation", Section = "PELVOVAN.TextControlAdapters", DefaultValue = "False")]
         public static bool HighlightAnchorsUponNavigation

@@ -1,6 +1,6 @@
 using System;
 
-using PELVOVAN.Internal.Common.Utils.Expression;
+using static PELVOVAN.Internal.Common.Utils.Expression;
 
 namespace PELVOVAN.Internal.Common.Exceptions
 {

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.IO;
+using SapiWrapperClr;
 
 namespace PELVOVAN.Internal.Common.SapiBlobs
 {

@@ -4,10 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Text;
 
-using PELVOVAN.Interface.Audio;
-using PELVOVAN.Interface.Core;
-using PELVOVAN.Interface.Core.Net;
-using PELVOVAN.Interface.Misc;
 
 namespace PELVOVAN.Internal.Common.SapiBlobs
 {

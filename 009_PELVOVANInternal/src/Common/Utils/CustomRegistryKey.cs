@@ -10,7 +10,7 @@ namespace PELVOVAN.Internal.Common.Utils
     using Microsoft.Win32;
 
     using PELVOVAN.Internal.Common.Exceptions;
-    using PELVOVAN.Internal.Common.Resources;
+    using static PELVOVAN.Internal.Common.Resources;
 
     /// <summary>
     /// Represents a wrapper class for <see cref="Microsoft.Win32.RegistryKey"/>.

@@ -7,6 +7,7 @@ namespace PELVOVAN.Internal.Common.Utils
     using System.IO;
     using System.Linq;
     using System.Runtime.InteropServices;
+    using Microsoft.Win32.SafeHandles;
     using System.Text;
     using System.Threading;
     using PELVOVAN.Internal.Common.Exceptions;
@@ -472,7 +473,7 @@ namespace PELVOVAN.Internal.Common.Utils
         /// <param name="processName">The name of the process containing the files.</param>
         /// <param name="securityFilename">The file name OR part of the file path.</param>
         /// <param name="leakageFilename">The filename including full path to be used to store the leakage information.</param>
-        public static void GetMutexOrFileRelatedProcessesUsingHandleExe(string processName, string securityFilename, string leakageFilename)
+        public static void GetMutexOrFileRelatedProcessesUsingHandleExe(string processName, string securityFilename = null, string leakageFilename = null)
         {
             // When no handle.exe path is configured, the method returns without doing anything or
             // logging.

@@ -3,7 +3,8 @@ namespace PELVOVAN.Internal.Common.Utils
     using System;
     using System.Diagnostics;
     using System.IO;
-    using System.Runtime.InteropServices;    
+    using System.Runtime.InteropServices;
+    using Microsoft.Win32.SafeHandles;
     using PELVOVAN.Internal.Common.Exceptions;    
 
     /// <summary>

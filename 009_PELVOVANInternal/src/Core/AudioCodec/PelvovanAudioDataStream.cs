@@ -3,8 +3,8 @@ namespace PELVOVAN.Internal.Core.AudioCodec
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using NAudio.Wave.WaveFormats;
-    using NAudio.Wave.WaveStreams;
+    using NAudio.Wave;
+    using NAudio.Wave;
 
     /// <summary>
     /// Converter inspired from NAudio.Wave WaveMemoryStream class.

@@ -5,9 +5,9 @@ namespace PELVOVAN.Internal.Core.AudioCodec
     using System.Linq;
     using System.Runtime.InteropServices;
     using System.Text;
-    using NAudio.Wave.MmeInterop;
-    using NAudio.Wave.WaveFormats;
-    using NAudio.Wave.WaveStreams;
+    using NAudio.Wave;
+    using NAudio.Wave;
+    using NAudio.Wave;
     using PELVOVAN.Internal.Common;
     using PELVOVAN.Internal.Common.Configuration;
     using PELVOVAN.Internal.Common.Exceptions;

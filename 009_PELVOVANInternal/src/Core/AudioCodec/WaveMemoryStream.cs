@@ -1,8 +1,8 @@
 using System;
 using System.IO;
 using PELVOVAN.Internal.Common;
-using PELVOVAN.Internal.NAudio.Wave.WaveFormats;
-using PELVOVAN.Internal.NAudio.Wave.WaveStreams;
+using NAudio.Wave;
+using NAudio.Wave;
 
 namespace PELVOVAN.Internal.Core.AudioCodec
 {

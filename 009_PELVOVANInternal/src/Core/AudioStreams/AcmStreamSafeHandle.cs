@@ -4,10 +4,10 @@ namespace PELVOVAN.Internal.Core.AudioStreams
     using System.IO;
     using System.Runtime.InteropServices;
     using PELVOVAN.Internal.Common;
-    using PELVOVAN.Internal.NAudio.Wave.Compression;
+    using NAudio.Wave.Compression;
 
-    using PELVOVAN.Internal.NAudio.Wave.MmeInterop;
-    using PELVOVAN.Internal.NAudio.Wave.WaveFormats;
+    using NAudio.Wave;
+    using NAudio.Wave;
 
     /// <summary>
     /// AcmStreamHandle internal safe handle

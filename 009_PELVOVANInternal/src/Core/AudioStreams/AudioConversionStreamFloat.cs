@@ -1,5 +1,5 @@
 using PELVOVAN.Internal.Common;
-using PELVOVAN.Internal.NAudio.Wave.WaveFormats;
+using NAudio.Wave;
 using System;
 using System.Linq;
 using System.Text;

@@ -4,9 +4,8 @@ using System.Diagnostics.Contracts;
 using System.Linq;
 using System.Runtime.Caching;
 using Microsoft.Win32.SafeHandles;
-using PELVOVAN.Internal.Common.DataContracts.V2;
 using PELVOVAN.Internal.Common;
-using PELVOVAN.Internal.NAudio.Wave.WaveFormats;
+using NAudio.Wave;
 
 namespace PELVOVAN.Internal.Core.AudioStreams
 {

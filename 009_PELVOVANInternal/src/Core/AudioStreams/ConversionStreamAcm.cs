@@ -1,8 +1,8 @@
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Common.Exceptions;
-using PELVOVAN.Internal.NAudio.Wave.Compression;
-using PELVOVAN.Internal.NAudio.Wave.MmeInterop;
-using PELVOVAN.Internal.NAudio.Wave.WaveFormats;
+using NAudio.Wave.Compression;
+using NAudio.Wave;
+using NAudio.Wave;
 using System;
 using System.Linq;
 using System.Text;

@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PELVOVAN.Internal.Common.DataContracts.V2;
 using System.Diagnostics.CodeAnalysis;
-using PELVOVAN.Internal.NAudio.Wave.WaveFormats;
+using NAudio.Wave;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Common.Exceptions;
 

@@ -1,5 +1,6 @@
 using PELVOVAN.Internal.Common.Exceptions;
-using PELVOVAN.Internal.NAudio.Wave.MmeInterop;
+using NAudio;
+using NAudio.Wave;
 using System;
 using System.Runtime.Serialization;
 using System.Security.Permissions;

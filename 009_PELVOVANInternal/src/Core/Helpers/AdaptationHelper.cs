@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Common.Exceptions;
-using PELVOVAN.Internal.Common.Interfaces;
 
 namespace PELVOVAN.Internal.Core.Helpers
 {

@@ -3,7 +3,6 @@ using System.Data;
 using System.Text;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Common.Exceptions;
-using PELVOVAN.Internal.Definitions;
 
 namespace PELVOVAN.Internal.Core.Helpers
 {

@@ -53,8 +53,8 @@ namespace PELVOVAN.Internal.Core.Helpers
             List<EditListItem> editList = new List<EditListItem>();
 
             // identify words within each string
-            List<Word> text1Words = GetWords(text1, locateOutOfOrderSentences);
-            List<Word> text2Words = GetWords(text2, locateOutOfOrderSentences);
+            List<DocumentWord> text1Words = GetWords(text1, locateOutOfOrderSentences);
+            List<DocumentWord> text2Words = GetWords(text2, locateOutOfOrderSentences);
 
             // trim matching subsequences at the start
             int startUnchanging = 0;
@@ -89,14 +89,14 @@ namespace PELVOVAN.Internal.Core.Helpers
                 // reverse, so applying them in order rebuilds the original word order.
                 int offset = text2Words[0].Position;
                 text2Words.Reverse();
-                foreach (Word word in text2Words)
+                foreach (DocumentWord word in text2Words)
                     editList.Add(new EditListItem(offset, EditListItem.EditTypes.Insertion, word.Grapheme));
                 return editList;
             }
             if (text2Words.Count == 0)
             {
                 text1Words.Reverse();
-                foreach (Word word in text1Words)
+                foreach (DocumentWord word in text1Words)
                     editList.Add(new EditListItem(word.Position, EditListItem.EditTypes.Deletion, word.Grapheme));
                 return editList;
             }
@@ -118,7 +118,7 @@ namespace PELVOVAN.Internal.Core.Helpers
         /// <summary>
         /// Word-level diff: one sequence item per word, compared on its Hash.
         /// </summary>
-        public static List<EditListItem> WordBasedEditList(List<Word> text1Words, List<Word> text2Words)
+        public static List<EditListItem> WordBasedEditList(List<DocumentWord> text1Words, List<DocumentWord> text2Words)
         {
             //convert our words to seqenceitems
             List<SequenceItem> aSeq = text1Words.ConvertAll(word => new SequenceItem(word.Hash, word.Grapheme, word.Position));
@@ -126,7 +126,7 @@ namespace PELVOVAN.Internal.Core.Helpers
             return SequenceToEditList(aSeq, bSeq);
 
         }
-        public static List<EditListItem> CharBasedEditList(List<Word> text1Words, List<Word> text2Words)
+        public static List<EditListItem> CharBasedEditList(List<DocumentWord> text1Words, List<DocumentWord> text2Words)
         {
 
             //get characters instead of words
@@ -136,7 +136,7 @@ namespace PELVOVAN.Internal.Core.Helpers
 
 
 
-            foreach (Word word in text1Words)
+            foreach (DocumentWord word in text1Words)
             {
                 char[] tempChar = word.Grapheme.ToCharArray();
                 for (int i = 0; i < tempChar.Length; i++)
@@ -146,7 +146,7 @@ namespace PELVOVAN.Internal.Core.Helpers
                     aSeq.Add(item);
                 }
             }
-            foreach (Word word in text2Words)
+            foreach (DocumentWord word in text2Words)
             {
                 char[] tempChar = word.Grapheme.ToCharArray();
                 for (int i = 0; i < tempChar.Length; i++)
@@ -328,9 +328,9 @@ namespace PELVOVAN.Internal.Core.Helpers
             // The join keeps only characters present in both texts, carrying text1's count.
             var joined = from p1 in d1
                          join p2 in d2 on p1.Key equals p2.Key
-                         select new v<char, int>(p1.Key, p1.Value);
+                         select new KeyValuePair<char, int>(p1.Key, p1.Value);
 
-            List<v<char, int>> joinedList = joined.ToList<v<char, int>>();
+            List<KeyValuePair<char, int>> joinedList = joined.ToList<KeyValuePair<char, int>>();
 
             // A count must be at least max(len/3000, 3) and at most len/1000. For example, a
             // 12000-char text1 keeps counts 4 to 12, and any text shorter than 3000 chars keeps
@@ -346,7 +346,7 @@ namespace PELVOVAN.Internal.Core.Helpers
 
             Tuple<char, double> bestSplitMatches = new Tuple<char, double>('\0', double.MaxValue);
 
-            foreach (v<char, int> keyPair in orderedJ)
+            foreach (KeyValuePair<char, int> keyPair in orderedJ)
             {
 
                 var matches1 = Regex.Matches(text1, Regex.Escape(keyPair.Key.ToString()));
@@ -457,10 +457,10 @@ namespace PELVOVAN.Internal.Core.Helpers
             int prefixTrimmed = TrimMatchingSubstringsWordBased(ref text1, ref text2);
 
             // identify words within each string
-            List<Word> text1Words = GetWords(text1, characterBased, consolidateEdits, prefixTrimmed + basePosition);
+            List<DocumentWord> text1Words = GetWords(text1, characterBased, consolidateEdits, prefixTrimmed + basePosition);
             // Only text1's words are offset by the trimmed prefix and basePosition. text2
             // positions are never used as edit positions.
-            List<Word> text2Words = GetWords(text2, characterBased, consolidateEdits);
+            List<DocumentWord> text2Words = GetWords(text2, characterBased, consolidateEdits);
 
             if (text1Words.Count == 0)
             {
@@ -755,9 +755,9 @@ namespace PELVOVAN.Internal.Core.Helpers
         /// </summary>
         /// <param name="text">String to identypy words within.</param>
         /// <returns>List of identified words and spaces.</returns>
-        protected static List<Word> GetWords(string text, bool scrubCopyPaste = false, bool includeWhiteSpace = false, int basePosition = 0)
+        protected static List<DocumentWord> GetWords(string text, bool scrubCopyPaste = false, bool includeWhiteSpace = false, int basePosition = 0)
         {
-            List<Word> wordsFoundWithPositions = new List<Word>();            
+            List<DocumentWord> wordsFoundWithPositions = new List<DocumentWord>();            
             MatchCollection wordMatches = null;
             if (includeWhiteSpace)
             {
@@ -772,7 +772,7 @@ namespace PELVOVAN.Internal.Core.Helpers
             }
             foreach (Match match in wordMatches)
             {
-                wordsFoundWithPositions.Add(new Word(match.Index + basePosition, match.ToString()));
+                wordsFoundWithPositions.Add(new DocumentWord(match.Index + basePosition, match.ToString()));
             }
 
             if (scrubCopyPaste)

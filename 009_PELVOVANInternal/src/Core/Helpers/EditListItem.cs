@@ -1,4 +1,3 @@
-using PELVOVAN.Internal.Definitions;
 using System;
 
 namespace PELVOVAN.Internal.Core.Helpers

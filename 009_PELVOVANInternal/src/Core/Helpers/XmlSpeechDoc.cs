@@ -8,8 +8,6 @@ using System.Text;
 using System.Xml;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Core.Exceptions;
-using PELVOVAN.Internal.Core.IO;
-using PELVOVAN.Internal.Core.RecordingDeviceListener;
 
 namespace PELVOVAN.Internal.Core.Helpers
 {

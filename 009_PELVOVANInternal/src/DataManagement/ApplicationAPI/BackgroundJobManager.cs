@@ -1,3 +1,4 @@
+using PELVOVAN.CentralRepository;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

@@ -1,3 +1,4 @@
+using PELVOVAN.CentralRepository;
 using PELVOVAN.Internal.Act.Api;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Core;
@@ -207,11 +208,11 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
              * if first try does not succeed
              * synchronize and try again */
 
-            for (int i = 0; i < 2 && ret != AuthenticationResult.Success; i++)
+            for (int i = 0; i < 2 && ret != AuthenticationResult.Authenticated; i++)
             {
                 ret = AppDataAccess.UserManagement.AuthenticateUser(userName, password, out user);
 
-                if (ret != AuthenticationResult.Success)
+                if (ret != AuthenticationResult.Authenticated)
                 {
                     PELVOVANContainer.CurrentLog.Debug(string.Format(p.ku(1367603041), userName, i + 1));
                     if (i == 0)

@@ -1,3 +1,4 @@
+using PELVOVAN.CentralRepository;
 using PELVOVAN.Internal.DataManagement.SharedClasses;
 using PELVOVAN.Internal.DataManagement.Core;
 using PELVOVAN.Internal.DataManagement.Exceptions;
@@ -40,7 +41,7 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
             if (user == null)
                 return AuthenticationResult.UserNotFound;
             AuthenticationResult authenticationResult = user.VerifyPassword(password);
-            if (authenticationResult != AuthenticationResult.Success)
+            if (authenticationResult != AuthenticationResult.Authenticated)
                 user = null;
             return authenticationResult;
         }

@@ -30,7 +30,7 @@ namespace PELVOVAN.Internal.DataManagement.Collections
         {
             // Returns true on the first profile that matches both language and device. An empty
             // collection gives false.
-            return this.Any(x => (x.Language == c && x.DeviceType == f));
+            return this.Any<AcousticProfile>(x => (x.Language == c && x.DeviceType == f));
         }
     }
 }

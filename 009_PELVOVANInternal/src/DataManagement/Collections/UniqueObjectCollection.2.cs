@@ -11,7 +11,7 @@ namespace PELVOVAN.Internal.DataManagement.Collections
     /// A list of UniqueObject-derived items that can also be looked up by Guid; lookups scan
     /// linearly, and duplicate ids are not prevented.
     /// </summary>
-    public class UniqueObjectCollection<T> : List<T>,
+    public partial class UniqueObjectCollection<T> : List<T>,
         IEnumerable<UniqueObject>, IUniqueObjectCollection where T : UniqueObject
     {
         #region Constructors
@@ -69,7 +69,7 @@ namespace PELVOVAN.Internal.DataManagement.Collections
 
         public bool ContainsKey(Guid id)
         {
-            return this.Any(o => o.Id.Equals(id));
+            return this.Any<T>(o => o.Id.Equals(id));
         }
 
         bool IUniqueObjectCollection.ContainsKey(Guid id)

@@ -8,7 +8,7 @@ using PELVOVAN.Internal.Common.Exceptions;
 namespace PELVOVAN.Internal.DataManagement.Collections
 {
     //============================================================================
-    public class UniqueObjectCollection<T, IdType>
+    public partial class UniqueObjectCollection<T, IdType>
         : List<T>, IUniqueObjectCollection<T, IdType>
            where T : UniqueObject<IdType>
     //============================================================================
@@ -69,7 +69,7 @@ namespace PELVOVAN.Internal.DataManagement.Collections
         public bool ContainsKey(IdType id)
         //----------------------------------------------------------------------------
         {
-            return this.Any(x => x.Id.Equals(id));
+            return this.Any<T>(x => x.Id.Equals(id));
         }
 
         bool IUniqueObjectCollection<T, IdType>.ContainsKey(IdType c)

@@ -11,6 +11,7 @@ using PELVOVAN.Internal.Common.Utils;
 using PELVOVAN.Internal.Core.Helpers;
 using PELVOVAN.Internal.DataManagement.SharedClasses;
 using PELVOVAN.Internal.Properties;
+using Resources = PELVOVAN.Internal.Properties.Resources;
 using FileInfo = System.IO.FileInfo;
 
 namespace PELVOVAN.Internal.DataManagement.Core

@@ -8,6 +8,7 @@ using PELVOVAN.Internal.Common.Exceptions;
 using PELVOVAN.Internal.Common.Utils;
 using PELVOVAN.Internal.Core.Helpers;
 using PELVOVAN.Internal.Properties;
+using Resources = PELVOVAN.Internal.Properties.Resources;
 
 namespace PELVOVAN.Internal.DataManagement.Core
 {

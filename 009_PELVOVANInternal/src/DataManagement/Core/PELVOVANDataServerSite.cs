@@ -6,6 +6,7 @@ using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Common.Exceptions;
 using PELVOVAN.Internal.Core.Helpers;
 using PELVOVAN.Internal.Properties;
+using Resources = PELVOVAN.Internal.Properties.Resources;
 
 namespace PELVOVAN.Internal.DataManagement.Core
 {

@@ -1,3 +1,4 @@
+using PELVOVAN.CentralRepository;
 using System;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.DataManagement.SharedClasses;
@@ -39,7 +40,7 @@ namespace PELVOVAN.Internal.DataManagement.ManagementAPI
             // credentials are checked.
             ServerSite.GetHeader();
             AuthenticationResult res = UserAdministration.AuthenticateUser(a_sName, a_sPassword, out a_oUser);
-            if (AuthenticationResult.Success == res)
+            if (AuthenticationResult.Authenticated == res)
             {
                 // Only system or reporting group administrators keep the connection open; any
                 // other user is downgraded to InsufficientRights.

@@ -71,7 +71,7 @@ namespace PELVOVAN.Internal.DataManagement.ManagementAPI
 
 				// The language is checked only after the duplicate lookup, so an undefined
 				// language is first looked up, and then rejected here.
-				if (textBlock.Language == SRLanguage.undefined)
+				if (textBlock.Language == SRLanguage.Undefined)
 				{
 					throw new PELVOVANInvalidPropertyValueException(
 						"Invalid SR language.",

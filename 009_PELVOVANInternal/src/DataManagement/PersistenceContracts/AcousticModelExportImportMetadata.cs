@@ -1,3 +1,4 @@
+using PELVOVAN.CentralRepository;
 using System;
 using System.Runtime.Serialization;
 using PELVOVAN.Internal.Common;

@@ -1,6 +1,6 @@
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Common.Utils;
-using PELVOVAN.Internal.Common.Utils.Expression;
+using static PELVOVAN.Internal.Common.Utils.Expression;
 using PELVOVAN.Internal.DataManagement.Core;
 using PELVOVAN.Internal.DataManagement.Tables;
 using System;

@@ -10,7 +10,6 @@ namespace PELVOVAN.Internal.DataManagement.Tables
     using PELVOVAN.Internal.Common;
     using PELVOVAN.Internal.Common.Configuration;
     using PELVOVAN.Internal.Common.Exceptions;
-    using PELVOVAN.Internal.Common.SettingsManagement;
     using PELVOVAN.Internal.Common.Utils;
     using PELVOVAN.Internal.Core;
     using PELVOVAN.Internal.Core.Helpers;

@@ -13,7 +13,6 @@ using PELVOVAN.Internal.Core.Helpers;
 using PELVOVAN.Internal.DataManagement.Collections;
 using PELVOVAN.Internal.DataManagement.Core;
 using PELVOVAN.Internal.DataManagement.Exceptions;
-using PELVOVAN.Internal.Services;
 
 using CommandParameter = PELVOVAN.Internal.DataManagement.Core.PELVOVANDataSite.CommandParameter;
 using CommandParameterCondition = PELVOVAN.Internal.DataManagement.Core.PELVOVANDataSite.CommandParameterCondition;
@@ -24,7 +23,7 @@ namespace PELVOVAN.Internal.DataManagement.Tables
     /// An abstract class used for managing tables in the database.
     /// </summary>
     /// <typeparam name="TWrapper">The type of object that this adapter collection handles, which must derive from <see cref="UniqueObject"/>.</typeparam>
-    internal abstract class DataTableAdapter<TWrapper> : IDataTableAdapter where TWrapper : UniqueObject
+    internal abstract partial class DataTableAdapter<TWrapper> : IDataTableAdapter where TWrapper : UniqueObject
     {
         /// <summary>
         /// Per-type cache of mapped properties, keyed by the entity type's short Name and then by

@@ -40,7 +40,7 @@ namespace PELVOVAN.Internal.DataManagement.Tables
     /// <see cref="UniqueObject{IdType}.Id"/> and
     /// <see cref="UniqueObject{IdType}.UniqueName"/>).
     /// </typeparam>
-    internal abstract class DataTableAdapter<TWrapper, IdType> : IDataTableAdapter<TWrapper, IdType>
+    internal abstract partial class DataTableAdapter<TWrapper, IdType> : IDataTableAdapter<TWrapper, IdType>
         where TWrapper : UniqueObject<IdType>
     {
         private string _dataTableName;

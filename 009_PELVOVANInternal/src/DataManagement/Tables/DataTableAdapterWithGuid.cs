@@ -4,6 +4,7 @@ namespace PELVOVAN.Internal.DataManagement.Tables
     using global::PELVOVAN.Internal.Common.Exceptions;
     using global::PELVOVAN.Internal.Core.Helpers;
     using global::PELVOVAN.Internal.DataManagement.Core;
+    using global::PELVOVAN.Internal.Messaging;
     using System;
     using System.ComponentModel.DataAnnotations;
 

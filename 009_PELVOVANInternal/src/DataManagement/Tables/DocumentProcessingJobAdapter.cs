@@ -164,7 +164,7 @@ namespace PELVOVAN.Internal.DataManagement.Tables
                 commandParamList.Add(new PELVOVANDataSite.CommandParameter("status", status, PELVOVANDataSite.CommandParameterCondition.Equal));
                 // Selects jobs whose last status change is at or before the given time, so only
                 // entries that have stayed in one status since then are recovered.
-                commandParamList.Add(new PELVOVANDataSite.CommandParameter("lastStatusChange", minLastStatusTime, PELVOVANDataSite.CommandParameterCondition.LessThanOrEqual));
+                commandParamList.Add(new PELVOVANDataSite.CommandParameter("lastStatusChange", minLastStatusTime, PELVOVANDataSite.CommandParameterCondition.LessOrEqual));
                 AddAll(retColl, commandParamList.ToArray(), _dateColumnsUsedForSearch, -1);
                 dbTran.Succeed();
             }

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 
 using PELVOVAN.Internal.Common;
-using PELVOVAN.Internal.Common.RandomStack;
 using PELVOVAN.Internal.Core.Helpers;
 using PELVOVAN.Internal.DataManagement.Core;
 using PELVOVAN.Internal.DataManagement.SharedClasses;

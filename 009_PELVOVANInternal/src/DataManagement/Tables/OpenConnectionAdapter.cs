@@ -277,7 +277,7 @@ namespace PELVOVAN.Internal.DataManagement.Tables
                                             new PELVOVANDataSite.CommandParameter(
                                                 OpenConnectionTableDescriptor.OpenTimeFieldName,
                                                 oldestAllowed,
-                                                PELVOVANDataSite.CommandParameterCondition.Smaller)
+                                                PELVOVANDataSite.CommandParameterCondition.Less)
                                         };
             using (var command = DataSite.CreateCommand(
                 string.Format("SELECT * FROM {0}", DataTableName), conditions))
@@ -308,7 +308,7 @@ namespace PELVOVAN.Internal.DataManagement.Tables
                                             new PELVOVANDataSite.CommandParameter(
                                                 OpenConnectionTableDescriptor.OpenTimeFieldName,
                                                 oldestAllowed,
-                                                PELVOVANDataSite.CommandParameterCondition.Smaller)
+                                                PELVOVANDataSite.CommandParameterCondition.Less)
                                         };
 
             using (var command = DataSite.CreateCommand(

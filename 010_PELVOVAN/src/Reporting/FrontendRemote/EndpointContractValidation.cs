@@ -2,6 +2,7 @@ using System;
 using System.ServiceModel;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Common.Configuration;
+using Configuration = PELVOVAN.Internal.Common.Configuration;
 
 namespace PELVOVAN.Reporting.FrontendRemote
 {

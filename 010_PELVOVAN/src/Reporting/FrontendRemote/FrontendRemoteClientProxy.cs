@@ -17,6 +17,7 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.Threading;
+using AuthenticationResult = PELVOVAN.CentralRepository.AuthenticationResult;
 
 namespace PELVOVAN.Reporting.FrontendRemote
 {

@@ -4,6 +4,7 @@ using System.ServiceModel.Channels;
 using System.Xml;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Common.Configuration;
+using Configuration = PELVOVAN.Internal.Common.Configuration;
 
 namespace PELVOVAN.Reporting.FrontendRemote
 {

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.ServiceModel.Channels;
 using System.Threading;
-using PELVOVAN.Internal.Core.Utilities;
 
 namespace PELVOVAN.Reporting.FrontendRemote
 {

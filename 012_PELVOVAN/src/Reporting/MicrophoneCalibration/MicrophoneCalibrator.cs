@@ -6,11 +6,9 @@ using System.Threading;
 
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Common.Exceptions;
-using PELVOVAN.Internal.Common.Utilities;
 using PELVOVAN.Internal.Core;
 using PELVOVAN.Internal.Core.AudioStreams;
-using PELVOVAN.Internal.NAudio.Wave.WaveFormats;
-using PELVOVAN.Internal.NAudio.Wave.WaveOutputs;
+using NAudio.Wave;
 
 namespace PELVOVAN.Reporting.MicrophoneCalibration
 {

@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 
-using PELVOVAN.Internal.NAudio.Wave.WaveInputs;
-using PELVOVAN.Internal.NAudio.Wave.MmeInterop;
+using NAudio.Wave;
 using PELVOVAN.Internal.Common.Exceptions;
 using PELVOVAN.Internal.Core;
 

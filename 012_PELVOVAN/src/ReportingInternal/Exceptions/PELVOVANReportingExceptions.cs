@@ -4,6 +4,7 @@ using System.Security.Permissions;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Common.Exceptions;
 using PELVOVAN.Internal.DataManagement.SharedClasses;
+using AuthenticationResult = PELVOVAN.CentralRepository.AuthenticationResult;
 
 namespace PELVOVAN.ReportingInternal.Exceptions
 {
@@ -160,17 +161,18 @@ namespace PELVOVAN.ReportingInternal.Exceptions
         #region Constructors
 
         /// <summary>
-        /// Neither constructor assigns Reason. It keeps its default unless it is set later,
-        /// although the reason still appears in the message.
+        /// The reason is stored and also appears in the message.
         /// </summary>
         internal PELVOVANNotAllowedException(NotAllowedReasons reason)
             : base(string.Format("A not allowed exception occurred. Reason: {0}", reason))
         {
+            Reason = reason;
         }
 
         internal PELVOVANNotAllowedException(string message, NotAllowedReasons reason)
             : base(string.Format("{0}. Reason: {1}", message, reason))
         {
+            Reason = reason;
         }
 
         #endregion

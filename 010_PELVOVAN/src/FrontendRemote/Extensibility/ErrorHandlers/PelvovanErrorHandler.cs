@@ -2,7 +2,6 @@ using System;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Threading;
-using PELVOVAN.FrontendRemote.Infrastructure;
 
 namespace PELVOVAN.FrontendRemote.Extensibility.ErrorHandlers
 {

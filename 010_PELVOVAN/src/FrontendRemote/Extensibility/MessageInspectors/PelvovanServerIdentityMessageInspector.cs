@@ -68,7 +68,7 @@ namespace PELVOVAN.FrontendRemote.Extensibility.MessageInspectors
                 }
 
                 // Do not notify current machine info
-                if (reply.Headers.Action.Contains(PELVOVANConstants.SetServerType))
+                if (reply.Headers.Action.Contains(PELVOVAN.Reporting.FrontendRemote.PELVOVANConstantValues.SetServerType))
                 {
                     return;
                 }

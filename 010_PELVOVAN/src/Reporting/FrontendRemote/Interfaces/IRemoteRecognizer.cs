@@ -8,6 +8,7 @@ namespace PELVOVAN.Reporting.FrontendRemote.Interfaces
   using PELVOVAN.Internal.DataManagement.Collections;
   using PELVOVAN.Internal.DataManagement.SharedClasses;
   using Internal.Common;
+  using AuthenticationResult = PELVOVAN.CentralRepository.AuthenticationResult;
 
   /// <summary>
   /// Interface IRemoteRecognizer

@@ -35,7 +35,7 @@ namespace PELVOVAN.Reporting.FrontendRemote.MessageInspectors
             {
                 // An existing index header is removed first, so a resent request carries only one,
                 // the new one.
-                request.Headers.RemoveAll(Headers.SequenceRequestIndex, Headers.HeadersCommonNamespace);
+                request.Headers.RemoveAll(MultiSequenceIndex.HeaderName, MultiSequenceIndex.HeaderNamespace);
                 MultiSequenceIndex multiSequenceIndex;
                 if (_allMultiSequenceIndexes.ContainsKey(messageInfo.SessionId)) {
 
@@ -79,7 +79,7 @@ namespace PELVOVAN.Reporting.FrontendRemote.MessageInspectors
                 // correlator read the same values.
                 _allMultiSequenceIndexes[messageInfo.SessionId] = multiSequenceIndex;
                 var sequenceIndex = new MessageHeader<MultiSequenceIndex>(_allMultiSequenceIndexes[messageInfo.SessionId]);
-                request.Headers.Add(sequenceIndex.GetUntypedHeader(Headers.SequenceRequestIndex, Headers.HeadersCommonNamespace));
+                request.Headers.Add(sequenceIndex.GetUntypedHeader(MultiSequenceIndex.HeaderName, MultiSequenceIndex.HeaderNamespace));
 
                 // Overrides multi sequence indexes in message correlator to increase traceability
                 messageInfo.CurrentAudioRequestId     = _allMultiSequenceIndexes[messageInfo.SessionId].Audio;
@@ -99,12 +99,12 @@ namespace PELVOVAN.Reporting.FrontendRemote.MessageInspectors
 
                 // Throws if the client info header is missing or its id is not a valid Guid.
                 var clientId = Guid.Parse(OperationContext.Current.IncomingMessageHeaders
-                    .GetHeader<FrontendRemoteClientData>(Headers.FrontendRemoteClientInfo,
-                        Headers.HeadersCommonNamespace).InstancePrivateId);
+                    .GetHeader<FrontendRemoteClientData>(FrontendRemoteClientData.HeaderName,
+                        FrontendRemoteClientData.HeaderNamespace).InstancePrivateId);
 
                 // Takes request index by reading message header
-                var SequenceReceivedIndex = request.Headers.GetHeader<MultiSequenceIndex>(Headers.SequenceRequestIndex,
-                    Headers.HeadersCommonNamespace);
+                var SequenceReceivedIndex = request.Headers.GetHeader<MultiSequenceIndex>(MultiSequenceIndex.HeaderName,
+                    MultiSequenceIndex.HeaderNamespace);
                 var messageCorrelator = new MessageCorrelator {
                     Action = request.Headers.Action,
                     OperationStartTime = DateTime.UtcNow.ToUniversalTime(),

@@ -6,6 +6,13 @@ namespace PELVOVAN.Reporting.FrontendRemote.MessageInspectors
     [DataContract(Namespace = @"http://brivarel.example/persistence/2013-09-06/v1")]
     internal class MultiSequenceIndex
     {
+        /// <summary>
+        /// Name and namespace of the message header that carries the index.
+        /// </summary>
+        public const string HeaderName = "SequenceRequestIndex";
+
+        public const string HeaderNamespace = "http://brivarel.example/persistence/2013-09-06/v1";
+
         private DateTime _creationTimeStamp;
         private bool _isExpired;
 

@@ -69,9 +69,9 @@ namespace PELVOVAN.TextControlAdapters.WordOffice10
         // These are line numbers, whatever the variable names say. Paragraph spacing is kept only
         // when the range shares a line with the first or last paragraph; the 0.1 tolerance allows
         // for the float comparison.
-        var pageNumberWhereRangeStartOccurs = (float)highlightRange.Information[WdInformation.wdFirstCharacterLineNumber];
-        var pageNumberWhereFirstCharOfFirstParagraphOccurs = (float)firstParagraphRange.Information[WdInformation.wdFirstCharacterLineNumber];
-        var pageNumberWhereLastCharOfLastParagraphOccurs = (float)lastParagraphRange.Characters.Last.Information[WdInformation.wdFirstCharacterLineNumber];
+        var pageNumberWhereRangeStartOccurs = Convert.ToSingle(highlightRange[WdInformation.wdFirstCharacterLineNumber]);
+        var pageNumberWhereFirstCharOfFirstParagraphOccurs = Convert.ToSingle(firstParagraphRange[WdInformation.wdFirstCharacterLineNumber]);
+        var pageNumberWhereLastCharOfLastParagraphOccurs = Convert.ToSingle(lastParagraphRange.Characters.Last[WdInformation.wdFirstCharacterLineNumber]);
 
         var spaceBefore = Math.Abs(pageNumberWhereRangeStartOccurs - pageNumberWhereFirstCharOfFirstParagraphOccurs) < 0.1 ? application.PointsToPixels(firstParagraph.SpaceBefore) : 0;
         var spaceAfter = Math.Abs(pageNumberWhereRangeStartOccurs - pageNumberWhereLastCharOfLastParagraphOccurs) < 0.1 ? application.PointsToPixels(lastParagraph.SpaceAfter) : 0;

@@ -1,0 +1,9 @@
+namespace PELVOVAN.Internal.Core
+{
+    /// <summary>
+    /// A stream audio is recorded into.
+    /// </summary>
+    internal interface IRecordingStream
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace PELVOVAN.Internal.Core
+{
+    /// <summary>
+    /// The direction of a navigation between anchors.
+    /// </summary>
+    public enum NavigationDirection
+    {
+        Next,
+        Previous
+    }
+}

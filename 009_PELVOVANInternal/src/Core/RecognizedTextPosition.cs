@@ -1,0 +1,15 @@
+namespace PELVOVAN.Internal.Core
+{
+    /// <summary>
+    /// A character position in the recognized text of a result (as opposed to the corrected text).
+    /// </summary>
+    public struct RecognizedTextPosition
+    {
+        public RecognizedTextPosition(int position)
+        {
+            this.Position = position;
+        }
+
+        public int Position { get; }
+    }
+}

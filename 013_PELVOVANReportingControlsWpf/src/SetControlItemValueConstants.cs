@@ -1,0 +1,15 @@
+namespace PELVOVAN.Reporting.Controls.Wpf
+{
+    /// <summary>
+    /// Keys of the items passed to <see cref="ReportingToolbar.SetControlItemValue"/>: what to do
+    /// with the value for a control type (the language combo box, the audio position slider).
+    /// </summary>
+    public static class SetControlItemValueConstants
+    {
+        public const string ADD_TO_COMBO_BOX = "ADD_TO_COMBO_BOX";
+        public const string CLEAR_COMBO_BOX = "CLEAR_COMBO_BOX";
+        public const string SET_SELECTED_ITEM_COMBO_BOX = "SET_SELECTED_ITEM_COMBO_BOX";
+        public const string SET_TOTAL_TIME = "SET_TOTAL_TIME";
+        public const string SET_CURRENT_TIME = "SET_CURRENT_TIME";
+    }
+}
