@@ -1,19 +1,14 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using InputDevice = PELVOVAN.CentralRepository.InputDevice;
 using log4net;
 using PELVOVAN.CentralRepository;
-using PELVOVAN.CentralRepository.Entities;
 using PELVOVAN.Internal.Common;
-using PELVOVAN.Internal.Common.Serialization;
 using PELVOVAN.Apps.Administration.Properties;
 using PELVOVAN.Internal.Common.Utils;
 using PELVOVAN.Internal.DataManagement.ManagementAPI;
-using PELVOVAN.Internal.DataManagement.Shared;
-using PELVOVAN.Internal.DatabaseAdmin;
-using PELVOVAN.Internal.DataManagement.Entities;
 using PELVOVAN.Reporting;
-using PELVOVAN.Admin;
 
 /// <summary>
 /// Callback type taking a recognition language and the input device paired with it.

@@ -190,10 +190,10 @@ public sealed class ReportingGroupPage : DetailsPageBase {
             // of looking up a package.
             if (!string.IsNullOrEmpty(selectedValue) && selectedValue != typeof(ComboBoxItem).ToString()) {
                 // Only the text after the first 38 characters is logged and passed to
-                // TopicPackageRepository.fa to read the package language.
+                // TopicPackageRepository.GetTopicPackageFromDisplayName to read the package language.
                 selectedValue = selectedValue.Substring(38);
                 ApplicationLogger.LogMessage(StringLookup.jk(1707405437) + selectedValue, null);
-                detailsControl.RepGroupLanguage.Set(TopicPackageRepository.fa(selectedValue).Language.ToString(), string.Empty);
+                detailsControl.RepGroupLanguage.Set(TopicPackageRepository.GetTopicPackageFromDisplayName(selectedValue).Language.ToString(), string.Empty);
             } else {
                 detailsControl.RepGroupLanguage.Set(string.Empty, string.Empty);
             }

@@ -7,13 +7,10 @@ using PELVOVAN;
 using PELVOVAN.Apps.Administration;
 using PELVOVAN.CentralRepository;
 using PELVOVAN.Internal.Common.Utils;
-using PELVOVAN.Internal.PELVOVANAppsAdministration;
 using PELVOVAN.Internal.DataManagement;
 using PELVOVAN.Internal.DataManagement.Collections;
 using PELVOVAN.Internal.DataManagement.ManagementAPI;
 using PELVOVAN.Internal.DataManagement.SharedClasses;
-using PELVOVAN.Internal.Processing;
-using PELVOVAN.Internal.PELVOVANAppsAdministration.Forms;
 using System.Windows;
 using System.Collections.ObjectModel;
 
@@ -114,7 +111,7 @@ internal sealed class UnknownWordManager : ItemWrapper
         try
         {
             ApplicationLogger.LogMessage("Updated UnkownWord", null);
-            UnknownWordAdministration.UpdateUnknownWord(unknownWord, unknownWord.Grapheme);
+            UnknownWordAdministration.UpdateUnknownWord(unknownWord);
         }
         catch (Exception exception)
         {
@@ -143,14 +140,14 @@ internal sealed class UnknownWordManager : ItemWrapper
     }
 
     /// <summary>
-    /// Returns true only when MarkToRemove did not throw.
+    /// Returns true only when MarkToIgnore did not throw.
     /// </summary>
     public static bool MarkWordToRemove(UnknownWord unknownWord)
     {
         try
         {
             ApplicationLogger.LogMessage("Marked UnkownWord to remove", null);
-            UnknownWordAdministration.MarkToRemove(unknownWord);
+            UnknownWordAdministration.MarkToIgnore(unknownWord);
             return true;
         }
         catch (Exception exception)

@@ -4,8 +4,8 @@ using System.Linq;
 using System.Text;
 using PELVOVAN.CentralRepository;
 using PELVOVAN.Internal;
-using PELVOVAN.Internal.CentralRepository;
 using System.Windows.Input;
+using InputDevice = PELVOVAN.CentralRepository.InputDevice;
 using System.Windows;
 using PELVOVAN.Apps.Administration.UIControls;
 using System.Windows.Controls;
@@ -15,7 +15,6 @@ using PELVOVAN.Internal.Common.Utils;
 using PELVOVAN.Exceptions;
 using PELVOVAN.Internal.Common;
 using Microsoft.Win32;
-using PELVOVAN.Internal.Common.License;
 
 public sealed class UserManagementPage : DetailsPageBase
 {
@@ -623,7 +622,7 @@ public sealed class UserManagementPage : DetailsPageBase
                     // written.
                     AcousticModel assignedModel = assignedModels.Find(
                         am => am.Language == sr &&
-                            am.MicrphoneDeviceType == id);
+                            am.DeviceType == id);
                     if (assignedModel == null)
                     {
                         throw new PELVOVANAcousticProfileNotAssignedException(
@@ -690,7 +689,7 @@ public sealed class UserManagementPage : DetailsPageBase
                         CentralRepositoryFactory.UserAdministration.GetAssignedAcousticModels(login);
                     AcousticModel assignedModel = assignedModels.Find(
                         am => am.Language == sr &&
-                            am.MicrphoneDeviceType == id);
+                            am.DeviceType == id);
                     // Import is allowed only when a model for the same language and device is
                     // already assigned. The imported data replaces that slot.
                     if (assignedModel == null)

@@ -8,7 +8,6 @@ using PELVOVAN.CentralRepository;
 using PELVOVAN.Exceptions;
 using PELVOVAN.Internal.Common.Utils;
 
-using PELVOVAN.Internal.PELVOVANAppsAdministration;
 using System.Windows;
 
 

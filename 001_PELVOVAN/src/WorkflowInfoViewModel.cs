@@ -52,7 +52,7 @@ public sealed class WorkflowInfoViewModel : ItemWrapper
     {
         return LoadWorkflowInfos().Find(delegate(WorkflowInfo wi)
                                                                 {
-                                                                    return wi.DocumentId == documentIdString;
+                                                                    return wi.DocumentId.ToString() == documentIdString;
                                                                 });
     }
 

@@ -22,7 +22,7 @@ namespace PELVOVAN.TextControlAdapters.DXRichEdit
     /// RichEditExtension counts it (GetPelvovanCompliantText); the overlays are drawn by
     /// DxAdornerManager.
     /// </summary>
-    internal partial class DXRichEditAdapter : ITextControl, IDisposable
+    internal class DXRichEditAdapter : ITextControl, IDisposable
     {
         private readonly RichEditControl richEdit;
         private readonly DxAdornerManager adornerManager;
@@ -275,6 +275,34 @@ namespace PELVOVAN.TextControlAdapters.DXRichEdit
             var inserted = text ?? string.Empty;
             Document.Replace(Document.Selection, inserted);
             MoveCaret(Math.Max(0, start + inserted.Length + caretOffset));
+        }
+
+        /// <summary>
+        /// Inserts a text block (RTF or plain text) for the selection and registers its anchors,
+        /// whose positions are relative to the block start.
+        /// </summary>
+        public void ReplaceSelection(TextBlockContent textBlock)
+        {
+            CurrentHypothesis = string.Empty;
+            var blockStart = Document.Selection.Start.ToInt();
+
+            if (textBlock.DataFormat == DataFormats.Rtf)
+            {
+                Document.Delete(Document.Selection);
+                Document.InsertRtfText(Document.CreatePosition(blockStart), Encoding.Default.GetString(textBlock.GetData()));
+            }
+            else
+            {
+                Document.Replace(Document.Selection, textBlock.Text);
+            }
+
+            foreach (var info in textBlock.Anchors ?? new List<AnchorInfo>())
+            {
+                info.TextControlName = richEdit.Name;
+                anchors.Add(new DxRichEditAnchorInfo(info, richEdit, blockStart));
+            }
+
+            MoveCaret(blockStart + (textBlock.Text ?? string.Empty).Length);
         }
 
         public CaretSurroundings GetCaretSurroundings()

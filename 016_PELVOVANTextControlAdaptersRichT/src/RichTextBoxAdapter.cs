@@ -21,7 +21,7 @@ namespace PELVOVAN.TextControlAdapters.RichTextBoxWPF
     /// The text control for a WPF RichTextBox. Offsets are plain-text offsets as XAMLHelper counts
     /// them (a paragraph break is one character); anchors are kept as live text ranges.
     /// </summary>
-    internal partial class RichTextBoxAdapter : ITextControl, IDisposable
+    internal class RichTextBoxAdapter : ITextControl, IDisposable
     {
         private readonly RichTextBox rtb;
         private readonly XAMLHelper xamlHelper;
@@ -272,6 +272,37 @@ namespace PELVOVAN.TextControlAdapters.RichTextBoxWPF
             rtb.Selection.Text = text ?? string.Empty;
             var caret = xamlHelper.GetOffset(rtb.Selection.End) + caretOffset;
             MoveCaret(xamlHelper.GetTextPointer(Math.Max(0, caret)) ?? rtb.Document.ContentEnd);
+        }
+
+        /// <summary>
+        /// Inserts a text block (RTF or plain text) for the selection and registers its anchors,
+        /// whose positions are relative to the block start.
+        /// </summary>
+        public void ReplaceSelection(TextBlockContent textBlock)
+        {
+            CurrentHypothesis = string.Empty;
+            var blockStart = xamlHelper.GetOffset(rtb.Selection.Start);
+
+            if (textBlock.DataFormat == DataFormats.Rtf)
+            {
+                using (var stream = new MemoryStream(textBlock.GetData()))
+                {
+                    rtb.Selection.Load(stream, DataFormats.Rtf);
+                }
+            }
+            else
+            {
+                rtb.Selection.Text = textBlock.Text;
+            }
+
+            var start = xamlHelper.GetTextPointer(blockStart) ?? rtb.Document.ContentStart;
+            foreach (var info in textBlock.Anchors ?? new List<AnchorInfo>())
+            {
+                info.TextControlName = rtb.Name;
+                anchors.Add(new RtbAnchorInfo(info, rtb, start));
+            }
+
+            MoveCaret(rtb.Selection.End);
         }
 
         public CaretSurroundings GetCaretSurroundings()

@@ -120,7 +120,7 @@ class DirectorySource : DataSourceBase
                 // stored in place of the checksum, so the row is still written.
                 try
                 {
-                    SetChecksum(CryptoUtil.ComputeFileHash(file));
+                    SetChecksum(PELVOVAN.Internal.Common.Utils.Cryptography.ComputeHash(file));
                 }
                 catch (Exception ex)
                 {
@@ -130,7 +130,7 @@ class DirectorySource : DataSourceBase
             }
             else
             {
-                SetChecksum(hash ? CryptoUtil.ComputeFileHash(file) : Localization.FileInfo_NA);
+                SetChecksum(hash ? PELVOVAN.Internal.Common.Utils.Cryptography.ComputeHash(file) : Localization.FileInfo_NA);
             }
         }
 

@@ -532,7 +532,7 @@ internal sealed class IniFile
     /// <param name="value"></param>
     public void WriteBytes(String section, String key, Byte[] value)
     {
-        WriteString(section, key, CryptoUtil.ToHex(value));
+        WriteString(section, key, PELVOVAN.Internal.Common.Utils.Cryptography.GetHexString(value));
     }
 
     /// <summary>

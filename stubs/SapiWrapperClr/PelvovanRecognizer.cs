@@ -147,9 +147,9 @@ namespace SapiWrapperClr
 
         public event InterferenceHandler Interference;
 
-        private Guid ProfileId { get; set; }
+        private string ProfileId { get; set; }
 
-        private Guid EngineId { get; set; }
+        private string EngineId { get; set; }
 
         private string Topic { get; set; }
 
@@ -167,7 +167,7 @@ namespace SapiWrapperClr
 
         private string AudioInputFile { get; set; }
 
-        public void Initialize(Guid profileId, Guid engineId, string topic, string grammarPath)
+        public void Initialize(string profileId, string engineId, string topic, string grammarPath)
         {
             this.CheckNotDisposed();
             this.ProfileId = profileId;
@@ -348,12 +348,12 @@ namespace SapiWrapperClr
             foreach (string word in text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 words.AppendFormat(CultureInfo.InvariantCulture,
-                    "<Word Grapheme=\"{0}\" AudioOffset=\"0\" AudioLength=\"0\" DisplayAttributes=\"00\" />",
+                    "<Word Grapheme=\"{0}\" AudioOffset=\"0\" AudioLength=\"0\" DisplayAttributes=\"02\" />",
                     SecurityElement.Escape(word));
             }
 
             return string.Format(CultureInfo.InvariantCulture,
-                "<PELVOVANRecognitionResult Type=\"partial\"><Text DisplayAttributes=\"00\">{0}</Text><WordList>{1}</WordList></PELVOVANRecognitionResult>",
+                "<PELVOVANRecognitionResult Type=\"partial\"><Text DisplayAttributes=\"02\">{0}</Text><WordList>{1}</WordList></PELVOVANRecognitionResult>",
                 SecurityElement.Escape(text),
                 words);
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Security.Principal;
+using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Common.Configuration;
 using PELVOVAN.Internal.DataManagement.Collections;
 using PELVOVAN.Internal.DataManagement.Core;

@@ -38,7 +38,7 @@ namespace PELVOVAN.CentralRepository
         }
 
         internal ReportingGroup(String name, String description, Guid topicGuid, SpeechRecognitionLanguage language)
-            : this(new PELVOVAN.Internal.DataManagement.SharedClasses.ReportingGroup(name, description, topicGuid, language))
+            : this(new PELVOVAN.Internal.DataManagement.SharedClasses.ReportingGroup(name, description, topicGuid, (PELVOVAN.Internal.Common.SRLanguage)language))
         {
         }
 
@@ -91,7 +91,7 @@ namespace PELVOVAN.CentralRepository
         /// </summary>
         public SpeechRecognitionLanguage Language
         {
-            get { return reportingGroup.Language; }
+            get { return (SpeechRecognitionLanguage)reportingGroup.Language; }
         }
 
         /// <summary>

@@ -64,7 +64,7 @@ namespace PELVOVAN.CentralRepository
         /// </summary>
         public SpeechRecognitionLanguage Language
         {
-            get { return InternalSpeechRecognitionPackage.Language; }
+            get { return (SpeechRecognitionLanguage)InternalSpeechRecognitionPackage.Language; }
         }
         
         /// <summary>

@@ -4,7 +4,6 @@ using PELVOVAN.CentralRepository.Interfaces;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.DataManagement.ManagementAPI;
 using PELVOVAN.Internal.DataManagement.SharedClasses;
-using PELVOVAN.Internal.DataManagement.SharedClasses.SearchCriteria;
 using PELVOVAN.Internal;
 
 namespace PELVOVAN.CentralRepository

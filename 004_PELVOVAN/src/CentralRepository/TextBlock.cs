@@ -41,8 +41,8 @@ namespace PELVOVAN.CentralRepository
 
         public SpeechRecognitionLanguage Language
         {
-            get { return this.InternalTextBlock.Language; }
-            set { this.InternalTextBlock.Language = value; }
+            get { return (SpeechRecognitionLanguage)this.InternalTextBlock.Language; }
+            set { this.InternalTextBlock.Language = (PELVOVAN.Internal.Common.SRLanguage)value; }
         }
 
         /// <summary>

@@ -4,7 +4,6 @@ using PELVOVAN.CentralRepository.Interfaces;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.DataManagement.ManagementAPI;
 using PELVOVAN.Internal.DataManagement.SharedClasses;
-using PELVOVAN.Internal.DataManagement.SharedClasses.SearchCriteria;
 using PELVOVAN.Exceptions;
 using PELVOVAN.Internal;
 
@@ -50,7 +49,7 @@ namespace PELVOVAN.CentralRepository
 
             PELVOVAN.Internal.DataManagement.SharedClasses.TextBlock returnValue = null;
             // The result is captured through the local because the wrapper takes an action.
-            ManagementApiCheck.ThreadSafetyCheckAndPelvovanExceptionMapping(() => returnValue = this.m_textBlockAdmin.GetTextBlock(language, name), nameof(GetTextBlock));
+            ManagementApiCheck.ThreadSafetyCheckAndPelvovanExceptionMapping(() => returnValue = this.m_textBlockAdmin.GetTextBlock((PELVOVAN.Internal.Common.SRLanguage)language, name), nameof(GetTextBlock));
 
             // The internal lookup returns null for a missing block. That null becomes the public
             // not-found exception here, outside the mapping wrapper.
@@ -162,7 +161,7 @@ namespace PELVOVAN.CentralRepository
                     // The lookup and the read run inside one wrapper call, so both sit under the
                     // same thread-safety check. The not-found exception thrown below also passes
                     // through the wrapper.
-                    PELVOVAN.Internal.DataManagement.SharedClasses.TextBlock textBlock = this.m_textBlockAdmin.GetTextBlock(language, name);
+                    PELVOVAN.Internal.DataManagement.SharedClasses.TextBlock textBlock = this.m_textBlockAdmin.GetTextBlock((PELVOVAN.Internal.Common.SRLanguage)language, name);
 
                     if (null == textBlock)
                     {
@@ -223,7 +222,7 @@ namespace PELVOVAN.CentralRepository
                 {
                     // The name is resolved to the stored block first, so a missing block raises
                     // not-found instead of reaching the internal remove.
-                    PELVOVAN.Internal.DataManagement.SharedClasses.TextBlock textBlock = this.m_textBlockAdmin.GetTextBlock(language, name);
+                    PELVOVAN.Internal.DataManagement.SharedClasses.TextBlock textBlock = this.m_textBlockAdmin.GetTextBlock((PELVOVAN.Internal.Common.SRLanguage)language, name);
 
                     if (null == textBlock)
                     {

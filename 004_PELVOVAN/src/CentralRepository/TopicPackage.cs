@@ -1,6 +1,5 @@
 using System;
 using PELVOVAN.Exceptions;
-using PELVOVAN.Applications;
 
 namespace PELVOVAN.CentralRepository
 {
@@ -68,7 +67,7 @@ namespace PELVOVAN.CentralRepository
         /// </summary>
         public SpeechRecognitionLanguage Language
         {
-            get { return InternalTopicPackage.Language; }
+            get { return (SpeechRecognitionLanguage)InternalTopicPackage.Language; }
         }
 
         /// <summary>

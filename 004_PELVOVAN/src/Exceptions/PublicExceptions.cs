@@ -456,10 +456,10 @@ namespace PELVOVAN.Exceptions
     [Serializable]
     public class PELVOVANReportingGroupNotFoundException : PELVOVANException
     {
-        public PELVOVANReportingGroupNotFoundException(string reportingGroupName)
-            : base(string.Format("Reporting group '{0}' does not exist.", reportingGroupName))
+        public PELVOVANReportingGroupNotFoundException(string name)
+            : base(string.Format("Reporting group '{0}' does not exist.", name))
         {
-            ReportingGroupName = reportingGroupName;
+            ReportingGroupName = name;
         }
 
         protected PELVOVANReportingGroupNotFoundException(SerializationInfo info, StreamingContext context)
@@ -493,6 +493,15 @@ namespace PELVOVAN.Exceptions
     [Serializable]
     public class PELVOVANUserIsNotAssignedToReportingGroupException : PELVOVANException
     {
+        /// <summary>
+        /// The form ObjectConverter uses for the data layer's exception, which does not tell
+        /// whether the local cache was synchronized; it is treated as possibly outdated.
+        /// </summary>
+        public PELVOVANUserIsNotAssignedToReportingGroupException(string userName, string reportingGroupName)
+            : this(userName, reportingGroupName, true)
+        {
+        }
+
         public PELVOVANUserIsNotAssignedToReportingGroupException(string userName, string reportingGroupName, bool localCacheOutdated)
             : base(string.Format("User '{0}' is not assigned to reporting group '{1}'.", userName, reportingGroupName))
         {

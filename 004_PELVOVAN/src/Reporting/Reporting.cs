@@ -855,7 +855,7 @@ namespace PELVOVAN.Reporting
 			// On a background thread a quit message is posted to end that thread's message pump.
 			if (Thread.CurrentThread.IsBackground)
 			{
-				PelvovanWin32Imports.PostMessage(WindowsMessages.QuitMessagePump);
+				PelvovanWin32Imports.PostMessage(WindowsMessages.WM_QUIT);
 			}
 		}
 

@@ -10,7 +10,7 @@ using PELVOVAN.Internal.Core;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Common.Utils;
 using PELVOVAN.Internal.Common.Configuration;
-using PELVOVAN.Internal.NAudio.Wave.WaveFormats;
+using NAudio.Wave;
 using PELVOVAN.Internal.Common.Testing;
 using PELVOVAN.Internal.Core.Helpers;
 using PELVOVAN.Internal.Core.Exceptions;
@@ -351,13 +351,13 @@ namespace PELVOVAN.Reporting
                     // Any request other than Speex is treated as a request for PCM.
                     if (audioFormat == SupportedAudioFormats.PELVOVANSpeex)
                     {
-                        if (documentCore.Audio.Format.Encoding == WaveFormatEncoding.PELVOVANSpeex)
+                        if (documentCore.Audio.Format.Encoding == WaveFormatEncoding.Extensible)
                             return documentCore.Audio.Serialize();
                         else
                         {
                             // copy SpeechDocumentAudio
                             var doc = new SpeechDocumentAudio(documentCore.Audio);
-                            doc.Encode(WaveFormatEncoding.PELVOVANSpeex);
+                            doc.Encode(WaveFormatEncoding.Extensible);
                             return doc.Serialize();
                         }
                     }
@@ -1086,9 +1086,9 @@ namespace PELVOVAN.Reporting
             // is decoded when it is off. Any other encoding is kept as given.
             if (PELVOVAN.Internal.Common.Configuration.Core.UseSpeex && wave.Format.Encoding == WaveFormatEncoding.Pcm)
             {
-                wave.Encode(WaveFormatEncoding.PELVOVANSpeex);
+                wave.Encode(WaveFormatEncoding.Extensible);
             }
-            else if (!PELVOVAN.Internal.Common.Configuration.Core.UseSpeex && wave.Format.Encoding == WaveFormatEncoding.PELVOVANSpeex)
+            else if (!PELVOVAN.Internal.Common.Configuration.Core.UseSpeex && wave.Format.Encoding == WaveFormatEncoding.Extensible)
             {
                 wave.Decode();
             }

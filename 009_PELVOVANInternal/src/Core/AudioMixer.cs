@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using PELVOVAN.Common;
 using PELVOVAN.Internal.Common;
+using NAudio;
 using NAudio.Wave;
 using PELVOVAN.Internal.Core.Exceptions;
 
@@ -160,7 +161,7 @@ namespace PELVOVAN.Internal.Core {
                 vol = cap_mixer.Volume;
                 PELVOVANContainer.CurrentLog.Debug(string.Format("Local Volume {0}", vol));
             }
-            catch (PelvovanMmException error)
+            catch (MmException error)
             {
                 PELVOVANContainer.CurrentLog.Error(string.Format("Unable to get mixer controls volume. Error: {0}", error.Result), error);
             }
@@ -221,7 +222,7 @@ namespace PELVOVAN.Internal.Core {
 				PELVOVANContainer.CurrentLog.Info(string.Format("AudioMixer mixer.Volume is {0}. Setting Volume to {1}", cap_mixer.Volume, volume));
 				cap_mixer.Volume = volume;
 			}
-			catch (PelvovanMmException error) {
+			catch (MmException error) {
                 PELVOVANContainer.CurrentLog.Error(string.Format("Unable to set mixer control volume. Error: {0}", error.Result));
 				throw new PELVOVANAudioSourceException("Mixer failed when trying to set volume", PELVOVANAudioSourceException.AudioSourceExceptionReasons.Error);
             }

@@ -14,6 +14,7 @@ namespace PELVOVAN.Internal.Core
     using PELVOVAN.Internal.Common.Exceptions;
     using PELVOVAN.Internal.Core.Helpers;
     using PELVOVAN.Internal.Core.Interfaces;
+    using NAudio;
     using NAudio.Wave;
     using NAudio.Wave;
 
@@ -1044,7 +1045,7 @@ namespace PELVOVAN.Internal.Core
             {
                 // The file is always written as the default PCM format, whatever format the
                 // recording used.
-                SpeechDocumentAudio audio = new SpeechDocumentAudio(WaveFormat.CreatePcmFormat(), this.soundStream.ToArray());
+                SpeechDocumentAudio audio = new SpeechDocumentAudio(WaveFormatFactory.CreatePcmFormat(), this.soundStream.ToArray());
                 File.WriteAllBytes(this.fileName, audio.Serialize());
                 PELVOVANContainer.CurrentLog.Debug(string.Format("AudioRecorder: recorded sound written to {0}", this.fileName));
             }

@@ -23,6 +23,8 @@ namespace PELVOVAN.Internal.Core
 
         void Remove(int start, int length);
 
+        void Remove(TimeSpan start, TimeSpan length);
+
         void Clear();
     }
 }

@@ -6,6 +6,7 @@ using PELVOVAN.Internal.Common.Exceptions;
 using PELVOVAN.Internal.Core.Helpers;
 using NAudio.Wave;
 using NAudio.Wave;
+using m=PELVOVAN.Internal.Common.ResourcesDB;
 
 namespace PELVOVAN.Internal.Core
 {
@@ -65,7 +66,7 @@ namespace PELVOVAN.Internal.Core
 
                 if (AudioPositionChanged != null)
                     AudioPositionChanged(this, new AudioPositionEventArgs {
-                        AudioPosition = (long)(1000.0 * _position / _targetFormat.AverageBytesPerSecond)
+                        AudioPosition = TimeSpan.FromMilliseconds(1000.0 * _position / _targetFormat.AverageBytesPerSecond)
                     });
             }
         }
@@ -257,11 +258,11 @@ namespace PELVOVAN.Internal.Core
             cutTo = cutTo - (cutTo%_targetFormat.BlockAlign);
 
             // do the cut
-            _audioStore.RemoveRange(cutFrom, (cutTo - cutFrom));
+            _audioStore.Remove(cutFrom, (cutTo - cutFrom));
 
             // update dependencies
             if (AudioLengthChanged != null)
-                AudioLengthChanged(this, new AudioLengthEventArgs { AudioLength = (long)TotalRecordedTime.TotalMilliseconds });
+                AudioLengthChanged(this, new AudioLengthEventArgs { AudioLength = TotalRecordedTime });
 
             // The length event fires before the position is corrected. A cut ending at or before
             // the position shifts it back by the cut length. With the position at 5000 ms, cutting
@@ -346,7 +347,7 @@ namespace PELVOVAN.Internal.Core
             {
                 try
                 {
-                    _audioStore.InsertRange(_position, buffer);
+                    _audioStore.Insert(buffer, _position);
                 }
                 catch (ArgumentOutOfRangeException e)
                 {
@@ -365,11 +366,11 @@ namespace PELVOVAN.Internal.Core
 
             // update registered dependencies
             if (AudioLengthChanged != null)
-                AudioLengthChanged(this, new AudioLengthEventArgs { AudioLength = (long)TotalRecordedTime.TotalMilliseconds });
+                AudioLengthChanged(this, new AudioLengthEventArgs { AudioLength = TotalRecordedTime });
 
             // Events are raised after the lock is released, so handlers run without holding it.
             if (AudioPositionChanged != null)
-                AudioPositionChanged(this, new AudioPositionEventArgs { AudioPosition = (long)CurrentTime.TotalMilliseconds });
+                AudioPositionChanged(this, new AudioPositionEventArgs { AudioPosition = CurrentTime });
         }
 
         #endregion
@@ -390,9 +391,14 @@ namespace PELVOVAN.Internal.Core
             {
             }
 
-            public int Length
+            public long Length
             {
                 get { return _buffer.Count; }
+            }
+
+            public TimeSpan TotalTime
+            {
+                get { return new TimeSpan(10000000L * _buffer.Count / _format.AverageBytesPerSecond); }
             }
 
             public WaveFormat Format
@@ -415,14 +421,26 @@ namespace PELVOVAN.Internal.Core
                 _buffer.Clear();
             }
 
-            public void RemoveRange(int index, int count)
+            public void Remove(int index, int count)
             {
                 _buffer.RemoveRange(index, count);
             }
 
-            public void InsertRange(int index, IEnumerable<byte> collection)
+            public void Remove(TimeSpan start, TimeSpan length)
             {
-                _buffer.InsertRange(index, collection);
+                int index = TimeToBlockAlignedBytes(start);
+                Remove(index, Math.Min(TimeToBlockAlignedBytes(length), _buffer.Count - index));
+            }
+
+            public void Insert(byte[] data, int index)
+            {
+                _buffer.InsertRange(index, data);
+            }
+
+            private int TimeToBlockAlignedBytes(TimeSpan time)
+            {
+                long bytes = time.Ticks * _format.AverageBytesPerSecond / 10000000L;
+                return (int)(bytes - (bytes % _format.BlockAlign));
             }
 
             /// <summary>

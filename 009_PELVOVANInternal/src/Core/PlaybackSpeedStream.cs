@@ -9,6 +9,7 @@ using PELVOVAN.Internal.Common.Exceptions;
 using PELVOVAN.Internal.Core.AudioStreams;
 using PELVOVAN.Internal.Core.Helpers;
 using NAudio.Wave;
+using SoundTouch;
 using NAudio.Wave;
 
 namespace PELVOVAN.Internal.Core
@@ -43,7 +44,7 @@ namespace PELVOVAN.Internal.Core
             // handed straight to the float conversion.
             if (sourceStream.Format.Encoding == WaveFormatEncoding.Extensible)
             {
-                this._sourceAcmStream = new ConversionStreamAcm(sourceStream, WaveFormat.CreatePcmFormat(), ConversionStream.AccessMode.Sequential);
+                this._sourceAcmStream = new ConversionStreamAcm(sourceStream, WaveFormatFactory.CreatePcmFormat(), ConversionStream.AccessMode.Sequential);
             }
 
             IAudioStream pcmStream = this._sourceAcmStream;

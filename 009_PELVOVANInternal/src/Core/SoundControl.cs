@@ -4,6 +4,7 @@ namespace PELVOVAN.Internal.Core
     using PELVOVAN.Internal.Common;
     using PELVOVAN.Internal.Common.Exceptions;
     using PELVOVAN.Internal.Core.Exceptions;
+    using NAudio;
     using System;
     using System.Collections.Generic;
     using System.Windows;
@@ -248,7 +249,7 @@ namespace PELVOVAN.Internal.Core
                 // inside the try is logged and the device is still stored below. The re-check
                 // reads mixer.Mute again, so a mixer that keeps failing escapes this catch and
                 // reaches the caller.
-                if ((ex is System.Runtime.InteropServices.SEHException) || (ex is PelvovanMmException))
+                if ((ex is System.Runtime.InteropServices.SEHException) || (ex is MmException))
                 {
                     if (mixer.Mute != null && mixer.Mute.Value)
                     {

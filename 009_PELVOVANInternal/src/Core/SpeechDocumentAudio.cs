@@ -91,11 +91,11 @@ namespace PELVOVAN.Internal.Core
                 // validation compares, are copied too.
                 if (speechAudio._waveFormat is WaveFormatExtraData)
                 {
-                    this._waveFormat = new WaveFormatExtraData(speechAudio._waveFormat);
+                    this._waveFormat = speechAudio._waveFormat.Copy();
                 }
                 else
                 {
-                    this._waveFormat = new WaveFormat(speechAudio._waveFormat);
+                    this._waveFormat = speechAudio._waveFormat.Copy();
                 }
 
                 this._data = new List<byte>(speechAudio._data);
@@ -274,6 +274,18 @@ namespace PELVOVAN.Internal.Core
         }
 
         /// <summary>
+        /// <para>Converts a time representation to a byte amount in the audio format recordings are kept in: Speex when useSpeex is set, PCM otherwise.</para>
+        /// </summary>
+        /// <param name="time">The time representation to convert to a byte amount.</param>
+        /// <param name="useSpeex">Whether the audio is Speex encoded.</param>
+        /// <returns>How many bytes the time span takes in that format.</returns>
+        public static long TimeToBytes(TimeSpan time, bool useSpeex)
+        {
+            WaveFormat format = useSpeex ? WaveFormatFactory.CreatePelvovanSpeexFormat(false) : WaveFormatFactory.CreatePcmFormat();
+            return SpeechDocumentAudio.GetBytesFromTime(time, format.AverageBytesPerSecond);
+        }
+
+        /// <summary>
         /// <para>Converts this object to an array of bytes that conforms with the requirements of the speech server.</para>
         /// </summary>
         /// <returns>The audio data that conforms to the requirements of the speech server.</returns>
@@ -322,7 +334,7 @@ namespace PELVOVAN.Internal.Core
                     // lock so readers never see new bytes with an old format.
                     if (this._waveFormat.SampleRate != 16000)
                     {
-                        WaveFormat pcmFormat = WaveFormat.CreatePcmFormat();
+                        WaveFormat pcmFormat = WaveFormatFactory.CreatePcmFormat();
                         PELVOVANContainer.CurrentLog.Debug(
                             string.Format(p.ku(1367358092) /* audio format will be resampled first: ({0}) ==> ({1}) */, 
                             this._waveFormat, 
@@ -331,14 +343,14 @@ namespace PELVOVAN.Internal.Core
                         using (var resamplerStream = new ResamplerDmoStream(origDocDataStream, pcmFormat))
                         {
                             this._data = new List<byte>(resamplerStream.ToArray());
-                            this.SetWaveFormat(WaveFormat.CreatePcmFormat());
+                            this.SetWaveFormat(WaveFormatFactory.CreatePcmFormat());
                         }
                     }
 
                     // Encoding goes through ACM by writing all PCM into a conversion stream whose
                     // output collects the Speex bytes; the stream must be disposed before output
                     // is read so the last partial block is flushed.
-                    IAudioStream output = new RecordingStream(WaveFormat.CreatePelvovanSpeexFormat(false));
+                    IAudioStream output = new RecordingStream(WaveFormatFactory.CreatePelvovanSpeexFormat(false));
                     using (ConversionStreamAcm conversionStream = new ConversionStreamAcm(output, this._waveFormat, ConversionStream.AccessMode.Write))
                     {
                         conversionStream.Write(this._data.ToArray(), 0, this._data.Count);
@@ -371,7 +383,7 @@ namespace PELVOVAN.Internal.Core
 
             lock (this._dataAccessLock)
             {
-                IAudioStream output = new RecordingStream(WaveFormat.CreatePcmFormat());
+                IAudioStream output = new RecordingStream(WaveFormatFactory.CreatePcmFormat());
                 using (ConversionStreamAcm conversionStream = new ConversionStreamAcm(output, this._waveFormat, ConversionStream.AccessMode.Write))
                 {
                     conversionStream.Write(this._data.ToArray(), 0, this._data.Count);
@@ -462,12 +474,12 @@ namespace PELVOVAN.Internal.Core
                         throw new PELVOVANAudioFormatException(string.Format(p.ku(1367359283) /* unknown Speex version: AverageBytesPerSecond == {0}, should be either 2575 (Speex 16) or 2600 (Speex 28) */, this._waveFormat.AverageBytesPerSecond));
                     }
 
-                    byte[] extraData_16 = WaveFormat.CreatePelvovanSpeexFormat(false).ExtraData;
-                    byte[] extraData_28 = WaveFormat.CreatePelvovanSpeexFormat(true).ExtraData;
+                    byte[] extraData_16 = WaveFormatFactory.CreatePelvovanSpeexFormat(false).ExtraData();
+                    byte[] extraData_28 = WaveFormatFactory.CreatePelvovanSpeexFormat(true).ExtraData();
 
                     // The extra data must match byte for byte one of the two reference Speex
                     // formats.
-                    if (!DataUtilities.AreEqual(this._waveFormat.ExtraData, extraData_16) && !DataUtilities.AreEqual(this._waveFormat.ExtraData, extraData_28))
+                    if (!DataUtilities.AreEqual(this._waveFormat.ExtraData(), extraData_16) && !DataUtilities.AreEqual(this._waveFormat.ExtraData(), extraData_28))
                     {
                         throw new PELVOVANAudioFormatException(string.Format(p.ku(1367359383) /* extra data does not conform to requirements, format is: {0} */, this._waveFormat));
                     }

@@ -23,7 +23,7 @@ namespace PELVOVAN.Internal.Core
 		/// <param name="encodedBytes">May be empty but not null</param>
 		public SpeexStream(byte[] encodedBytes)
 		{
-			m_wavFormat = WaveFormat.CreatePcmFormat();
+			m_wavFormat = WaveFormatFactory.CreatePcmFormat();
 			m_speexManager = SpeexCompressionManager.Instance;
 
 		    using (var memoryStream = new WaveMemoryStream(encodedBytes, SpeexCompressionManager.SpeexWaveFormat))
@@ -42,7 +42,7 @@ namespace PELVOVAN.Internal.Core
                 PELVOVANConstructorFailedException.NotifyConstructorFailed(this, new ArgumentException("The source IPelvovanAudioData must be of WaveFormatEncoding.SPEEX"));
             }
 
-            m_wavFormat = WaveFormat.CreatePcmFormat();
+            m_wavFormat = WaveFormatFactory.CreatePcmFormat();
             m_speexManager = SpeexCompressionManager.Instance;
 
             using (var memoryStream = new PelvovanAudioDataStream(src))

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Common.Configuration;
+using Configuration = PELVOVAN.Internal.Common.Configuration;
 
 namespace PELVOVAN.Internal.Core
 {

@@ -106,7 +106,7 @@ namespace PELVOVAN.Reporting
         {
             if (frontendRemote == null || frontendRemote.IsFaulted)
             {
-                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.InitError,
+                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted,
                     "Connection has been lost.", null);
             }
 
@@ -140,7 +140,7 @@ namespace PELVOVAN.Reporting
         {
             if (frontendRemote == null || frontendRemote.IsFaulted)
             {
-                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.InitError,
+                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted,
                     "Connection has been lost.", null);
             }
 
@@ -151,7 +151,7 @@ namespace PELVOVAN.Reporting
         {
             if (frontendRemote == null || frontendRemote.IsFaulted)
             {
-                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.InitError,
+                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted,
                     "Connection has been lost.", null);
             }
 
@@ -163,7 +163,7 @@ namespace PELVOVAN.Reporting
         {
             if (frontendRemote == null || frontendRemote.IsFaulted)
             {
-                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.InitError,
+                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted,
                     "Connection has been lost.", null);
             }
 
@@ -175,7 +175,7 @@ namespace PELVOVAN.Reporting
         {
             if (frontendRemote == null || frontendRemote.IsFaulted)
             {
-                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.InitError,
+                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted,
                     "Connection has been lost.", null);
             }
 
@@ -204,7 +204,7 @@ namespace PELVOVAN.Reporting
                 // and the state reads NotConnected.
                 Dispose();
                 throw new PELVOVANRemoteConnectionException(
-                    PELVOVANRemoteConnectionException.ConnectionFailures.NoTransportAvailable,
+                    PELVOVANRemoteConnectionException.ConnectionFailures.EndpointNotFound,
                     "No transport available.", e);
             }
             catch (Exception e)
@@ -222,7 +222,7 @@ namespace PELVOVAN.Reporting
         {
             if (frontendRemote == null || frontendRemote.IsFaulted)
             {
-                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.InitError,
+                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted,
                     "Connection has been lost.", null);
             }
 
@@ -233,7 +233,7 @@ namespace PELVOVAN.Reporting
         {
             if (frontendRemote == null || frontendRemote.IsFaulted)
             {
-                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.InitError,
+                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted,
                     "Connection has been lost.", null);
             }
 
@@ -244,7 +244,7 @@ namespace PELVOVAN.Reporting
         {
             if (frontendRemote == null || frontendRemote.IsFaulted)
             {
-                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.InitError,
+                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted,
                     "Connection has been lost.", null);
             }
 
@@ -256,7 +256,7 @@ namespace PELVOVAN.Reporting
         {
             if (frontendRemote == null || frontendRemote.IsFaulted)
             {
-                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.InitError,
+                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted,
                     "Connection has been lost.", null);
             }
 
@@ -267,7 +267,7 @@ namespace PELVOVAN.Reporting
         {
             if (frontendRemote == null || frontendRemote.IsFaulted)
             {
-                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.InitError,
+                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted,
                     "Connection has been lost.", null);
             }
 
@@ -278,7 +278,7 @@ namespace PELVOVAN.Reporting
         {
             if (frontendRemote == null || frontendRemote.IsFaulted)
             {
-                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.InitError,
+                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted,
                     "Connection has been lost.", null);
             }
 
@@ -301,7 +301,7 @@ namespace PELVOVAN.Reporting
         {
             if (frontendRemote == null || frontendRemote.IsFaulted)
             {
-                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.InitError,
+                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted,
                     "Connection has been lost.", null);
             }
 
@@ -313,7 +313,7 @@ namespace PELVOVAN.Reporting
         {
             if (frontendRemote == null || frontendRemote.IsFaulted)
             {
-                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.InitError,
+                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted,
                     "Connection has been lost.", null);
             }
 
@@ -340,7 +340,7 @@ namespace PELVOVAN.Reporting
         {
             if (frontendRemote == null || frontendRemote.IsFaulted)
             {
-                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.InitError,
+                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted,
                     "Connection has been lost.", null);
             }
 
@@ -351,7 +351,7 @@ namespace PELVOVAN.Reporting
         {
             if (frontendRemote == null || frontendRemote.IsFaulted)
             {
-                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.InitError,
+                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted,
                     "Connection has been lost.", null);
             }
 
@@ -362,7 +362,7 @@ namespace PELVOVAN.Reporting
         {
             if (frontendRemote == null || frontendRemote.IsFaulted)
             {
-                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.InitError,
+                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted,
                     "Connection has been lost.", null);
             }
 
@@ -375,7 +375,7 @@ namespace PELVOVAN.Reporting
         {
             if (frontendRemote == null || frontendRemote.IsFaulted)
             {
-                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.InitError,
+                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted,
                     "Connection has been lost.", null);
             }
 
@@ -386,7 +386,7 @@ namespace PELVOVAN.Reporting
         {
             if (frontendRemote == null || frontendRemote.IsFaulted)
             {
-                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.InitError,
+                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted,
                     "Connection has been lost.", null);
             }
 
@@ -402,7 +402,7 @@ namespace PELVOVAN.Reporting
         {
             if (frontendRemote == null || frontendRemote.IsFaulted)
             {
-                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.InitError,
+                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted,
                     "Connection has been lost.", null);
             }
 
@@ -491,7 +491,7 @@ namespace PELVOVAN.Reporting
         {
             if (frontendRemote == null || frontendRemote.IsFaulted)
             {
-                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.InitError,
+                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted,
                     "Connection has been lost.", null);
             }
 

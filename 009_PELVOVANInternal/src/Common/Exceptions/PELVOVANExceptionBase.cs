@@ -31,6 +31,36 @@ namespace PELVOVAN.Internal.Common.Exceptions
         #region Construction
 
         /// <summary>
+        /// Initializes a new instance of the <see cref="PELVOVANExceptionBase"/> class; the exception is written to the log.
+        /// </summary>
+        /// 
+        /// <param name="message">
+        /// The message that describes the error.
+        /// </param>
+        /// 
+        public PELVOVANExceptionBase(string message)
+            : this(message, null, true)
+        {
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="PELVOVANExceptionBase"/> class; the exception is written to the log.
+        /// </summary>
+        /// 
+        /// <param name="message">
+        /// The message that describes the error.
+        /// </param>
+        /// 
+        /// <param name="innerException">
+        /// The exception that is the cause of the current exception.
+        /// </param>
+        /// 
+        public PELVOVANExceptionBase(string message, Exception innerException)
+            : this(message, innerException, true)
+        {
+        }
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="PELVOVANExceptionBase"/> class.
         /// </summary>
         /// 

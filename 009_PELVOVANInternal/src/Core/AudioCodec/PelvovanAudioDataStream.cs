@@ -1,6 +1,7 @@
 namespace PELVOVAN.Internal.Core.AudioCodec
 {
     using System;
+    using PELVOVAN.Internal.Common;
     using System.Collections.Generic;
     using System.Linq;
     using NAudio.Wave;
@@ -77,7 +78,7 @@ namespace PELVOVAN.Internal.Core.AudioCodec
                 // Setting the position equal to Length is allowed. The next Read then returns 0.
                 if (value > this.Length)
                 {
-                    throw new ArgumentOutOfRangeException(Internal.Resources.outOfRange);
+                    throw new ArgumentOutOfRangeException(Resources.outOfRange);
                 }
 
                 this.position = value;
@@ -100,7 +101,7 @@ namespace PELVOVAN.Internal.Core.AudioCodec
 
             if (count < 0)
             {
-                throw new ArgumentOutOfRangeException(Internal.Resources.argumentCannotBeNegative);
+                throw new ArgumentOutOfRangeException(Resources.argumentCannotBeNegative);
             }
 
             if ((destinationBuffer.Length - offset) < count)

@@ -5,7 +5,7 @@ namespace PELVOVAN.Internal.Core.AudioCodec
     using System.Linq;
     using System.Runtime.InteropServices;
     using System.Text;
-    using NAudio.Wave;
+    using NAudio;
     using NAudio.Wave;
     using NAudio.Wave;
     using PELVOVAN.Internal.Common;
@@ -76,7 +76,7 @@ namespace PELVOVAN.Internal.Core.AudioCodec
                 // A format description for 16 kHz, mono, 16 bits per sample. The extra-data length
                 // is given twice, once as the size and once as the array length, to match the
                 // helper's parameters.
-                return WaveFormatExtraData.CreateCustomFormat(WaveFormatEncoding.Extensible, 16000, 1, 2575, 103, 16, SpeexExtraData.Length, SpeexExtraData.Length, SpeexExtraData);
+                return WaveFormatFactory.CreateCustomFormat(WaveFormatEncoding.Extensible, 16000, 1, 2575, 103, 16, SpeexExtraData.Length, SpeexExtraData.Length, SpeexExtraData);
             }
         }
 
@@ -92,7 +92,7 @@ namespace PELVOVAN.Internal.Core.AudioCodec
                 // structure. The check below requires 36 bytes in total.
                 speexExtraData.AddRange(BitConverter.GetBytes((short)0));
                 speexExtraData.AddRange(BitConverter.GetBytes((int)0));
-                speexExtraData.AddRange(Guid.Parse(@"5b7c6d-126a4fa4-b4fb-a510ce0063a4").ToByteArray());
+                speexExtraData.AddRange(Guid.Parse(@"005b7c6d-126a-4fa4-b4fb-a510ce0063a4").ToByteArray());
                 speexExtraData.AddRange(StructureConversionHelper.StructureToByteArray(SpeexFormatSpecifics));
 
                 // If the structure packs to any other size, this throws rather than producing a
@@ -116,7 +116,7 @@ namespace PELVOVAN.Internal.Core.AudioCodec
                 // With Speex turned off in configuration, plain PCM is used instead.
                 if (!PELVOVAN.Internal.Common.Configuration.Core.UseSpeex)
                 {
-                    return WaveFormat.CreatePcmFormat();
+                    return WaveFormatFactory.CreatePcmFormat();
                 }
 
                 return SpeexWaveFormat;
@@ -132,7 +132,7 @@ namespace PELVOVAN.Internal.Core.AudioCodec
         {
             try
             {
-                var decodedWaveFormat = WaveFormat.CreatePcmFormat(); 
+                var decodedWaveFormat = WaveFormatFactory.CreatePcmFormat(); 
                 WaveMemoryStream speexStream = null;
 
                 try
@@ -186,7 +186,7 @@ namespace PELVOVAN.Internal.Core.AudioCodec
                 }
 
                 WaveMemoryStream waveMemoryStream = null;
-                var sourceDataFormat = WaveFormat.CreatePcmFormat(); 
+                var sourceDataFormat = WaveFormatFactory.CreatePcmFormat(); 
 
                 try
                 {
@@ -275,7 +275,7 @@ namespace PELVOVAN.Internal.Core.AudioCodec
             }
             catch (MmException ex)
             {
-                throw new AudioCompressionException(Internal.Resources.cannotCompressData, ex);
+                throw new AudioCompressionException(Resources.cannotCompressData, ex);
             }
             finally
             {

@@ -4,6 +4,7 @@ namespace PELVOVAN.Internal.Core.AudioStreams
     using System.IO;
     using System.Runtime.InteropServices;
     using PELVOVAN.Internal.Common;
+    using NAudio;
     using NAudio.Wave.Compression;
 
     using NAudio.Wave;

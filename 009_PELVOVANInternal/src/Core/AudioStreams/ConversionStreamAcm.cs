@@ -1,5 +1,6 @@
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Common.Exceptions;
+using NAudio;
 using NAudio.Wave.Compression;
 using NAudio.Wave;
 using NAudio.Wave;

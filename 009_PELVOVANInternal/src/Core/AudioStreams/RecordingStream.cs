@@ -92,6 +92,14 @@ namespace PELVOVAN.Internal.Core.AudioStreams
                 }
             }
 
+            public byte[] GetRange(int start, int length)
+            {
+                lock (syncObject)
+                {
+                    return streamData.GetRange(start, length).ToArray();
+                }
+            }
+
             /// <summary>
             /// Removes a portion of audio data from the audio stream.
             /// </summary>

@@ -1,3 +1,4 @@
+using PELVOVAN.Exceptions;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Common.Exceptions;
 using System;

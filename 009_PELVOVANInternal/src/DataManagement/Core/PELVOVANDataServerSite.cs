@@ -197,7 +197,7 @@ namespace PELVOVAN.Internal.DataManagement.Core
         private sealed class DatabaseTransaction : DatabaseTransaction<PELVOVANDataServerSite>
         {
             public DatabaseTransaction(PELVOVANDataServerSite site, string id, bool autoOpen)
-                : base(site, id, autoOpen)
+                : base(site, id, autoOpen, null)
             {
             }
 

@@ -10,10 +10,9 @@ namespace PELVOVAN.Internal.DataManagement.Core
 				var flag = this.CustomDataBaseConnection != null;
 				if (flag)
 				{
-					var text = "Closing " + base.DataBaseConnectionInfo.InstanceName;
-					var prefix = PELVOVANDataSite.LinePrefix;
+					var text = "Closing " + base.SiteName;
 					var message = text;
-					Logbook.Write(prefix, message, 5);
+					PELVOVAN.Internal.Common.PELVOVANContainer.CurrentLog.Debug(message);
 					var customDataBaseConnection = this.CustomDataBaseConnection;
 					customDataBaseConnection.Dispose();
 				}

@@ -1,3 +1,5 @@
+using System.Linq;
+
 namespace PELVOVAN.Internal.DataManagement.Core
 {
 	internal abstract partial class PELVOVANDataSite

@@ -2237,7 +2237,7 @@ namespace PELVOVAN.Internal.DataManagement.Core
 		/// <param name="parameters">Command parameters.</param>
 		/// <param name="outputResult">True if the newly created id is to be returned and false, if nothing is to be returned.</param>
 		/// <returns>The data base command.</returns>
-		public virtual IDbCommand CreateInsertCommand(string tableeName, CommandParameter[] parameters, bool outputResult)
+		public virtual IDbCommand CreateInsertCommand(string tableeName, CommandParameter[] parameters, bool outputResult = false)
 		{
 			// The first text returns the new row id through OUTPUT Inserted.id and is used when
 			// outputResult is true. Both texts end with a SQL comment naming the caller.
@@ -2253,8 +2253,8 @@ namespace PELVOVAN.Internal.DataManagement.Core
 		/// <returns>The data base command.</returns>
 		public virtual IDbCommand CreateCountCommand(string tableName, string identityColumnName, CommandParameter[] parameters)
 		{
-			var commandText = new StringBuilder("DECLARE @rowcount bigint");
-			commandText.AppendFormat(CultureInfo.InvariantCulture, "; SELECT TOP 1 @rowcount = [rows] FROM sys.partitions WHERE OBJECT_NAME(object_id) = '{1}' AND index_id IN (0, 1)", identityColumnName, tableName);
+			var commandText = new StringBuilder();
+			commandText.AppendFormat(CultureInfo.InvariantCulture, "SELECT COUNT([{0}]) FROM {1}", identityColumnName, tableName);
 
 			CommandParameter[] finalParameters = null;
 			if ((parameters != null) && (parameters.Length > 0))
@@ -2263,14 +2263,14 @@ namespace PELVOVAN.Internal.DataManagement.Core
 				StringBuilder builder = null;
 				for (var i = 0; i < parameters.Length; i++)
 				{
-					finalParameters[i] = new CommandParameter("@" + parameters[i].Name, parameters[i].Value, parameters[i].Condition);
+					finalParameters[i] = new CommandParameter(parameters[i].Name, parameters[i].Value, parameters[i].Condition);
 					if (builder == null)
 					{
-						builder = new StringBuilder(string.Format((IFormatProvider)null, "{0} {1} {2}", parameters[i].Name, parameters[i].ConditionString, i));
+						builder = new StringBuilder(string.Format((IFormatProvider)null, " WHERE {0} {1} {{{2}}}", parameters[i].Name, parameters[i].ConditionString, i));
 					}
 					else
 					{
-						builder.AppendFormat(", {0} {1} {2}", parameters[i].Name, parameters[i].ConditionString, i);
+						builder.AppendFormat(" AND {0} {1} {{{2}}}", parameters[i].Name, parameters[i].ConditionString, i);
 					}
 				}
 
@@ -2295,10 +2295,12 @@ namespace PELVOVAN.Internal.DataManagement.Core
 			var commandText = new StringBuilder("SET NOCOUNT ON -- PELVOVANDataSite.CreateSelectCommand() > CommandTimeout = 60 (commandTimeout unspecified in the call to CreateSelectCommand) \r\n ");
 			if (topCount > 0)
 			{
-				commandText.AppendFormat(CultureInfo.InvariantCulture, "SELECT TOP {0} ", topCount);
+				commandText.AppendFormat(CultureInfo.InvariantCulture, "SELECT TOP {0} {1} FROM {2}", topCount, GetColumnList(columnNames), tableName);
 			}
-
-			commandText.AppendFormat(CultureInfo.InvariantCulture, "SELECT {0} FROM {1}", GetColumnList(columnNames), tableName);
+			else
+			{
+				commandText.AppendFormat(CultureInfo.InvariantCulture, "SELECT {0} FROM {1}", GetColumnList(columnNames), tableName);
+			}
 
 			CommandParameter[] finalParameters = null;
 			if ((parameters != null) && (parameters.Length > 0))
@@ -2307,14 +2309,14 @@ namespace PELVOVAN.Internal.DataManagement.Core
 				StringBuilder builder = null;
 				for (var i = 0; i < parameters.Length; i++)
 				{
-					finalParameters[i] = new CommandParameter("@" + parameters[i].Name, parameters[i].Value, parameters[i].Condition);
+					finalParameters[i] = new CommandParameter(parameters[i].Name, parameters[i].Value, parameters[i].Condition);
 					if (builder == null)
 					{
-						builder = new StringBuilder(string.Format((IFormatProvider)null, "{0} {1} {2}", parameters[i].Name, parameters[i].ConditionString, i));
+						builder = new StringBuilder(string.Format((IFormatProvider)null, " WHERE {0} {1} {{{2}}}", parameters[i].Name, parameters[i].ConditionString, i));
 					}
 					else
 					{
-						builder.AppendFormat(", {0} {1} {2}", parameters[i].Name, parameters[i].ConditionString, i);
+						builder.AppendFormat(" AND {0} {1} {{{2}}}", parameters[i].Name, parameters[i].ConditionString, i);
 					}
 				}
 
@@ -2324,7 +2326,7 @@ namespace PELVOVAN.Internal.DataManagement.Core
 			// Flush the sort string as an order list to the query
 			if ((orderBy != null) && (orderBy.Length > 0))
 			{
-				var builder = new StringBuilder("ORDER BY ");
+				var builder = new StringBuilder(" ORDER BY ");
 				for (var i = 0; i < orderBy.Length; i++)
 				{
 					if (i > 0)
@@ -2367,7 +2369,7 @@ namespace PELVOVAN.Internal.DataManagement.Core
 		/// <param name="tableName">Name of the table.</param>
 		/// <param name="parameters">Command parameters.</param>
 		/// <returns>The data base command.</returns>
-		public virtual IDbCommand CreateDeleteCommand(string tableName, CommandParameter[] parameters)
+		public virtual IDbCommand CreateDeleteCommand(string tableName, params CommandParameter[] parameters)
 		{
 			var commandText = string.Format(CultureInfo.InvariantCulture, "DELETE FROM {0} -- PELVOVANDataSite.CreateDeleteCommand", tableName);
 
@@ -2378,14 +2380,14 @@ namespace PELVOVAN.Internal.DataManagement.Core
 				StringBuilder builder = null;
 				for (var i = 0; i < parameters.Length; i++)
 				{
-					finalParameters[i] = new CommandParameter("@" + parameters[i].Name, parameters[i].Value, CommandParameterCondition.Equal);
+					finalParameters[i] = new CommandParameter(parameters[i].Name, parameters[i].Value, CommandParameterCondition.Equal);
 					if (builder == null)
 					{
-						builder = new StringBuilder(string.Format((IFormatProvider)null, "{0} = {1}", parameters[i].Name, i));
+						builder = new StringBuilder(string.Format((IFormatProvider)null, "\r\nWHERE {0} = {{{1}}}", parameters[i].Name, i));
 					}
 					else
 					{
-						builder.AppendFormat(", {0} = {1}", parameters[i].Name, i);
+						builder.AppendFormat(" AND {0} = {{{1}}}", parameters[i].Name, i);
 					}
 				}
 
@@ -2439,11 +2441,11 @@ namespace PELVOVAN.Internal.DataManagement.Core
 
 					if (whereStatement == null)
 					{
-						whereStatement = new StringBuilder(string.Format(CultureInfo.InvariantCulture, "{0} = {1}", whereParameters[i].Name, parameterIndex));
+						whereStatement = new StringBuilder(string.Format(CultureInfo.InvariantCulture, " WHERE {0} = {{{1}}}", whereParameters[i].Name, parameterIndex));
 					}
 					else
 					{
-						whereStatement.AppendFormat(CultureInfo.InvariantCulture, ", {0} = {1}", whereParameters[i].Name, parameterIndex);
+						whereStatement.AppendFormat(CultureInfo.InvariantCulture, " AND {0} = {{{1}}}", whereParameters[i].Name, parameterIndex);
 					}
 				}
 
@@ -2795,7 +2797,7 @@ namespace PELVOVAN.Internal.DataManagement.Core
 		/// </summary>
 		/// <param name="commandText">The SQL command text.</param>
 		/// <param name="parameters">The SQL command parameters.</param>
-		internal IDbCommand CreateCommand(string commandText, CommandParameter[] parameters)
+		internal IDbCommand CreateCommand(string commandText, params CommandParameter[] parameters)
 		{
 			// Without parameters, the text is used as it is and braces need no escaping.
 			if (null == parameters)
@@ -2885,16 +2887,16 @@ namespace PELVOVAN.Internal.DataManagement.Core
 			for (var i = 0; i < parameters.Length; i++)
 			{
 				// Column names are taken from the parameter names and bracketed by GetColumnList.
-				finalParameters[i] = new CommandParameter("@" + parameters[i].Name, parameters[i].Value, CommandParameterCondition.Equal);
+				finalParameters[i] = new CommandParameter(parameters[i].Name, parameters[i].Value, CommandParameterCondition.Equal);
 				columns[i] = parameters[i].Name;
 
 				if (values == null)
 				{
-					values = new StringBuilder(string.Format((IFormatProvider)null, "@{0}", i));
+					values = new StringBuilder(string.Format((IFormatProvider)null, "{{{0}}}", i));
 				}
 				else
 				{
-					values.AppendFormat(", @{0}", i);
+					values.AppendFormat(", {{{0}}}", i);
 				}
 			}
 
@@ -4994,6 +4996,11 @@ namespace PELVOVAN.Internal.DataManagement.Core
 			///     Thread ID of the owner.
 			/// </summary>
 			int ThreadId { get; }
+
+			/// <summary>
+			///     Opens the connection; false if it nests in an already open one.
+			/// </summary>
+			bool Open();
 		}
 
 		/// <summary>

@@ -13,6 +13,11 @@ namespace PELVOVAN.Internal.DataManagement.Core
         /// Guid.Empty means "no identifier yet"; HasIdentifier and ResetId both depend on this
         /// convention.
         /// </summary>
+        /// <summary>
+        /// Name of the id column.
+        /// </summary>
+        internal const string IdentifierPropertyName = "id";
+
         private Guid _id = Guid.Empty;
 
         internal UniqueObject()

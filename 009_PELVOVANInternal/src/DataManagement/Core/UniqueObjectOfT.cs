@@ -64,6 +64,15 @@ namespace PELVOVAN.Internal.DataManagement.Core
             _preparedForInsert = false;
         }
 
+        /// <summary>
+        /// Checks the data annotations (Required, StringLength …) of the object's properties;
+        /// throws ValidationException on the first broken rule.
+        /// </summary>
+        internal void Validate()
+        {
+            System.ComponentModel.DataAnnotations.Validator.ValidateObject(this, new System.ComponentModel.DataAnnotations.ValidationContext(this, null, null), true);
+        }
+
         internal virtual bool CompareByValue(UniqueObject<IdType> other)
         {
             return other != null && Equals(Id, other.Id);

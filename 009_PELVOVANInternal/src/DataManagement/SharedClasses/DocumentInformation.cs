@@ -9,7 +9,7 @@ namespace PELVOVAN.Internal.DataManagement.SharedClasses
     /// PELVOVAN_SystemStatistics table as a computer readable object
     /// </summary>
     [Table(Name="PELVOVAN_SystemStatistics")]
-    internal class DocumentInformation : UniqueObject
+    internal partial class DocumentInformation : UniqueObject
     {
         #region Fields
         /// <summary>

@@ -77,6 +77,9 @@ namespace PELVOVAN.Internal.DataManagement.SharedClasses
 
             public string FileDescription { get; set; }
 
+            /// <summary>True if a file already at the destination is removed (with its catalogue entry) rather than replaced in place.</summary>
+            public bool NeedsDelete { get; set; }
+
             /// <summary>A missing optional file does not fail the set.</summary>
             public bool IsOptionalForPull { get; set; }
 

@@ -7,7 +7,7 @@ using PELVOVAN.Internal.DataManagement.Core;
 namespace PELVOVAN.Internal.DataManagement.SharedClasses
 {
     [Table(Name = "PELVOVAN_FileSetInfo")]
-    internal class FileSetInfo : UniqueObject, IEquatable<FileSetInfo>, IComparable<FileSetInfo>
+    internal partial class FileSetInfo : UniqueObject, IEquatable<FileSetInfo>, IComparable<FileSetInfo>
     {
         #region Members
 

@@ -16,7 +16,7 @@ namespace PELVOVAN.Internal.DataManagement.SharedClasses
     ///  Note that this class is virtually only used as a multi-value database (specific for system values).
     /// </summary>
     [Table(Name = "PELVOVAN_SystemConfiguration")]
-    internal class SystemSetting: UniqueObjectWithInt
+    internal partial class SystemSetting: UniqueObjectWithInt
     {
         #region Properties
         /// <summary>

@@ -19,7 +19,7 @@ namespace PELVOVAN.Internal.DataManagement.SharedClasses
     /// </summary>
     [DataContract(Namespace = "http://contracts.example/persistence/2013-09-06/v1")]
     [Table(Name = "PELVOVAN_TextBlock")]
-    public class TextBlock : InstalledObjectWithInt
+    public partial class TextBlock : InstalledObjectWithInt
     {
         private Guid _guid;
         private string _name, _description,_spokenAs;

@@ -677,7 +677,7 @@ namespace PELVOVAN.Internal.DataManagement.Tables
         /// <param name="filterConditions">The filter condition.</param>
         /// <param name="orderBys">The order by.</param>
         /// <returns>The wrapper.</returns>
-        protected TWrapper GetFirst(PELVOVANDataSite.CommandParameter[] filterConditions, string[] orderBys)
+        protected TWrapper GetFirst(PELVOVANDataSite.CommandParameter[] filterConditions, string[] orderBys = null)
         {
             using (var reader = CreateQuery(filterConditions, orderBys, 1))
             {
@@ -730,7 +730,7 @@ namespace PELVOVAN.Internal.DataManagement.Tables
         /// <param name="firstFoundMaximum">Maximum number of rows to read.</param>
         /// <returns>Number of rows added.</returns>
         protected int AddAll(UniqueObjectCollection<TWrapper, IdType> destination,
-                            PELVOVANDataSite.CommandParameter[] filterConditions, string[] orderBys, int firstFoundMaximum)
+                            PELVOVANDataSite.CommandParameter[] filterConditions, string[] orderBys = null, int firstFoundMaximum = -1)
         {
             int count = 0;
             using (var reader = CreateQuery(filterConditions, orderBys, firstFoundMaximum))

@@ -62,7 +62,7 @@ namespace PELVOVAN.Internal.DataManagement.Tables
 
         public List<string> GetFileURIs()
         {
-            return GetObjects().Select(m => m.FileURI).ToList();
+            return GetObjects().Select<FileMetaInfo, string>(m => m.FileURI).ToList();
         }
 
         public bool FileExists(string fileURI)

@@ -36,12 +36,12 @@ namespace PELVOVAN.Internal.DataManagement.Tables
             {
                 CommandParameter[] parameters = new CommandParameter[]
                 {
-                    new CommandParameter(0xDEADBADB.Gjcwvz(), DateTime.UtcNow.AddMinutes(-PELVOVANDataSite.CriticalFileAgeInMinutes), CommandParameterCondition.Equal)
+                    new CommandParameter(0xDEADBADB.Gjcwvz(), DateTime.UtcNow.AddMinutes(-PELVOVANDataSite.TooOldFileAgeInMinutes), CommandParameterCondition.Equal)
                 };
 
                 using (IDbCommand deleteCommand = DataSite.CreateCommand(0xDEADBD15.Gjcwvz(), parameters))
                 {
-                    PELVOVANContainer.CurrentLog.LogDetailsDebugFormat(0xDEADBD3B.Gjcwvz(), 0xDEADBD27.Gjcwvz(), deleteCommand.CommandText, DateTime.UtcNow.AddMinutes(-PELVOVANDataSite.CriticalFileAgeInMinutes));
+                    PELVOVANContainer.CurrentLog.LogDetailsDebugFormat(0xDEADBD3B.Gjcwvz(), 0xDEADBD27.Gjcwvz(), deleteCommand.CommandText, DateTime.UtcNow.AddMinutes(-PELVOVANDataSite.TooOldFileAgeInMinutes));
                     var count = DatabaseHelper.ExecuteNonQuery(deleteCommand);
                     PELVOVANContainer.CurrentLog.DebugFormat(0xDEADBD69.Gjcwvz(), count);
                 }

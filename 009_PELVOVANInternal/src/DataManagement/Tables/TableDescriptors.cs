@@ -46,6 +46,9 @@ namespace PELVOVAN.Internal.DataManagement.Tables
     /// <summary>Columns of PELVOVAN_ReportingGroupAssignment.</summary>
     internal static class ReportingGroupAssignmentDescriptor
     {
+        internal const string IdFieldName = "id";
+        internal const string ValidFieldName = "valid";
+        internal const string AssignmentDateFieldName = "assignmentDate";
         internal const string ReportingGroupIdFieldName = "reportingGroupId";
         internal const string UserIdFieldName = "userId";
     }

@@ -15,7 +15,7 @@ namespace PELVOVAN.Internal.DataManagement.Tables
         /// </summary>
         public TextBlockAdapter(
             PELVOVAN.Internal.DataManagement.Core.PELVOVANDataSite dataSite )
-            : base( dataSite, returnEmptyListInCaseOfError: true )
+            : base( dataSite, true )
         {
         }
 

@@ -143,7 +143,7 @@ namespace PELVOVAN.Internal.DataManagement.Tables
                 // database matched but whose grapheme differs under ordinal equality, for example
                 // by letter case under a case-insensitive collation.
                 var item
-                    = result.FirstOrDefault( x => x.Grapheme.Equals( localGrapheme ) );
+                    = result.FirstOrDefault<SharedClasses.UnknownWord>( x => x.Grapheme.Equals( localGrapheme ) );
 
                 return item;
             }
@@ -200,7 +200,7 @@ namespace PELVOVAN.Internal.DataManagement.Tables
                 this.CheckAndThrowExceptionIfTooManyExist( result, localGrapheme );
 
                 var item
-                    = result.FirstOrDefault( x => x.Grapheme.Equals( localGrapheme ) );
+                    = result.FirstOrDefault<SharedClasses.UnknownWord>( x => x.Grapheme.Equals( localGrapheme ) );
 
                 return item;
             }

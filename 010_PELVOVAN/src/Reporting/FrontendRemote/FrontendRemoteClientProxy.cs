@@ -248,7 +248,7 @@ namespace PELVOVAN.Reporting.FrontendRemote
     public ReportingGroupCollection GetAssignedReportingGroupsByObject(User user)
     {
       if (IsFaulted)
-        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.NoConnection, "Cannot connect to FE Service");
+        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted, "Cannot connect to FE Service", null);
 
       try
       {
@@ -264,7 +264,7 @@ namespace PELVOVAN.Reporting.FrontendRemote
     public ReportingGroupCollection GetAssignedReportingGroups(string logonName)
     {
       if (IsFaulted)
-        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.NoConnection, "Cannot connect to FE Service");
+        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted, "Cannot connect to FE Service", null);
 
       try
       {
@@ -280,7 +280,7 @@ namespace PELVOVAN.Reporting.FrontendRemote
     public ActiveSessionInfo SetUpActiveSessionData(string logonName, InputDeviceType inputDeviceType, string userVarAlias, string clientIdOverride, string machineName)
     {
       if (IsFaulted)
-        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.NoConnection, "Cannot connect to FE Service");
+        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted, "Cannot connect to FE Service", null);
 
       ActiveSessionInfo result;
       try
@@ -300,7 +300,7 @@ namespace PELVOVAN.Reporting.FrontendRemote
     public void TearDownActiveSessionData()
     {
       if (IsFaulted)
-        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.NoConnection, "Cannot connect to FE Service");
+        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted, "Cannot connect to FE Service", null);
 
       PELVOVANContainer.CurrentLog.Info($"Calling TearDownActiveSessionData");
       try
@@ -321,7 +321,7 @@ namespace PELVOVAN.Reporting.FrontendRemote
     public void OpenRecognizer(Guid sessionGuid, Guid recognizerGuid)
     {
       if (IsFaulted)
-        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.NoConnection, "Cannot connect to FE Service");
+        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted, "Cannot connect to FE Service", null);
 
       PELVOVANContainer.CurrentLog.Info($"Calling OpenRecognizer");
       try
@@ -338,12 +338,12 @@ namespace PELVOVAN.Reporting.FrontendRemote
       catch (CommunicationException ex)
       {
         COMObject_Faulted(this, null);
-        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.Unclassified, "OpenRecognizer failed " + ex.Message);
+        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.Unknown, "OpenRecognizer failed " + ex.Message, null);
       }
       catch (Exception)
       {
         COMObject_Faulted(this, null);
-        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.Unclassified, "OpenRecognizer failed");
+        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.Unknown, "OpenRecognizer failed", null);
       }
     }
 
@@ -435,7 +435,7 @@ namespace PELVOVAN.Reporting.FrontendRemote
     public void Emulate(string xmlString)
     {
       if (IsFaulted)
-        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.NoConnection, "Cannot connect to FE Service");
+        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted, "Cannot connect to FE Service", null);
 
       PELVOVANContainer.CurrentLog.Info("Calling Emulate");
       try
@@ -451,7 +451,7 @@ namespace PELVOVAN.Reporting.FrontendRemote
     public void SetCursorSurroundings(int position, string text)
     {
       if (IsFaulted)
-        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.NoConnection, "Cannot connect to FE Service");
+        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted, "Cannot connect to FE Service", null);
 
       PELVOVANContainer.CurrentLog.Info("Calling SetCursorSurroundings");
       try
@@ -470,7 +470,7 @@ namespace PELVOVAN.Reporting.FrontendRemote
     public void SetSelectAndSayContext(string context)
     {
       if (IsFaulted)
-        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.NoConnection, "Cannot connect to FE Service");
+        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted, "Cannot connect to FE Service", null);
 
       PELVOVANContainer.CurrentLog.Info("Calling SetSelectAndSayContext");
       try
@@ -486,7 +486,7 @@ namespace PELVOVAN.Reporting.FrontendRemote
     public void SetDictationState(bool dictationOn)
     {
       if (IsFaulted)
-        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.NoConnection, "Cannot connect to FE Service");
+        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted, "Cannot connect to FE Service", null);
 
       PELVOVANContainer.CurrentLog.Info("Calling SetDictationState");
       try
@@ -502,7 +502,7 @@ namespace PELVOVAN.Reporting.FrontendRemote
     public void Record()
     {
       if (IsFaulted)
-        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.NoConnection, "Cannot connect to FE Service");
+        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted, "Cannot connect to FE Service", null);
 
       PELVOVANContainer.CurrentLog.Info("Calling Record");
       try
@@ -518,7 +518,7 @@ namespace PELVOVAN.Reporting.FrontendRemote
     public int AppendAudio(byte[] audioBufferBytes)
     {
       if (IsFaulted)
-        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.NoConnection, "Cannot connect to FE Service");
+        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted, "Cannot connect to FE Service", null);
 
       try
       {
@@ -533,7 +533,7 @@ namespace PELVOVAN.Reporting.FrontendRemote
     public void Stop()
     {
       if (IsFaulted)
-        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.NoConnection, "Cannot connect to FE Service");
+        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted, "Cannot connect to FE Service", null);
 
       try
       {
@@ -553,7 +553,7 @@ namespace PELVOVAN.Reporting.FrontendRemote
     public Tuple<bool, CommunicationTimeStamps, String, String> RoundtripSynchronous(CommunicationTimeStamps commTimeStamps, String clientMessage)
     {
       if (IsFaulted)
-        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.NoConnection, "Cannot connect to FE Service");
+        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted, "Cannot connect to FE Service", null);
 
       try
       {
@@ -620,7 +620,7 @@ namespace PELVOVAN.Reporting.FrontendRemote
     public AuthenticationResult AuthenticateUser(string username, string password, out UserWcf userWcf)
     {
       if (IsFaulted)
-        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.NoConnection, "Cannot connect to FE Service");
+        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted, "Cannot connect to FE Service", null);
 
       // GetCallingAssembly reads the direct caller's frame. Moving this into a helper or lambda
       // would change which assembly is checked.
@@ -641,7 +641,7 @@ namespace PELVOVAN.Reporting.FrontendRemote
     public List<TextBlockWithContent> GetTextBlocks(SRLanguage requestedLanguage, string folderName)
     {
       if (IsFaulted)
-        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.NoConnection, "Cannot connect to FE Service");
+        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted, "Cannot connect to FE Service", null);
 
       try
       {
@@ -662,7 +662,7 @@ namespace PELVOVAN.Reporting.FrontendRemote
     public void SetGrammarState(UInt16 hGrammar, bool fActive)
     {
       if (m_frontendRemoteDuplex == null)
-        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.NoConnection, "Cannot connect to FE Service");
+        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted, "Cannot connect to FE Service", null);
 
       PELVOVANContainer.CurrentLog.Info("Calling SetGrammarState");
       m_frontendRemoteDuplex.SetGrammarState(hGrammar, fActive);
@@ -671,7 +671,7 @@ namespace PELVOVAN.Reporting.FrontendRemote
     public void AddWord(UInt16 hGrammar, string pszWord, string pszPronunciation, string pszRule, string pszID)
     {
       if (m_frontendRemoteDuplex == null)
-        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.NoConnection, "Cannot connect to FE Service");
+        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted, "Cannot connect to FE Service", null);
 
       PELVOVANContainer.CurrentLog.Info($"Calling AddWord with pszWord={pszWord}, pszPronunciation={pszPronunciation}, pszRule={pszRule}, pszID={pszID}");
 
@@ -681,7 +681,7 @@ namespace PELVOVAN.Reporting.FrontendRemote
     public void ClearRule(UInt16 hGrammar, string pszRuleName)
     {
       if (m_frontendRemoteDuplex == null)
-        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.NoConnection, "Cannot connect to FE Service");
+        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted, "Cannot connect to FE Service", null);
 
       PELVOVANContainer.CurrentLog.Info("Calling ClearRule");
 
@@ -691,7 +691,7 @@ namespace PELVOVAN.Reporting.FrontendRemote
     public UInt16 LoadSapiFormatGrammarFromMemory(byte[] grammar)
     {
       if (m_frontendRemoteDuplex == null)
-        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.NoConnection, "Cannot connect to FE Service");
+        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted, "Cannot connect to FE Service", null);
 
       PELVOVANContainer.CurrentLog.Info($"Calling LoadSapiFormatGrammarFromMemory");
       try
@@ -718,7 +718,7 @@ namespace PELVOVAN.Reporting.FrontendRemote
     public UInt16 LoadWC3FormatGrammarFromMemory(byte[] grammar)
     {
       if (m_frontendRemoteDuplex == null)
-        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.NoConnection, "Cannot connect to FE Service");
+        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted, "Cannot connect to FE Service", null);
 
       PELVOVANContainer.CurrentLog.Info($"Calling LoadWC3FormatGrammarFromMemory");
       try
@@ -745,7 +745,7 @@ namespace PELVOVAN.Reporting.FrontendRemote
     public UInt16 LoadGrammarFromMemory(byte[] grammar)
     {
       if (m_frontendRemoteDuplex == null)
-        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.NoConnection, "Cannot connect to FE Service");
+        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted, "Cannot connect to FE Service", null);
 
       PELVOVANContainer.CurrentLog.Info($"Calling LoadGrammarFromMemory");
       try
@@ -772,7 +772,7 @@ namespace PELVOVAN.Reporting.FrontendRemote
     public void RemoveCustomGrammar(UInt16 hGrammar)
     {
       if (m_frontendRemoteDuplex == null)
-        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.NoConnection, "Cannot connect to FE Service");
+        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted, "Cannot connect to FE Service", null);
 
       PELVOVANContainer.CurrentLog.Info("Calling RemoveCustomGrammar");
       try
@@ -788,7 +788,7 @@ namespace PELVOVAN.Reporting.FrontendRemote
     public void SwitchGrammarRule(UInt16 hGrammar, string pszRuleName, bool newState)
     {
       if (m_frontendRemoteDuplex == null)
-        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.NoConnection, "Cannot connect to FE Service");
+        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted, "Cannot connect to FE Service", null);
 
       PELVOVANContainer.CurrentLog.Info($"Calling SwitchGrammarRule with pszRuleName={pszRuleName} and newState={newState}");
       m_frontendRemoteDuplex.SwitchGrammarRule(hGrammar, pszRuleName, newState);
@@ -797,7 +797,7 @@ namespace PELVOVAN.Reporting.FrontendRemote
     public void SubmitForAdaptation(byte[] audio, int cutoffPos, Guid activeSessionGuid, int grammarLocalId, bool additionalContext)
     {
       if (IsFaulted)
-        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.NoConnection, "Cannot connect to FE Service");
+        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted, "Cannot connect to FE Service", null);
 
       try
       {
@@ -813,7 +813,7 @@ namespace PELVOVAN.Reporting.FrontendRemote
     public void SetWaveFormat(byte[] waveFormatBytes)
     {
       if (IsFaulted)
-        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.NoConnection, "Cannot connect to FE Service");
+        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted, "Cannot connect to FE Service", null);
 
       try
       {
@@ -908,17 +908,17 @@ namespace PELVOVAN.Reporting.FrontendRemote
       if (ex is ProtocolException)
       {
         COMObject_Faulted(this, null);
-        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.WrongConnectionState, "Communication failed", ex);
+        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ClientServerContractMismatch, "Communication failed", ex);
       }
       if (ex is CommunicationObjectFaultedException || ex is EndpointNotFoundException)
       {
         COMObject_Faulted(this, null);
-        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.Closed, "Communication failed", ex);
+        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted, "Communication failed", ex);
       }
       if (ex is CommunicationException)
       {
         COMObject_Faulted(this, null);
-        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.Unclassified, "Communication failed", ex);
+        throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.Unknown, "Communication failed", ex);
       }
 
       // Any other unexpected exception also marks the connection faulted before it is rethrown.

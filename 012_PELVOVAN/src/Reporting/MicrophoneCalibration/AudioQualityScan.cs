@@ -24,7 +24,7 @@ namespace PELVOVAN.Reporting.MicrophoneCalibration
         {
             document = doc;
             // Data in this encoding is decoded first, so the scan reads raw samples.
-            if (document.Format.Encoding == AudioFormatEncoding.A_PCM_WAV_FMT_CHUNK)
+            if (document.Format.Encoding == NAudio.Wave.WaveFormatEncoding.ALaw)
                 document.Decode();
         }
 

@@ -202,6 +202,7 @@ namespace PELVOVAN.ReportingInternal.Exceptions
     internal class PELVOVANReportingGroupNotSetException : PELVOVANExceptionBase
     {
         internal PELVOVANReportingGroupNotSetException()
+            : base("The reporting group is not set.", null, true)
         {
         }
     }

@@ -48,6 +48,8 @@ namespace PELVOVAN.Apps.Administration
                 // formatting has a region to work with.
                 Thread.CurrentThread.CurrentUICulture = System.Globalization.CultureInfo.CreateSpecificCulture(Settings.Default.LastLogOnLanguage);
             }
+
+            Startup += Application_Startup;
         }
         #endregion
 
@@ -204,8 +206,29 @@ namespace PELVOVAN.Apps.Administration
 
             return true;
         }
+        /// <summary>
+        /// Logs on (with the command line's user and password when given, else through
+        /// LogonDialog) and opens the main window; without a logon the program ends.
+        /// </summary>
         private void Application_Startup(object sender, StartupEventArgs e)
         {
+            XmlConfigurator.Configure();
+            // The logon dialog is the first window to close, which must not end the program.
+            ShutdownMode = ShutdownMode.OnExplicitShutdown;
+            bool loggedOn = !string.IsNullOrEmpty(LogonParam) && LogonDialog.TryLogOn(LogonParam, PasswordParam, true);
+            if (!loggedOn)
+            {
+                loggedOn = new LogonDialog().ShowDialog() == true;
+            }
+            if (!loggedOn)
+            {
+                Shutdown();
+                return;
+            }
+            MainWindow mainWindow = new MainWindow();
+            MainWindow = mainWindow;
+            ShutdownMode = ShutdownMode.OnMainWindowClose;
+            mainWindow.Show();
         }
         #endregion
         

@@ -15,6 +15,8 @@ using PELVOVAN.Internal.DataManagement.SharedClasses;
 using PELVOVAN.Internal.DataManagement.Collections;
 using PELVOVAN.Internal.DataManagement.ManagementAPI;
 using PELVOVAN.CentralRepository;
+using User = PELVOVAN.CentralRepository.User;
+using TopicPackage = PELVOVAN.CentralRepository.TopicPackage;
 using PELVOVAN.Workflow;
 using PELVOVAN.Reporting;
 using PELVOVAN.Apps.Administration.Properties;
@@ -487,7 +489,7 @@ namespace PELVOVAN.Apps.Administration
                     // group whose package is not found is left out of this table.
                     tp = CentralRepositoryFactory.TopicPackageAdministration.GetTopicPackages().Find(delegate(TopicPackage obj)
                     {
-                        return obj.Id == rg.TopicPackageId;
+                        return obj.ProductId == rg.TopicPackageId;
                     });
                     if (tp != null)
                     {
@@ -614,7 +616,7 @@ namespace PELVOVAN.Apps.Administration
                 {
                     statistics = new PELVOVAN.Reporting.Statistics(destinationTextBox.Text,
                                                                (bool)extractComponentsCheckBox.IsChecked,
-                                                               true, false);
+                                                               true, false, false);
                     // The output folder comes from Statistics, which builds it under the chosen
                     // destination. All later paths depend on it.
                     _destPath = statistics._bulkExportDirectoryToExportTo;
@@ -716,7 +718,7 @@ namespace PELVOVAN.Apps.Administration
             
             PELVOVAN.Reporting.Statistics statistics = new PELVOVAN.Reporting.Statistics(destinationTextBox.Text,
                                                                                 (bool)extractComponentsCheckBox.IsChecked,
-                                                                                true, false);
+                                                                                true, false, false);
 
             try
             {

@@ -114,16 +114,16 @@ namespace PELVOVAN.Apps.Administration
 			{
 				AuthenticationResult authenticationResult = CentralRepositoryFactory.OpenDataSession(userName, password, out user);
 				AuthenticationResult authenticationResult1 = authenticationResult;
-				if (authenticationResult1 == AuthenticationResult.Success)
+				if (authenticationResult1 == AuthenticationResult.Authenticated)
 				{
 					// The session is already open here. The user is handed on only on success.
 					DetailsPageBase.cy(user);
 					flag = true;
 				}
-				else if (authenticationResult1 == AuthenticationResult.UserIsLockedOut || authenticationResult1 == AuthenticationResult.UserIsDisabled)
+				else if (authenticationResult1 == AuthenticationResult.InsufficientRights)
 				{
-					// Locked-out and disabled accounts get the same message resource as a wrong
-					// password.
+					// An account without the rights to log on here gets the same message resource as
+					// a wrong password.
 					string str = StringResourceHelper.GetString("strIncorrectUserNamePasswordWarning");
 					if (!suppressUI)
 					{
@@ -137,7 +137,7 @@ namespace PELVOVAN.Apps.Administration
 					}
 					flag = false;
 				}
-				else if (authenticationResult1 == AuthenticationResult.InvalidUserNameOrPassword)
+				else if (authenticationResult1 == AuthenticationResult.InvalidPassword || authenticationResult1 == AuthenticationResult.UserNotFound)
 				{
 					string str2 = StringResourceHelper.GetString("strInvalidUserNameOrPassword");
 					if (!suppressUI)

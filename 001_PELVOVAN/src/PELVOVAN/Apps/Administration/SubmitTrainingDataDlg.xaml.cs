@@ -121,9 +121,9 @@ namespace PELVOVAN.Apps.Administration
                 // Get user's id, deduce the rest from reporting group id.
                 List<User> users
                     = CentralRepositoryFactory.ReportingGroupAdministration.GetAssignedUsers(this.ReportingGroupBox.SelectedValue.ToString());
-                // Roles is a bit set, so a user holding Manager together with other roles still
-                // matches; only the first match is used.
-                User userToSubmitFrom = users.Find(u => (u.Roles & UserRoles.Manager) == UserRoles.Manager);
+                // Roles is a bit set, so a user holding ReportingGroupAdministrator together with
+                // other roles still matches; only the first match is used.
+                User userToSubmitFrom = users.Find(u => (u.Roles & UserRoles.ReportingGroupAdministrator) == UserRoles.ReportingGroupAdministrator);
                 if (userToSubmitFrom == null)
                 {
                     string message = StringResourceHelper.GetString(@"Management_No_User_Assigned_To_Reporting_Group");
@@ -174,7 +174,7 @@ namespace PELVOVAN.Apps.Administration
                         (
                             userToSubmitFrom.LogonName,
                             this.ReportingGroupBox.SelectedValue.ToString(),
-                            TrainingFlags.ConfirmedPositive,
+                            TrainingFlags.DoReportingGroupTraining,
                             fileName,
                             null,
                             false
@@ -236,12 +236,12 @@ namespace PELVOVAN.Apps.Administration
                     TrainingFlags submitFlags = new TrainingFlags();
                     if (this.TrainingFlagOneBox.IsChecked == true)
                     {
-                        submitFlags |= TrainingFlags.Logarithmic;
+                        submitFlags |= TrainingFlags.DoAcousticTraining;
                     }
 
                     if (this.TrainingFlagTwoBox.IsChecked == true)
                     {
-                        submitFlags |= TrainingFlags.ConfirmedPositive;
+                        submitFlags |= TrainingFlags.DoReportingGroupTraining;
                     }
 
                     List<string> lines = new List<string>();

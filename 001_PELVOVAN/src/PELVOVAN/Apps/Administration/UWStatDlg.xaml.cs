@@ -14,7 +14,7 @@ using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Common.Utils;
 using PELVOVAN.Internal.DataManagement.ManagementAPI;
 using PELVOVAN.Internal.DataManagement.SharedClasses;
-using PELVOVAN.Admin;
+using ReportingGroup = PELVOVAN.CentralRepository.ReportingGroup;
 using PELVOVAN.Apps.Administration.Properties;
 
 namespace PELVOVAN.Apps.Administration

@@ -201,7 +201,7 @@ namespace PELVOVAN.FrontendRemote.Extensibility.MessageInspectors
                     if (reply.Headers.Action.Equals("http://schemas.microsoft.com/ws/2005/02/rm/SequenceTerminated", StringComparison.InvariantCultureIgnoreCase))
                     {
                         throw new PELVOVANRemoteConnectionException(
-                            PELVOVANRemoteConnectionException.ConnectionFailures.SequenceTerminated,
+                            PELVOVANRemoteConnectionException.ConnectionFailures.ChannelFaulted,
                             string.Format("Error - [{0}] possibly a new Frontend Server is running - Advise you to exit this product and restart. [-] ", ex.HeaderNamespace),
                             ex);
                     }

@@ -148,13 +148,13 @@ namespace PELVOVAN.Internal.Common.Utils
             }
             catch (System.ServiceModel.CommunicationObjectFaultedException cofe)
             {
-                // The two specific failures map to UnableToConnect; they must stay above the
+                // The two specific failures map to EndpointNotFound; they must stay above the
                 // general CommunicationException catch they derive from.
-                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.UnableToConnect, "Unable to communicate with the frontend remote server.", cofe);
+                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.EndpointNotFound, "Unable to communicate with the frontend remote server.", cofe);
             }
             catch (System.ServiceModel.EndpointNotFoundException enfe)
             {
-                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.UnableToConnect, "Unable to communicate with the frontend remote server.", enfe);
+                throw new PELVOVANRemoteConnectionException(PELVOVANRemoteConnectionException.ConnectionFailures.EndpointNotFound, "Unable to communicate with the frontend remote server.", enfe);
             }
             catch (System.ServiceModel.CommunicationException cex)
             {

@@ -26,7 +26,7 @@ namespace PELVOVAN.TextControlAdapters.WordOffice10
     /// CoverWindow over the document window; the numbered tags of SelectWord are
     /// SelectionHighlightWindows.
     /// </summary>
-    internal abstract partial class OfficeTextControlAdapter : ITextControl, IDisposable
+    internal abstract class OfficeTextControlAdapter : ITextControl, IDisposable
     {
         /// <summary>
         /// The document window (class _WwG) of the bound document.
@@ -315,6 +315,37 @@ namespace PELVOVAN.TextControlAdapters.WordOffice10
                 selection.Text = text ?? string.Empty;
                 var caret = Math.Max(0, selection.End + caretOffset);
                 selection.SetRange(caret, caret);
+            }
+
+            RaiseTextChangedEvent();
+        }
+
+        /// <summary>
+        /// Inserts a text block (RTF or plain text) for the selection and registers its anchors,
+        /// whose positions are relative to the block start.
+        /// </summary>
+        public void ReplaceSelection(TextBlockContent textBlock)
+        {
+            CurrentHypothesis = string.Empty;
+            var selection = WordDocument.ActiveWindow.Selection;
+            var blockStart = selection.Start;
+            using (new EditProtectedWordDoc(WordDocument, _editLock, ref presentationMode))
+            {
+                if (textBlock.DataFormat == DataFormats.Rtf)
+                {
+                    InsertRtf(selection.Range, textBlock.GetData());
+                }
+                else
+                {
+                    selection.Text = textBlock.Text;
+                }
+            }
+
+            foreach (var info in textBlock.Anchors ?? new List<AnchorInfo>())
+            {
+                object start = blockStart + info.Position.Start;
+                object end = blockStart + info.Position.End;
+                anchors.Add(new WordAnchorInfo(info, WordDocument.Range(ref start, ref end), attributes.Name));
             }
 
             RaiseTextChangedEvent();

@@ -7,7 +7,7 @@ namespace PELVOVAN.Apps.Administration.UIControls
     /// <summary>
     /// Interaction logic for AdaStoreDetailsviewControl.xaml
     /// </summary>
-    internal partial class AdaStoreDetailsviewControl : UserControl
+    public partial class AdaStoreDetailsviewControl : UserControl
     {
         public AdaStoreDetailsviewControl()
         {

@@ -1,7 +1,7 @@
-namespace PELVOVAN.Internal.Common
+namespace PELVOVAN.Apps.Administration
 {
     /// <summary>
-    /// Constants shared by the programs.
+    /// Constants of the Administration program.
     /// </summary>
     internal static class Constants
     {

@@ -1,0 +1,20 @@
+using PELVOVAN.CentralRepository;
+
+public sealed partial class ReportingGroupRepository
+{
+    private sealed partial class NameMatcher
+    {
+        public bool lm(ReportingGroup group)
+        {
+            return group.Name == targetName;
+        }
+    }
+
+    private sealed partial class IdMatcher
+    {
+        public bool lo(ReportingGroup group)
+        {
+            return group.GetGuid() == targetId;
+        }
+    }
+}
