@@ -78,7 +78,7 @@ namespace PELVOVAN.Samples.ReportingDemo
                 catch (PELVOVANGrammarLanguageMismatchException ex)
                 {
                     MessageBox.Show(string.Format("The selected grammar file {0}\r\n has a different language than the reporting ({1}) recognition [{2}].",
-                                    ex.GrammarFileName, ex.RecognitionLanguage, _reporting.SpeechRecognitionLanguage));
+                                    ex.GrammarName, ex.Language, _reporting.SpeechRecognitionLanguage));
                 }
                 catch (Exception)
                 {

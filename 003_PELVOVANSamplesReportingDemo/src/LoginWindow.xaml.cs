@@ -5,7 +5,6 @@ using PELVOVAN.Reporting;
 using System.Windows.Media;
 using System.Windows.Input;
 using PELVOVAN.Exceptions;
-using PELVOVAN.Reporting.Devices;
 using PELVOVAN.Reporting.Interfaces;
 
 namespace PELVOVAN.Samples.ReportingDemo
@@ -135,21 +134,21 @@ namespace PELVOVAN.Samples.ReportingDemo
             {
                 // Credential errors keep the dialog open with the faulty field marked; any other
                 // result ends the dialog.
-                switch (ulex.Result)
+                switch (ulex.AuthenticationResult)
                 {
-                    case PELVOVANUserLogonException.AuthenticationResult.INVALID_AUTHENTICATION_AUTHOR_PASSWORD:
+                    case CentralRepository.AuthenticationResult.InsufficientRights:
                         passwordBox.Password = string.Empty;
                         passwordBox.BorderBrush = new SolidColorBrush(Colors.Red);
                         passwordBox.BorderThickness = new Thickness(2);
                         passwordBox.ToolTip = "User is not an author";
                         break;
-                    case PELVOVANUserLogonException.AuthenticationResult.INVALID_AUTHENTICATION_WRONG_PASSWORD:
+                    case CentralRepository.AuthenticationResult.InvalidPassword:
                         passwordBox.Password = string.Empty;
                         passwordBox.BorderBrush = new SolidColorBrush(Colors.Red);
                         passwordBox.BorderThickness = new Thickness(2);
                         passwordBox.ToolTip = "Invalid password";
                         break;
-                    case PELVOVANUserLogonException.AuthenticationResult.INVALID_AUTHENTICATION_AUTHOR_NOT_FOUND:
+                    case CentralRepository.AuthenticationResult.UserNotFound:
                         textBoxLogonName.Text = string.Empty;
                         passwordBox.Password = string.Empty;
                         textBoxLogonName.BorderBrush = new SolidColorBrush(Colors.Red);
@@ -177,7 +176,7 @@ namespace PELVOVAN.Samples.ReportingDemo
             {
                 // handle the case where logon fails due to exclusive logon by
                 // someone else
-                if (rrcex.Reason == PELVOVANRemoteConnectionException.ConnectionFailures.FRONTEND_LOGON_FAILED)
+                if (rrcex.Reason == ConnectionFailures.ExclusiveOperationInProgress)
                 {
                     // The dialog stays open because a retry may succeed.
                     MessageBox.Show("Exclusive logon operation in progress. Please try again.", "Remote connection error");
@@ -186,13 +185,13 @@ namespace PELVOVAN.Samples.ReportingDemo
                 string message = "Connection to remote host failed.";
                 switch (rrcex.Reason)
                 {
-                    case PELVOVANRemoteConnectionException.ConnectionFailures.FRONTEND_REMOTE_NOT_AVAILABLE:
+                    case ConnectionFailures.EndpointNotFound:
                         message = "Frontend-Remote activity is not available or not reachable.";
                         break;
-                    case PELVOVANRemoteConnectionException.ConnectionFailures.FRONTEND_REMOTE_ACCESS_DENIED:
+                    case ConnectionFailures.PermissionDenied:
                         message = "Permission denied when accessing Frontend-Remote activity. Please check firewall settings.";
                         break;
-                    case PELVOVANRemoteConnectionException.ConnectionFailures.FRONTEND_REMOTE_NOT_RESPONDING:
+                    case ConnectionFailures.Timeout:
                         message = "Frontend-Remote activity has been reached but did not respond within reasonable time.";
                         break;
                 }

@@ -5,8 +5,6 @@ namespace PELVOVAN.Samples.ReportingDemo {
     using System.Windows.Controls;
     using System.Windows.Threading;
     using log4net;
-    using PELVOVAN.IO;
-    using PELVOVAN.Media;
     using PELVOVAN.Reporting;
     using PELVOVAN.Reporting.Controls.Wpf;
     

@@ -6,9 +6,6 @@ using System.Windows.Threading;
 using Microsoft.Win32;
 using PELVOVAN.Samples.ReportingDemo.Properties;
 
-using PELVOVAN.UI.Wpf;
-using PELVOVAN.UI.Wpf.DataModel;
-using PELVOVAN.UI.Common;
 
 namespace PELVOVAN.Samples.ReportingDemo
 {
@@ -22,7 +19,7 @@ namespace PELVOVAN.Samples.ReportingDemo
         /// </summary>
         /// <remarks>
         /// GUI states for working instructions:
-        /// WIGS_Nonexist: there is no working instruction, initialize or load it
+        /// WIGS_Idle: there is no working instruction, initialize or load it
         /// WIGS_Initialized: recording is possible; saving, playing, setting the position and cutting need a non-empty stream.
         /// WIGS_Recording / WIGS_Playing: terminate working instructions.</remarks>
         /// <exception cref="System.Exception"> a working instructions menu item was not found.</exception>
@@ -84,7 +81,7 @@ namespace PELVOVAN.Samples.ReportingDemo
 
 
             // launch state dependent
-            if (_workingInstructionState == WorkingInstructionsGuiState.WIGS_Nonexist)
+            if (_workingInstructionState == WorkingInstructionsGuiState.WIGS_Idle)
             {
                 // GUI like start-up state
                 wINew.IsEnabled = true;

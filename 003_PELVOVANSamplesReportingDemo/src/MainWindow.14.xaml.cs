@@ -1,14 +1,7 @@
 using Microsoft.Win32;
-using PELVOVAN.Reporting.DataDriven.Binding;
-using PELVOVAN.Reporting.DataDriven.DataFile;
-using PELVOVAN.Reporting.DataDriven.Processing;
-using PELVOVAN.Reporting.DataDriven.Rendering;
-using PELVOVAN.Reporting.DataDriven.Rendering.RendererEvents;
 using System;
 using System.Windows;
 using log4net;
-using PELVOVAN.Reporting.DataDriven.ReportFile;
-using PELVOVAN.Reporting.DataDriven.Serialization;
 using System.Diagnostics;
 using System.Windows.Controls;
 

@@ -21,6 +21,10 @@ namespace PELVOVAN.Samples.ReportingDemo
     /// </summary>
     public partial class MainWindow : System.Windows.Window, IDisposable
     {
+        // The running Word / Outlook instance whose open document is bound; released after binding.
+        private _Word.Application _wordApplicationObject;
+        private _Outlook.Application _outlookApplicationObject;
+
         #region Helper
 
         /// <summary>

@@ -91,7 +91,7 @@ namespace PELVOVAN.Samples.ReportingDemo
 
                 // If LogOff is refused, closing is cancelled. The window then stays open, and
                 // later teardown and the settings save do not run.
-                if (_reporting.CurrentState.Reporting >= ReportingStates.Initial) {
+                if (_reporting.CurrentState.Reporting >= ReportingStates.LoggedOn) {
                     try {
                         // The group is stored before LogOff, because after logging off it may no
                         // longer be readable. It is persisted by Save at the end.
@@ -121,6 +121,17 @@ namespace PELVOVAN.Samples.ReportingDemo
 
         private void OnUserCommand(object sender, CommandEventArgs args)
         {
+            // The voice command "new report" is confirmed in a message dialog (answered by the
+            // commands NewReportOk / NewReportCancel); MainWindow_MessageResult then opens the
+            // layout chooser.
+            if (args.RuleId == (int)CommandAndControlRules.NewReport)
+            {
+                var dlg = new MessageDialog(_reporting, "New report", "Close the current report and start a new one?") { Owner = this };
+                dlg.MessageResult += MainWindow_MessageResult;
+                dlg.Show();
+                return;
+            }
+
             MessageBox.Show(string.Format("Command recognized.\n[RuleId={0}]\n[RuleName={1}]\n[Text={2}]\n\nXML-content:\n{3}", args.RuleId, args.RuleName, args.Text, args.CommandInfoXML),
                             "Command & Control Demo",
                             System.Windows.MessageBoxButton.OK);
@@ -128,7 +139,7 @@ namespace PELVOVAN.Samples.ReportingDemo
 
         private void OnProblem(object sender, ProblemEventArgs problemArgs)
         {
-            var message = string.Format("OnProblem event received:\n\n[problemArgs.Reason={0}]\n\n[problemArgs.Cause={1}]", problemArgs.Reason, problemArgs.Cause);            
+            var message = string.Format("OnProblem event received:\n\n[problemArgs.Reason={0}]\n\n[problemArgs.Details={1}]", problemArgs.Reason, problemArgs.Details);            
             MessageBox.Show(this, message);
         }
 
@@ -139,7 +150,7 @@ namespace PELVOVAN.Samples.ReportingDemo
                 // In case app is in a state that needs a specific trigger action before the session can be closed,
                 // return focus and issue the stop command programmatically.
 
-                if (ReportingFactory.Reporting.CurrentState.Reporting > ReportingStates.Idle)
+                if (ReportingFactory.Reporting.CurrentState.Reporting > ReportingStates.SessionIdle)
                 {
                     var waitForSessionIdle = new Window
                     {
@@ -164,7 +175,7 @@ namespace PELVOVAN.Samples.ReportingDemo
                         // stay attached to CurrentState after the wait ends.
                         reportingStateChangedHandler = (o, k) =>
                         {
-                            if ((o as StatusInformation).Reporting == ReportingStates.Idle)
+                            if ((o as StatusInformation).Reporting == ReportingStates.SessionIdle)
                             {
                                 // unsubscribe
                                 if (reportingStateChangedHandler != null)
@@ -293,12 +304,12 @@ namespace PELVOVAN.Samples.ReportingDemo
                         _reporting.PlaybackDevice = selectedPlaybackDevice;
                     }
 
-                    if (!(mode == ReportingModes.NetworkOnly))
+                    if (!(mode == ReportingModes.FrontendRecognitionRemote))
                     {
                         _reporting.ReportingGroup = reportingGroup;
-                        // The credentials check is only skipped when the mode is Network and the
+                        // The credentials check is only skipped when the mode is DigitalDictation and the
                         // omit flag is set.
-                        _reporting.LogOn(_user, _userPassword, mode, _omitCredentialsCheck && mode == ReportingModes.Network, null);                        
+                        _reporting.LogOn(_user, _userPassword, mode, _omitCredentialsCheck && mode == ReportingModes.DigitalDictation, null);                        
                     }
                     else
                     {
@@ -306,7 +317,7 @@ namespace PELVOVAN.Samples.ReportingDemo
 
                         int retries = 0;
                         // The loop retries logon only while the failure reason is
-                        // ExclusiveLogonInProgress, up to three extra attempts. Any other reason,
+                        // ExclusiveOperationInProgress, up to three extra attempts. Any other reason,
                         // or a fourth failure, shows the message and leaves the loop without being
                         // logged on.
                         while (true)
@@ -314,14 +325,14 @@ namespace PELVOVAN.Samples.ReportingDemo
                             try
                             {
                                 _reporting.ReportingGroup = reportingGroup;
-                                // In this branch the mode is always NetworkOnly, so the
+                                // In this branch the mode is always FrontendRecognitionRemote, so the
                                 // omit-credentials argument is always false here.
-                                _reporting.LogOn(_user, _userPassword, mode, _omitCredentialsCheck && mode == ReportingModes.Network, null);
+                                _reporting.LogOn(_user, _userPassword, mode, _omitCredentialsCheck && mode == ReportingModes.DigitalDictation, null);
                                 break;
                             }
                             catch (PELVOVANRemoteConnectionException e2)
                             {
-                                if ((PELVOVANRemoteConnectionException.ConnectionFailures.ExclusiveLogonInProgress != e2.Reason) || (retries >= 3))
+                                if ((ConnectionFailures.ExclusiveOperationInProgress != e2.Reason) || (retries >= 3))
                                 {
                                     MessageBox.Show("Exclusive logon operation in progress. Please try again.", "Remote connection error");
                                     break;
@@ -396,7 +407,7 @@ namespace PELVOVAN.Samples.ReportingDemo
                 // Set demo application in dictating mode again to allow the end user to continue dictation
                 // and save the document later on; this is optional: 
                 // for some clients there might not be a need to have an interim state after a user cancel
-                _reporting.SetDictationState(true);
+                _reporting.IsRecognitionTopicActive = true;
                 return;
             }
 
@@ -407,7 +418,7 @@ namespace PELVOVAN.Samples.ReportingDemo
 
             // Dictation stays off while the layout chooser is open. MainWindow_LayoutSelected
             // turns it back on after the new document is created.
-            _reporting.SetDictationState(false);
+            _reporting.IsRecognitionTopicActive = false;
         }
 
         private void MainWindow_LayoutSelected(object sender, System.EventArgs e)
@@ -441,7 +452,7 @@ namespace PELVOVAN.Samples.ReportingDemo
             }
 
             CreateNewDocument(selectedControlType, selectedLayout, selectedLayoutFile, "");
-            _reporting.SetDictationState(true);
+            _reporting.IsRecognitionTopicActive = true;
         }
 
         private void ComboBoxFontSize_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -659,7 +670,7 @@ namespace PELVOVAN.Samples.ReportingDemo
                         // A non-Idle state must be driven back to Idle by the toolbar stop before
                         // CloseSession can succeed. This uses the same wait-window pattern as the
                         // remote-disconnect path.
-                        if (ReportingFactory.Reporting.CurrentState.Reporting > ReportingStates.Idle)
+                        if (ReportingFactory.Reporting.CurrentState.Reporting > ReportingStates.SessionIdle)
                         {
                             var waitForSessionIdle = new Window
                             {
@@ -679,7 +690,7 @@ namespace PELVOVAN.Samples.ReportingDemo
                                 System.ComponentModel.PropertyChangedEventHandler reportingStateChangedHandler = null;
                                 reportingStateChangedHandler = (o, k) =>
                                 {
-                                    if ((o as StatusInformation).Reporting == ReportingStates.Idle)
+                                    if ((o as StatusInformation).Reporting == ReportingStates.SessionIdle)
                                     {
                                         // unsubscribe
                                         if (reportingStateChangedHandler != null)
@@ -808,9 +819,9 @@ namespace PELVOVAN.Samples.ReportingDemo
                 return false;
             }
 
-            // Text blocks are only set up for Local and NetworkOnly modes. Any failure there is
+            // Text blocks are only set up for the FrontendRecognition and FrontendRecognitionRemote modes. Any failure there is
             // reported as a failed open, although the session stays open.
-            if (_reporting.ReportingMode == ReportingModes.Local || _reporting.ReportingMode == ReportingModes.NetworkOnly)
+            if (_reporting.ReportingMode == ReportingModes.FrontendRecognition || _reporting.ReportingMode == ReportingModes.FrontendRecognitionRemote)
             {
                 try
                 {
@@ -943,8 +954,8 @@ namespace PELVOVAN.Samples.ReportingDemo
 
         private void TestOpenExistingCanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            // Opening into existing controls is only offered while reporting is paused.
-            e.CanExecute = _reporting.CurrentState.Reporting == ReportingStates.Paused;
+            // Opening into existing controls is only offered while the session is idle.
+            e.CanExecute = _reporting.CurrentState.Reporting == ReportingStates.SessionIdle;
         }
 
         private void IsReadOnlyCmd(object sender, RoutedEventArgs e)
@@ -978,7 +989,7 @@ namespace PELVOVAN.Samples.ReportingDemo
                 };
 
                 // For SR Server settings, let default Server editcontrol selection take effect
-                if (_reporting.ReportingMode != ReportingModes.Server)
+                if (_reporting.ReportingMode != ReportingModes.Correction)
                 {
                     newDocParams = new NewDocument();
 

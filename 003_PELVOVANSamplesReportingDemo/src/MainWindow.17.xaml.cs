@@ -2,11 +2,7 @@ using Microsoft.Win32;
 using PELVOVAN.Reporting;
 using PELVOVAN.Reporting.Controls.Wpf;
 using PELVOVAN.Reporting.Interfaces;
-using PELVOVAN.Samples.ReportingDemo.PatientInfo;
 using PELVOVAN.Samples.ReportingDemo.Properties;
-using PELVOVAN.Samples.ReportingDemo.RFC;
-using PELVOVAN.Samples.ReportingDemo.RIS_Integration;
-using PELVOVAN.Utils;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -203,7 +199,7 @@ namespace PELVOVAN.Samples.ReportingDemo
             End = _reportingToolbarExtension.AudioLength
          };
 
-         _reportingToolbarExtension.RaiseReportingControlEvent(ReportingControlItemTypes.AudioCut, r);
+         _reportingToolbarExtension.RaiseReportingControlEvent(ReportingControlItemTypes.CutFromToButton, r);
       }
 
       private void CutFromToCmd(object sender, RoutedEventArgs e)
@@ -242,7 +238,7 @@ namespace PELVOVAN.Samples.ReportingDemo
                   End = endPositionInMs
                };
 
-               _reportingToolbarExtension.RaiseReportingControlEvent(ReportingControlItemTypes.AudioCut, r);
+               _reportingToolbarExtension.RaiseReportingControlEvent(ReportingControlItemTypes.CutFromToButton, r);
             }
          }
          catch (Exception ex)
@@ -294,7 +290,7 @@ namespace PELVOVAN.Samples.ReportingDemo
                   // Without a chosen Word file, the text of the speech document is exported to
                   // word.docx in the temp folder, overwriting any earlier export.
                   string savedDocumentFilePath = Path.GetTempPath() + "word.docx";
-                  sd.ExtractTextDocument("Word", savedDocumentFilePath, SpeechDocumentExportFormats.DOCX);
+                  sd.ExtractTextDocument("Word", savedDocumentFilePath, SpeechDocumentExportFormats.Docx);
                   filename = savedDocumentFilePath;
                   document = winword.Documents.Open(ref filename,
                                                     ref missing, ref missing, ref missing, ref missing, ref missing,
@@ -343,7 +339,7 @@ namespace PELVOVAN.Samples.ReportingDemo
          miCalibrationLanguageEnglish.IsChecked = true;
          miCalibrationLanguageGerman.IsChecked = false;
          miCalibrationLanguageFrench.IsChecked = false;
-         _reporting.UILanguage = UILanguages.EN;
+         _reporting.UILanguage = UILanguages.en_US;
       }
 
       private void ToggleCalibrationLanguageGerman(object sender,
@@ -352,7 +348,7 @@ namespace PELVOVAN.Samples.ReportingDemo
          miCalibrationLanguageEnglish.IsChecked = false;
          miCalibrationLanguageGerman.IsChecked = true;
          miCalibrationLanguageFrench.IsChecked = false;
-         _reporting.UILanguage = UILanguages.DE;
+         _reporting.UILanguage = UILanguages.de_DE;
       }
 
       private void ToggleCalibrationLanguageFrench(object sender,
@@ -361,7 +357,7 @@ namespace PELVOVAN.Samples.ReportingDemo
          miCalibrationLanguageEnglish.IsChecked = false;
          miCalibrationLanguageGerman.IsChecked = false;
          miCalibrationLanguageFrench.IsChecked = true;
-         _reporting.UILanguage = UILanguages.FR;
+         _reporting.UILanguage = UILanguages.fr_FR;
       }
 
       #endregion

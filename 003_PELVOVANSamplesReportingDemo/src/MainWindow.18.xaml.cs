@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
-using PELVOVANUtilities;
 using PELVOVAN;
 using PELVOVAN.Reporting.Controls;
 using PELVOVAN.Samples.ReportingDemo.Properties;
@@ -36,6 +35,35 @@ namespace PELVOVAN.Samples.ReportingDemo
 			public POINT PTMaxPosition;
 			public POINT PTMinTrackSize;
 			public POINT PTMaxTrackSize;
+		}
+
+		[StructLayout(LayoutKind.Sequential)]
+		public struct POINT
+		{
+			public int X;
+			public int Y;
+		}
+
+		[StructLayout(LayoutKind.Sequential)]
+		public struct RECT
+		{
+			public int Left;
+			public int Top;
+			public int Right;
+			public int Bottom;
+		}
+
+		/// <summary>
+		/// Passed as a class so GetMonitorInfo fills the caller's instance; CbSize must hold the
+		/// structure size.
+		/// </summary>
+		[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
+		public class MONITORINFO
+		{
+			public int CbSize = Marshal.SizeOf(typeof(MONITORINFO));
+			public RECT RcMonitor = new RECT();
+			public RECT RcWork = new RECT();
+			public int DwFlags = 0;
 		}
 	}
 }

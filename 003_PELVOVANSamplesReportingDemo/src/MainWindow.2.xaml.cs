@@ -85,6 +85,9 @@ namespace PELVOVAN.Samples.ReportingDemo
       // instance used throughout this method.
       ReportingFactory.Reporting.Controls.Add(_reportingToolbarExtension);
 
+      // Keyboard control device: function keys drive recording and playback.
+      _reporting.Controls.Add(new KeyboardControlDevice());
+
       // The handler is attached before logon, so state changes raised during LogOn or by the
       // options dialog already reach it.
       PELVOVAN.Reporting.ReportingFactory.Reporting.CurrentState.PropertyChanged +=CurrentState_PropertyChanged;
@@ -327,7 +330,7 @@ namespace PELVOVAN.Samples.ReportingDemo
         ReportingModes mode = _reporting.ReportingMode;
         // The stored reporting group is applied only in these three modes. DeferredCorrection
         // keeps the group chosen at logon.
-        if (mode == ReportingModes.DigitalDictation || mode == ReportingModes.FrontendRecognition || mode == ReportingModes.FrontEndRemote)
+        if (mode == ReportingModes.DigitalDictation || mode == ReportingModes.FrontendRecognition || mode == ReportingModes.FrontendRecognitionRemote)
         {
           if (!string.IsNullOrEmpty(Samples.ReportingDemo.Properties.Settings.Default.LastReportingGroup))
           {
@@ -352,7 +355,7 @@ namespace PELVOVAN.Samples.ReportingDemo
         }
 
         // Disable Start document button, if not acting in frontend mode.
-        if (loginWindow.ReportingMode == ReportingModes.DigitalDictation || loginWindow.ReportingMode == ReportingModes.DeferredCorrection)
+        if (loginWindow.ReportingMode == ReportingModes.DigitalDictation || loginWindow.ReportingMode == ReportingModes.Correction)
         {
           // The demo document button needs a frontend recognition session.
           btnDemo.IsEnabled = false;
@@ -360,7 +363,7 @@ namespace PELVOVAN.Samples.ReportingDemo
         
         // Adapt the dynamic toolbar for the mode.
 
-           PelvovanReportingToolbar.GadgetPositions.GadgetPosition7.GadgetType = ReportingControlItemTypes.DisplayGadget;
+           PelvovanReportingToolbar.GadgetPositions.GadgetPosition7.GadgetType = ReportingControlItemTypes.AudioPositionIndicator;
             // Tell the toolbar to update its layout.
             PelvovanReportingToolbar.UpdateLayout();
 
@@ -372,13 +375,13 @@ namespace PELVOVAN.Samples.ReportingDemo
           case ReportingModes.FrontendRecognition:
             TitleReportingMode.Text = @"Frontend Recognition";
             break;
-          case ReportingModes.DeferredCorrection:
+          case ReportingModes.Correction:
             TitleReportingMode.Text = @"Deferred Correction";
             break;
           case ReportingModes.DigitalDictation:
             TitleReportingMode.Text = @"Digital Dictation";
             break;
-          case ReportingModes.FrontEndRemote:
+          case ReportingModes.FrontendRecognitionRemote:
             TitleReportingMode.Text = @"Frontend Remote";
             break;
         }
@@ -485,9 +488,9 @@ namespace PELVOVAN.Samples.ReportingDemo
         catch (PELVOVANNotAllowedException ex)
         {
           // Inform user.
-          if (ex.Reason == PELVOVANNotAllowedException.NotAllowedReasons.NotLoggedOn)
+          if (ex.Reason == NotAllowedReasons.WrongState)
           {
-            // NotLoggedOn is also reported when a session is still open, so the message is chosen
+            // WrongState is also reported when a session is still open, so the message is chosen
             // from IsSessionOpen rather than the reason alone.
             if (_reporting.IsSessionOpen)
             {
@@ -514,7 +517,7 @@ namespace PELVOVAN.Samples.ReportingDemo
         }
 
         if (_reporting.ReportingMode == ReportingModes.FrontendRecognition || 
-            _reporting.ReportingMode == ReportingModes.FrontEndRemote)
+            _reporting.ReportingMode == ReportingModes.FrontendRecognitionRemote)
         {
           try
           {
@@ -538,7 +541,7 @@ namespace PELVOVAN.Samples.ReportingDemo
     {
       // Correction mode only works on existing documents, so a new one is refused before the
       // session is touched.
-      if (_reporting.ReportingMode == ReportingModes.DeferredCorrection)
+      if (_reporting.ReportingMode == ReportingModes.Correction)
       {
         MessageBox.Show("Can't create a new document in correction mode.");
         return;
@@ -561,7 +564,7 @@ namespace PELVOVAN.Samples.ReportingDemo
 
       // Configure editABLE document window
       if (_reporting.ReportingMode == ReportingModes.FrontendRecognition  || 
-          _reporting.ReportingMode == ReportingModes.FrontEndRemote)
+          _reporting.ReportingMode == ReportingModes.FrontendRecognitionRemote)
       {
         // In frontend modes the preset SEC/RichTextBox defaults are replaced by the user's choice.
         // In other modes the preset is used without a dialog.
@@ -667,7 +670,7 @@ namespace PELVOVAN.Samples.ReportingDemo
       // Instantiate controls that are part of the report.
 
       if (_reporting.ReportingMode == ReportingModes.FrontendRecognition || 
-          _reporting.ReportingMode == ReportingModes.FrontEndRemote)
+          _reporting.ReportingMode == ReportingModes.FrontendRecognitionRemote)
       {
         // Controls are prepared and built only in frontend modes. Other modes open a session
         // without local edit controls.
@@ -716,11 +719,11 @@ namespace PELVOVAN.Samples.ReportingDemo
           // Inform user.
       catch (PELVOVANNotAllowedException ex)
       {
-        if (ex.Reason == PELVOVANNotAllowedException.NotAllowedReasons.NotSupported)
+        if (ex.Reason == NotAllowedReasons.WrongMode)
         {
           MessageBox.Show(string.Format("The current mode ({0}) does not allow creating new documents.", _reporting.ReportingMode));
         }
-        else if (ex.Reason == PELVOVANNotAllowedException.NotAllowedReasons.NotLoggedOn)
+        else if (ex.Reason == NotAllowedReasons.WrongState)
         {
                 
           if (_reporting.IsSessionOpen)
@@ -752,7 +755,7 @@ namespace PELVOVAN.Samples.ReportingDemo
       }
 
       if (_reporting.ReportingMode == ReportingModes.FrontendRecognition || 
-          _reporting.ReportingMode == ReportingModes.FrontEndRemote)
+          _reporting.ReportingMode == ReportingModes.FrontendRecognitionRemote)
       {
         // for compatibility reasons, a default filter is setup here.
         try
@@ -819,7 +822,7 @@ namespace PELVOVAN.Samples.ReportingDemo
               sd.ExtractTextDocument(dfi.Name, rawFileName, format);
               // In RTF output, vertical-tab characters are turned into line breaks. Existing line
               // breaks are doubled first so they stay distinct from the converted ones.
-              if (format == SpeechDocumentExportFormats.RtfText)
+              if (format == SpeechDocumentExportFormats.Rtf)
               {
                 string tmpRtf = File.ReadAllText(rawFileName);
                 if (tmpRtf.Contains("\v"))
@@ -879,7 +882,7 @@ namespace PELVOVAN.Samples.ReportingDemo
         {
           // Export stops at the first field that is not a WPF XAML document. Fields already
           // written stay on disk.
-          if (dfi.DataFormat != SpeechDocumentExportFormats.WpfRichtextXamlFlowDocument)
+          if (dfi.DataFormat != SpeechDocumentExportFormats.XamlPackage)
           {
             MessageBox.Show("Conversion to RTF is available only for WPF RichTextBox Xaml Package");
             return;
@@ -898,7 +901,7 @@ namespace PELVOVAN.Samples.ReportingDemo
           try
           {
             // Extract document field
-            docBuffer = sd.ExtractTextDocument(dfi.Name, SpeechDocumentExportFormats.WpfRichtextXamlFlowDocument);
+            docBuffer = sd.ExtractTextDocument(dfi.Name, SpeechDocumentExportFormats.XamlPackage);
           }
           catch (IOException ex)
           {
@@ -1070,7 +1073,7 @@ namespace PELVOVAN.Samples.ReportingDemo
     private void NewSessionReuseTextControl(object sender, ExecutedRoutedEventArgs e)
     {
       // Check document state, not allowed in correction mode.
-      if (_reporting.ReportingMode == ReportingModes.DeferredCorrection)
+      if (_reporting.ReportingMode == ReportingModes.Correction)
       {
         MessageBox.Show("Can't create a new document in correction mode.");
         return;
@@ -1093,11 +1096,11 @@ namespace PELVOVAN.Samples.ReportingDemo
       }
       catch (PELVOVANNotAllowedException ex)
       {
-        if (ex.Reason == PELVOVANNotAllowedException.NotAllowedReasons.NotSupported)
+        if (ex.Reason == NotAllowedReasons.WrongMode)
         {
           MessageBox.Show(string.Format("The current mode ({0}) does not allow creating new documents.", _reporting.ReportingMode));
         }
-        else if (ex.Reason == PELVOVANNotAllowedException.NotAllowedReasons.NotLoggedOn)
+        else if (ex.Reason == NotAllowedReasons.WrongState)
         {
           MessageBox.Show(_reporting.IsSessionOpen ? "A document is already open. You have to close this document first to open a new one." : "You have to log on first to open a document");
         }
@@ -1118,7 +1121,7 @@ namespace PELVOVAN.Samples.ReportingDemo
       }
 
       if (_reporting.ReportingMode == ReportingModes.FrontendRecognition ||
-          _reporting.ReportingMode == ReportingModes.FrontEndRemote)
+          _reporting.ReportingMode == ReportingModes.FrontendRecognitionRemote)
       {
         // also for compatibility reasons especially for old backend version,
         // text blocks should be set up here in frontend mode.
@@ -1156,7 +1159,7 @@ namespace PELVOVAN.Samples.ReportingDemo
           {
             // The format comes from the filter index, which is 1-based. The first filter is 16 kHz
             // PCM and any other selection is Speex.
-            SupportedAudioFormats audioFormat = saveFileDialog.FilterIndex == 1 ? SupportedAudioFormats.PCM_16K : SupportedAudioFormats.Speex;
+            SupportedAudioFormats audioFormat = saveFileDialog.FilterIndex == 1 ? SupportedAudioFormats.PCM : SupportedAudioFormats.PELVOVANSpeex;
             
             // Extract sound file.
             sd.ExtractSound(saveFileDialog.FileName, audioFormat);
@@ -1234,7 +1237,7 @@ namespace PELVOVAN.Samples.ReportingDemo
       }
       else
       {
-        ExportDocument("Rich Text Files (*.rtf)|*.rtf|All Files (*.*)|*.*", SpeechDocumentExportFormats.RichText);
+        ExportDocument("Rich Text Files (*.rtf)|*.rtf|All Files (*.*)|*.*", SpeechDocumentExportFormats.Rtf);
       }
     }
     #endregion Application command event handler and related methods, virtual buttons, command controls

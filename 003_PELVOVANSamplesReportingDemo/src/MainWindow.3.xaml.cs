@@ -42,15 +42,15 @@ namespace PELVOVAN.Samples.ReportingDemo {
         }
 
         private void ExtractFinalReportCmdToFlowDocument(object sender, ExecutedRoutedEventArgs e) {
-            ExportDocument("Flow Document Files (*.dat)|*.dat|All Files (*.*)|*.*", SpeechDocumentExportFormats.FlowDocument);
+            ExportDocument("Flow Document Files (*.dat)|*.dat|All Files (*.*)|*.*", SpeechDocumentExportFormats.XamlPackage);
         }
 
         private void ExtractFinalReportCmdToWordDocument(object sender, ExecutedRoutedEventArgs e) {
-            ExportDocument("Word documents (*.docx)|*.docx|All Files (*.*)|*.*", SpeechDocumentExportFormats.WordDocument);
+            ExportDocument("Word documents (*.docx)|*.docx|All Files (*.*)|*.*", SpeechDocumentExportFormats.Docx);
         }
 
         private void ExtractFinalReportCmdToTextDocument(object sender, ExecutedRoutedEventArgs e) {
-            ExportDocument("Text documents (*.txt)|*.txt|All Files (*.*)|*.*", SpeechDocumentExportFormats.TextDocument);
+            ExportDocument("Text documents (*.txt)|*.txt|All Files (*.*)|*.*", SpeechDocumentExportFormats.UTF8);
         }
 
         /// <summary>
@@ -271,7 +271,7 @@ namespace PELVOVAN.Samples.ReportingDemo {
                         // separate step.
                         _reporting.TextBlocks.Activate(textBlockForManager, true);
                     } catch (PELVOVANNotAllowedException exc) {
-                        if (exc.Reason == PELVOVANNotAllowedException.NotAllowedReasons.NoRecording) {
+                        if (exc.Reason == NotAllowedReasons.WrongState) {
                             MessageBox.Show("Text blocks can not be added at the moment.");
                         } else {
                             MessageBox.Show("Adding text blocks is not allowed in this mode.");
@@ -284,7 +284,7 @@ namespace PELVOVAN.Samples.ReportingDemo {
         private void UserGrammars(object sender, ExecutedRoutedEventArgs e) {
             // Grammars are only available in the two recognition modes. Every other mode gets the
             // message instead.
-            if (_reporting.ReportingMode == ReportingModes.Recognition || _reporting.ReportingMode == ReportingModes.RemoteRecognition) {
+            if (_reporting.ReportingMode == ReportingModes.FrontendRecognition || _reporting.ReportingMode == ReportingModes.FrontendRecognitionRemote) {
                 var grammarListWindow = new GrammarListWindow(_grammarList, _reporting);
                 grammarListWindow.ShowDialog();
             } else {
@@ -293,7 +293,7 @@ namespace PELVOVAN.Samples.ReportingDemo {
         }
 
         private void ToggleSetDictationState(object sender, ExecutedRoutedEventArgs e) {
-            _reporting.SetDictationState(m_MenuItemSetDictationStateActivated.IsChecked);
+            _reporting.IsRecognitionTopicActive = m_MenuItemSetDictationStateActivated.IsChecked;
         }
 
         /// <summary>
@@ -318,7 +318,7 @@ namespace PELVOVAN.Samples.ReportingDemo {
                 try {
                     _reporting.EmulateSpeechRecognition(dlg.ActiveText);
                 } catch (PELVOVANNotAllowedException exc) {
-                    if (exc.Reason == PELVOVANNotAllowedException.NotAllowedReasons.NoSession) {
+                    if (exc.Reason == NotAllowedReasons.WrongState) {
                         MessageBox.Show("Emulation recognition can be used in recognition mode only.");
                     } else {
                         MessageBox.Show("Emulate recognition can not be executed at the moment.");
@@ -362,7 +362,7 @@ namespace PELVOVAN.Samples.ReportingDemo {
                 try {
                     // Any submission failure is reported together with the document ID, and the
                     // session is left open.
-                    WorkflowFactory.DeferredRecognition.Submit(doc);
+                    WorkflowFactory.DeferredRecognition.Submit(doc, DeferredRecognitionPriorities.Normal, string.Empty);
                     MessageBox.Show(string.Format("Report ({0}) was successfully submitted for Deferred Recognition.", doc.Info.DocumentID),
                                     "Submit current report for Deferred Recognition");
                 } catch (Exception exc) {
@@ -534,7 +534,7 @@ namespace PELVOVAN.Samples.ReportingDemo {
                             } catch (PELVOVANNotAllowedException) {
                                 MessageBox.Show("Recording device can not be changed in the current state.\nYou have to restart the application for the changes to become effective.");
                             } catch (PELVOVANAudioDeviceException exc) {
-                                if (exc.Reason == PELVOVANAudioDeviceException.AudioDeviceExceptionReasons.WrongAudioDevice)
+                                if (exc.Reason == AudioDeviceExceptionReasons.NotSuitable)
                                     MessageBox.Show("The chosen audio device is not suitable for speech recognition");
                                 else
                                     MessageBox.Show("The chosen audio device can not be set");

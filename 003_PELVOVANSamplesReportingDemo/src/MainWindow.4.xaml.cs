@@ -5,10 +5,8 @@ using System.Windows;
 using System.Windows.Media.Animation;
 using System.Windows.Controls;
 using System.Windows.Input;
-using PELVOVAN.WmcClient.Core;
 using PELVOVAN;
 using System.IO;
-using PELVOVAN.Security;
 using System.Reflection;
 
 namespace PELVOVAN.Samples.ReportingDemo
@@ -31,12 +29,12 @@ namespace PELVOVAN.Samples.ReportingDemo
 
         #region Instantiate Native WaveFormat
 
-        object GetNativeWaveFormat()
+        dynamic GetNativeWaveFormat()
         {
             return GetPCMWaveFormat();
         }
 
-        object GetPCMWaveFormat()
+        dynamic GetPCMWaveFormat()
         {
             if (_waveFormatPcm == null)
             {

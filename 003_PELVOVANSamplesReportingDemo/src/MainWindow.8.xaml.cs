@@ -3,8 +3,6 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using log4net.Config;
-using PELVOVAN.Configuration;
-using PELVOVAN.Recording;
 
 namespace PELVOVAN.Samples.ReportingDemo
 {

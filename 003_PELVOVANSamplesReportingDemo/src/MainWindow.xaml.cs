@@ -5,8 +5,6 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Interop;
-using CommonSerializer.Serialization;
-using CommonSerializer.Serialization.DictionaryDataAndDictionaryGroup;
 using Microsoft.Win32;
 using ReportingControlDevices;
 using PELVOVAN.Reporting;
@@ -104,8 +102,8 @@ namespace PELVOVAN.Samples.ReportingDemo
         protected void CurrentState_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // Only the "Reporting" property matters here, and only once it reaches
-            // PostProcessingFinished; every other state change is ignored.
-            if (e.PropertyName.Equals("Reporting") && (_reporting.CurrentState.Reporting == ReportingStates.PostProcessingFinished))
+            // SessionIdle (post processing done); every other state change is ignored.
+            if (e.PropertyName.Equals("Reporting") && (_reporting.CurrentState.Reporting == ReportingStates.SessionIdle))
             {
                 if (Settings.Default.IntermediateSDSaveEnabled)
                 {

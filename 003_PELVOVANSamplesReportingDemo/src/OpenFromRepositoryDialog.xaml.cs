@@ -50,12 +50,12 @@ namespace PELVOVAN.Samples.ReportingDemo
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             // we need to find all of the deferred recognition task that are waiting for user input.
-            // in our case, we're looking for "classification pending" plugins.
+            // in our case, these are the items whose recognition has finished.
 
             List<WorkflowInfo> items =
                 new List<WorkflowInfo>(
                     WorkflowFactory.DeferredRecognition.QueryItems(
-                        "Stage", DeferredRecognitionStages.ClassificationPending));
+                        "Stage", DeferredRecognitionStages.Finished));
 
             foreach (WorkflowInfo info in items)
             {
@@ -84,7 +84,7 @@ namespace PELVOVAN.Samples.ReportingDemo
             List<WorkflowInfo> items =
                 new List<WorkflowInfo>(
                     WorkflowFactory.DeferredRecognition.QueryItems(
-                        "Stage", DeferredRecognitionStages.ClassificationPending));
+                        "Stage", DeferredRecognitionStages.Finished));
 
             foreach (WorkflowInfo info in items)
             {

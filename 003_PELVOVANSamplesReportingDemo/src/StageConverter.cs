@@ -15,13 +15,13 @@ namespace PELVOVAN.Samples.ReportingDemo
 
             switch (stage)
             {
-                case DeferredRecognitionStages.Idle:
+                case DeferredRecognitionStages.AwaitingRecognition:
                     result = "awaiting recognition";
                     break;
                 case DeferredRecognitionStages.Finished:
                     result = "recognition finished";
                     break;
-                case DeferredRecognitionStages.Recognizing:
+                case DeferredRecognitionStages.InRecognition:
                     result = "in recognition";
                     break;
                 default:

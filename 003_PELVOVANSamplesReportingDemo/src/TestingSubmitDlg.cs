@@ -95,12 +95,12 @@ namespace PELVOVAN.Samples.ReportingDemo
                     try
                     {
                         // Unboxing a null or non-enum SelectedItem throws, and the inner catch
-                        // then falls back to Low rather than aborting the submit.
+                        // then falls back to Normal rather than aborting the submit.
                         selectedPriority = (DeferredRecognitionPriorities)comboBoxPriority.SelectedItem;
                     }
                     catch
                     {
-                        selectedPriority = DeferredRecognitionPriorities.Low;
+                        selectedPriority = DeferredRecognitionPriorities.Normal;
                     }
                     WorkflowFactory.DeferredRecognition.Submit(newDoc, selectedPriority, textBoxJobName.Text);
                     DialogResult = true;

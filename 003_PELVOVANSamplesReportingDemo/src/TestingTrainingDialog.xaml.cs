@@ -101,25 +101,25 @@ namespace PELVOVAN.Samples.ReportingDemo
 
         private void CheckBoxRGTraining_Checked(object sender, RoutedEventArgs e)
         {
-            this.trainingFlags = this.trainingFlags | TrainingFlags.EditingTraining;
+            this.trainingFlags = this.trainingFlags | TrainingFlags.DoReportingGroupTraining;
         }
 
         private void CheckBoxAcousticTraining_Checked(object sender, RoutedEventArgs e)
         {
-            this.trainingFlags = this.trainingFlags | TrainingFlags.AcousticTraining;
+            this.trainingFlags = this.trainingFlags | TrainingFlags.DoAcousticTraining;
         }
 
         private void CheckBoxRGTraining_Unchecked(object sender, RoutedEventArgs e)
         {
             // XOR clears the flag only because WPF raises Unchecked only after a Checked, so the
             // bit is set at that point.
-            this.trainingFlags = this.trainingFlags ^ TrainingFlags.EditingTraining;
+            this.trainingFlags = this.trainingFlags ^ TrainingFlags.DoReportingGroupTraining;
         }
 
         private void CheckBoxAcousticTraining_Unchecked(object sender, RoutedEventArgs e)
         {
             // Same as above: XOR relies on Checked having set AcousticTraining first.
-            this.trainingFlags = this.trainingFlags ^ TrainingFlags.AcousticTraining;
+            this.trainingFlags = this.trainingFlags ^ TrainingFlags.DoAcousticTraining;
         }
 
         private void ButtonRetrieveAuthors_Click(object sender, RoutedEventArgs e)

@@ -6,7 +6,6 @@ using System.IO;
 using Microsoft.Win32;
 using PELVOVAN.Reporting;
 using PELVOVAN.Reporting.Interfaces;
-using PELVOVAN.Reporting.Interfaces.XamlControls;
 namespace PELVOVAN.Samples.ReportingDemo
 {
     //---------------------------------------------------------------------------

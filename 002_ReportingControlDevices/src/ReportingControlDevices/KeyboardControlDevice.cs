@@ -61,9 +61,9 @@ namespace ReportingControlDevices
 
         public void ReportingStateChanged(ReportingStates oldState, ReportingStates newState, List<ReportingControlItemTypes> controlsToDisable)
         {
-            // The held-back press is replayed only on the step from Saving to Idle; any other
+            // The held-back press is replayed only on the step from SessionStopping to SessionIdle; any other
             // change keeps it waiting.
-            if (_delayedEvent == null || newState != ReportingStates.Idle || oldState != ReportingStates.Saving)
+            if (_delayedEvent == null || newState != ReportingStates.SessionIdle || oldState != ReportingStates.SessionStopping)
                 return;
             
             // Replayed later through the dispatcher, so the press is not raised while the state
@@ -102,8 +102,8 @@ namespace ReportingControlDevices
         {
             this.RaiseReportingControlEvent(new ReportingControlEventArgs()
             {
-                Source = ReportingControlItemTypes.Record,
-                Value = ReportingControlItemStates.Stateless
+                Source = ReportingControlItemTypes.RecordButton,
+                Value = ReportingControlItemStates.ToggleButtonPressed
             });
         }
 
@@ -111,8 +111,8 @@ namespace ReportingControlDevices
         {
             this.RaiseReportingControlEvent(new ReportingControlEventArgs()
             {
-                Source = ReportingControlItemTypes.Stop,
-                Value = ReportingControlItemStates.Stateless
+                Source = ReportingControlItemTypes.StopButton,
+                Value = ReportingControlItemStates.ToggleButtonPressed
             });
         }
 
@@ -120,8 +120,8 @@ namespace ReportingControlDevices
         {
             this.RaiseReportingControlEvent(new ReportingControlEventArgs()
             {
-                Source = ReportingControlItemTypes.Play,
-                Value = ReportingControlItemStates.Stateless
+                Source = ReportingControlItemTypes.PlayButton,
+                Value = ReportingControlItemStates.ToggleButtonPressed
             });
         }
 
@@ -129,8 +129,8 @@ namespace ReportingControlDevices
         {
             this.RaiseReportingControlEvent(new ReportingControlEventArgs()
             {
-                Source = ReportingControlItemTypes.PlayForward,
-                Value = ReportingControlItemStates.Stateless
+                Source = ReportingControlItemTypes.FastForwardButton,
+                Value = ReportingControlItemStates.ToggleButtonPressed
             });
         }
 
@@ -138,8 +138,8 @@ namespace ReportingControlDevices
         {
             this.RaiseReportingControlEvent(new ReportingControlEventArgs()
             {
-                Source = ReportingControlItemTypes.PlayRewind,
-                Value = ReportingControlItemStates.Stateless
+                Source = ReportingControlItemTypes.RewindButton,
+                Value = ReportingControlItemStates.ToggleButtonPressed
             });
         }
 
@@ -153,7 +153,7 @@ namespace ReportingControlDevices
             {
                 // Only a refusal during saving is kept for replay; refusals in other states are
                 // logged and dropped.
-                if (isex.CurrentState == ReportingStates.Saving)
+                if (isex.State == ReportingStates.SessionStopping)
                 {
                     _delayedEvent = reportingControlEventArgs;
                 }

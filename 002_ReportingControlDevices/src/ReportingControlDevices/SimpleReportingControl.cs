@@ -119,8 +119,8 @@ namespace ReportingControlDevices
                 }
                 catch (PELVOVANNotAllowedException ex)
                 {
-                    if ((reportingControlEventArgs.Source == ReportingControlItemTypes.NextJobButton) ||
-                        (reportingControlEventArgs.Source == ReportingControlItemTypes.ReviewButton))
+                    if ((reportingControlEventArgs.Source == ReportingControlItemTypes.NextFieldButton) ||
+                        (reportingControlEventArgs.Source == ReportingControlItemTypes.PrevFieldButton))
                     {
                         // ignore as a workaround
                         // - capture mode support on client/report level (e.g. Q00003365)
@@ -129,7 +129,7 @@ namespace ReportingControlDevices
                     else
                     {
                         string message = string.Format("PELVOVANNotAllowedException occurred; [Message={0}]", ex.Message);
-                        if (ex.Reason == NotAllowedReasons.ReportingGroupAssosiationRequired)
+                        if (ex.Reason == NotAllowedReasons.WrongState)
                         {
                             message += string.Format(" ({0})", ex.Reason);
                         }
@@ -168,7 +168,7 @@ namespace ReportingControlDevices
             // Fields must be accessed from the UI thread
             _parentControl.InvokeIfRequired(() =>
                 {
-                    if (controlType == ReportingControlItemTypes.ReportingGroupButton)
+                    if (controlType == ReportingControlItemTypes.ReportingGroupPicker)
                     {
                         // The group update runs once per configured group control. With two
                         // controls, "add" adds the group twice, and with none the update is
@@ -177,32 +177,32 @@ namespace ReportingControlDevices
                         {
                             switch (item.Key)
                             {
-                                case "add":
+                                case "AddItem":
                                     _reportingGroups.Add(item.Value);
                                     break;
-                                case "clear":
+                                case "Items":
                                     _reportingGroups.Clear();
                                     break;
-                                case "selected":
+                                case "SetValue":
                                     _selectedReportingGroup = item.Value;
                                     break;
                             }
                         }
                     }
-                    else if (controlType == ReportingControlItemTypes.VolumeSlider)
+                    else if (controlType == ReportingControlItemTypes.AudioLevelMeter)
                     {
                         AudioLevel = item.Value;
                     }
-                    else if (controlType == ReportingControlItemTypes.SeekBar)
+                    else if (controlType == ReportingControlItemTypes.AudioPositionIndicator)
                     {
                         switch (item.Key)
                         {
-                            case "position":
+                            case "Position":
                                 // The dynamic value is converted to long through the property
                                 // setter, which also raises the change event on the UI thread.
                                 AudioPosition = item.Value;
                                 break;
-                            case "length":
+                            case "Length":
                                 AudioLength = item.Value;
                                 break;
                         }

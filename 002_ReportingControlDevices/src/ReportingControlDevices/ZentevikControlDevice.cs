@@ -22,8 +22,8 @@ namespace ReportingControlDevices
 
         private SpeechMikeCtrl _ctrl;
         /// <summary>
-        /// Holds a button event that was rejected in PostRecording state, so it can be replayed
-        /// once the state returns to PreRecording.
+        /// Holds a button event that was rejected in SessionStopping state, so it can be replayed
+        /// once the state returns to SessionIdle.
         /// </summary>
         private ReportingControlEventArgs _delayedEvent;
 
@@ -56,8 +56,26 @@ namespace ReportingControlDevices
                     _ctrl.Dispose();
                     _ctrl = null;
                 }
+                // Construction failed and _ctrl is null, so a finalizer run would have nothing to
+                // release.
+                GC.SuppressFinalize(this);
 
                 throw new Exception(e.Message);
+            }
+        }
+
+        /// <summary>
+        /// An exception escaping a finalizer ends the process, so failures are swallowed here.
+        /// </summary>
+        ~ZentevikControlDevice()
+        {
+            try
+            {
+                Dispose(false);
+            }
+            catch
+            {
+                // nothing to be done here
             }
         }
 
@@ -82,6 +100,17 @@ namespace ReportingControlDevices
 
         public long AudioLength { get; set; }
 
+        public int AudioLevel
+        {
+            // The value is accepted and discarded.
+            set { }
+        }
+
+        public int AudioQuality
+        {
+            set { }
+        }
+
         #endregion
 
         #region Public methods
@@ -89,22 +118,23 @@ namespace ReportingControlDevices
         public void Dispose()
         {
             Dispose(true);
+            GC.SuppressFinalize(this);
         }
 
         public void SetControlItemValue(ReportingControlItemTypes controlType, KeyValuePair<string, dynamic> item)
         {
             // Only seek bar values are kept. They feed the range sent when the insert/overwrite
             // button is pressed. Unknown keys are ignored.
-            if (controlType == ReportingControlItemTypes.SeekBar)
+            if (controlType == ReportingControlItemTypes.AudioPositionIndicator)
             {
                 switch (item.Key)
                 {
-                    case "position":
+                    case "Position":
                         // The dynamic value is cast to long, so a value that cannot be converted
                         // to long throws at runtime.
                         AudioPosition = (long)item.Value;
                         break;
-                    case "length":
+                    case "Length":
                         AudioLength = (long)item.Value;
                         break;
                 }
@@ -127,15 +157,15 @@ namespace ReportingControlDevices
                                           List<ReportingControlItemTypes> itemsToDisable)
         {
             // The device indicators follow the reporting state: recording lights only in
-            // Recording, and playback only in PlayingBack.
-            _ctrl.RecordingIndicator = newState == ReportingStates.Recording;
-            _ctrl.PlaybackIndicator = newState == ReportingStates.PlayingBack;
+            // SessionRecording, and playback only in SessionPlaying.
+            _ctrl.RecordingIndicator = newState == ReportingStates.SessionRecording;
+            _ctrl.PlaybackIndicator = newState == ReportingStates.SessionPlaying;
 
-            // The delayed event is replayed only on the PostRecording to PreRecording transition.
+            // The delayed event is replayed only on the SessionStopping to SessionIdle transition.
             // It is posted instead of raised inline, so it runs after this state change handler
             // has returned.
-            if ((_delayedEvent != null) && (oldState == ReportingStates.PostRecording) &&
-                (newState == ReportingStates.PreRecording))
+            if ((_delayedEvent != null) && (oldState == ReportingStates.SessionStopping) &&
+                (newState == ReportingStates.SessionIdle))
             {
                 // Post the event from the device to the main thread's message loop
                 Dispatcher.CurrentDispatcher.BeginInvoke(
@@ -164,7 +194,7 @@ namespace ReportingControlDevices
                             {
                                 string message = string.Format(
                                     "PELVOVANNotAllowedException occurred; [Message={0}]", ex.Message);
-                                if (ex.Reason == NotAllowedReasons.ReportingGroupAssosiationRequired)
+                                if (ex.Reason == NotAllowedReasons.WrongState)
                                 {
                                     message += string.Format(" ({0})", ex.Reason);
                                 }
@@ -240,8 +270,8 @@ namespace ReportingControlDevices
         }
 
         /// <summary>
-        /// Maps SpeechMike button codes to reporting control events. F3 maps to review and F1 to
-        /// next job. Unlisted codes are logged and dropped.
+        /// Maps SpeechMike button codes to reporting control events. F3 maps to the previous field and F1 to
+        /// the next field. Unlisted codes are logged and dropped.
         /// </summary>
         private void CtrlSpMikeButtonEvent(object sender, SpMikeButtonEventArgs e)
         {
@@ -252,14 +282,14 @@ namespace ReportingControlDevices
                     reportingControlEventArgs = new ReportingControlEventArgs
                     {
                         Source = ReportingControlItemTypes.RecordButton,
-                        Value = ReportingControlItemStates.Engaged
+                        Value = ReportingControlItemStates.ToggleButtonPressed
                     };
                     break;
                 case SpMikeEventId.Play:
                     reportingControlEventArgs = new ReportingControlEventArgs
                     {
                         Source = ReportingControlItemTypes.PlayButton,
-                        Value = ReportingControlItemStates.Engaged
+                        Value = ReportingControlItemStates.ToggleButtonPressed
                     };
                     break;
                 case SpMikeEventId.FastForward:
@@ -271,19 +301,19 @@ namespace ReportingControlDevices
                 case SpMikeEventId.FastRewind:
                     reportingControlEventArgs = new ReportingControlEventArgs
                     {
-                        Source = ReportingControlItemTypes.FastRewindButton
+                        Source = ReportingControlItemTypes.RewindButton
                     };
                     break;
                 case SpMikeEventId.F3:
                     reportingControlEventArgs = new ReportingControlEventArgs
                     {
-                        Source = ReportingControlItemTypes.ReviewButton
+                        Source = ReportingControlItemTypes.PrevFieldButton
                     };
                     break;
                 case SpMikeEventId.F1:
                     reportingControlEventArgs = new ReportingControlEventArgs
                     {
-                        Source = ReportingControlItemTypes.NextJobButton
+                        Source = ReportingControlItemTypes.NextFieldButton
                     };
                     break;
                 case SpMikeEventId.Stop:
@@ -304,7 +334,7 @@ namespace ReportingControlDevices
                     };
                     reportingControlEventArgs = new ReportingControlEventArgs
                     {
-                        Source = ReportingControlItemTypes.CutClipButton,
+                        Source = ReportingControlItemTypes.CutFromToButton,
                         Value = range
                     };
                     break;
@@ -328,8 +358,8 @@ namespace ReportingControlDevices
             }
             catch (PELVOVANInvalidStateException ex)
             {
-                // if we are in PostRecording state, save event and try it after PELVOVAN switches back to PreRecording state
-                if (ex.CurrentState == ReportingStates.PostRecording)
+                // if we are in SessionStopping state, save event and try it after PELVOVAN switches back to SessionIdle state
+                if (ex.State == ReportingStates.SessionStopping)
                 {
                     // Only the most recent rejected press is kept, and an earlier stored event is
                     // replaced.
@@ -355,8 +385,8 @@ namespace ReportingControlDevices
             {
                 // A not-allowed error from next job or review is silently ignored. For any other
                 // button the error is logged and shown to the user.
-                if ((reportingControlEventArgs.Source == ReportingControlItemTypes.NextJobButton) || 
-                    (reportingControlEventArgs.Source == ReportingControlItemTypes.ReviewButton))
+                if ((reportingControlEventArgs.Source == ReportingControlItemTypes.NextFieldButton) || 
+                    (reportingControlEventArgs.Source == ReportingControlItemTypes.PrevFieldButton))
                 {
                     // ignore as a workaround
                     // - capture mode support on client/report level (e.g. Q00003365)
@@ -365,7 +395,7 @@ namespace ReportingControlDevices
                 else
                 {
                     string message = string.Format("PELVOVANNotAllowedException occurred; [Message={0}]", ex.Message);
-                    if (ex.Reason == NotAllowedReasons.ReportingGroupAssosiationRequired)
+                    if (ex.Reason == NotAllowedReasons.WrongState)
                     {
                         message += string.Format(" ({0})", ex.Reason);
                     }

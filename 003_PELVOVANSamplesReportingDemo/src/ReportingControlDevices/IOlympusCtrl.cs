@@ -29,7 +29,7 @@ namespace ReportingControlDevices.Interfaces
     /// Contract for a handheld controller that raises button presses as OlympusButtonEvent;
     /// disposing it should end device notifications.
     /// </summary>
-    public interface IOlympusCtrl : IDisposable
+    public partial interface IOlympusCtrl : IDisposable
     {
         event EventHandler<OlympusButtonEventArgs> OlympusButtonEvent;
         bool PlayAndRecordToggleModeOn { get; set; }

@@ -9,6 +9,8 @@ namespace ReportingControlDevices
     /// </summary>
     public class NativeMethods
     {
+        internal const int MB_ICONERROR = 0x10;
+
         [DllImport("user32.dll", CharSet = CharSet.Unicode)]
         internal static extern MessageBoxResult MessageBox(
             IntPtr wnd,

@@ -51,19 +51,19 @@ namespace ReportingControlDevices
         }
 
         /// <summary>
-        /// Sets each light from the new state alone: recording lights only in RecordingStarted,
-        /// playback only in PlaybackStarted, and any other state turns both off.
+        /// Sets each light from the new state alone: recording lights only in SessionRecording,
+        /// playback only in SessionPlaying, and any other state turns both off.
         /// </summary>
         public void ReportingStateChanged(ReportingStates oldState, ReportingStates newState, List<ReportingControlItemTypes> itemsToDisable)
         {
-            _ctrl.RecordingIndicator = newState == ReportingStates.RecordingStarted;
-            _ctrl.PlaybackIndicator = newState == ReportingStates.PlaybackStarted;
-            // A button press that arrived while a report was being edited is replayed once the
-            // engine moves from ReportEditing to ReportStarted. Any other transition keeps it
+            _ctrl.RecordingIndicator = newState == ReportingStates.SessionRecording;
+            _ctrl.PlaybackIndicator = newState == ReportingStates.SessionPlaying;
+            // A button press that arrived while the session was stopping is replayed once the
+            // engine moves from SessionStopping to SessionIdle. Any other transition keeps it
             // waiting.
             if(_delayedEvent != null)
             {
-                if(oldState == ReportingStates.ReportEditing && newState == ReportingStates.ReportStarted)
+                if(oldState == ReportingStates.SessionStopping && newState == ReportingStates.SessionIdle)
                 {
                     Dispatcher dispatcher = Application.Current.Dispatcher;
                     // The stored event is passed in as an argument so the queued call keeps it
@@ -98,18 +98,18 @@ namespace ReportingControlDevices
         }
 
         /// <summary>
-        /// Only "position" and "length" on the audio label are kept; other keys and control types
+        /// Only "Position" and "Length" on the audio position indicator are kept; other keys and control types
         /// are ignored. The value must be a boxed long, or the cast throws.
         /// </summary>
         public void SetControlItemValue(ReportingControlItemTypes controlType, KeyValuePair<string, object> item)
         {
-            if(controlType == ReportingControlItemTypes.AudioLabel)
+            if(controlType == ReportingControlItemTypes.AudioPositionIndicator)
             {
-                if(item.Key == "position")
+                if(item.Key == "Position")
                 {
                     this.AudioPosition = (long)item.Value;
                 }
-                else if(item.Key == "length")
+                else if(item.Key == "Length")
                 {
                     this.AudioLength = (long)item.Value;
                 }
@@ -149,19 +149,19 @@ namespace ReportingControlDevices
             switch(e.EventId)
             {
             case OlympusEventId.Play:
-                // Play and Record are sent as ButtonReleased. Stop, rewind and fast-forward leave
+                // Play and Record are sent as ToggleButtonPressed. Stop, rewind and fast-forward leave
                 // Value unset.
                 args = new ReportingControlEventArgs()
                 {
                     Source = ReportingControlItemTypes.PlayButton,
-                    Value = ReportingControlItemStates.ButtonReleased
+                    Value = ReportingControlItemStates.ToggleButtonPressed
                 };
                 break;
             case OlympusEventId.Record:
                 args = new ReportingControlEventArgs()
                 {
                     Source = ReportingControlItemTypes.RecordButton,
-                    Value = ReportingControlItemStates.ButtonReleased
+                    Value = ReportingControlItemStates.ToggleButtonPressed
                 };
                 break;
             case OlympusEventId.Stop:
@@ -179,7 +179,7 @@ namespace ReportingControlDevices
             case OlympusEventId.FastForward:
                 args = new ReportingControlEventArgs()
                 {
-                    Source = ReportingControlItemTypes.FastforwardButton
+                    Source = ReportingControlItemTypes.FastForwardButton
                 };
                 break;
             default:
@@ -210,10 +210,10 @@ namespace ReportingControlDevices
             }
             catch(PELVOVAN.Exceptions.PELVOVANInvalidStateException ex)
             {
-                // A press rejected during report editing is stored rather than lost;
+                // A press rejected while the session is stopping is stored rather than lost;
                 // ReportingStateChanged replays it later. A newer rejected press replaces an older
                 // one.
-                if(ex.CurrentState == ReportingStates.ReportEditing)
+                if(ex.State == ReportingStates.SessionStopping)
                 {
                     _delayedEvent = args;
                 }

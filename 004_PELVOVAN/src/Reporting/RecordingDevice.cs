@@ -7,7 +7,6 @@ using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Core;
 using PELVOVAN.Internal.DataManagement.Core;
 using PELVOVAN.Reporting.MicrophoneCalibration;
-using PELVOVAN.UserWorkflows.Runtime;
 
 namespace PELVOVAN.Reporting
 {

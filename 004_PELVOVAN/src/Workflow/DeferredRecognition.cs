@@ -11,6 +11,7 @@ using PELVOVAN.Internal.DataManagement.SharedClasses;
 using PELVOVAN.Exceptions;
 using PELVOVAN.Reporting;
 using PELVOVAN.Workflow.Interfaces;
+using PELVOVANInternalErrorException = PELVOVAN.Internal.Common.Exceptions.PELVOVANInternalErrorException;
 
 namespace PELVOVAN.Workflow
 {

@@ -450,8 +450,8 @@ namespace PELVOVAN.Internal.Core
         /// The WavePlayerPositionChanged
         /// </summary>
         /// <param name="sender">The sender<see cref="object"/></param>
-        /// <param name="audioPositionChangedEventArgs">The audioPositionChangedEventArgs<see cref="PELVOVAN.Internal.NAudio.Wave.WaveOutputs.AudioPositionEventArgs"/></param>
-        protected virtual void WavePlayerPositionChanged(object sender, PELVOVAN.Internal.NAudio.Wave.WaveOutputs.AudioPositionEventArgs audioPositionChangedEventArgs) 
+        /// <param name="audioPositionChangedEventArgs">The audioPositionChangedEventArgs<see cref="WavePlayerPositionEventArgs"/></param>
+        protected virtual void WavePlayerPositionChanged(object sender, WavePlayerPositionEventArgs audioPositionChangedEventArgs) 
         {
             // Events that arrive after stopping are dropped, so no level updates are reported once
             // stopped.

@@ -112,8 +112,8 @@ namespace PELVOVAN.Internal.Core
         /// The WavePlayerPositionChanged
         /// </summary>
         /// <param name="sender">The sender<see cref="object"/></param>
-        /// <param name="audioPositionChangedEventArgs">The audioPositionChangedEventArgs<see cref="PELVOVAN.Internal.NAudio.Wave.WaveOutputs.AudioPositionEventArgs"/></param>
-        protected override void WavePlayerPositionChanged(object sender, PELVOVAN.Internal.NAudio.Wave.WaveOutputs.AudioPositionEventArgs audioPositionChangedEventArgs) 
+        /// <param name="audioPositionChangedEventArgs">The audioPositionChangedEventArgs<see cref="WavePlayerPositionEventArgs"/></param>
+        protected override void WavePlayerPositionChanged(object sender, WavePlayerPositionEventArgs audioPositionChangedEventArgs) 
         {
             // This guard repeats the base check because the position event below is raised before
             // the base handler runs.

@@ -8,6 +8,7 @@ namespace PELVOVAN.Internal.Core
 
     using PELVOVAN.Internal.Core.Exceptions;
     using PELVOVAN.Internal.Core.DataTransferObjects;
+    using PELVOVAN.Internal.Core.Helpers;
     using PELVOVAN.Internal.Common;
 
     /// <summary>

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using PELVOVAN.Internal.Core.DataTransferObjects;
+using PELVOVAN.Internal.Core.Helpers;
 using PELVOVAN.Internal.Core.Interfaces;
 
 namespace PELVOVAN.Internal.Core
@@ -62,6 +64,25 @@ namespace PELVOVAN.Internal.Core
         int SelectWord(string word, bool showHighlight);
 
         void Highlight(string text, int position, int audioPositionMovingSpeed, HighlightPositionInfo positionInfo);
+
+        /// <summary>
+        /// Moves the caret to the next or previous anchor; returns its id.
+        /// </summary>
+        Guid NavigateToAnchor(NavigationDirection direction);
+
+        void TextFormattingToggle(TextFormatting formatting);
+
+        void DisambiguateSelection(string text, int index);
+
+        CaretSurroundings GetCaretSurroundings();
+
+        void ReplaceSelection(TextBlockContent content);
+
+        byte[] SaveAnchors();
+
+        byte[] GetDocument();
+
+        DocumentInfo DocumentInfo { get; }
 
         void CopyToClipboard();
 

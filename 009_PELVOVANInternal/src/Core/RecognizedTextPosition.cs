@@ -11,5 +11,13 @@ namespace PELVOVAN.Internal.Core
         }
 
         public int Position { get; }
+
+        /// <summary>
+        /// The distance between two positions (a length in the recognized text).
+        /// </summary>
+        public static RecognizedTextPosition operator -(RecognizedTextPosition end, RecognizedTextPosition start)
+        {
+            return new RecognizedTextPosition(end.Position - start.Position);
+        }
     }
 }

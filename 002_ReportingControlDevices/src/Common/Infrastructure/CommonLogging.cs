@@ -11,6 +11,10 @@ namespace Common.Infrastructure {
     /// </summary>
     public class CommonLogging : ICommonLog, IDisposable {
 
+        // The device log of the demo's log4net configuration (see its Logger), which also gets
+        // every line.
+        private static readonly log4net.ILog log = log4net.LogManager.GetLogger("ZentevikControlDeviceFileAppender");
+
 		private TextWriterTraceListener logFileTextListener;
         private TraceSource logTraceSource;
 		private FileStream logFileStream;
@@ -51,6 +55,7 @@ namespace Common.Infrastructure {
 
 			this.logFileTextListener.WriteLine(message);
 			this.logFileTextListener.Flush();
+			log.Info(logLine);
 			
         }
 		

@@ -5,10 +5,8 @@ namespace ReportingControlDevices.Interfaces
     /// <summary>
     /// Disposing an implementation terminates its device manager session.
     /// </summary>
-    public interface IOlympusCtrl : IDisposable
+    public partial interface IOlympusCtrl : IDisposable
     {
-        bool PlayAndRecordToggleModeOn { get; set; }
-
         int NumberOfDevices { get; set; }
 
         bool RecordingIndicator { get; set; }

@@ -2,6 +2,7 @@ using System;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.DataManagement.Core;
 using PELVOVAN.Internal.DataManagement.SharedClasses;
+using PELVOVAN.Internal.DataManagement.Synchronization;
 using Common = PELVOVAN.Internal.Common;
 
 

@@ -5,6 +5,7 @@ using PELVOVAN.Internal.DataManagement.Collections;
 using PELVOVAN.Internal.DataManagement.Core;
 using PELVOVAN.Internal.DataManagement.Exceptions;
 using PELVOVAN.Internal.DataManagement.SharedClasses;
+using UnknownWord = PELVOVAN.Internal.DataManagement.SharedClasses.UnknownWord;
 using PELVOVAN.Internal.DataManagement.Tables;
 using System.Collections.Generic;
 using System.Data;

@@ -1,13 +1,10 @@
 using PELVOVAN.CentralRepository;
-using PELVOVAN.Internal.Act.Api;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Core;
 using PELVOVAN.Internal.DataManagement.Collections;
 using PELVOVAN.Internal.DataManagement.Core;
 using PELVOVAN.Internal.DataManagement.Exceptions;
 using PELVOVAN.Internal.DataManagement.SharedClasses;
-using PELVOVAN.Internal.General;
-using PELVOVAN.Internal.General.Configuration;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

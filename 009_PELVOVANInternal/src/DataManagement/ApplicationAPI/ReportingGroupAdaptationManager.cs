@@ -8,13 +8,12 @@ using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Core;
 
 using PELVOVAN.Internal.Core.DataTransferObjects;
-using PELVOVAN.Internal.Core.Diagnostics;
 using PELVOVAN.Internal.DataManagement.Collections;
 
 using PELVOVAN.Internal.DataManagement.Core;
-using PELVOVAN.Internal.DataManagement.Enums;
 using PELVOVAN.Internal.DataManagement.Exceptions;
 using PELVOVAN.Internal.DataManagement.SharedClasses;
+using UnknownWord = PELVOVAN.Internal.DataManagement.SharedClasses.UnknownWord;
 using PELVOVAN.Internal.DataManagement.Tables;
 
 namespace PELVOVAN.Internal.DataManagement.ApplicationAPI

@@ -7,7 +7,6 @@ using System.Windows.Threading;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Common.Configuration;
 using PELVOVAN.Internal.Common.Exceptions;
-using PELVOVAN.Internal.Common.SpeechToolkit.Management;
 using PELVOVAN.Internal.Common.Utils;
 using PELVOVAN.Internal.Core;
 using PELVOVAN.Internal.DataManagement.Core;

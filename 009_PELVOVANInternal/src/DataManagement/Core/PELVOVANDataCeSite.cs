@@ -425,9 +425,9 @@ namespace PELVOVAN.Internal.DataManagement.Core
         /// </param>
         public void SynchronizeFileSet(ref FileSet fileSet, IRSDKDataSite remoteDS)
         {
-            // The base call starts from null, not from the caller's set. The caller's reference is
-            // replaced with the result afterwards.
-            FileSet resultSet = null;
+            // The base call starts from the caller's set. The caller's reference is replaced with
+            // the result afterwards.
+            FileSet resultSet = fileSet;
             DoConnected<object>(() =>
             {
                 base.SynchronizeFileSet(ref resultSet, remoteDS);
@@ -447,9 +447,9 @@ namespace PELVOVAN.Internal.DataManagement.Core
             string tmpDstDir = "")
         {
             PullFileResult result;
-            // The result set starts as null, and the caller's incoming set is replaced with what
-            // the base call produces.
-            FileSet resultSet = null;
+            // The result set starts as the caller's set, which is replaced with what the base call
+            // produces.
+            FileSet resultSet = fileSet;
             result = DoConnected(() => base.PullFileSet(ref resultSet, incrementalTransfer, skipRemovedFiles, tmpDstDir));
             fileSet = resultSet;
             return result;
@@ -463,7 +463,7 @@ namespace PELVOVAN.Internal.DataManagement.Core
         public void PushFileSet(ref FileSet fileSet, bool deleteRedundantFile = true)
         {
             bool localdeleteRedundantFile = deleteRedundantFile;
-            FileSet resultSet = null;
+            FileSet resultSet = fileSet;
             DoConnected<object>(() =>
             {
                 base.PushFileSet(ref resultSet, localdeleteRedundantFile);

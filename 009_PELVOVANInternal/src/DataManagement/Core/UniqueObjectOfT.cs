@@ -19,7 +19,6 @@ namespace PELVOVAN.Internal.DataManagement.Core
         public const long NotInitializedId = 0;
 
         private IdType _id;
-        private bool _preparedForInsert;
 
         [DataMember(IsRequired = true, Name = "_id")]
         [Column(CanBeNull = false, Name = "id", IsPrimaryKey = true)]
@@ -36,11 +35,12 @@ namespace PELVOVAN.Internal.DataManagement.Core
         }
 
         /// <summary>
-        /// True between PrepareForInsert and Reset.
+        /// True once the object has its id: it was read from the datasite, or PrepareForInsert
+        /// gave it one. Only such objects can be removed.
         /// </summary>
         internal bool PreparedForInsert
         {
-            get { return _preparedForInsert; }
+            get { return !System.Collections.Generic.EqualityComparer<IdType>.Default.Equals(Id, default(IdType)); }
         }
 
         public override string ToString()
@@ -53,7 +53,6 @@ namespace PELVOVAN.Internal.DataManagement.Core
         /// </summary>
         internal virtual void PrepareForInsert()
         {
-            _preparedForInsert = true;
         }
 
         /// <summary>
@@ -61,7 +60,6 @@ namespace PELVOVAN.Internal.DataManagement.Core
         /// </summary>
         internal virtual void Reset()
         {
-            _preparedForInsert = false;
         }
 
         /// <summary>

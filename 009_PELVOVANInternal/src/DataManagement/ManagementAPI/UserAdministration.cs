@@ -10,7 +10,6 @@ using Ionic.Zip;
 using log4net.Core;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Common.Exceptions;
-using PELVOVAN.Internal.Common.PELVOVANContainer;
 using PELVOVAN.Internal.Common.SapiBlobs;
 using PELVOVAN.Internal.Common.Utils;
 using PELVOVAN.Internal.DataManagement.Collections;
@@ -18,7 +17,6 @@ using PELVOVAN.Internal.DataManagement.Core;
 using PELVOVAN.Internal.DataManagement.Exceptions;
 using PELVOVAN.Internal.DataManagement.PersistenceContracts;
 using PELVOVAN.Internal.DataManagement.SharedClasses;
-using PELVOVAN.Internal.DataManagement.TypeConverters;
 using PELVOVAN.Internal.Core.Exceptions;
 using System.Diagnostics.CodeAnalysis;
 

@@ -151,9 +151,7 @@ namespace PELVOVAN.Internal.DataManagement.Tables
                                                      OpenConnectionTableDescriptor.ExclusiveFieldName,
                                                      0)
                                              };
-                            using (var command = DataSite.CreateCommand(
-                                string.Format("INSERT INTO {0}", DataTableName),
-                                values))
+                            using (var command = DataSite.CreateInsertCommand(DataTableName, values, false))
                             {
                                 if (command.Transaction == null)
                                 {

@@ -2,6 +2,7 @@ using System;
 using System.Runtime.Serialization;
 using PELVOVAN.CentralRepository;
 using PELVOVAN.Internal.DataManagement.SharedClasses;
+using User = PELVOVAN.Internal.DataManagement.SharedClasses.User;
 
 namespace PELVOVAN.Reporting.FrontendRemote
 {

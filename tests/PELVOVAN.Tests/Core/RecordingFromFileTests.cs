@@ -1,0 +1,63 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using NAudio.Wave;
+using PELVOVAN.Internal.Common.Configuration;
+using PELVOVAN.Internal.Core;
+using PELVOVAN.Internal.Core.AudioStreams;
+using Xunit;
+
+namespace PELVOVAN.Tests.Core
+{
+    // The recorder reads the configuration, so this test shares the configuration tests'
+    // collection and writes the same repository files (named by the keys of the hidden-string
+    // stand-in) before the first read.
+    [Collection("Configuration")]
+    public class RecordingFromFileTests
+    {
+        [Fact]
+        public void RecordingFromAWaveFileWritesItsSoundIntoTheRecordingStream()
+        {
+            string bin = Path.GetDirectoryName(typeof(ConfigFramework).Assembly.Location);
+            string repository = Path.Combine(bin, "ConfigRepository");
+            Directory.CreateDirectory(repository);
+            File.WriteAllText(Path.Combine(bin, "1367469402"), "[1367469379]\r\n1367469420=" + repository + "\r\n");
+            File.WriteAllText(Path.Combine(repository, "1367469298"), "[1367470034]\r\n1367470016=1367468713\r\n[PELVOVAN.Core]\r\nUseSpeex=false\r\n");
+            File.WriteAllText(Path.Combine(repository, "PELVOVANNode.config.ini"), "[1367470034]\r\n1367470016=1367468713\r\n");
+            ConfigFramework.Initialize();
+
+            WaveFormat pcm = WaveFormatFactory.CreatePcmFormat();
+            byte[] sound = Enumerable.Range(0, pcm.AverageBytesPerSecond / 4).Select(i => (byte)(i % 251 + 1)).ToArray();
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".wav");
+            using (var waveFile = new WaveFileWriter(file, pcm))
+            {
+                waveFile.Write(sound, 0, sound.Length);
+            }
+
+            var recorded = new RecordingStream(pcm);
+            RecordingStoppedEventArgs stopped = null;
+            try
+            {
+                using (var writer = new AudioStreamWriter(recorded, pcm))
+                using (var recorder = new AudioRecorder(file, writer))
+                {
+                    recorder.RecordingStopped += (s, e) => stopped = e;
+                    recorder.StartRecording();
+                    Thread.Sleep(600);
+                    recorder.StopRecording();
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+
+            byte[] data = recorded.ToArray();
+            Assert.NotNull(stopped);
+            Assert.Null(stopped.Exception);
+            Assert.True(data.Length > sound.Length, "silence follows the end of the file");
+            Assert.Equal(sound, data.Take(sound.Length).ToArray());
+        }
+    }
+}

@@ -1,0 +1,139 @@
+using System;
+using System.Data;
+using System.IO;
+using PELVOVAN.CentralRepository;
+using PELVOVAN.Internal.Common;
+using PELVOVAN.Internal.Core.Helpers;
+using PELVOVAN.Internal.DataManagement.Core;
+using PELVOVAN.Internal.DataManagement.SharedClasses;
+using User = PELVOVAN.Internal.DataManagement.SharedClasses.User;
+using ReportingGroup = PELVOVAN.Internal.DataManagement.SharedClasses.ReportingGroup;
+using Xunit;
+
+namespace PELVOVAN.Tests.DataManagement
+{
+    /// <summary>
+    /// A fresh database file for the class: the SQL CE site creates it with the schema on first use.
+    /// All SQL CE sites of a process share one connection, so the file keeps one path.
+    /// </summary>
+    public sealed class CeDataSiteFixture : IDisposable
+    {
+        internal static readonly string DatabasePath = Path.Combine(Path.GetTempPath(), "PELVOVAN.Tests", "Central.sdf");
+
+        public CeDataSiteFixture()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(DatabasePath));
+            WriteConfiguration();
+            File.Delete(DatabasePath);
+            Site = (PELVOVANDataCeSite)new SqlCeConnectionInfo(DatabasePath, 5000).CreateSite();
+        }
+
+        internal PELVOVANDataCeSite Site { get; private set; }
+
+        /// <summary>
+        /// The configuration file beside the assembly names the local file repository (its file,
+        /// section and key names are hidden strings, which stand for their keys).
+        /// </summary>
+        internal static void WriteConfiguration()
+        {
+            string folder = Path.GetDirectoryName(typeof(PELVOVANDataSite).Assembly.Location);
+            string repository = Path.Combine(Path.GetTempPath(), "PELVOVAN.Tests", "Repository");
+            Directory.CreateDirectory(repository);
+            File.WriteAllText(Path.Combine(folder, "1367469402"), "[1367469379]\n1367469420=" + repository + "\n");
+        }
+
+        public void Dispose()
+        {
+            Site.Dispose();
+            File.Delete(DatabasePath);
+        }
+    }
+
+    public class CeDataSiteTests : IClassFixture<CeDataSiteFixture>
+    {
+        private readonly PELVOVANDataCeSite site;
+
+        public CeDataSiteTests(CeDataSiteFixture fixture)
+        {
+            site = fixture.Site;
+        }
+
+        [Fact]
+        public void ConfigurationFileOfTheLanguageGivesTheFilesOfAReportingGroup()
+        {
+            string source = Path.GetTempFileName();
+            File.WriteAllLines(source, new[]
+            {
+                "[lm.bin]", "Flags=PelvovanSrPackageFile",
+                "[rg.bin]", "Flags=PelvovanReportingGroupFile", "CopyOf=lm.bin",
+                "[user.bin]", "Flags=PelvovanUserFile", "Optional=true",
+            });
+            var fileSet = new FileSet("configuration", true);
+            fileSet.AddFileTransferInfo(new FileSet.FileTransferInfo { SourceFileSystemPath = source, DestinationServerPath = SapiConfiguration.GetConfigurationFileName(SRLanguage.DE_DE), FileDescription = "configuration" });
+            site.PushFileSet(ref fileSet, true);
+            File.Delete(source);
+
+            var group = new ReportingGroup("Radiology", null, Guid.NewGuid(), SRLanguage.DE_DE) { Id = 7 };
+            var configuration = new SapiConfiguration(site, Guid.Empty, new Tuple<User, ReportingGroup, AcousticProfile>(null, group, null), null, SpeechEngineUsage.Recognition);
+
+            SapiFile groupFile = configuration.InstallerDictionary["rg.bin"];
+            Assert.Equal("ReportingGroups\\7\\rg.bin", groupFile.DatabasePath);
+            Assert.True(groupFile.IsInstallable);
+            Assert.Same(configuration.InstallerDictionary["lm.bin"], configuration.GetSourceFile(groupFile));
+            Assert.Equal("SRPackages\\DE_DE\\lm.bin", configuration.InstallerDictionary["lm.bin"].DatabasePath);
+            // Without a user, a user file has no place in the datasite.
+            Assert.Null(configuration.InstallerDictionary["user.bin"].DatabasePath);
+            Assert.True(configuration.InstallerDictionary["user.bin"].IsOptional);
+        }
+
+        [Fact]
+        public void NewDatabaseHasTheSchemaVersionAndTheAdministratorLogon()
+        {
+            Assert.Equal(56, site.GetHeader().Version);
+
+            var administrator = site.UserAdapter.GetUser("ADMINISTRATOR");
+            Assert.True(administrator.IsSystemAdministrator);
+            Assert.Equal(AuthenticationResult.Authenticated, administrator.VerifyPassword("ADMINISTRATOR"));
+            Assert.Equal(AuthenticationResult.InvalidPassword, administrator.VerifyPassword("wrong"));
+        }
+
+        [Fact]
+        public void BuiltCommandsInsertSelectUpdateCountAndDelete()
+        {
+            const string Table = "PELVOVAN_SystemConfiguration";
+            using (site.CreateConnection("builder test"))
+            {
+                Run(site.CreateInsertCommand(Table, new[] { P("valid", true), P("key", "a"), P("value", "1") }, false));
+                Run(site.CreateInsertCommand(Table, new[] { P("valid", true), P("key", "b"), P("value", "2") }, false));
+                Assert.Equal(1, Run(site.CreateUpdateCommand(Table, new[] { P("value", "3") }, new[] { P("key", "b"), P("valid", true) })));
+
+                using (var select = site.CreateSelectCommand(Table, new[] { "key", "value" },
+                    new[] { new PELVOVANDataSite.CommandParameter("value", "1", PELVOVANDataSite.CommandParameterCondition.Greater) }, new[] { "-key" }, 1))
+                using (var reader = DatabaseHelper.ExecuteReader(select, CommandBehavior.Default))
+                {
+                    Assert.True(reader.Read());
+                    Assert.Equal("b", reader["key"]);
+                    Assert.Equal("3", reader["value"]);
+                    Assert.False(reader.Read());
+                }
+
+                Assert.Equal(1, Convert.ToInt32(DatabaseHelper.ExecuteScalar(site.CreateCountCommand(Table, "id", new[] { P("key", "a") }))));
+                Assert.Equal(1, Run(site.CreateDeleteCommand(Table, P("key", "a"), P("valid", true))));
+                Assert.Equal(1, Convert.ToInt32(DatabaseHelper.ExecuteScalar(site.CreateCountCommand(Table, "id", null))));
+            }
+        }
+
+        private static PELVOVANDataSite.CommandParameter P(string name, object value)
+        {
+            return new PELVOVANDataSite.CommandParameter(name, value);
+        }
+
+        private static int Run(IDbCommand command)
+        {
+            using (command)
+            {
+                return DatabaseHelper.ExecuteNonQuery(command);
+            }
+        }
+    }
+}

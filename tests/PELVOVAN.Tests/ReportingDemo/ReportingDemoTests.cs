@@ -1,0 +1,75 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Xml;
+using PELVOVAN.Samples.ReportingDemo;
+using PELVOVAN.Samples.ReportingDemo.Properties;
+using Xunit;
+
+namespace PELVOVAN.Tests.ReportingDemo
+{
+    // Text block filters kept in the demo's settings, and the layout elements a layout file holds;
+    // plain XML code, no WPF type is loaded.
+    public class ReportingDemoTests
+    {
+        [Fact]
+        public void SavedFiltersComeBackWithTheDefaultOne()
+        {
+            string saved = Settings.Default.TextBlockFilters;
+            try
+            {
+                FilterData.SaveAllFilterDataToAppSettings(new List<FilterData>
+                {
+                    new FilterData("Chest", new DateTime(2020, 1, 31, 14, 5, 9, DateTimeKind.Utc), "RG=Chest", false, "chest blocks"),
+                    new FilterData("Knee", new DateTime(2021, 2, 1, 8, 0, 0, DateTimeKind.Utc), "RG=Knee", true, "knee blocks")
+                });
+
+                Assert.Equal(2, FilterData.LoadAllFilterDataFromAppSettings().Count);
+                FilterData filter = FilterData.GetDefaultFilter();
+                Assert.Equal("Knee", filter.Name);
+                Assert.Equal("RG=Knee", filter.FilterString);
+            }
+            finally
+            {
+                Settings.Default.TextBlockFilters = saved;
+            }
+        }
+
+        [Fact]
+        public void WithoutDefaultOrReadableFiltersANewFilterIsUsed()
+        {
+            string saved = Settings.Default.TextBlockFilters;
+            try
+            {
+                FilterData.SaveAllFilterDataToAppSettings(new List<FilterData> { new FilterData("Chest", DateTime.UtcNow, "RG=Chest", false, null) });
+                Assert.Equal("0", FilterData.GetDefaultFilter().Name);
+
+                Settings.Default.TextBlockFilters = "no xml";
+                Exception ex = Assert.Throws<Exception>(() => FilterData.LoadAllFilterDataFromAppSettings());
+                Assert.NotNull(ex.InnerException);
+                Assert.Equal(string.Empty, FilterData.GetDefaultFilter().FilterString);
+            }
+            finally
+            {
+                Settings.Default.TextBlockFilters = saved;
+            }
+        }
+
+        [Fact]
+        public void LayoutElementIsReadAndAnUnknownControlTypeIsRefused()
+        {
+            const string xml = "<ControlDescription><TYPE>DX_RichEdit</TYPE><CAPTION>Findings</CAPTION><LEFT>10</LEFT>"
+                + "<TOP>20</TOP><WIDTH>300</WIDTH><HEIGHT>100</HEIGHT><PHRASES><PHRASE>next field</PHRASE></PHRASES>"
+                + "<EDITMODE>DESK</EDITMODE><ID>Findings</ID></ControlDescription>";
+            ControlDescription cd = ControlDescription.Create(XmlReader.Create(new StringReader(xml)));
+
+            Assert.Equal(ControlDescription.Type.DX_RichEdit, cd.ControlType);
+            Assert.Equal("Findings", cd.ControlIdentifier);
+            Assert.Equal(20, cd.PositionY);
+            Assert.Equal(new[] { "next field" }, cd.Phrases);
+
+            Assert.Throws<InvalidOperationException>(() => ControlDescription.Create(
+                XmlReader.Create(new StringReader("<ControlDescription><TYPE>Notepad</TYPE></ControlDescription>"))));
+        }
+    }
+}
