@@ -10,6 +10,9 @@ using PELVOVAN.Reporting.MicrophoneCalibration;
 
 namespace PELVOVAN.Reporting
 {
+    // Inside PELVOVAN the name would find the public PELVOVAN.MicrophoneCalibrationResult first.
+    using MicrophoneCalibrationResult = PELVOVAN.Reporting.MicrophoneCalibration.MicrophoneCalibrationResult;
+
     /// <summary>
     /// Calibrates the current recording device for a user. The calibration dialog is reached
     /// through <see cref="IMicrophoneSetupUI"/>: by default the MicrophoneCalibrationWizard of

@@ -261,7 +261,7 @@ namespace PELVOVAN.Reporting.Controls.Wpf
 
 		/// <summary>
 		/// Fills every slot with a fresh item so no two slots share one instance. Slots 0 and 8
-		/// both start as Waveform. Slot 9 starts as Nothing, which leaves that position empty.
+		/// both start as Waveform. Slot 9 starts as None, which leaves that position empty.
 		/// Slots 13 and 14 start as the camera position types, which the converter's list of
 		/// standard values does not contain, so a property grid drop-down cannot pick them again.
 		/// </summary>
@@ -276,7 +276,7 @@ namespace PELVOVAN.Reporting.Controls.Wpf
 			GadgetPosition6 = new GadgetTypeItem(ReportingControlItemTypes.HumanClock);
 			GadgetPosition7 = new GadgetTypeItem(ReportingControlItemTypes.Footage);
 			GadgetPosition8 = new GadgetTypeItem(ReportingControlItemTypes.Waveform);
-			GadgetPosition9 = new GadgetTypeItem(ReportingControlItemTypes.Nothing);
+			GadgetPosition9 = new GadgetTypeItem(ReportingControlItemTypes.None);
 			GadgetPosition10 = new GadgetTypeItem(ReportingControlItemTypes.MarkerNumberLarge);
 			GadgetPosition11 = new GadgetTypeItem(ReportingControlItemTypes.TimecodeLarge);
 			GadgetPosition12 = new GadgetTypeItem(ReportingControlItemTypes.TimecodeEBU);

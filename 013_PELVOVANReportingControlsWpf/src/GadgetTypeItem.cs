@@ -81,7 +81,7 @@ namespace PELVOVAN.Reporting.Controls.Wpf
 				ReportingControlItemTypes.HumanClock,
 				ReportingControlItemTypes.Footage,
 				ReportingControlItemTypes.Date,
-				ReportingControlItemTypes.Nothing,
+				ReportingControlItemTypes.None,
 				ReportingControlItemTypes.MarkerNumberLarge,
 				ReportingControlItemTypes.TimecodeLarge,
 				ReportingControlItemTypes.TimecodeEBU

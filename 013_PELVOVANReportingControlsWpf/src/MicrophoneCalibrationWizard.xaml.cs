@@ -11,6 +11,9 @@ using PELVOVAN.Reporting.Visuals.Wpf.Converters;
 
 namespace PELVOVAN.Reporting.Controls.Wpf
 {
+    // Inside PELVOVAN the name would find the public PELVOVAN.MicrophoneCalibrationResult first.
+    using MicrophoneCalibrationResult = PELVOVAN.Reporting.MicrophoneCalibration.MicrophoneCalibrationResult;
+
     public partial class MicrophoneCalibrationWizard : Window, IMicrophoneSetupUI
     {
 		private bool _showError, _timerRunning;
@@ -155,7 +158,7 @@ namespace PELVOVAN.Reporting.Controls.Wpf
             this._gainController.IsEnabled = true;
 	        this._connectButton.IsEnabled = true;
 
-            if (eventArgs.FinishState == CalibrationFinishStates.Finished || eventArgs.FinishState == CalibrationFinishStates.FinishedSkipped)
+            if (eventArgs.FinishState == CalibrationFinishStates.Succeeded || eventArgs.FinishState == CalibrationFinishStates.FinishedSkipped)
             {
                 // some time to show the result
                 this._calibrator.Stage = 2;
@@ -221,7 +224,7 @@ namespace PELVOVAN.Reporting.Controls.Wpf
 			if (this._gainController.IsVisible)
 			{
 				this.DialogResult = true;
-				this.SetResult(MicrophoneCalibrationResult.ContinueWithCurrentGain);
+				this.SetResult(MicrophoneCalibrationResult.ManuallySet);
 				this.Close();
 			}
 		}

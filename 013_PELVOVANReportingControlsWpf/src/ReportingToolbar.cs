@@ -109,12 +109,12 @@ namespace PELVOVAN.Reporting.Controls.Wpf
                             }
                         }
                     }
-                    else if (controlType == ReportingControlItemTypes.AudioLevel)
+                    else if (controlType == ReportingControlItemTypes.AudioLevelMeter)
                     {
                         // Audio level changed
                         SetAudioLevel((int)item.Value);
                     }
-                    else if (controlType == ReportingControlItemTypes.AudioPosition)
+                    else if (controlType == ReportingControlItemTypes.AudioPositionIndicator)
                     {
                         switch (item.Key)
                         {
@@ -216,7 +216,7 @@ namespace PELVOVAN.Reporting.Controls.Wpf
         {
             this.InvokeIfRequired(() =>
                 {
-                    foreach (var gui_content in controlsPerReportingControlType[ReportingControlItemTypes.AudioLevel])
+                    foreach (var gui_content in controlsPerReportingControlType[ReportingControlItemTypes.AudioLevelMeter])
                     {
                         if (gui_content is ProgressBar)
                         {
@@ -235,7 +235,7 @@ namespace PELVOVAN.Reporting.Controls.Wpf
         {
             this.InvokeIfRequired(() =>
             {
-                foreach (var gui_content in controlsPerReportingControlType[ReportingControlItemTypes.AudioPosition])
+                foreach (var gui_content in controlsPerReportingControlType[ReportingControlItemTypes.AudioPositionIndicator])
                 {
                     if (gui_content is Slider)
                     {
@@ -262,7 +262,7 @@ namespace PELVOVAN.Reporting.Controls.Wpf
         {
             this.InvokeIfRequired(() =>
             {
-                foreach (var gui_content in controlsPerReportingControlType[ReportingControlItemTypes.AudioPosition])
+                foreach (var gui_content in controlsPerReportingControlType[ReportingControlItemTypes.AudioPositionIndicator])
                 {
                     if (gui_content is Slider)
                     {
@@ -439,7 +439,7 @@ namespace PELVOVAN.Reporting.Controls.Wpf
                 // checked after the presenter lookup.
                 var value = Enum.GetName(typeof(ReportingControlItemTypes), controlItem);
                 //exception case
-                if (controlItem == ReportingControlItemTypes.Any)
+                if (controlItem == ReportingControlItemTypes.All)
                 {
                     // should not have a control per path since this is just a bogus type element that is in the list
                     return;
@@ -540,11 +540,11 @@ namespace PELVOVAN.Reporting.Controls.Wpf
                 if (toggleButton != null)
                 {
                     // By the time Click fires, the toggle button has already changed its state, so
-                    // this reads the new state. Null (indeterminate) is reported as Toggle_Off.
+                    // this reads the new state. Null (indeterminate) is reported as ToggleButtonReleased.
                     bool? toggle = toggleButton.IsChecked; // We do not want to lose the value in the toggle button here
                     controlItemValue = (toggle.HasValue && toggle.Value) ? 
-                        ReportingControlItemStates.Toggle_On :
-                        ReportingControlItemStates.Toggle_Off;
+                        ReportingControlItemStates.ToggleButtonPressed :
+                        ReportingControlItemStates.ToggleButtonReleased;
                 }
 
                 // With no subscribers the click is dropped. Exceptions thrown by subscribers land
@@ -609,7 +609,7 @@ namespace PELVOVAN.Reporting.Controls.Wpf
             {
                 // This turns the slider's seconds back into milliseconds, truncating the fraction,
                 // e.g. 12.5 becomes 12500 and 3.0007 becomes 3000.
-                ReportingControlEvent(this, new ReportingControlEventArgs() { Source = ReportingControlItemTypes.AudioPosition, Value = (long)(e.NewValue * 1000) });
+                ReportingControlEvent(this, new ReportingControlEventArgs() { Source = ReportingControlItemTypes.AudioPositionIndicator, Value = (long)(e.NewValue * 1000) });
             }
         }
 
@@ -645,11 +645,11 @@ namespace PELVOVAN.Reporting.Controls.Wpf
         {
             DefaultStyleKeyProperty.OverrideMetadata(typeof(ReportingToolbarGadget),
                 new FrameworkPropertyMetadata(typeof(ReportingToolbarGadget)));
-            // The default type is Any, which GetChildControls skips, so a gadget without an
+            // The default type is All, which GetChildControls skips, so a gadget without an
             // explicit GadgetType registers nothing.
             GadgetTypeProperty = DependencyProperty.Register("GadgetType",
                 typeof(GadgetTypeItem), typeof(ReportingToolbarGadget),
-                new PropertyMetadata(new GadgetTypeItem(ReportingControlItemTypes.Any)));
+                new PropertyMetadata(new GadgetTypeItem(ReportingControlItemTypes.All)));
         }
 
         #region Dependency Properties

@@ -637,6 +637,26 @@ namespace PELVOVAN.Exceptions
     }
 
     /// <summary>
+    /// A field of a speech document holds only its corrected text, no formatted text.
+    /// </summary>
+    [Serializable]
+    public class PELVOVANNoFormattedTextInDocument : PELVOVANException
+    {
+        public PELVOVANNoFormattedTextInDocument(Guid documentId, string message)
+            : base(message)
+        {
+            SpeechDocumentId = documentId;
+        }
+
+        protected PELVOVANNoFormattedTextInDocument(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
+
+        public Guid SpeechDocumentId { get; private set; }
+    }
+
+    /// <summary>
     /// No workflow item with that id exists.
     /// </summary>
     [Serializable]

@@ -4,7 +4,6 @@ using PELVOVAN.Exceptions;
 using PELVOVAN.Internal;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Core;
-using PELVOVAN.Internal.Core.Behaviours.TextFormatting;
 using PELVOVAN.Internal.Core.Exceptions;
 using PELVOVAN.Reporting.Interfaces;
 

@@ -118,7 +118,7 @@ namespace PELVOVAN.Reporting
             {
                 // The query is deferred: devices are wrapped only when the caller enumerates, so a
                 // failure raised during enumeration escapes this try block and is not logged here.
-                return SoundControl.Instance.GetCompliantDevices(DeviceType.Playback).
+                return SoundControl.Instance.GetCompliantDevices(DeviceType.AudioOutput).
                     Select(device => new PlaybackDevice(device));
             }
             catch (Exception exception)

@@ -201,7 +201,7 @@ namespace PELVOVAN.Reporting
         {
             try
             {
-                return SoundControl.Instance.GetCompliantDevices(DeviceType.Recording).
+                return SoundControl.Instance.GetCompliantDevices(DeviceType.AudioInput).
                     Select(device => new RecordingDevice(device));
             }
             catch (Exception exception)
@@ -230,7 +230,8 @@ namespace PELVOVAN.Reporting
                     string.Format(
                         "StoreStandaloneCalibrationDataInLocalCache cannot be called with got invalid argument[UserName:{0}];[{1}].",
                         userName,
-                        recordingDevice));
+                        recordingDevice),
+                    InvalidArgumentExceptionReasons.NullOrEmpty);
             }
 
             InputDeviceCalibrationData record = new InputDeviceCalibrationData();
@@ -279,7 +280,8 @@ namespace PELVOVAN.Reporting
                     string.Format(
                         "RetrieveCalibrationDataFromLocalCache got invalid argument User Name [{0}] or device name[{1}].",
                         userName,
-                        recordingDeviceName));
+                        recordingDeviceName),
+                    InvalidArgumentExceptionReasons.NullOrEmpty);
             }
 
             try
@@ -401,7 +403,7 @@ namespace PELVOVAN.Reporting
                     case MicrophoneCalibration.MicrophoneCalibrationResult.Failed:
                         return MicrophoneCalibrationResult.Failed;
 
-                    case MicrophoneCalibration.MicrophoneCalibrationResult.CanceledByUser:
+                    case MicrophoneCalibration.MicrophoneCalibrationResult.Canceled:
                         return MicrophoneCalibrationResult.CanceledByUser;
 
                     case MicrophoneCalibration.MicrophoneCalibrationResult.ManuallySet:

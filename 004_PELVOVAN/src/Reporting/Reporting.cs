@@ -1505,7 +1505,7 @@ namespace PELVOVAN.Reporting
 			ReportingStates oldState = StateConverter.SessionToReporting(e.OldState);
 			switch (e.NewState)
 			{
-			case SessionStates.Uninitialized:
+			case SessionStates.NotInitialized:
 				this.ChangeState(Reporting.InitializedState.GetInstance());
 				break;
 			case SessionStates.Ready:
@@ -1514,12 +1514,12 @@ namespace PELVOVAN.Reporting
 			case SessionStates.Listening:
 				this.ChangeState(Reporting.ListeningState.GetInstance());
 				break;
-			case SessionStates.SessionIdle:
-			case SessionStates.Recording:
-			case SessionStates.Playing:
+			case SessionStates.Idle:
+			case SessionStates.SessionRecord:
+			case SessionStates.SessionPlayback:
 			case SessionStates.Rewinding:
-			case SessionStates.FastForwarding:
-			case SessionStates.SessionStopping:
+			case SessionStates.Winding:
+			case SessionStates.Stopping:
 			case SessionStates.Processing:
 				this.ChangeState(Reporting.DocumentState.GetInstance(e.NewState));
 				break;
@@ -2497,7 +2497,7 @@ namespace PELVOVAN.Reporting
 
 			public static Reporting.ReportingState GetInstance()
 			{
-				return Reporting.DocumentState.GetInstance(SessionStates.SessionIdle);
+				return Reporting.DocumentState.GetInstance(SessionStates.Idle);
 			}
 
 			public override ReportingStates State

@@ -18,6 +18,10 @@ namespace PELVOVAN.Reporting
         SessionRewinding = 9,
         SessionStopping = 10,
         Aborting = 11,
-        SessionCommandRcg = 12
+        SessionCommandRcg = 12,
+        Logging = 13,
+        RepLogging = 14,
+        RepLoggRem = 15,
+        ReviewRem = 16
     }
 }

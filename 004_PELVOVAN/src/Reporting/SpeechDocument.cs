@@ -24,6 +24,7 @@ using WordWdOpenFormat = Microsoft.Office.Interop.Word.WdOpenFormat;
 using WordWdSaveFormat = Microsoft.Office.Interop.Word.WdSaveFormat;
 using PELVOVAN.Internal.Common.Properties;
 using System.Xml;
+using PELVOVAN.CentralRepository;
 
 namespace PELVOVAN.Reporting
 {

@@ -12,6 +12,8 @@ using PELVOVAN.Internal.Core;
 
 namespace PELVOVAN.Reporting
 {
+    using Range = PELVOVAN.Internal.Core.Range; // the document's text range, not PELVOVAN.Range (Options.cs)
+
     /// <summary>
     /// Provides functionality for the speech document anonymizer
     /// </summary>
@@ -120,7 +122,7 @@ namespace PELVOVAN.Reporting
                                 Rule = ruleItem.Key,
                                 SpeechDocumentId = documentToAnonymize.Header.DocumentID,
                                 TextType = rangesToDeleteFirstMatch.Exists(r => r is SpeechRange) ? TextTypes.CorrectedRecognized : TextTypes.TypedCorrected,
-                                RemovedPosition = rangesToDeleteFirstMatch.First().Position2Document().Position,
+                                RemovedPosition = rangesToDeleteFirstMatch.First().Position2Document(0).Position,
                                 RemovedLength = rangesToDeleteFirstMatch.Sum(r => r.Length),
                                 RemovedText = EscapeStringForXml(string.Join(string.Empty, rangesToDeleteFirstMatch.Select(r => r.Text)))
                             };
@@ -204,7 +206,7 @@ namespace PELVOVAN.Reporting
                                     Rule = ruleItem.Key,
                                     SpeechDocumentId = documentToAnonymize.Header.DocumentID,
                                     TextType = TextTypes.Recognized,
-                                    RemovedPosition = rangesToDeleteSecondMatch.First().Position2Document().Position,
+                                    RemovedPosition = rangesToDeleteSecondMatch.First().Position2Document(0).Position,
                                     RemovedLength = removedText.Length,
                                     RemovedText = EscapeStringForXml(removedText)
                                 };
@@ -233,7 +235,7 @@ namespace PELVOVAN.Reporting
                     foreach (SpeechRange range in sortedRangesToDeleteCompleteText)
                     {
                         DocumentSection section = range.Parent;
-                        int rangeSectionPosition = range.PositionToSection();
+                        int rangeSectionPosition = range.PositionToSection(0);
                         section.Delete(range);
                         // The masked speech range is replaced by a text block at the same section
                         // position, so the audio-backed range goes away.

@@ -8,6 +8,7 @@ using InternalSpeechDocument = PELVOVAN.Internal.Core.SpeechDocumentCore;
 using PublicSpeechDocument = PELVOVAN.Reporting.SpeechDocument;
 using InternalApiScope = PELVOVAN.Internal.DataManagement.ApplicationAPI.AppDataAccessScope;
 using PELVOVAN.Internal.Common;
+using ManagementApiCheck = PELVOVAN.CentralRepository.ManagementApiCheck;
 using PELVOVAN.Internal.Core.Exceptions;
 
 namespace PELVOVAN.Workflow{

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using PELVOVAN.Internal;
 using PELVOVAN.Internal.Common;
+using ManagementApiCheck = PELVOVAN.CentralRepository.ManagementApiCheck;
 using PELVOVAN.Internal.Common.Exceptions;
 using PELVOVAN.Internal.Core;
 using PELVOVAN.Internal.DataManagement.Collections;

@@ -16,6 +16,10 @@ namespace PELVOVAN.Internal.Common
     [DataContract(Namespace = "http://brivarel.example/2020-08-06/FrontendRemote", Name = "FrontendRemote")]
     class FrontendRemoteClientData
     {
+        /// <summary>The message header that carries this data, in the contract's namespace.</summary>
+        public const string HeaderName = "FrontendRemoteClientData";
+        public const string HeaderNamespace = "http://brivarel.example/2020-08-06/FrontendRemote";
+
         string instancePrivateId;
         string machineName;
         string processName;
@@ -150,6 +154,10 @@ namespace PELVOVAN.Internal.Common
     [DataContract(Namespace = "http://brivarel.example/2020-08-06/FrontendRemote", Name = "FrontendRemote")]
     class FrontendRemoteServerData
     {
+        /// <summary>The message header that carries this data, in the contract's namespace.</summary>
+        public const string HeaderName = "FrontendRemoteServerData";
+        public const string HeaderNamespace = FrontendRemoteClientData.HeaderNamespace;
+
         private string instancePrivateId;
         private string machineName;
         private string localIpAddress;

@@ -4,6 +4,7 @@ namespace PELVOVAN.Internal.Core
 
     using PELVOVAN.Internal.Core.DataTransferObjects;
     using PELVOVAN.Internal.Common;
+    using Configuration = PELVOVAN.Internal.Common.Configuration;
     using System.Collections.Generic;
 
     /// <summary>

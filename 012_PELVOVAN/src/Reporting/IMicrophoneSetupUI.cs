@@ -2,6 +2,9 @@ using PELVOVAN.Reporting.MicrophoneCalibration;
 
 namespace PELVOVAN.Reporting
 {
+    // Inside PELVOVAN the name would find the public PELVOVAN.MicrophoneCalibrationResult first.
+    using MicrophoneCalibrationResult = PELVOVAN.Reporting.MicrophoneCalibration.MicrophoneCalibrationResult;
+
     /// <summary>
     /// Callback interface for the calibration UI. This is designed to handle callbacks
     /// internally to create a natural API to get the UIS done by the application that's using 

@@ -21,6 +21,7 @@ using PELVOVAN.ReportingInternal.Exceptions;
 using PELVOVAN.ReportingInternal.Interfaces;
 using PELVOVAN.Reporting.Exceptions;
 using AuthenticationResult = PELVOVAN.CentralRepository.AuthenticationResult;
+using UserGender = PELVOVAN.CentralRepository.UserGender;
 
 namespace PELVOVAN.Reporting
 {
@@ -110,7 +111,7 @@ namespace PELVOVAN.Reporting
 			SoundControl = sc;
 			// UILanguage defaults to US until a caller sets it; it is passed to the microphone
 			// calibration dialogs.
-			UILanguage = UILanguages.UILanguageUS;
+			UILanguage = UILanguages.en_US;
 		}
 
 		#endregion Constructors
@@ -228,7 +229,7 @@ namespace PELVOVAN.Reporting
 				Metadata.AuthorName = string.Empty;
 				Metadata.AuthorId = UniqueObject<long>.NotInitializedId;
 				Metadata.AuthorGuid = Guid.Empty;
-				Metadata.AuthorGender = UserGender.Unknown;
+				Metadata.AuthorGender = UserGender.NotSet;
 			}
 			CurrentUser = user;
 		}

@@ -10,6 +10,7 @@ using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Core;
 using PELVOVAN.Internal.Core.Helpers;
 using PELVOVAN.Reporting.MicrophoneCalibration;
+using UserGender = PELVOVAN.CentralRepository.UserGender;
 
 namespace PELVOVAN.Reporting
 {
@@ -31,7 +32,7 @@ namespace PELVOVAN.Reporting
 		private string msMachine = string.Empty; 
 		private string msDictationDate = string.Empty; 
 		private string msEditType = string.Empty; 
-		private UserGender mAuthorGender = UserGender.Unknown;
+		private UserGender mAuthorGender = UserGender.NotSet;
 		private SRLanguage mLanguage;
 		private int miRecognizedTextLength = -1;
 		private int miTextLength = -1;
@@ -1066,7 +1067,7 @@ namespace PELVOVAN.Reporting
 							List<EditListItem> editList = getDocumentEditsList(subDocument, out string transcription);
 							// The sentinel at position -1 never sits next to the current run, so
 							// it forces the last pending run to be flushed inside the loop.
-							editList.Add(new EditListItem(-1, EditListItem.EditTypes.Insert, string.Empty));
+							editList.Add(new EditListItem(-1, EditListItem.EditTypes.Insertion, string.Empty));
 							if (editList.Count == 0)
 							{
 								return false;
@@ -1173,11 +1174,11 @@ namespace PELVOVAN.Reporting
 									insertedText = string.Empty;
 									editPosition = location;
 								}
-								if (item.EditType == EditListItem.EditTypes.Delete)
+								if (item.EditType == EditListItem.EditTypes.Deletion)
 								{
 									deletedText = item.EditedElement.ToString() + deletedText;
 								}
-								else if (item.EditType == EditListItem.EditTypes.Insert)
+								else if (item.EditType == EditListItem.EditTypes.Insertion)
 								{
 									insertedText = item.EditedElement.ToString() + insertedText;
 								}
@@ -1243,11 +1244,11 @@ namespace PELVOVAN.Reporting
 							insertedText = string.Empty;
 							editPosition = location;
 						}
-						if (item.EditType == EditListItem.EditTypes.Delete)
+						if (item.EditType == EditListItem.EditTypes.Deletion)
 						{
 							deletedText = item.EditedElement.ToString() + deletedText;
 						}
-						else if (item.EditType == EditListItem.EditTypes.Insert)
+						else if (item.EditType == EditListItem.EditTypes.Insertion)
 						{
 							insertedText = item.EditedElement.ToString() + insertedText;
 						}

@@ -3,6 +3,7 @@ using System.Data;
 using System.IO;
 using PELVOVAN.CentralRepository;
 using PELVOVAN.Internal.Common;
+using PELVOVAN.Internal.Common.Configuration;
 using PELVOVAN.Internal.Core.Helpers;
 using PELVOVAN.Internal.DataManagement.Core;
 using PELVOVAN.Internal.DataManagement.SharedClasses;
@@ -25,7 +26,7 @@ namespace PELVOVAN.Tests.DataManagement
             Directory.CreateDirectory(Path.GetDirectoryName(DatabasePath));
             WriteConfiguration();
             File.Delete(DatabasePath);
-            Site = (PELVOVANDataCeSite)new SqlCeConnectionInfo(DatabasePath, 5000).CreateSite();
+            Site = (PELVOVANDataCeSite)DataManagementConfiguration.ServerConnection.CreateSite();
         }
 
         internal PELVOVANDataCeSite Site { get; private set; }
@@ -37,9 +38,17 @@ namespace PELVOVAN.Tests.DataManagement
         internal static void WriteConfiguration()
         {
             string folder = Path.GetDirectoryName(typeof(PELVOVANDataSite).Assembly.Location);
-            string repository = Path.Combine(Path.GetTempPath(), "PELVOVAN.Tests", "Repository");
+            string repository = Path.Combine(folder, "ConfigRepository");
             Directory.CreateDirectory(repository);
             File.WriteAllText(Path.Combine(folder, "1367469402"), "[1367469379]\n1367469420=" + repository + "\n");
+            // The settings files of the repository (the one read first in the process): the central
+            // database and the local cache are this SQL CE file.
+            repository = ConfigFramework.LocalFileRepository;
+            File.WriteAllText(Path.Combine(repository, "PELVOVANNode.config.ini"), "[1367470034]\r\n1367470016=1367468713\r\n");
+            File.WriteAllText(Path.Combine(repository, "1367469298"), "[1367470034]\r\n1367470016=1367468713\r\n[PELVOVAN.DataManagement]\r\n"
+                + "RSDKCENTRALDBTYPE=SqlCompact\r\nRSDKCENTRALDBMS=" + Path.GetDirectoryName(DatabasePath) + "\r\nRSDKCENTRALDBNAME=" + Path.GetFileName(DatabasePath) + "\r\n"
+                + "RSDKLOCALCACHEDBTYPE=SqlCompact\r\nRSDKLOCALCACHEDBPATH=" + DatabasePath + "\r\n");
+            ConfigFramework.Initialize();
         }
 
         public void Dispose()

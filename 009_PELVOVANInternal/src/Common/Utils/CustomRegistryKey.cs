@@ -899,6 +899,11 @@ namespace PELVOVAN.Internal.Common.Utils
             Read = 0,
 
             /// <summary>
+            /// The same as <see cref="Read"/>, under the name some callers use.
+            /// </summary>
+            ReadOnly = Read,
+
+            /// <summary>
             /// To open this key with read-and-write permission.
             /// </summary>
             ReadWrite = 1

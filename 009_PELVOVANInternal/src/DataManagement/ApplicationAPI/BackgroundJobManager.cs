@@ -23,6 +23,11 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
           where TJob : DocumentProcessingJob
      {
           /// <summary>
+          /// Start of the names of the temporary files and file sets of a job.
+          /// </summary>
+          private const string TempDirectoryPrefix = "Job_";
+
+          /// <summary>
           /// Initializes a new instance of the job manager connected to the client and the server.
           /// </summary>
           protected internal BackgroundJobManager(PELVOVANDataSite clientSite, PELVOVANDataSite serverSite) : base(clientSite)

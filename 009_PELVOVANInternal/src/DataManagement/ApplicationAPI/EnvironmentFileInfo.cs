@@ -155,6 +155,33 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
             }
         }
 
+        /// <summary>
+        /// The key under which a file of the given type stands in the speech engine configuration
+        /// (the section name in its configuration file).
+        /// </summary>
+        internal static string GetSapiFileKeyString(string sapiFileTypeId)
+        {
+            return sapiFileTypeId;
+        }
+
         #endregion
+    }
+
+    /// <summary>
+    /// The file types of a speech engine environment that are looked up by their key.
+    /// </summary>
+    internal sealed class SapiFileTypes
+    {
+        /// <summary>
+        /// The acoustic model file.
+        /// </summary>
+        internal static readonly SapiFileTypes AmFile = new SapiFileTypes("AM");
+
+        private SapiFileTypes(string id)
+        {
+            Id = id;
+        }
+
+        internal string Id { get; }
     }
 }

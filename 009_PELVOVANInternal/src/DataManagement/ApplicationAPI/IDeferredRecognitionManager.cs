@@ -12,7 +12,7 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
     /// <summary>
     /// Deferred recognition jobs (see DeferredRecognitionManager).
     /// </summary>
-    internal interface IDeferredRecognitionManager
+    internal interface IDeferredRecognitionManager : IBackgroundJobManager<DeferredRecognitionJob>
     {
         DeferredRecognitionJob SubmitSpeechDocument(SpeechDocumentCore document, int priority, string integrationString, bool autoRetrieve);
         void SubmitRecognitionResult(DeferredRecognitionJob job, byte[] bytes);

@@ -17,7 +17,7 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
     /// <summary>
     /// Reporting group adaptation jobs (see ReportingGroupAdaptationManager).
     /// </summary>
-    internal interface IReportingGroupAdaptationManager
+    internal interface IReportingGroupAdaptationManager : IBackgroundJobManager<ReportingGroupAdaptationJob>
     {
         ReportingGroupAdaptationJob SubmitDocument(SpeechDocumentCore doc, bool collectData, bool accuracyLimitType);
         void SubmitUnknownWordDetectionResult(ReportingGroupAdaptationJob Job, IEnumerable<PELVOVAN.Internal.Core.DataTransferObjects.UnknownWordOccurrence> unknownWordOccurrences, SpeechDocumentCore doc, SpeechDocumentEditInfo edit, string fileName, bool uwDetectionAborted, out bool jobFinished);

@@ -6,6 +6,7 @@ using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Common.Utils;
 
 using PELVOVAN.Internal.Core;
+using SapiWrapperClr;
 
 namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
 {

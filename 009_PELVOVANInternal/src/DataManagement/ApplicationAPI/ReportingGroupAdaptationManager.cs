@@ -311,7 +311,7 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
 		/// <param name="unknownWord">UnknownWord for which the status is to be changed to Added</param>
 		public void MarkUWAsAdded(UnknownWord unknownWord)
 		{
-			this.AppDataAccess.ServerSite.UnknownWordAdapter.UpdateStatus(unknownWord, UnknownWordStatus.Added);
+			AppDataAccess.ServerSite.UnknownWordAdapter.UpdateStatus(unknownWord, UnknownWordStatus.Added);
 		}
 
 		/// <summary>
@@ -320,7 +320,7 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
 		/// <param name="unknownWord">UnknownWord for which the status is to be changed to Ignore</param>
 		public void MarkUWAsIgnored(UnknownWord unknownWord)
 		{
-			this.AppDataAccess.ServerSite.UnknownWordAdapter.UpdateStatus(unknownWord, UnknownWordStatus.Ignore);
+			AppDataAccess.ServerSite.UnknownWordAdapter.UpdateStatus(unknownWord, UnknownWordStatus.Ignore);
 		}
 
 		/// <summary>
@@ -329,7 +329,7 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
 		/// <param name="unknownWord">UnknownWord for which the status is to be changed to Detected</param>
 		public void MarkUWAsDetected(UnknownWord unknownWord)
 		{
-			this.AppDataAccess.ServerSite.UnknownWordAdapter.UpdateStatus(unknownWord, UnknownWordStatus.Detected);
+			AppDataAccess.ServerSite.UnknownWordAdapter.UpdateStatus(unknownWord, UnknownWordStatus.Detected);
 		}
 
 		public void DeleteUnknownWordFromDB(UnknownWord unknownWord)
@@ -343,9 +343,9 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
 
 			// Occurrences are removed before the word itself and the unhandled count is refreshed
 			// in between; a failed word removal throws after those steps have already run.
-			this.AppDataAccess.ServerSite.UnknownWordOccurrenceAdapter.RemoveOccurrences(unknownWord.Id);
-			this.AppDataAccess.ServerSite.ReportingGroupAdapter.UpdateUnhandledUnknownWordCount(unknownWord.ReportingGroupId);
-			bool success = this.AppDataAccess.ServerSite.UnknownWordAdapter.RemoveObject(unknownWord.Id);
+			AppDataAccess.ServerSite.UnknownWordOccurrenceAdapter.RemoveOccurrences(unknownWord.Id);
+			AppDataAccess.ServerSite.ReportingGroupAdapter.UpdateUnhandledUnknownWordCount(unknownWord.ReportingGroupId);
+			bool success = AppDataAccess.ServerSite.UnknownWordAdapter.RemoveObject(unknownWord.Id);
 
 			if (! success)
 			{

@@ -12,6 +12,7 @@ using PELVOVAN.Internal.Core;
 using PELVOVAN.Internal.DataManagement.Core;
 using PELVOVAN.Internal.DataManagement.Exceptions;
 using PELVOVAN.Internal.DataManagement.SharedClasses;
+using Configuration = PELVOVAN.Internal.Common.Configuration;
 
 namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
 {

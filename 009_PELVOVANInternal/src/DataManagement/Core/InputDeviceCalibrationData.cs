@@ -1,4 +1,5 @@
 using System;
+using System.Xml.Serialization;
 using PELVOVAN.Internal.Core;
 
 namespace PELVOVAN.Internal.DataManagement.Core
@@ -10,6 +11,10 @@ namespace PELVOVAN.Internal.DataManagement.Core
     [Serializable]
     public class InputDeviceCalibrationData
     {
+        /// <summary>
+        /// The device measured; not stored (records are found again by DeviceName and Description).
+        /// </summary>
+        [XmlIgnore]
         public AudioDevice Device { get; set; }
 
         public string DeviceName { get; set; }

@@ -678,7 +678,7 @@ namespace PELVOVAN.Internal.DataManagement.Core
 		/// <param name="displayErrorMessage">Show the error message or not</param>
 		/// <param name="remoteFileAccessFailureIdentifier">Used to identify the cause of the failure</param>
 		/// <returns>The result of the pull</returns>
-		public PullFileResult PullFileSet(ref FileSet pullFileSet, bool manualSynchronization, bool displayErrorMessage, string remoteFileAccessFailureIdentifier = "")
+		public PullFileResult PullFileSet(ref FileSet pullFileSet, bool manualSynchronization, bool displayErrorMessage = true, string remoteFileAccessFailureIdentifier = "")
 		{
 			// How many times do we want to try if the checksums mismatch
 			const int RetryCountIfChecksumMismatch = 5;
@@ -930,7 +930,7 @@ namespace PELVOVAN.Internal.DataManagement.Core
 		/// <param name="pushFileSet">The set files to write to the datasite.</param>
 		/// <param name="controlledMode">If true, a warning is logged when an optional source file is missing.</param>
 		[SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity", Justification = "Method is not so complex, switch statements inside confuse tool.")]
-		public void PushFileSet(ref FileSet pushFileSet, bool controlledMode)
+		public void PushFileSet(ref FileSet pushFileSet, bool controlledMode = true)
 		{
 			// This flag is set only after the meta info transaction has been marked to commit. The
 			// finally block uses it to choose between removing the replaced file infos and rolling
@@ -2202,7 +2202,7 @@ namespace PELVOVAN.Internal.DataManagement.Core
 		/// <param name="reason">The reason for connecting.</param>
 		/// <param name="readOnly">True if the calling code will only read from the datasite.</param>
 		/// <returns>Transaction object if the connection was successful.</returns>
-		public virtual IDatabaseTransaction CreateTransaction(string reason, bool readOnly)
+		public virtual IDatabaseTransaction CreateTransaction(string reason, bool readOnly = false)
 		{
 			// The null exclusive flag means transactions never register in the open connections
 			// table themselves.

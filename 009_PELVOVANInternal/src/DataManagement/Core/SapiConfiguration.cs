@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using PELVOVAN.Internal.Common;
+using PELVOVAN.Internal.Common.Exceptions;
+using PELVOVAN.Internal.Common.Utils;
 using PELVOVAN.Internal.DataManagement.SharedClasses;
 
 namespace PELVOVAN.Internal.DataManagement.Core
@@ -85,6 +87,10 @@ namespace PELVOVAN.Internal.DataManagement.Core
 
         internal InputDeviceType Device { get; }
 
+        internal int AcousticProfileVersion => AcousticProfile == null ? 0 : AcousticProfile.Version;
+
+        internal long AcousticProfileMaterialUsedForAdaptationSeconds => AcousticProfile == null ? 0 : AcousticProfile.MaterialUsedForAdaptationSeconds;
+
         internal string ReportingGroupName => ReportingGroup?.Name;
 
         internal string ReportingGroupId => ReportingGroup?.Id.ToString();
@@ -93,6 +99,118 @@ namespace PELVOVAN.Internal.DataManagement.Core
         /// All files of the configuration by key, the package files included.
         /// </summary>
         internal Dictionary<string, SapiFile> InstallerDictionary => _installerDictionary;
+
+        /// <summary>
+        /// All files of the configuration.
+        /// </summary>
+        internal ICollection<SapiFile> Files => _installerDictionary.Values;
+
+        /// <summary>
+        /// The registry keys the speech engine environment of this configuration owns; torn down with
+        /// its session (none are written here: the engine side lies in the speech engine wrapper).
+        /// </summary>
+        internal List<string> RegistryKeys { get; } = new List<string>();
+
+        /// <summary>
+        /// The id of the speech engine profile of this environment.
+        /// </summary>
+        internal string ProfileId => EnvironmentGuid.ToString("B");
+
+        /// <summary>
+        /// The id of the speech engine this environment runs on: the one of its language.
+        /// </summary>
+        internal string EngineId => Language.ToString();
+
+        /// <summary>
+        /// Builds the session space of the environment: every file that is not used from the common
+        /// copy is copied from the datasite into the session folder, from the file itself or, while
+        /// that does not exist yet, from the file it is created from. A reused environment keeps the
+        /// files it already holds unless the engine is reset.
+        /// </summary>
+        /// <exception cref="PELVOVANInternalErrorException">A file that is not optional is missing in the datasite.</exception>
+        internal void BuildSapiEnvironment(bool isReusedEnvironment, bool resetEngine, string activity)
+        {
+            PELVOVANContainer.CurrentLog.Info(activity);
+            Directory.CreateDirectory(Utilities.GetSessionFolder(this));
+            foreach (SapiFile file in Files)
+            {
+                if (file.UseCommon)
+                {
+                    continue;
+                }
+                string target = file.GetSessionSpacePath(true);
+                if (isReusedEnvironment && !resetEngine && File.Exists(target))
+                {
+                    continue;
+                }
+                SapiFile source = file.DatabasePath != null && DataSite.FileExists(file.DatabasePath) ? file : GetSourceFile(file);
+                if (source == null || source.DatabasePath == null || !DataSite.FileExists(source.DatabasePath))
+                {
+                    if (file.IsOptional)
+                    {
+                        continue;
+                    }
+                    throw new PELVOVANInternalErrorException(string.Format("The file {0} of the speech engine environment {1} is missing in the datasite.", file, EnvironmentGuid), null, true);
+                }
+                File.WriteAllBytes(target, DataSite.PullFile(source.DatabasePath));
+            }
+        }
+
+        /// <summary>
+        /// Stores the session files with the given flag (those not used from the common copy) into
+        /// the datasite, each with its description; the update action runs in the same transaction
+        /// once the files are in place.
+        /// </summary>
+        internal void StoreSessionFiles(FilePropertyFlags flags, Func<SapiFile, string> description, Func<object> updateCompleteAction, bool strict)
+        {
+            var fileSet = new FileSet(string.Format("Store session files {0} of {1}", flags, EnvironmentGuid));
+            foreach (SapiFile file in Files)
+            {
+                if (!file.HasFlag(flags) || file.UseCommon || file.DatabasePath == null)
+                {
+                    continue;
+                }
+                string path = file.GetCurrentPath(strict);
+                if (!File.Exists(path))
+                {
+                    if (file.IsOptional)
+                    {
+                        continue;
+                    }
+                    throw new PELVOVANInternalErrorException(string.Format("The session file {0} does not exist.", path), null, strict);
+                }
+                fileSet.AddFileTransferInfo(new FileSet.FileTransferInfo
+                {
+                    SourceFileSystemPath = path,
+                    DestinationServerPath = file.DatabasePath,
+                    FileDescription = description(file)
+                });
+            }
+            fileSet.Action = () =>
+            {
+                updateCompleteAction?.Invoke();
+                return true;
+            };
+            DataSite.PushFileSet(ref fileSet, true);
+        }
+
+        /// <summary>
+        /// Brings the files of the environment back to the session (ASD) folder. The engine works in
+        /// the session folder itself, so this only checks that the engine has released them: true
+        /// when none is held.
+        /// </summary>
+        internal bool MoveSapiEnvironmentFilesToAsdFolder(bool strict)
+        {
+            var paths = new List<string>();
+            foreach (SapiFile file in Files)
+            {
+                if (!file.UseCommon)
+                {
+                    paths.Add(file.GetCurrentPath(strict));
+                }
+            }
+            return FileSystemHelper.CheckIfReleased(paths);
+        }
 
         /// <summary>
         /// The datasite path of the speech engine configuration file of a language.
@@ -138,6 +256,7 @@ namespace PELVOVAN.Internal.DataManagement.Core
                         ini.GetString(key, "CopyOf", null),
                         ini.GetBoolean(key, "Optional", false),
                         ini.GetBoolean(key, "UseCommon", false));
+                    file.Configuration = this;
                     file.DatabasePath = GetDatabasePath(file);
                     _installerDictionary[key] = file;
                 }
@@ -222,6 +341,34 @@ namespace PELVOVAN.Internal.DataManagement.Core
         /// True if the file can be created from its source file of the same configuration.
         /// </summary>
         internal bool IsInstallable { get; set; }
+
+        /// <summary>
+        /// The configuration the file belongs to.
+        /// </summary>
+        internal SapiConfiguration Configuration { get; set; }
+
+        /// <summary>
+        /// Where the engine uses the file: the common copy in the datasite for files that use it
+        /// (strict is handed to the datasite lookup), else the file in the session space.
+        /// </summary>
+        internal string GetCurrentPath(bool strict)
+        {
+            return UseCommon ? Configuration.DataSite.GetFileSystemPath(DatabasePath, strict) : GetSessionSpacePath(false);
+        }
+
+        /// <summary>
+        /// The path of the file in the session folder of its environment; the folders on the way are
+        /// created on request.
+        /// </summary>
+        internal string GetSessionSpacePath(bool createFolder)
+        {
+            string path = System.IO.Path.Combine(Utilities.GetSessionFolder(Configuration), Path.Replace('\\', System.IO.Path.DirectorySeparatorChar));
+            if (createFolder)
+            {
+                Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
+            }
+            return path;
+        }
 
         internal bool HasFlag(FilePropertyFlags flag)
         {

@@ -10,7 +10,8 @@ namespace PELVOVAN.Internal.Common
     internal enum KnownTemporaryDirectories
     {
         Misc,
-        PelvovanApi
+        PelvovanApi,
+        AcousticModelIni
     }
 
     /// <summary>
@@ -35,6 +36,33 @@ namespace PELVOVAN.Internal.Common
             if (File.Exists(FullName))
             {
                 File.Delete(FullName);
+            }
+        }
+    }
+
+    /// <summary>
+    /// A uniquely named folder in a temporary folder, deleted with its content on Dispose.
+    /// </summary>
+    internal sealed class TemporaryDirectory : IDisposable
+    {
+        /// <param name="prefix">Start of the folder name.</param>
+        /// <param name="folderName">The folder below the temporary root.</param>
+        public TemporaryDirectory(string prefix, string folderName)
+        {
+            FullName = Path.Combine(TemporaryFileSystemInfo.GetFolder(folderName), prefix + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(FullName);
+        }
+
+        /// <summary>
+        /// Full path of the folder.
+        /// </summary>
+        public string FullName { get; }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(FullName))
+            {
+                Directory.Delete(FullName, true);
             }
         }
     }

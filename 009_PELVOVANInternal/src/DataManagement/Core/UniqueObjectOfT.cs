@@ -21,7 +21,7 @@ namespace PELVOVAN.Internal.DataManagement.Core
         private IdType _id;
 
         [DataMember(IsRequired = true, Name = "_id")]
-        [Column(CanBeNull = false, Name = "id", IsPrimaryKey = true)]
+        [Column(CanBeNull = false, Name = "id", IsPrimaryKey = true, IsDbGenerated = true)]
         [DbIgnore(Tables.DatabaseOperations.Update)]
         public IdType Id
         {

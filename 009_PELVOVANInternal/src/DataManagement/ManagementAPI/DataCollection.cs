@@ -35,7 +35,7 @@ namespace PELVOVAN.Internal.DataManagement.ManagementAPI
         CollectedData[] IDataCollection.GetRecords()
         {
             // Only jobs in the Finished state are listed.
-            var r = ServerSite.DataCollectionAdapter.GetObjects(JobStatus.Finished);
+            var r = ServerSite.DataCollectionAdapter.GetObjects(JobStatus.Finished, UniqueObject<long>.NotInitializedId, UniqueObject<long>.NotInitializedId, UniqueObject<long>.NotInitializedId, -1);
             return r.ToArray();
         }
         

@@ -5,6 +5,7 @@ using PELVOVAN.Internal.DataManagement.Collections;
 using PELVOVAN.Internal.DataManagement.Core;
 using PELVOVAN.Internal.DataManagement.Exceptions;
 using PELVOVAN.Internal.DataManagement.SharedClasses;
+using UWEligibility = PELVOVAN.Internal.Core.UWEligibility;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;

@@ -662,7 +662,7 @@ namespace PELVOVAN.Internal.DataManagement.ManagementAPI
 
                 if (prof.Contains(language, deviceType))
                 {
-                    throw new PELVOVANAcousticProfileAlreadyAssignedException(user.LogonName, prof.First(fak => (fak.Language == language) && (fak.DeviceType == deviceType)));
+                    throw new PELVOVANAcousticProfileAlreadyAssignedException(user.LogonName, prof.First<AcousticProfile>(fak => (fak.Language == language) && (fak.DeviceType == deviceType)));
                 }
 
                 // main assign code

@@ -30,7 +30,7 @@ namespace PELVOVAN.Internal.DataManagement.SharedClasses
         /// Runs inside the transaction of the push or copy after the files are in place; an
         /// exception rolls the set back.
         /// </summary>
-        public Action Action { get; set; }
+        public Func<bool> Action { get; set; }
 
         public IEnumerable<FileTransferInfo> FileTransferInfos
         {

@@ -13,6 +13,15 @@ namespace PELVOVAN.Internal.DataManagement.SharedClasses
     [Table(Name = "PELVOVAN_UnknownWord")]
     internal sealed class UnknownWord : UniqueObjectWithInt
     {
+        public UnknownWord()
+        {
+        }
+
+        public UnknownWord(string grapheme)
+        {
+            Grapheme = grapheme;
+        }
+
         [Required]
         [StringLength(128)]
         [Column(Name = Columns.Grapheme)]

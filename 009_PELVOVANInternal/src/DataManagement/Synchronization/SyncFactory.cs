@@ -1,6 +1,7 @@
 using System;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.DataManagement.ApplicationAPI;
+using Configuration = PELVOVAN.Internal.Common.Configuration;
 
 namespace PELVOVAN.Internal.DataManagement.Synchronization
 {

@@ -11,6 +11,7 @@ using PELVOVAN.Internal.Common.Utils;
 using PELVOVAN.Internal.Common.Exceptions;
 using IO = System.IO;
 using System.Linq;
+using Configuration = PELVOVAN.Internal.Common.Configuration;
 
 namespace PELVOVAN.Internal.DataManagement.Synchronization
 {
@@ -603,7 +604,7 @@ namespace PELVOVAN.Internal.DataManagement.Synchronization
 
 					textBlocksOnClient = fullTextBlocksOnServer;
 
-					var pelvovanFiles = textBlocksOnClient.Select(_ => _.DocumentPath).ToList();
+					var pelvovanFiles = textBlocksOnClient.Select((TextBlock _) => _.DocumentPath).ToList();
 
 					PELVOVANContainer.CurrentLog.Debug("Query file info of all client and server files");
 		
@@ -622,7 +623,7 @@ namespace PELVOVAN.Internal.DataManagement.Synchronization
 					// file that is missing gets a blank FileInfoData, and its hash counts as
 					// different. Paths are matched without regard to case.
 					var differentFiles =
-						from textBlock in textBlocksOnClient
+						from TextBlock textBlock in textBlocksOnClient
 						where !object.Equals(filesOfServer.First(_ => _.FileName.Equals(textBlock.DocumentPath, StringComparison.OrdinalIgnoreCase)).Hash, (filesOfClient.FirstOrDefault(_ => _.FileName.Equals(textBlock.DocumentPath, StringComparison.OrdinalIgnoreCase))??new FileInfoData()).Hash)
 						select textBlock;
 

@@ -192,20 +192,20 @@ namespace PELVOVAN.Internal.DataManagement.Tables
             result.Valid = DataSite.DatabaseToManaged<string>(dataReader["Valid"]);
             result.ComputerName = DataSite.DatabaseToManaged<string>(dataReader["ComputerName"]);
             result.OperatingSystem = DataSite.DatabaseToManaged<string>(dataReader["OperatingSystem"]);
-            result.OsVersion = DataSite.DatabaseToManaged<Version>(dataReader["OsVersion"]);
+            result.OsVersion = DataSite.DatabaseToManaged<Version>(dataReader["operatingSystemVersion"]);
             result.CpuCoreCount = DataSite.DatabaseToManaged<int>(dataReader["CpuCoreCount"]);
             result.PhysicalMemory = DataSite.DatabaseToManaged<int>(dataReader["PhysicalMemory"]);
             result.OverallPerformance = DataSite.DatabaseToManaged<int>(dataReader["OverallPerformance"]);
             result.FreeDiskSpace = DataSite.DatabaseToManaged<int>(dataReader["FreeDiskSpace"]);
-            result.ComputerSid = DataSite.DatabaseToManaged<SecurityIdentifier>(dataReader["ComputerSid"]);
+            result.ComputerSid = DataSite.DatabaseToManaged<SecurityIdentifier>(dataReader["securityIdentifier"]);
             result.LastHeartBeat = DataSite.DatabaseToManaged<DateTime>(dataReader["LastHeartBeat"]);
             result.AssignedActivities = DataSite.DatabaseToManaged<BackendActivity>(dataReader["AssignedActivities"]);
             result.AcousticAdaptationInstances = DataSite.DatabaseToManaged<int>(dataReader["AcousticAdaptationInstances"]);
             result.DeferredRecognitionInstances = DataSite.DatabaseToManaged<int>(dataReader["DeferredRecognitionInstances"]);
-            result.ReportingGroupAdaptationInstances = DataSite.DatabaseToManaged<int>(dataReader["ReportingGroupAdaptationInstances"]);
+            result.ReportingGroupAdaptationInstances = DataSite.DatabaseToManaged<int>(dataReader["rgAdaptationInstances"]);
             result.FrontendRemoteConnections = DataSite.DatabaseToManaged<int>(dataReader["FrontendRemoteConnections"]);
             result.LastModificationDate = DataSite.DatabaseToManaged<DateTime>(dataReader["LastModificationDate"]);
-            result.InstallationDate = DataSite.DatabaseToManaged<DateTime>(dataReader["InstallationDate"]);
+            result.InstallationDate = DataSite.DatabaseToManaged<DateTime>(dataReader["installDate"]);
             return result;
         }
 

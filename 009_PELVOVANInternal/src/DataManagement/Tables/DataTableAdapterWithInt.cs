@@ -40,7 +40,7 @@ namespace PELVOVAN.Internal.DataManagement.Tables
         /// <exception cref="PELVOVANInternalErrorException">Thrown if 
         /// <paramref name="obj"/> 
         /// cannot be inserted in the underlying data table.</exception>
-        public override void InsertObject(TWrapper obj, bool forceInsert)
+        public override void InsertObject(TWrapper obj, bool forceInsert = false)
         {
             // Records whether the caller had already prepared the object, so the failure path
             // below only resets state that this method itself set up.

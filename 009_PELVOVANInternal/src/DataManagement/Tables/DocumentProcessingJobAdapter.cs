@@ -309,6 +309,14 @@ namespace PELVOVAN.Internal.DataManagement.Tables
         }
 
         /// <summary>
+        /// Updates the status of the job's document for the given node (see the overload above).
+        /// </summary>
+        public bool UpdateStatus(TJob job, SharedClasses.BackendNode node, JobStatus fromStatus, JobStatus toStatus, bool forceNodeMatch, bool forceFromStatusMatch)
+        {
+            return UpdateStatus(job.SpeechDocumentId, node.Id, fromStatus, toStatus, forceNodeMatch, forceFromStatusMatch);
+        }
+
+        /// <summary>
         /// Updates the status of the object.
         /// </summary>
         /// <param name="objToUpdate">The object to update.</param>

@@ -36,7 +36,7 @@ namespace PELVOVAN.Internal.DataManagement.Tables
                                                 PELVOVANDataSite.CommandParameterCondition.Equal)
                                         };
             using (var command = DataSite.CreateCommand(
-                string.Format("SELECT COUNT(*) FROM {0}", DataTableName), conditions))
+                string.Format("SELECT COUNT(*) FROM {0} WHERE {1} = {{0}}", DataTableName, OpenConnectionTableDescriptor.ExclusiveFieldName), conditions))
             using (var reader = DatabaseHelper.ExecuteReader(
                 command, CommandBehavior.SingleRow))
             {
@@ -278,7 +278,7 @@ namespace PELVOVAN.Internal.DataManagement.Tables
                                                 PELVOVANDataSite.CommandParameterCondition.Less)
                                         };
             using (var command = DataSite.CreateCommand(
-                string.Format("SELECT * FROM {0}", DataTableName), conditions))
+                string.Format("SELECT * FROM {0} WHERE {1} < {{0}}", DataTableName, OpenConnectionTableDescriptor.OpenTimeFieldName), conditions))
             using (var reader = DatabaseHelper.ExecuteReader(
                 command, CommandBehavior.Default))
             {
@@ -310,7 +310,7 @@ namespace PELVOVAN.Internal.DataManagement.Tables
                                         };
 
             using (var command = DataSite.CreateCommand(
-                string.Format("SELECT COUNT(*) FROM {0}", DataTableName), conditions))
+                string.Format("SELECT COUNT(*) FROM {0} WHERE {1} < {{0}}", DataTableName, OpenConnectionTableDescriptor.OpenTimeFieldName), conditions))
             {
                 // The command is run directly here, not through DatabaseHelper as in the other
                 // methods.

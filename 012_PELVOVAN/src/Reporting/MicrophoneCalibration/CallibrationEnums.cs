@@ -18,7 +18,12 @@ namespace PELVOVAN.Reporting.MicrophoneCalibration
         /// <summary>
         /// The calibration successfully finished
         /// </summary>
-        Succeeded
+        Succeeded,
+
+        /// <summary>
+        /// The calibration finished with a step skipped
+        /// </summary>
+        FinishedSkipped
     }
 
     /// <summary>
@@ -95,7 +100,27 @@ namespace PELVOVAN.Reporting.MicrophoneCalibration
         /// <summary>
         /// Recommended setting not available
         /// </summary>
-        RecommendedSettingNotAvailable
+        RecommendedSettingNotAvailable,
+
+        /// <summary>
+        /// No result yet
+        /// </summary>
+        None,
+
+        /// <summary>
+        /// The wizard was closed without a calibration
+        /// </summary>
+        Closed,
+
+        /// <summary>
+        /// The calibration could not bring the microphone into range
+        /// </summary>
+        ImpedanceOutOfRange,
+
+        /// <summary>
+        /// The microphone could not be reached
+        /// </summary>
+        ConnectionError
 
     }
 }

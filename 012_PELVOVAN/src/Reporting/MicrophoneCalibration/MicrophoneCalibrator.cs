@@ -570,10 +570,10 @@ namespace PELVOVAN.Reporting.MicrophoneCalibration
 
             if (_calibrationFinished != null)
             {
-                // An abort maps to Cancelled only when Error is Aborted. Any other error gives
-                // Error, and a loop that ends without the abort flag gives Finished.
-                CalibrationFinishStates internalFinishState = Error == CalibrationErrors.Aborted ? CalibrationFinishStates.Cancelled : CalibrationFinishStates.Error;
-                CalibrationFinishedEventArgs calibrationFinishedEventArgs = new CalibrationFinishedEventArgs() { FinishState = _abortCalibration ? internalFinishState : CalibrationFinishStates.Finished };
+                // An abort maps to Aborted only when Error is Aborted. Any other error gives
+                // Failed, and a loop that ends without the abort flag gives Succeeded.
+                CalibrationFinishStates internalFinishState = Error == CalibrationErrors.Aborted ? CalibrationFinishStates.Aborted : CalibrationFinishStates.Failed;
+                CalibrationFinishedEventArgs calibrationFinishedEventArgs = new CalibrationFinishedEventArgs() { FinishState = _abortCalibration ? internalFinishState : CalibrationFinishStates.Succeeded };
                 PELVOVANContainer.CurrentLog.Info(String.Format("MicrophoneCalibrator: finished with {0} and wave files {1}", calibrationFinishedEventArgs.FinishState, String.Join("; ", wavefileNames)));
                 _calibrationFinished(this, calibrationFinishedEventArgs);
             }

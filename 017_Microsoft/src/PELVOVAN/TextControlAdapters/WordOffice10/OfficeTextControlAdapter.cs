@@ -16,6 +16,7 @@ using PELVOVAN.Internal.Core.DataTransferObjects;
 using PELVOVAN.Internal.Core.Helpers;
 using PELVOVAN.Internal.Core.Interfaces;
 using Window = Microsoft.Office.Interop.Word.Window;
+using Range = Microsoft.Office.Interop.Word.Range;
 
 namespace PELVOVAN.TextControlAdapters.WordOffice10
 {

@@ -46,8 +46,9 @@ namespace PELVOVAN.Apps.Administration.UIControls
                     return this.NonLocalizedColDisplayName;
                 }
                 
-                string value = StringResourceHelper.GetString(this.LayoutName + @"_" + this.ColName);
-                if (string.IsNullOrEmpty(value))
+                string key = this.LayoutName + @"_" + this.ColName;
+                string value = StringResourceHelper.GetString(key);
+                if (string.IsNullOrEmpty(value) || value == key)
                 {
                     value = this.NonLocalizedColDisplayName;
                 }

@@ -1,0 +1,47 @@
+using System.Collections.Generic;
+using System.IO;
+using PELVOVAN.Internal.Common.Configuration;
+using PELVOVAN.Internal.Common.Exceptions;
+using PELVOVAN.Internal.Core;
+using Xunit;
+
+namespace PELVOVAN.Tests.Sdk
+{
+    [Collection("Configuration")]
+    public class SessionStateTests
+    {
+        [Fact]
+        public void DictationSessionGoesFromNotInitializedThroughReadyToIdleAndSavesItsEdit()
+        {
+            // The audio writer reads the core configuration (the keys are the hidden-string
+            // stand-in's).
+            string bin = Path.GetDirectoryName(typeof(ConfigFramework).Assembly.Location);
+            string repository = Path.Combine(bin, "ConfigRepository");
+            Directory.CreateDirectory(repository);
+            File.WriteAllText(Path.Combine(bin, "1367469402"), "[1367469379]\r\n1367469420=" + repository + "\r\n");
+            File.WriteAllText(Path.Combine(repository, "1367469298"), "[1367470034]\r\n1367470016=1367468713\r\n[PELVOVAN.Core]\r\nUseSpeex=false\r\n");
+            File.WriteAllText(Path.Combine(repository, "PELVOVANNode.config.ini"), "[1367470034]\r\n1367470016=1367468713\r\n");
+            ConfigFramework.Initialize();
+
+            using (var session = new DigitalDictationSession(SoundControl.Instance))
+            {
+                var states = new List<SessionStates>();
+                session.SessionStateChanged += (s, e) => states.Add(e.NewState);
+
+                // A document needs an initialized session.
+                Assert.Throws<PELVOVANInternalErrorException>(() => session.OpenDocument(new[] { SpeechDocumentCore.NewDigitalDictationID }));
+
+                session.Initialize(new RecognitionContextMetadata { AuthorName = "anna", ReportingGroupName = "radiology" });
+                session.OpenDocument(new[] { SpeechDocumentCore.NewDigitalDictationID });
+                SpeechDocumentCore saved = session.SaveDocument(true);
+
+                Assert.Equal(new[] { SessionStates.Ready, SessionStates.Idle }, states.ToArray());
+                Assert.Equal("anna", saved.Header.ModificationHistory.GetLastAuthorSession().AuthorName);
+
+                // Cutting outside the audio is refused; the session stays idle.
+                Assert.ThrowsAny<System.ArgumentOutOfRangeException>(() => session.CutFromTo(0, 5000));
+                Assert.Equal(SessionStates.Idle, session.State);
+            }
+        }
+    }
+}
