@@ -711,7 +711,7 @@ namespace PELVOVAN.Samples.ReportingDemo
         else
         {
           // An empty session gets its initial templates only after OpenSession has succeeded.
-          _reporting.OpenSession(null);
+          _reporting.OpenSession();
           SetupInitialTemplates();
         }
         m_MenuItemSetDictationStateActivated.IsChecked = true;
@@ -1091,7 +1091,7 @@ namespace PELVOVAN.Samples.ReportingDemo
       {
         // Unlike the new command, no layout is prepared here. The session reuses the controls
         // already in place.
-        _reporting.OpenSession(null);
+        _reporting.OpenSession();
         m_MenuItemSetDictationStateActivated.IsChecked = true;
       }
       catch (PELVOVANNotAllowedException ex)

@@ -269,7 +269,7 @@ namespace PELVOVAN.Samples.ReportingDemo {
                         var textBlockForManager = _reporting.TextBlocks.Add(dlg.TextBlockName, dlg.Commands, recognitionTextBlock);
                         // The newly added block is activated at once, so it is usable without a
                         // separate step.
-                        _reporting.TextBlocks.Activate(textBlockForManager, true);
+                        _reporting.TextBlocks.ChangeActivation(new[] { textBlockForManager }, new Guid[0]);
                     } catch (PELVOVANNotAllowedException exc) {
                         if (exc.Reason == NotAllowedReasons.WrongState) {
                             MessageBox.Show("Text blocks can not be added at the moment.");
@@ -474,7 +474,7 @@ namespace PELVOVAN.Samples.ReportingDemo {
                     "\n2. the same report must be submitted for Adaptation only once" +
                     "\n\nAre you sure you want to submit the current report for Adaptation?",
                     "Submit current report for Adaptation", MessageBoxButton.YesNo) == MessageBoxResult.Yes) {
-                    var doc = _reporting.RetrieveDocument(subscribeToUpdates: false);
+                    var doc = _reporting.RetrieveDocument(false);
 
                     // to submit sd to adaptation:
                     try {

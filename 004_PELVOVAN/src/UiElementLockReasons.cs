@@ -14,5 +14,10 @@ namespace PELVOVAN
         /// The element is locked, because the selected text changed.
         /// </summary>
         SelectionChange,
+
+        /// <summary>
+        /// The element is locked, because the caret is moved to an anchor.
+        /// </summary>
+        NavigateToAnchor,
     }
 }

@@ -198,11 +198,11 @@ namespace PELVOVAN.Exceptions
 
         public AudioDeviceExceptionReasons Reason { get; private set; }
 
-        public string DeviceName { get; private set; }
+        public string DeviceName { get; internal set; }
 
-        public string DeviceDescription { get; private set; }
+        public string DeviceDescription { get; internal set; }
 
-        public DeviceTypes DeviceType { get; private set; }
+        public DeviceTypes DeviceType { get; internal set; }
 
         public string AdditionalInformation { get; private set; }
     }

@@ -168,7 +168,7 @@ namespace PELVOVAN.Reporting
 				{
 					if (this.reportingInternal != null)
 					{
-						return this.reportingInternal.GetCurrentReportingLanguage();
+						return (SpeechRecognitionLanguage)this.reportingInternal.GetCurrentReportingLanguage();
 					}
 				}
 				catch (Exception ex)
@@ -357,8 +357,8 @@ namespace PELVOVAN.Reporting
 						}
 						catch (PELVOVAN.Exceptions.PELVOVANAudioDeviceException audioException)
 						{
-							audioException.Name = recordingDevice.Name;
-							audioException.Description = recordingDevice.Description;
+							audioException.DeviceName = recordingDevice.Name;
+							audioException.DeviceDescription = recordingDevice.Description;
 							audioException.DeviceType = PELVOVAN.Exceptions.DeviceTypes.AudioInput;
 							throw;
 						}
@@ -400,8 +400,8 @@ namespace PELVOVAN.Reporting
 								}
 								catch (PELVOVAN.Exceptions.PELVOVANAudioDeviceException audioException2)
 								{
-									audioException2.Name = value.Name;
-									audioException2.Description = value.Description;
+									audioException2.DeviceName = value.Name;
+									audioException2.DeviceDescription = value.Description;
 									audioException2.DeviceType = PELVOVAN.Exceptions.DeviceTypes.AudioInputFile;
 									throw;
 								}
@@ -455,8 +455,8 @@ namespace PELVOVAN.Reporting
 					}
 					catch (PELVOVAN.Exceptions.PELVOVANAudioDeviceException audioException)
 					{
-						audioException.Name = playbackDevice.Name;
-						audioException.Description = playbackDevice.Description;
+						audioException.DeviceName = playbackDevice.Name;
+						audioException.DeviceDescription = playbackDevice.Description;
 						audioException.DeviceType = PELVOVAN.Exceptions.DeviceTypes.AudioOutput;
 						throw;
 					}
@@ -1490,7 +1490,22 @@ namespace PELVOVAN.Reporting
 
 		private void OnRemoteConnectionStateChanged(object sender, RecognizerConnectionStateChangedEventArgs e)
 		{
-			this.statusInformation.RemoteConnection = e.RecognizerConnectionState;
+			// The internal states are matched to the public ones by meaning; Idle (nothing connected yet) is Invalid.
+			switch (e.RecognizerConnectionState)
+			{
+				case RecognizerConnectionState.Connected:
+					this.statusInformation.RemoteConnection = RemoteConnectionStates.Connected;
+					break;
+				case RecognizerConnectionState.Reconnecting:
+					this.statusInformation.RemoteConnection = RemoteConnectionStates.Reconnecting;
+					break;
+				case RecognizerConnectionState.NotConnected:
+					this.statusInformation.RemoteConnection = RemoteConnectionStates.Disconnected;
+					break;
+				default:
+					this.statusInformation.RemoteConnection = RemoteConnectionStates.Invalid;
+					break;
+			}
 		}
 
 		/// <summary>
@@ -1632,7 +1647,7 @@ namespace PELVOVAN.Reporting
 			// Any public value without an internal counterpart of the same name throws.
 			if (Enum.TryParse<PELVOVAN.Internal.Common.UILanguages>(this.uiLanguage.ToString(), false, out lang))
 			{
-				this.reportingInternal.UILanguage = lang;
+				this.reportingInternal.UILanguage = this.uiLanguage;
 				return;
 			}
 			throw new PELVOVAN.Exceptions.PELVOVANInternalErrorException(string.Format("Cannot translate UILanguage from GUI to common value, lang = {0}.", this.uiLanguage));

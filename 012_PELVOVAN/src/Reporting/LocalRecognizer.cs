@@ -12,6 +12,7 @@ using PELVOVAN.Internal.Core.Exceptions;
 using PELVOVAN.Internal.Core.Helpers;
 using PELVOVAN.Internal.Core.Interfaces;
 using NAudio.Wave;
+using NAudio.Wave.Compression;
 using SapiWrapperClr;
 using PELVOVAN.Internal.DataManagement.Collections;
 using PELVOVAN.Internal.DataManagement.Core;
@@ -117,7 +118,7 @@ namespace PELVOVAN.Reporting
             // The audio format is fixed at construction from configuration: Speex when enabled,
             // otherwise PCM. SetWaveFormat can replace it later; each new plug and each
             // deserialized result uses the value current at that moment.
-            _audioFormat = new SapiWaveFormat(Configuration.Core.UseSpeex ? WaveFormat.CreatePelvovanSpeexFormat(false) : WaveFormat.CreatePcmFormat());
+            _audioFormat = new SapiWaveFormat(Configuration.Core.UseSpeex ? WaveFormatFactory.CreatePelvovanSpeexFormat(false) : WaveFormatFactory.CreatePcmFormat());
         }
 
         /// <summary>
@@ -545,8 +546,10 @@ namespace PELVOVAN.Reporting
 
                     if (this.Command != null)
                     {
-                        this.Command(this, new Internal.Core.CommandEventArgs
+                        this.Command(this, new Internal.Core.CustomCommandEventArgs
                                            {
+                                               RuleId = phraseInfo.Rule != null ? phraseInfo.Rule.Id : 0,
+                                               RuleName = phraseInfo.Rule != null ? phraseInfo.Rule.Name : null,
                                                Text = phraseInfo.Text,
                                                CommandInfoXML = commandInfoXML,
                                                PhraseInfo = phraseInfo,
@@ -636,7 +639,7 @@ namespace PELVOVAN.Reporting
 
             // The ACM driver is registered only when the current format is Speex. A registration
             // failure aborts the open after the recognizer has already been initialized.
-            if (_audioFormat.EncodingId == (int)WaveFormatEncoding.Pelvovan_PcmSpeex)
+            if (_audioFormat.EncodingId == (int)WaveFormatEncoding.Extensible)
             {
                 try
                 {
@@ -929,7 +932,7 @@ namespace PELVOVAN.Reporting
             // The driver is registered only when switching to Speex from a different encoding. If
             // registration throws, the old format stays in place, because the assignment below is
             // skipped.
-            if (_audioFormat.EncodingId != wf.EncodingId && wf.Encoding == WaveFormatEncoding.Pelvovan_PcmSpeex)
+            if (_audioFormat.EncodingId != (int)wf.Encoding && wf.Encoding == WaveFormatEncoding.Extensible)
             {
                 try
                 {

@@ -113,7 +113,7 @@ namespace PELVOVAN.Reporting
                     // Names are matched exactly and case-sensitively; with duplicate names the
                     // first in collection order wins. No match makes First throw, and that is
                     // turned into the not-found case below.
-                    reportingGroup = this.AssignedReportingGroups.Where(o => o.Name == name).First();
+                    reportingGroup = this.AssignedReportingGroups.Where<ReportingGroup>(o => o.Name == name).First();
                 }
                 catch (InvalidOperationException)
                 {
@@ -126,7 +126,7 @@ namespace PELVOVAN.Reporting
                 // assigned to several reporting groups and no specific group
                 // is set. the first one of the assigned reporting group found 
                 // will be used.
-                reportingGroup = this.AssignedReportingGroups.First();
+                reportingGroup = this.AssignedReportingGroups.First<ReportingGroup>();
             }
 			}
 			else

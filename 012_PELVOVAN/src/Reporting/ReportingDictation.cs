@@ -1,4 +1,5 @@
 using PELVOVAN.Internal.Common;
+using PELVOVAN.Internal.Common.Exceptions;
 using PELVOVAN.Internal.Core;
 using PELVOVAN.Internal.Core.Exceptions;
 using PELVOVAN.Internal.DataManagement.ApplicationAPI;

@@ -159,7 +159,7 @@ namespace PELVOVAN.Reporting
 			}
 		}
 
-		internal PlaybackOptions PlaybackOptions { get; set; }
+		internal Internal.Core.PlaybackOptions PlaybackOptions { get; set; }
 
 		internal bool CanSynchronizeAudioWithText {
 			get {
@@ -364,7 +364,7 @@ namespace PELVOVAN.Reporting
 			SessionObject.ProblemOccurred += SessionProblemOccurred;
 
 			if (PlaybackOptions != null) {
-				SessionObject.SetPlaybackOptions(PlaybackOptions.PlaybackSpeed, PlaybackOptions.AudioBackspaceInterval, PlaybackOptions.SynchronizeWithTextCursor);
+				SessionObject.SetPlaybackOptions(PlaybackOptions.PlaybackSpeed, (ulong)PlaybackOptions.AudioBackspaceInterval.TotalMilliseconds, PlaybackOptions.SynchronizeWithTextCursor);
 				// Later changes to the playback options are pushed to the session until
 				// CloseSession detaches this handler.
 				PlaybackOptions.PropertyChanged += PlaybackOptions_PropertyChanged;
@@ -409,6 +409,13 @@ namespace PELVOVAN.Reporting
 			}
 			// CloseSession runs even when there is no session, so Abort can always be called.
 			CloseSession();
+		}
+
+		internal void CloseDocument() {
+			// The session's Abort drops the document and leaves the session open and Ready.
+			if (SessionObject != null) {
+				SessionObject.Abort();
+			}
 		}
 
 		internal virtual void CloseSession() {
@@ -527,10 +534,10 @@ namespace PELVOVAN.Reporting
 
 		#region Reporting controls
 
-		internal void _controls_ReportingControlEvent(object sender, ReportingControlEventArgs e) {
+		internal void _controls_ReportingControlEvent(object sender, PELVOVAN.ReportingInternal.ReportingControlEventArgs e) {
 			// The picker is handled before the session state is read, so it works with no session
 			// at all.
-			if (e.Source == ReportingControlItemType.ReportingGroupPicker) {
+			if (e.Source == ReportingControlItemTypes.ReportingGroupPicker) {
 				string newReportingGroup = e.Value as string;
 				string currentReportingGroup = CurrentReportingGroup != null ? CurrentReportingGroup.Name : string.Empty;
 				if (ReportingGroupChanged != null && newReportingGroup != currentReportingGroup) {
@@ -540,7 +547,7 @@ namespace PELVOVAN.Reporting
 					if (!changed) {
 						// Reset the picker to the current reporting group
 						SetControlItemValue(this, new SetControlItemValueEventArgs {
-							ReportingControlItemType = ReportingControlItemType.ReportingGroupPicker,
+							ReportingControlItemType = ReportingControlItemTypes.ReportingGroupPicker,
 							KeyValue = new KeyValuePair<string, object>(Constants.ReportingControlKeys.SetValue, currentReportingGroup)
 						});
 					}
@@ -562,7 +569,7 @@ namespace PELVOVAN.Reporting
 			try {
 				ReportingControlItemStatus status;
 				switch (e.Source) {
-				case ReportingControlItemType.RecordButton:
+				case ReportingControlItemTypes.RecordButton:
 					// The record button is ignored entirely in correction mode.
 					if (ReportingMode != ReportingModes.Correction) {
 						status = (ReportingControlItemStatus)e.Value;
@@ -594,7 +601,7 @@ namespace PELVOVAN.Reporting
 						}
 					}
 					break;
-				case ReportingControlItemType.PlayButton:
+				case ReportingControlItemTypes.PlayButton:
 					status = (ReportingControlItemStatus)e.Value;
 					if (status == ReportingControlItemStatus.ToggleButtonPressed) {
 						try {
@@ -616,18 +623,18 @@ namespace PELVOVAN.Reporting
 						SessionObject.Stop();
 					}
 					break;
-				case ReportingControlItemType.StopButton:
+				case ReportingControlItemTypes.StopButton:
 					if (SetControlItemValue != null) {
 						// The level meter is set to zero before stopping, so it does not keep
 						// showing the last level.
 						SetControlItemValue(this, new SetControlItemValueEventArgs {
-							ReportingControlItemType = ReportingControlItemType.AudioLevelMeter,
+							ReportingControlItemType = ReportingControlItemTypes.AudioLevelMeter,
 							KeyValue = new KeyValuePair<string, object>(Constants.ReportingControlKeys.Level, 0)
 						});
 					}
 					SessionObject.Stop();
 					break;
-				case ReportingControlItemType.FastForwardButton:
+				case ReportingControlItemTypes.FastForwardButton:
 					try {
 						SessionObject.FastForward();
 					}
@@ -635,7 +642,7 @@ namespace PELVOVAN.Reporting
 						throw new PELVOVANNotAllowedException("The current dictation position is not valid.", NotAllowedReasons.WrongUsage);
 					}
 					break;
-				case ReportingControlItemType.RewindButton:
+				case ReportingControlItemTypes.RewindButton:
 					try {
 						SessionObject.Rewind();
 					}
@@ -643,32 +650,32 @@ namespace PELVOVAN.Reporting
 						throw new PELVOVANNotAllowedException("The current dictation position is not valid.", NotAllowedReasons.WrongUsage);
 					}
 					break;
-				case ReportingControlItemType.AudioPositionIndicator:
+				case ReportingControlItemTypes.AudioPositionIndicator:
 					// The value must be a boxed long given in milliseconds. A boxed int fails this
 					// unboxing with InvalidCastException.
 					long position = (long)e.Value;
 					SessionObject.AdjustToNewAudioPosition(TimeSpan.FromMilliseconds(position));
 					break;
-				case ReportingControlItemType.SyncAudioToTextButton:
+				case ReportingControlItemTypes.SyncAudioToTextButton:
 					SessionObject.SyncSoundToText();
 					break;
-				case ReportingControlItemType.SyncTextToAudioButton:
+				case ReportingControlItemTypes.SyncTextToAudioButton:
 					SessionObject.SyncTextToSound();
 					break;
-				case ReportingControlItemType.ConfigureMicrophoneButton:
+				case ReportingControlItemTypes.ConfigureMicrophoneButton:
 					ShowDeviceTraining();
 					break;
-				case ReportingControlItemType.CutFromToButton:
+				case ReportingControlItemTypes.CutFromToButton:
 					Range range = (Range)e.Value;
 					SessionObject.CutFromTo(range.Start, range.End);
 					break;
-				case ReportingControlItemType.NextFieldButton:
+				case ReportingControlItemTypes.NextFieldButton:
 					GoToNextField(state);
 					break;
-				case ReportingControlItemType.PrevFieldButton:
+				case ReportingControlItemTypes.PrevFieldButton:
 					GoToPreviousField(state);
 					break;
-				case ReportingControlItemType.All:
+				case ReportingControlItemTypes.All:
 					// RequestingUpdate pushes the full control state: the current session state, a
 					// zero level, the position and the length.
 					if ((ReportingControlItemStatus)e.Value == ReportingControlItemStatus.RequestingUpdate) {
@@ -680,15 +687,15 @@ namespace PELVOVAN.Reporting
 						}
 						if (SetControlItemValue != null) {
 							SetControlItemValue(this, new SetControlItemValueEventArgs {
-								ReportingControlItemType = ReportingControlItemType.AudioLevelMeter,
+								ReportingControlItemType = ReportingControlItemTypes.AudioLevelMeter,
 								KeyValue = new KeyValuePair<string, object>(Constants.ReportingControlKeys.Level, 0)
 							});
 							SetControlItemValue(this, new SetControlItemValueEventArgs {
-								ReportingControlItemType = ReportingControlItemType.AudioPositionIndicator,
+								ReportingControlItemType = ReportingControlItemTypes.AudioPositionIndicator,
 								KeyValue = new KeyValuePair<string, object>(Constants.ReportingControlKeys.Position, AudioPosition)
 							});
 							SetControlItemValue(this, new SetControlItemValueEventArgs {
-								ReportingControlItemType = ReportingControlItemType.AudioPositionIndicator,
+								ReportingControlItemType = ReportingControlItemTypes.AudioPositionIndicator,
 								KeyValue = new KeyValuePair<string, object>(Constants.ReportingControlKeys.Length, AudioLength)
 							});
 						}
@@ -727,7 +734,7 @@ namespace PELVOVAN.Reporting
 			if (SetControlItemValue != null) { 
 				//Update reporting group list
 				SetControlItemValue(this, new SetControlItemValueEventArgs {
-					ReportingControlItemType = ReportingControlItemType.ReportingGroupPicker,
+					ReportingControlItemType = ReportingControlItemTypes.ReportingGroupPicker,
 					KeyValue = new KeyValuePair<string, object>(Constants.ReportingControlKeys.Items, null)
 				});
 				if (reportingGroupInfo != null) {
@@ -737,7 +744,7 @@ namespace PELVOVAN.Reporting
 						}
 						if (rg != null) { 
 							SetControlItemValue(this, new SetControlItemValueEventArgs { 
-								ReportingControlItemType = ReportingControlItemType.ReportingGroupPicker, 
+								ReportingControlItemType = ReportingControlItemTypes.ReportingGroupPicker, 
 								KeyValue = new KeyValuePair<string, object>(Constants.ReportingControlKeys.AddItem, rg.Name)
 							});
 						}
@@ -746,7 +753,7 @@ namespace PELVOVAN.Reporting
 				// Set current reporting group
 				if (CurrentReportingGroup != null) {
 					SetControlItemValue(this, new SetControlItemValueEventArgs { 
-						ReportingControlItemType = ReportingControlItemType.ReportingGroupPicker, 
+						ReportingControlItemType = ReportingControlItemTypes.ReportingGroupPicker, 
 						KeyValue = new KeyValuePair<string, object>(Constants.ReportingControlKeys.SetValue, CurrentReportingGroup.Name)
 					});
 				}
@@ -790,7 +797,7 @@ namespace PELVOVAN.Reporting
 							long length = RoundTimeSpanToLong(argsCopy.AudioLength);
 							PELVOVANContainer.CurrentLog.Info(string.Format("{0}: Setting the audio position indicator to #{1}.", this, length));
 							SetControlItemValue(this, new SetControlItemValueEventArgs {
-							ReportingControlItemType = ReportingControlItemType.AudioPositionIndicator,
+							ReportingControlItemType = ReportingControlItemTypes.AudioPositionIndicator,
 							KeyValue = new KeyValuePair<string, object>(Constants.ReportingControlKeys.Length, length)});
 						}
 				}};
@@ -799,7 +806,7 @@ namespace PELVOVAN.Reporting
 				} 
 				else {
 					SetControlItemValue(this, new SetControlItemValueEventArgs {
-						ReportingControlItemType = ReportingControlItemType.AudioPositionIndicator,
+						ReportingControlItemType = ReportingControlItemTypes.AudioPositionIndicator,
 						KeyValue = new KeyValuePair<string, object>(Constants.ReportingControlKeys.Length, argsCopy.AudioLength)});
 				}
 			}
@@ -817,7 +824,7 @@ namespace PELVOVAN.Reporting
 					Method = delegate (object dummy) {
 						if (SetControlItemValue != null) {
 							SetControlItemValue(this, new SetControlItemValueEventArgs {
-								ReportingControlItemType = ReportingControlItemType.AudioPositionIndicator,
+								ReportingControlItemType = ReportingControlItemTypes.AudioPositionIndicator,
 								KeyValue = new KeyValuePair<string, object>(Constants.ReportingControlKeys.Position, position)});
 							PELVOVANContainer.InMemoryLog.Log("sessionAudioPositionEvent", "setting play position "+ position);
 						}
@@ -837,7 +844,7 @@ namespace PELVOVAN.Reporting
 			if (SetControlItemValue != null) {
 				// forward the event to the ReportingControlAdapter
 				SetControlItemValueEventArgs eventArgsCopy = new SetControlItemValueEventArgs(){
-					ReportingControlItemType = ReportingControlItemType.AudioLevelMeter,
+					ReportingControlItemType = ReportingControlItemTypes.AudioLevelMeter,
 					KeyValue = new KeyValuePair<string, object>(Constants.ReportingControlKeys.Level, evt.AudioLevel)
 				};
 				ExtendedSendOrPostCallback ctx = new ExtendedSendOrPostCallback {
@@ -890,7 +897,7 @@ namespace PELVOVAN.Reporting
 		/// <param name="evt">Common command event class with type information</param>
 		protected void SessionCommand(object sender, Internal.Core.CommandEventArgs evt) {
 			// downcast to CustomCommandEventArgs which has the appropriate type information
-			CustomCommandEventArgs customArgs = evt as CustomCommandEventArgs;
+			Internal.Core.CustomCommandEventArgs customArgs = evt as Internal.Core.CustomCommandEventArgs;
 			// Invalid downcast indicates that the command is of an unknown/invalid type -
 			// this should be treated as a critical failure.
 			if (customArgs == null) {
@@ -1032,7 +1039,7 @@ namespace PELVOVAN.Reporting
 		}
 
 		void PlaybackOptions_PropertyChanged(object sender, PropertyChangedEventArgs e) {
-			SessionObject.SetPlaybackOptions(PlaybackOptions.PlaybackSpeed, PlaybackOptions.AudioBackspaceInterval, PlaybackOptions.SynchronizeWithTextCursor);
+			SessionObject.SetPlaybackOptions(PlaybackOptions.PlaybackSpeed, (ulong)PlaybackOptions.AudioBackspaceInterval.TotalMilliseconds, PlaybackOptions.SynchronizeWithTextCursor);
 		}
 
 		/// <summary>

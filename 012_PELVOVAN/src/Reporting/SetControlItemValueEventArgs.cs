@@ -10,7 +10,7 @@ namespace PELVOVAN.Internal.Core
     /// </summary>
     internal class SetControlItemValueEventArgs : EventArgs
     {
-        public ReportingControlItemType ReportingControlItemType { get; set; }
+        public PELVOVAN.Reporting.ReportingControlItemTypes ReportingControlItemType { get; set; }
 
         public KeyValuePair<string, object> KeyValue { get; set; }
     }

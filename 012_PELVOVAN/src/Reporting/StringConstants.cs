@@ -18,6 +18,14 @@ namespace PELVOVAN.Localization
 
         internal const string DocumentNotAppropriateForCorrectionMessage = "The document cannot be opened for correction";
 
+        internal const string DocumentNotAppropriateForDigitalDictation = "The document cannot be opened for digital dictation: it has no digital dictation session";
+
+        internal const string DocumentMostRecentEditNotAppropriateForDisplay = "The document cannot be opened for digital dictation: its most recent edit is not a clone or an automatic foreign word correction";
+
+        internal const string SwitchAudioInputFileWrongUsage = "The audio input file can only be switched in a session created from a file";
+
+        internal const string SwitchAudioInputFileQualityDoesNotMatch = "The quality of the new audio input file does not match the session's";
+
         internal const string InvalidConstructorSoundControlMessage = "Sound control missing";
 
         internal const string UiElementControllerOrSoundControlNullConstructorMessage = "Sound control or UI element controller missing";

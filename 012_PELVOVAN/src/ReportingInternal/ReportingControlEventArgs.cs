@@ -8,7 +8,7 @@ namespace PELVOVAN.ReportingInternal
     /// </summary>
     internal class ReportingControlEventArgs : EventArgs
     {
-        private ReportingControlItemType _source;
+        private PELVOVAN.Reporting.ReportingControlItemTypes _source;
 
         /// <summary>
         /// The runtime type of this value depends on Source. Nothing here ties the two together.
@@ -19,7 +19,7 @@ namespace PELVOVAN.ReportingInternal
         {
         }
 
-        public ReportingControlItemType Source
+        public PELVOVAN.Reporting.ReportingControlItemTypes Source
         {
             get { return _source; }
             set { _source = value; }

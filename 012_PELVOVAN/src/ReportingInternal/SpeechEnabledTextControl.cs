@@ -168,7 +168,7 @@ namespace PELVOVAN.ReportingInternal
                 throw new PELVOVANNotAllowedException("Cannot focus, as its client is not active!", NotAllowedReasons.WrongUsage);
             }
 
-            textControl.Focus(type);
+            textControl.Focus(type ?? AudioFocusType.Normal);
 
             // DevExpress editors get focus but no caret or selection change. The check uses the
             // exact runtime type name, so a subclass is not excluded.

@@ -17,6 +17,7 @@ using PELVOVAN.Internal.Common.Exceptions;
 using PELVOVAN.Internal.Common.Configuration;
 using PELVOVAN.Internal.Core.DataTransferObjects;
 using PELVOVAN.Internal.Core.Exceptions;
+using PELVOVAN.Internal.Core.Helpers;
 using PELVOVAN.Internal.Core.Interfaces;
 using PELVOVAN.Reporting;
 using PELVOVAN.Reporting.Exceptions;
@@ -1606,6 +1607,33 @@ namespace PELVOVAN.ReportingInternal
 
             // Focus the first ui element
             FocusUIElement(this.speechEnabledUiElements[0], default(AudioFocusType?));
+        }
+
+        /// <summary>
+        /// Locks the text control of a deactivated UI element while holding the session's UI element lock.
+        /// </summary>
+        private void LockUiElementInSession(object session, SpeechEnabledTextControl uiElement)
+        {
+            lock ((session as ISession).UiElementsLock)
+            {
+                uiElement.TextControl.LockTextControl(AudioFocusType.DeclineFocus);
+            }
+        }
+
+        /// <summary>
+        /// Unlocks the text control of a UI element while holding the session's UI element lock;
+        /// a session locked as a whole keeps it locked.
+        /// </summary>
+        private void UnlockUiElementInSession(object session, SpeechEnabledTextControl uiElement)
+        {
+            ISession iSession = session as ISession;
+            lock (iSession.UiElementsLock)
+            {
+                if (!(session is Session) || !(session as Session).IsSessionLocked)
+                {
+                    uiElement.TextControl.UnlockTextControl();
+                }
+            }
         }
 
         /// <summary>

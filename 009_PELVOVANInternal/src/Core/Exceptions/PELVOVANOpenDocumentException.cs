@@ -26,7 +26,15 @@ namespace PELVOVAN.Internal.Core.Exceptions
             /// <summary>
             /// Windows UI does not support the editor type
             /// </summary>
-            InvalidEditorType
+            InvalidEditorType,
+            PELVOVANElementsAreUnBound,
+            ControlsNotBound,
+            BindUIElementsFailed,
+            TextControlApplicationFailed,
+            DataFormatNotSupported,
+            UIElementCountMismatch,
+            UIElementNameMismatch,
+            UIElementTypeMismatch
         }
 
         private PELVOVANOpenDocumentError reason;

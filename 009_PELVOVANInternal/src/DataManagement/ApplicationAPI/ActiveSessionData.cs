@@ -652,11 +652,15 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
         {
             using (WindowsIdentity identity = WindowsIdentity.GetCurrent())
             {
-                if (identity != null && identity.User != null)
+                // Mono has no process user SID (WindowsIdentity.User is not implemented there):
+                // that counts as no user.
+                SecurityIdentifier user = null;
+                try { user = identity == null ? null : identity.User; } catch (NotImplementedException) { }
+                if (user != null)
                 {
                     // Returns the SID string of the process identity, or empty when there is no
                     // user.
-                    return identity.User.ToString();
+                    return user.ToString();
                 }
             }
 

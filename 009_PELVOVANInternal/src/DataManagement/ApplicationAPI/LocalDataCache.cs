@@ -589,7 +589,7 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
                 if (string.IsNullOrEmpty(reportingGroupName))
                 {
                     // Without a name, the first group of the sorted assignment list is used.
-                    rg = assignedReportingGroups[0];
+                    rg = ((List<ReportingGroup>)assignedReportingGroups)[0];
                 }
                 /// ------------------------------
                 /// reporting group is not null try to find it

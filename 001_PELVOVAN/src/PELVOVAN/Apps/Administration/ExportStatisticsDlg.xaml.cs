@@ -453,21 +453,21 @@ namespace PELVOVAN.Apps.Administration
                 sw.WriteLine("Total User Accounts: " +  users.Count);
                 // Roles is a flag set. One user can be counted under several account types, so
                 // these counts may add up to more than the total.
-                sw.WriteLine("Administrator Accounts: " + users.FindAll(delegate(User user)
+                sw.WriteLine("System Administrator Accounts: " + users.FindAll(delegate(User user)
                 {
-                    return (user.Roles & Roles.Administrator) == Roles.Administrator;
+                    return (user.Roles & UserRoles.SystemAdministrator) == UserRoles.SystemAdministrator;
                 }).Count);
-                sw.WriteLine("Enrollment Accounts: " + users.FindAll(delegate(User user)
+                sw.WriteLine("Reporting Group Administrator Accounts: " + users.FindAll(delegate(User user)
                 {
-                    return (user.Roles & Roles.Enroll) == Roles.Enroll;
+                    return (user.Roles & UserRoles.ReportingGroupAdministrator) == UserRoles.ReportingGroupAdministrator;
                 }).Count);
-                sw.WriteLine("Test Accounts: " + users.FindAll(delegate(User user)
+                sw.WriteLine("Editor Accounts: " + users.FindAll(delegate(User user)
                 {
-                    return (user.Roles & Roles.Test) == Roles.Test;
+                    return (user.Roles & UserRoles.Editor) == UserRoles.Editor;
                 }).Count);
-                sw.WriteLine("Recognize Accounts: " + users.FindAll(delegate(User user)
+                sw.WriteLine("Author Accounts: " + users.FindAll(delegate(User user)
                 {
-                    return (user.Roles & Roles.Recognize) == Roles.Recognize;
+                    return (user.Roles & UserRoles.Author) == UserRoles.Author;
                 }).Count);
                 sw.WriteLine("Reporting Groups: " + reportingGroups.Count);
                 sw.WriteLine("Nodes: " + nodes.Count);
@@ -501,25 +501,25 @@ namespace PELVOVAN.Apps.Administration
                 sw.WriteLine("DEFERRED RECOGNITION WORKFLOW INFORMATION");
                 sw.WriteLine(@"Deferred Recognition Stage - Number Of Reports");
 
-                sw.WriteLine(String.Format(@"{0} - {1}", DeferredRecognitionStages.Entry, ml.FindAll(delegate(WorkflowInfo info)
+                sw.WriteLine(String.Format(@"{0} - {1}", DeferredRecognitionStages.AwaitingRecognition, ml.FindAll(delegate(WorkflowInfo info)
                 {
-                    return info.Stage.Equals(DeferredRecognitionStages.Entry);
+                    return info.Stage.Equals(DeferredRecognitionStages.AwaitingRecognition);
                 }).Count));
-                sw.WriteLine(String.Format(@"{0} - {1}", DeferredRecognitionStages.Test, ml.FindAll(delegate(WorkflowInfo info)
+                sw.WriteLine(String.Format(@"{0} - {1}", DeferredRecognitionStages.InRecognition, ml.FindAll(delegate(WorkflowInfo info)
                 {
-                    return info.Stage.Equals(DeferredRecognitionStages.Test);
+                    return info.Stage.Equals(DeferredRecognitionStages.InRecognition);
                 }).Count));
-                sw.WriteLine(String.Format(@"{0} - {1}", DeferredRecognitionStages.Audit, ml.FindAll(delegate(WorkflowInfo info)
+                sw.WriteLine(String.Format(@"{0} - {1}", DeferredRecognitionStages.Finished, ml.FindAll(delegate(WorkflowInfo info)
                 {
-                    return info.Stage.Equals(DeferredRecognitionStages.Audit);
+                    return info.Stage.Equals(DeferredRecognitionStages.Finished);
                 }).Count));
-                sw.WriteLine(String.Format(@"{0} - {1}", DeferredRecognitionStages.Correct, ml.FindAll(delegate(WorkflowInfo info)
+                sw.WriteLine(String.Format(@"{0} - {1}", DeferredRecognitionStages.Failed, ml.FindAll(delegate(WorkflowInfo info)
                 {
-                    return info.Stage.Equals(DeferredRecognitionStages.Correct);
+                    return info.Stage.Equals(DeferredRecognitionStages.Failed);
                 }).Count));
-                sw.WriteLine(String.Format(@"{0} - {1}", DeferredRecognitionStages.Reconcile, ml.FindAll(delegate(WorkflowInfo info)
+                sw.WriteLine(String.Format(@"{0} - {1}", DeferredRecognitionStages.Canceled, ml.FindAll(delegate(WorkflowInfo info)
                 {
-                    return info.Stage.Equals(DeferredRecognitionStages.Reconcile);
+                    return info.Stage.Equals(DeferredRecognitionStages.Canceled);
                 }).Count));
 
                 sw.WriteLine(String.Empty);
