@@ -16,6 +16,18 @@ namespace PELVOVAN.Internal.Common
     {
         private static readonly bool isWindows = Environment.OSVersion.Platform == PlatformID.Win32NT;
 
+        [DllImport("kernel32.dll", EntryPoint = "FreeConsole", SetLastError = true)]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        private static extern bool NativeFreeConsole();
+
+        /// <summary>
+        /// Detaches the process from its console (there is none to free outside Windows).
+        /// </summary>
+        public static bool FreeConsole()
+        {
+            return isWindows && NativeFreeConsole();
+        }
+
         internal enum WTS_INFO_CLASS
         {
             WTSInitialProgram = 0,
