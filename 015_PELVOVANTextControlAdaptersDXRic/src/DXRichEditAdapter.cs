@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using System.Windows;
 using DevExpress.XtraRichEdit.API.Native;
@@ -369,22 +368,15 @@ namespace PELVOVAN.TextControlAdapters.DXRichEdit
         public void LoadAnchors(byte[] anchorData)
         {
             anchors.Clear();
-            using (var stream = new MemoryStream(anchorData))
+            foreach (var info in AnchorInfo.Load(anchorData))
             {
-                foreach (var info in (AnchorInfo[])new BinaryFormatter().Deserialize(stream))
-                {
-                    anchors.Add(new DxRichEditAnchorInfo(info, richEdit));
-                }
+                anchors.Add(new DxRichEditAnchorInfo(info, richEdit));
             }
         }
 
         public byte[] SaveAnchors()
         {
-            using (var stream = new MemoryStream())
-            {
-                new BinaryFormatter().Serialize(stream, GetAllDocumentAnchors().ToArray());
-                return stream.ToArray();
-            }
+            return AnchorInfo.Save(GetAllDocumentAnchors());
         }
 
         public void CopyToClipboard()

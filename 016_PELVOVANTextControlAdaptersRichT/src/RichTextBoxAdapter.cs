@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
@@ -376,22 +375,15 @@ namespace PELVOVAN.TextControlAdapters.RichTextBoxWPF
         public void LoadAnchors(byte[] anchorData)
         {
             anchors.Clear();
-            using (var stream = new MemoryStream(anchorData))
+            foreach (var info in AnchorInfo.Load(anchorData))
             {
-                foreach (var info in (AnchorInfo[])new BinaryFormatter().Deserialize(stream))
-                {
-                    anchors.Add(new RtbAnchorInfo(info, rtb));
-                }
+                anchors.Add(new RtbAnchorInfo(info, rtb));
             }
         }
 
         public byte[] SaveAnchors()
         {
-            using (var stream = new MemoryStream())
-            {
-                new BinaryFormatter().Serialize(stream, GetAllDocumentAnchors().ToArray());
-                return stream.ToArray();
-            }
+            return AnchorInfo.Save(GetAllDocumentAnchors());
         }
 
         public void CopyToClipboard()

@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using PELVOVAN.Common;
 
 namespace PELVOVAN.Internal.Core
@@ -16,6 +19,27 @@ namespace PELVOVAN.Internal.Core
         private List<string> _phonetics = new List<string>();
 
         #endregion
+
+        /// <summary>
+        /// The anchor data the text control adapters save and load (ITextControl.SaveAnchors /
+        /// LoadAnchors): the anchors as one serialized array.
+        /// </summary>
+        internal static byte[] Save(IEnumerable<AnchorInfo> anchors)
+        {
+            using (var stream = new MemoryStream())
+            {
+                new BinaryFormatter().Serialize(stream, anchors.ToArray());
+                return stream.ToArray();
+            }
+        }
+
+        internal static AnchorInfo[] Load(byte[] anchorData)
+        {
+            using (var stream = new MemoryStream(anchorData))
+            {
+                return (AnchorInfo[])new BinaryFormatter().Deserialize(stream);
+            }
+        }
 
         #region CTOR
 

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
-using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows;
 using Microsoft.Office.Interop.Word;
 using Microsoft.Win32.SafeHandles;
@@ -432,24 +431,17 @@ namespace PELVOVAN.TextControlAdapters.WordOffice10
         public void LoadAnchors(byte[] anchorData)
         {
             DisposeAnchors();
-            using (var stream = new MemoryStream(anchorData))
+            foreach (var info in AnchorInfo.Load(anchorData))
             {
-                foreach (var info in (AnchorInfo[])new BinaryFormatter().Deserialize(stream))
-                {
-                    object start = info.Position.Start;
-                    object end = info.Position.End;
-                    anchors.Add(new WordAnchorInfo(info, WordDocument.Range(ref start, ref end), attributes.Name));
-                }
+                object start = info.Position.Start;
+                object end = info.Position.End;
+                anchors.Add(new WordAnchorInfo(info, WordDocument.Range(ref start, ref end), attributes.Name));
             }
         }
 
         public byte[] SaveAnchors()
         {
-            using (var stream = new MemoryStream())
-            {
-                new BinaryFormatter().Serialize(stream, GetAllDocumentAnchors().ToArray());
-                return stream.ToArray();
-            }
+            return AnchorInfo.Save(GetAllDocumentAnchors());
         }
 
         public void CopyToClipboard()
