@@ -389,6 +389,21 @@ namespace PELVOVAN.TextControlAdapters.DXRichEdit
             richEdit.Paste();
         }
 
+        public void InitPELVOVANItems()
+        {
+            CurrentHypothesis = string.Empty;
+            adornerManager.RemoveAllAdorners(typeof(SelectAdorner));
+            adornerManager.RemoveAllAdorners(typeof(PlaybackAdorner));
+        }
+
+        public void CleanPELVOVANItems()
+        {
+            InitPELVOVANItems();
+            anchors.Clear();
+            adornerManager.RemoveAllAdorners(typeof(StateIndicatorAdorner));
+            UnlockTextControl();
+        }
+
         public void Dispose()
         {
             Dispose(true);

@@ -386,6 +386,21 @@ namespace PELVOVAN.TextControlAdapters.RichTextBoxWPF
             return AnchorInfo.Save(GetAllDocumentAnchors());
         }
 
+        public void InitPELVOVANItems()
+        {
+            CurrentHypothesis = string.Empty;
+            ClearSelectAdorners();
+            RemoveAdorner(ref playbackAdorner);
+        }
+
+        public void CleanPELVOVANItems()
+        {
+            InitPELVOVANItems();
+            anchors.Clear();
+            RemoveAdorner(ref stateIndicatorAdorner);
+            UnlockTextControl();
+        }
+
         public void CopyToClipboard()
         {
             rtb.Copy();

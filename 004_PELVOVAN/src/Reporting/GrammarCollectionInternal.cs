@@ -3,6 +3,7 @@ using System.IO;
 using PELVOVAN.Exceptions;
 using PELVOVAN.Internal;
 using PELVOVAN.Internal.Common;
+using PELVOVAN.Internal.Common.Exceptions;
 using PELVOVAN.Internal.Core;
 using PELVOVAN.Internal.Core.Exceptions;
 using PELVOVAN.Reporting.Interfaces;
@@ -42,8 +43,8 @@ namespace PELVOVAN.Reporting
           // when we get the values from the enumerator
           // Basically the conversion in this case is the value returned from Read not actual Data,
           // so we can't convert it without issuing a Read
-          return new DomainToDtoConverter<System.Collections.Generic.List<ReportingInternal.GrammarItem>, System.Collections.Generic.List<GrammarItem>>(_collection.Content).
-            Convert(ConverterDelegateFactory.GrammarFileConverterMethod);
+          return new DomainToDtoConverter<System.Collections.Generic.List<PELVOVAN.ReportingInternal.GrammarItem>, System.Collections.Generic.List<GrammarItem>>(_collection.Content).
+            Convert(PELVOVAN.ReportingInternal.ConverterDelegateFactory.GrammarFileConverterMethod);
         }
         catch (PELVOVANExceptionBase e)
         {

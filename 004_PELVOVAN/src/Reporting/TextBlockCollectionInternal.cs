@@ -35,7 +35,7 @@ namespace PELVOVAN.Reporting
             {
                 try
                 {
-                    return new Internal.Common.DomainToDtoConverter<List<ReportingInternal.TextBlockCommand>, List<ReportingTextBlock>>(m_TextblockCollection.Content).Convert(ConverterDelegateFactory.TextBlockCommandConverterMethod);
+                    return new Internal.Common.DomainToDtoConverter<List<PELVOVAN.ReportingInternal.TextBlockCommand>, List<ReportingTextBlock>>(m_TextblockCollection.Content).Convert(PELVOVAN.ReportingInternal.ConverterDelegateFactory.TextBlockCommandConverterMethod);
                 }
                 catch (PELVOVANExceptionBase ex)
                 {

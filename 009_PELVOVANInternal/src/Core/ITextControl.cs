@@ -78,6 +78,18 @@ namespace PELVOVAN.Internal.Core
 
         void ReplaceSelection(TextBlockContent content);
 
+        /// <summary>
+        /// After a document was created or opened: the marks the SDK left in the control for the
+        /// previous document (hypothesis, playback and select marks) go.
+        /// </summary>
+        void InitPELVOVANItems();
+
+        /// <summary>
+        /// When the session closes: the SDK's marks, anchors and focus frame leave the control,
+        /// which is writable again; its text stays.
+        /// </summary>
+        void CleanPELVOVANItems();
+
         byte[] SaveAnchors();
 
         byte[] GetDocument();

@@ -15,6 +15,10 @@ namespace PELVOVAN.ReportingInternal
 
         private static Converter<TextBlockRepositoryKey, TextBlockCommand> _textBlockRepositoryKeyToTextBlockConverterMethod;
 
+        private static Converter<List<TextBlockCommand>, List<PELVOVAN.Reporting.ReportingTextBlock>> _textBlockCommandConverterMethod = TextBlockCommandConverter;
+
+        private static Converter<List<GrammarItem>, List<PELVOVAN.Reporting.GrammarItem>> _grammarFileConverterMethod = GrammarFileConverter;
+
         /// <summary>
         /// The null checks always succeed here, since no static field has a value yet. Assigning
         /// the properties just writes the same delegates back.
@@ -62,6 +66,68 @@ namespace PELVOVAN.ReportingInternal
             {
                 _textBlockRepositoryKeyToTextBlockConverterMethod = value;
             }
+        }
+
+        /// <summary>
+        /// Turns the internal text block commands into the public text blocks (the output of the
+        /// public ReportingTextBlockCollection.Content).
+        /// </summary>
+        internal static Converter<List<TextBlockCommand>, List<PELVOVAN.Reporting.ReportingTextBlock>> TextBlockCommandConverterMethod
+        {
+            get
+            {
+                return _textBlockCommandConverterMethod;
+            }
+
+            set
+            {
+                _textBlockCommandConverterMethod = value;
+            }
+        }
+
+        /// <summary>
+        /// Turns the internal grammar items into the public ones (the output of the public grammar
+        /// collection's Content).
+        /// </summary>
+        internal static Converter<List<GrammarItem>, List<PELVOVAN.Reporting.GrammarItem>> GrammarFileConverterMethod
+        {
+            get
+            {
+                return _grammarFileConverterMethod;
+            }
+
+            set
+            {
+                _grammarFileConverterMethod = value;
+            }
+        }
+
+        private static List<PELVOVAN.Reporting.ReportingTextBlock> TextBlockCommandConverter(List<TextBlockCommand> commands)
+        {
+            var result = new List<PELVOVAN.Reporting.ReportingTextBlock>();
+            foreach (TextBlockCommand command in commands)
+            {
+                var textBlock = new PELVOVAN.Reporting.ReportingTextBlock { Id = command.Id, Guid = command.Guid, Name = command.Name, Active = command.Active, Content = command.Content, ContentFormat = command.ContentFormat };
+                if (command.WordsToSay != null)
+                {
+                    textBlock.WordsToSay.AddRange(command.WordsToSay);
+                }
+
+                result.Add(textBlock);
+            }
+
+            return result;
+        }
+
+        private static List<PELVOVAN.Reporting.GrammarItem> GrammarFileConverter(List<GrammarItem> grammars)
+        {
+            var result = new List<PELVOVAN.Reporting.GrammarItem>();
+            foreach (GrammarItem grammar in grammars)
+            {
+                result.Add(new PELVOVAN.Reporting.GrammarItem { ID = grammar.ID, Active = grammar.Active });
+            }
+
+            return result;
         }
 
         private static TextBlockCommand TextBlockRepositoryKeyToTextBlockConverter(TextBlockRepositoryKey textBlockToConvert)

@@ -459,6 +459,21 @@ namespace PELVOVAN.TextControlAdapters.WordOffice10
             RaiseTextChangedEvent();
         }
 
+        public void InitPELVOVANItems()
+        {
+            CurrentHypothesis = string.Empty;
+            RemoveSelectionHighlight();
+            coverWindow?.ClearPlaybackAdorner();
+        }
+
+        public void CleanPELVOVANItems()
+        {
+            InitPELVOVANItems();
+            DisposeAnchors();
+            coverWindow?.HideBorder();
+            UnlockTextControl();
+        }
+
         public void Dispose()
         {
             Dispose(true);
