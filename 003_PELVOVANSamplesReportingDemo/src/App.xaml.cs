@@ -12,6 +12,9 @@ namespace PELVOVAN.Samples.ReportingDemo
     {
         public static string[] CommandLineArgs { get; private set; }
 
+        // Retries COM calls into Word and Outlook that are rejected while they are busy.
+        private DemoMessageFilter _messageFilter;
+
         /// <summary>
         /// Starting point for the startup procedure of this application.
         /// </summary>
@@ -28,6 +31,16 @@ namespace PELVOVAN.Samples.ReportingDemo
 
             // Load PELVOVAN dlls for system wide instance
             AppDomain.CurrentDomain.AssemblyResolve += PELVOVAN_AssembliesResolveEventHandler;
+
+            _messageFilter = DemoMessageFilter.RegisterNew();
+        }
+
+        protected override void OnExit(ExitEventArgs e)
+        {
+            // Puts the previous COM message filter back.
+            if (_messageFilter != null)
+                _messageFilter.Dispose();
+            base.OnExit(e);
         }
         /// <summary>
         /// This AssembliesEventHandler handles the 

@@ -218,15 +218,19 @@ namespace PELVOVAN.Samples.ReportingDemo
         }
 
         /// <summary>
-        /// Removes the edit controls from the client area and forgets the layout, without
-        /// releasing them from the engine.
+        /// Empties the edit controls in the client area before a document is opened. They stay
+        /// in place and bound (File > "Open speech document into existing controls" prepares them
+        /// for this); the engine writes the document's fields into them and requests the missing
+        /// ones through RequestEditControl.
         /// </summary>
         private void ClearControls()
         {
-            ClientGrid.Children.Clear();
-            _controlList.Clear();
-            _focusedTextControl = null;
-            _previousFocusedTextControl = null;
+            foreach (LabelTextBoxCtrl ctrl in ClientGrid.Children.OfType<LabelTextBoxCtrl>())
+            {
+                var richTextBox = ctrl.EditControl as RichTextBox;
+                if (richTextBox != null)
+                    richTextBox.Document.Blocks.Clear();
+            }
         }
 
         /// <summary>
@@ -245,7 +249,10 @@ namespace PELVOVAN.Samples.ReportingDemo
                     // not bound (any more)
                 }
             }
-            ClearControls();
+            ClientGrid.Children.Clear();
+            _controlList.Clear();
+            _focusedTextControl = null;
+            _previousFocusedTextControl = null;
         }
 
         /// <summary>

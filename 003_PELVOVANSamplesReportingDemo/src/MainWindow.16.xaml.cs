@@ -116,6 +116,8 @@ namespace PELVOVAN.Samples.ReportingDemo
                 Workflow.WorkflowFactory.Dispose();
             }
 
+            // Devices and working-instruction audio are released in the order Dispose(bool) gives.
+            Dispose();
             Properties.Settings.Default.Save();
         }
 

@@ -22,13 +22,14 @@ namespace PELVOVAN.Samples.ReportingDemo
         {
         }
 
-        /// <summary>Sends the press of the given button to the engine.</summary>
+        /// <summary>Sends the press of the given button to the engine (record and play read the
+        /// pressed state from the value).</summary>
         public void PressButton(ReportingControlItemTypes button)
         {
             var handler = ReportingControlEvent;
             if (handler != null)
             {
-                handler(this, new ReportingControlEventArgs { Source = button });
+                handler(this, new ReportingControlEventArgs { Source = button, Value = ReportingControlItemStates.ToggleButtonPressed });
             }
         }
 

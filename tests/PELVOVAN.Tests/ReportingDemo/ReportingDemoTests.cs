@@ -2,14 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml;
+using PELVOVAN.Reporting;
 using PELVOVAN.Samples.ReportingDemo;
 using PELVOVAN.Samples.ReportingDemo.Properties;
 using Xunit;
 
 namespace PELVOVAN.Tests.ReportingDemo
 {
-    // Text block filters kept in the demo's settings, and the layout elements a layout file holds;
-    // plain XML code, no WPF type is loaded.
+    // Text block filters kept in the demo's settings, the layout elements a layout file holds and
+    // the task bar's button presses; no WPF type is loaded.
     public class ReportingDemoTests
     {
         [Fact]
@@ -53,6 +54,21 @@ namespace PELVOVAN.Tests.ReportingDemo
             {
                 Settings.Default.TextBlockFilters = saved;
             }
+        }
+
+        [Fact]
+        public void TaskbarRecordButtonReachesTheEngineAsAPress()
+        {
+            var taskbar = new ReportingTaskbarExtension();
+            ReportingControlEventArgs sent = null;
+            taskbar.ReportingControlEvent += (s, e) => sent = e;
+
+            taskbar.PressButton(ReportingControlItemTypes.RecordButton);
+
+            Assert.Equal(ReportingControlItemTypes.RecordButton, sent.Source);
+            // The engine reads the pressed state of record and play in its own enum.
+            Assert.Equal(PELVOVAN.ReportingInternal.ReportingControlItemStatus.ToggleButtonPressed,
+                (PELVOVAN.ReportingInternal.ReportingControlItemStatus)sent.Value);
         }
 
         [Fact]
