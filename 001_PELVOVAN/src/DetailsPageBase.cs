@@ -174,6 +174,14 @@ public abstract class DetailsPageBase : UserControl
     }
 
     /// <summary>
+    /// Puts a control other than a button (e.g. a selection box) on the toolbar for good.
+    /// </summary>
+    protected void AddToolbarControl(Control control)
+    {
+        toolbar.Items.Add(control);
+    }
+
+    /// <summary>
     /// Puts a button on the toolbar until edit mode ends.
     /// </summary>
     protected void AddToolbarItem(Button button)

@@ -28,7 +28,8 @@ internal sealed class UnknownWordManager : ItemWrapper
     #region AdministrationHelper Methods
 
     /// <summary>
-    /// Returns only words whose status is NotSet and whose Count is at least the
+    /// Returns only words still undecided (status Detected, as the repository stores a newly
+    /// detected word) and whose Count is at least the
     /// NewWordsDisplayMinCount setting. For example, with a minimum of 3, a word seen twice is left
     /// out. On failure the list comes back empty or partly filled, never null.
     /// </summary>
@@ -43,7 +44,7 @@ internal sealed class UnknownWordManager : ItemWrapper
             // ReportingGroup type, not the CentralRepository one passed in.
             PELVOVAN.Internal.DataManagement.SharedClasses.ReportingGroup pelvovanReportingGroup =
                 ManagementDataAccess.ReportingGroupAdministration.GetReportingGroup(reportingGroup.Name);
-            foreach (var unknownWord in UnknownWordAdministration.GetUnknownWords(pelvovanReportingGroup, UnknownWordStatus.NotSet, false))
+            foreach (var unknownWord in UnknownWordAdministration.GetUnknownWords(pelvovanReportingGroup, UnknownWordStatus.Detected, false))
             {
                 if(unknownWord.Count >= PELVOVAN.Apps.Administration.Properties.Settings.Default.NewWordsDisplayMinCount)
                     unknownWordsWithNotify.Add(new UnknownWordWithNotify(unknownWord));

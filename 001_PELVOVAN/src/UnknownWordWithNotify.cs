@@ -5,10 +5,10 @@ using PELVOVAN.Internal.DataManagement.Collections;
 using PELVOVAN.Internal.DataManagement.SharedClasses;
 
 /// <summary>
-/// An unknown word of a reporting group as the unknown word grid shows it; a changed grapheme or
-/// status is reported to the grid.
+/// An unknown word of a reporting group as the unknown word grid shows it, and the selected item of
+/// UnknownWordPage; a changed grapheme or status is reported to the grid.
 /// </summary>
-internal sealed class UnknownWordWithNotify : INotifyPropertyChanged
+internal sealed class UnknownWordWithNotify : ItemWrapper, INotifyPropertyChanged
 {
     private readonly UnknownWord word;
 

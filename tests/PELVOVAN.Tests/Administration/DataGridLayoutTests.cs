@@ -34,6 +34,16 @@ namespace PELVOVAN.Tests.Administration
         }
 
         [Fact]
+        public void LayoutStoredInSeveralDefinitionBlocksLoadsEveryColumn()
+        {
+            // The adaptation store's stored layout gives each column its own block.
+            DataGridLayout layout = Load(Settings.Default.AdaStoreGridLayout);
+
+            Assert.Equal(10, layout.LayoutDefinitions.Count);
+            Assert.Equal(9, layout.LayoutDefinitions.Find(c => c.ColName == "SpeechDocumentId").ColIndex);
+        }
+
+        [Fact]
         public void ColumnWithoutDisplayNameIsShownAndMatchedUnderItsName()
         {
             DataGridLayout layout = Load(Settings.Default.UserGridLayout);

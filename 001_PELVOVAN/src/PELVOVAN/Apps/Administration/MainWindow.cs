@@ -19,12 +19,15 @@ namespace PELVOVAN.Apps.Administration
             TabControl pages = new TabControl();
             pages.Items.Add(new TabItem { Header = "Users", Content = new UserManagementPage(context, this) });
             pages.Items.Add(new TabItem { Header = "Reporting Groups", Content = new ReportingGroupPage(context, this) });
+            pages.Items.Add(new TabItem { Header = "Unknown Words", Content = new UnknownWordPage(context, this) });
             pages.Items.Add(new TabItem { Header = "Backend Nodes", Content = new NodePage(context, this) });
+            pages.Items.Add(new TabItem { Header = "Adaptation Store", Content = new AdaStorePage(context, this) });
             pages.Items.Add(new TabItem { Header = "Deferred Recognition", Content = new WorkflowPage(context, this) });
 
             Menu menu = new Menu();
             MenuItem tools = new MenuItem { Header = "_Tools" };
             tools.Items.Add(CreateDialogItem("Export Statistics", () => new ExportStatisticsDlg()));
+            tools.Items.Add(CreateDialogItem("Unknown Word Statistics", () => new UWStatDlg()));
             tools.Items.Add(CreateDialogItem("Submit Training Data", () => new SubmitTrainingDataDlg()));
             menu.Items.Add(tools);
             MenuItem help = new MenuItem { Header = "_Help" };

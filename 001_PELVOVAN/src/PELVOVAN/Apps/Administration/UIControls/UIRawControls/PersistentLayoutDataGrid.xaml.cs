@@ -20,6 +20,9 @@ namespace PELVOVAN.Apps.Administration.UIControls.UIRawControls
 			headerStyle.Setters.Add(new Setter(FrameworkElement.ContextMenuProperty, this.headerCtxMenu));
 			this.ColumnHeaderStyle = headerStyle;
 			this.PreviewKeyDown += new KeyEventHandler(PersistentLayoutDataGrid_PreviewKeyDown);
+			// The layout is saved after every mouse-up in the grid, also those the column headers
+			// handle themselves (resize, reorder, sort), so a changed layout is kept at once.
+			this.AddHandler(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventHandler(StoreLayout), true);
 		}
 
 		public void StoreLayout(object sender, MouseButtonEventArgs e)
