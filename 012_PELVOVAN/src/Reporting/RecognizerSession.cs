@@ -170,9 +170,8 @@ namespace PELVOVAN.Reporting
         {
             this.RecognitionContextMetadata.AuthorName = authorName;
             this.RecognitionContextMetadata.ReportingGroupName = reportingGroup;
-            // The recognizer is opened once per session, on the profile InitProfile prepared; it
-            // gets the audio in the format the session records.
-            this.recognizer.OpenRecognizer(this.RecognitionContextMetadata.EngineAndProfileId, Guid.NewGuid(), true);
+            // IRecognizer.InitProfile, which runs before this, has opened the recognizer on the
+            // profile; it gets the audio in the format the session records.
             this.recognizer.SetWaveFormat(this.PELVOVANRecordingFormat);
             this.isInitialized = true;
         }
