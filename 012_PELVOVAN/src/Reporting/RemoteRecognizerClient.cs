@@ -321,9 +321,9 @@ namespace PELVOVAN.Reporting
             var userSid = "Invalid";
             using (var identity = WindowsIdentity.GetCurrent())
             {
-                if (identity != null && identity.User != null)
+                if (identity != null && UserSid(identity) != null)
                 {
-                    userSid = identity.User.ToString();
+                    userSid = UserSid(identity).ToString();
                 }
             }
 
@@ -442,9 +442,9 @@ namespace PELVOVAN.Reporting
             var userSid = "Invalid";
             using (var identity = WindowsIdentity.GetCurrent())
             {
-                if (identity != null && identity.User != null)
+                if (identity != null && UserSid(identity) != null)
                 {
-                    userSid = identity.User.ToString();
+                    userSid = UserSid(identity).ToString();
                 }
             }
 
@@ -550,9 +550,9 @@ namespace PELVOVAN.Reporting
             var userSid = "Invalid";
             using (var identity = WindowsIdentity.GetCurrent())
             {
-                if (identity != null && identity.User != null)
+                if (identity != null && UserSid(identity) != null)
                 {
-                    userSid = identity.User.ToString();
+                    userSid = UserSid(identity).ToString();
                 }
             }
 
@@ -750,6 +750,22 @@ namespace PELVOVAN.Reporting
             if (openRecognizerMetadata != null)
             {
                 ResendLastOpenRecognizerMetadata();
+            }
+        }
+
+        /// <summary>
+        /// The user SID of the identity, or null where the platform gives none (Mono's
+        /// WindowsIdentity.User throws NotImplementedException).
+        /// </summary>
+        private static SecurityIdentifier UserSid(WindowsIdentity identity)
+        {
+            try
+            {
+                return identity.User;
+            }
+            catch (NotImplementedException)
+            {
+                return null;
             }
         }
 

@@ -15,11 +15,12 @@ namespace PELVOVAN.Tests.DataManagement
 {
     /// <summary>
     /// A fresh database file for the class: the SQL CE site creates it with the schema on first use.
-    /// All SQL CE sites of a process share one connection, so the file keeps one path.
+    /// All SQL CE sites of a process share one connection, so the file keeps one path, beside the
+    /// assemblies (test runs from other output folders at the same time have their own).
     /// </summary>
     public sealed class CeDataSiteFixture : IDisposable
     {
-        internal static readonly string DatabasePath = Path.Combine(Path.GetTempPath(), "PELVOVAN.Tests", "Central.sdf");
+        internal static readonly string DatabasePath = Path.Combine(Path.GetDirectoryName(typeof(CeDataSiteFixture).Assembly.Location), "Database", "Central.sdf");
 
         public CeDataSiteFixture()
         {

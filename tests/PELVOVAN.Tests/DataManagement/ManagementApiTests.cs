@@ -4,6 +4,7 @@ using System.Linq;
 using PELVOVAN.CentralRepository;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Common.Configuration;
+using PELVOVAN.Internal.DataManagement.ApplicationAPI;
 using PELVOVAN.Internal.DataManagement.Core;
 using PELVOVAN.Internal.DataManagement.Exceptions;
 using PELVOVAN.Internal.DataManagement.ManagementAPI;
@@ -30,6 +31,9 @@ namespace PELVOVAN.Tests.DataManagement
 
         public void Dispose()
         {
+            // The class may have left the process-wide local cache open on the file (the workflow
+            // factory's deferred recognition opens it for the life of the process).
+            AppDataAccess.CheckAndFixReferenceCounter();
             ManagementDataAccess.Close();
             File.Delete(CeDataSiteFixture.DatabasePath);
         }

@@ -22,9 +22,7 @@ namespace PELVOVAN.Internal.Common.Configuration
 
             // Zero turns keep-alive pings off; this line does no clamping.
             ferKeepAliveIntervalMs = ConfigFramework.GetInt32(new Guid("1f88024f-6d29-4fca-bb88-067ba4345034"));
-            // Read through a different identifier from the one on the FERTimeoutSettingSec
-            // attribute below.
-            ferTimeoutSettingSec = ConfigFramework.GetInt32(new Guid("d93b412d-8dce-4484-8dd5-ca8922ab91aa"));
+            ferTimeoutSettingSec = ConfigFramework.GetInt32(new Guid("1f88024f-6d29-4fca-bb88-067ba4345035"));
 
             // Both reconnection values are fixed at -1 and never come from the configuration.
             reconnectionAttemptTimeoutMs = -1;

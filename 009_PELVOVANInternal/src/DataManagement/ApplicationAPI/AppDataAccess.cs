@@ -342,7 +342,7 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
         // disposed site.
         if ( syncManager != null )
         {
-          SyncManager.Dispose();
+          syncManager.Dispose();
           syncManager = null;
         }
 

@@ -24,11 +24,11 @@ namespace PELVOVAN.Reporting.FrontendRemote
                     OperationContext.Current.IncomingMessageHeaders.GetHeader<FrontendRemoteClientData>(
                         FrontendRemoteClientData.HeaderName, FrontendRemoteClientData.HeaderNamespace);
 
-                // Protocol text must match exactly and case-sensitively, e.g.
-                // "WcfReliableSessionMode: X, WcfMessageSequencingStrategy: Y" with the same
-                // values on both ends.
+                // Protocol text must match exactly and case-sensitively, in the header's form
+                // "<session mode>_<sequencing strategy>" (FrontendRemoteClientData.ProtocolSettings),
+                // with the same values on both ends.
                 if (string.Compare(clientData.ProtocolSettings,
-                    string.Format("WcfReliableSessionMode: {0}, WcfMessageSequencingStrategy: {1}", FrontendRemoteClient.WcfReliableSessionMode, FrontendRemoteClient.WcfMessageSequencingStrategy),
+                    string.Format("{0}_{1}", FrontendRemoteClient.WcfReliableSessionMode, FrontendRemoteClient.WcfMessageSequencingStrategy),
                     StringComparison.Ordinal) != 0)
                 {
                     string message = string.Format("Connection blocked due to the error: {0}.", "Protocol settings mismatch - Update the Client to support communication with the server.");
@@ -88,7 +88,7 @@ namespace PELVOVAN.Reporting.FrontendRemote
                 // Only the protocol settings are checked on the server side; compression and
                 // timeouts are not.
                 if (string.Compare(clientData.ProtocolSettings,
-                    string.Format("WcfReliableSessionMode: {0}, WcfMessageSequencingStrategy: {1}", FrontendRemoteClient.WcfReliableSessionMode, FrontendRemoteClient.WcfMessageSequencingStrategy),
+                    string.Format("{0}_{1}", FrontendRemoteClient.WcfReliableSessionMode, FrontendRemoteClient.WcfMessageSequencingStrategy),
                     StringComparison.Ordinal) != 0)
                 {
                     string message = string.Format("Connection refused because the client based on incompatible contract.");

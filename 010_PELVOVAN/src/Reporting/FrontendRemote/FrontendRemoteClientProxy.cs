@@ -32,7 +32,7 @@ namespace PELVOVAN.Reporting.FrontendRemote
     /// Generate unique ID for every FER connection. This is needed by FER to associate each client with a logging object.
     /// NOTE: ClientId is generated at proxy level. A new ID is created each time a proxy is created.
     /// </summary>
-    private readonly string m_clientId = $@"REPORTING{Guid.NewGuid()}";
+    private readonly string m_clientId = $@"REPORTING:{Guid.NewGuid()}";
 
     /// <summary>
     /// Thread sending the keep-alive requests.
@@ -890,11 +890,16 @@ namespace PELVOVAN.Reporting.FrontendRemote
           throw new PELVOVANRemoteSapiException(detail.Message);
 
         // The server's exception is rebuilt locally by type name through reflection, using a
-        // constructor that takes a single string message, public or not. The connection is not
+        // constructor that takes a single string message, public or not, or else the message and
+        // an inner exception (the activation exceptions have only that one). The connection is not
         // marked faulted for these domain faults.
         Type exceptionType = TypeHelper.GetType(detail.Type);
+        var flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+        object[] arguments = exceptionType.GetConstructor(flags, null, new[] { typeof(string) }, null) != null
+          ? new object[] { detail.Message }
+          : new object[] { detail.Message, null };
 
-        throw (Exception)Activator.CreateInstance(exceptionType, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { detail.Message }, null);
+        throw (Exception)Activator.CreateInstance(exceptionType, flags, null, arguments, null);
       }
 
       // Rethrown untouched so an aborted keep-alive thread is not reported as a connection fault.

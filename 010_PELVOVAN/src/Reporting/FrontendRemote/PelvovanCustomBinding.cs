@@ -178,7 +178,9 @@ namespace PELVOVAN.Reporting.FrontendRemote
                 , (bidingElt as TcpTransportBindingElement).ConnectionPoolSettings.IdleTimeout
                 , (bidingElt as TcpTransportBindingElement).ConnectionPoolSettings.LeaseTimeout
                 , (bidingElt as TcpTransportBindingElement).ConnectionPoolSettings.MaxOutboundConnectionsPerEndpoint
-                , (bidingElt as TcpTransportBindingElement).ExtendedProtectionPolicy
+                // Read by name: Mono's TcpTransportBindingElement has no ExtendedProtectionPolicy, and a
+                // direct read fails this whole property there (logged empty then).
+                , typeof(TcpTransportBindingElement).GetProperty("ExtendedProtectionPolicy")?.GetValue(bidingElt)
                 , (bidingElt as TcpTransportBindingElement).HostNameComparisonMode
                 , (bidingElt as TcpTransportBindingElement).ListenBacklog
                 , (bidingElt as TcpTransportBindingElement).ManualAddressing

@@ -7,9 +7,9 @@ namespace PELVOVAN.Reporting.FrontendRemote
     {
         /// <summary>
         /// Start of the contract identifier a service host gives its PelvovanServiceBehavior; a new
-        /// Guid follows it.
+        /// Guid follows it after the colon ("&lt;srsId&gt;:&lt;guid&gt;", as the behaviour reads it).
         /// </summary>
-        public const string PelvovanFrontendRemoteServicePrefix = "PelvovanFrontendRemoteService_";
+        public const string PelvovanFrontendRemoteServicePrefix = "PelvovanFrontendRemoteService:";
 
         /// <summary>
         /// Replies whose action contains this name do not carry the server identity header.

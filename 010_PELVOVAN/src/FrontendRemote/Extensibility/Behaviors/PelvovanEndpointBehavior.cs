@@ -22,7 +22,18 @@ namespace PELVOVAN.FrontendRemote.Extensibility.Behaviors
       }
 
       public void Validate(ServiceEndpoint endpoint) {}
-      public void AddBindingParameters(ServiceEndpoint endpoint, BindingParameterCollection bindingParameters) {}
+      /// <summary>
+      /// Runs before the runtime is built. Mono builds a client's operations before its endpoint
+      /// behaviours apply, so the operation timers (and their formatters) are added here already.
+      /// </summary>
+      public void AddBindingParameters(ServiceEndpoint endpoint, BindingParameterCollection bindingParameters)
+      {
+         foreach (var operation in endpoint.Contract.Operations)
+         {
+            if (operation.Behaviors.Find<PelvovanOperationBehavior>() == null)
+               operation.Behaviors.Add(new PelvovanOperationBehavior());
+         }
+      }
 
       /// <summary>
       /// Runs on the service side of this endpoint.
@@ -60,7 +71,8 @@ namespace PELVOVAN.FrontendRemote.Extensibility.Behaviors
          //add message inspectors for operation timers
          foreach (var operation in endpoint.Contract.Operations)
          {
-            operation.Behaviors.Add(new PelvovanOperationBehavior());
+            if (operation.Behaviors.Find<PelvovanOperationBehavior>() == null)
+               operation.Behaviors.Add(new PelvovanOperationBehavior());
          }
       }
    }

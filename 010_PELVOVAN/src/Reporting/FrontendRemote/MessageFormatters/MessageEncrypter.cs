@@ -19,7 +19,11 @@ namespace PELVOVAN.Reporting.FrontendRemote.MessageFormatters
             // Reading the body consumes the original message, so it cannot be read again after
             // this point.
             using (var bodyReader = message.GetReaderAtBodyContents())
+            {
+                // Mono hands the reader before the first body element, .NET on it.
+                bodyReader.MoveToContent();
                 content = bodyReader.ReadOuterXml();
+            }
 
             var encryptedMessage = Message.CreateMessage(message.Version, Action, new EncryptedBodyWriter(content));
 

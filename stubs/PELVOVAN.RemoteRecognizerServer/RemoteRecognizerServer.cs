@@ -1,0 +1,255 @@
+// Stand-in for the frontend-remote recognition server (the service behind IRemoteRecognizer, which is
+// not in the tree). Each client session gets its own instance: the operations are handed to the SDK's
+// own LocalRecognizer (the engine is the SapiWrapperClr stand-in), and the recognizer's events go back
+// to the client through its IRemoteRecognizerEvents callback, one after another through 011's
+// TaskBasedSerializedCallbackEventsProcessor. Logon runs LocalRecognizer.AuthenticateUser with its
+// licence check. The SDK's data sites keep their connection per thread and the application data access
+// is opened once per process, so, as in the SDK's own programs (one UI thread), the host's data access
+// and every recognizer call of every session run on one thread.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.ExceptionServices;
+using System.ServiceModel;
+using System.Threading;
+using NAudio.Wave;
+using PELVOVAN.Internal.Common;
+using PELVOVAN.Internal.Core;
+using PELVOVAN.Internal.DataManagement.Collections;
+using PELVOVAN.Internal.DataManagement.SharedClasses;
+using PELVOVAN.Remote;
+using PELVOVAN.Reporting;
+using PELVOVAN.Reporting.FrontendRemote;
+using PELVOVAN.Reporting.FrontendRemote.Interfaces;
+using PELVOVAN.Reporting.Interfaces;
+using AuthenticationResult = PELVOVAN.CentralRepository.AuthenticationResult;
+
+namespace PELVOVAN.RemoteRecognizerServer
+{
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, ConcurrencyMode = ConcurrencyMode.Multiple, IncludeExceptionDetailInFaults = true, Namespace = "http://brivarel.net/2020-08-06/FrontendRemote")]
+    internal class RemoteRecognizerServer : IRemoteRecognizer, IDisposable
+    {
+        private static readonly BlockingCollection<Action> RecognizerThreadWork = StartRecognizerThread();
+        private readonly LocalRecognizer recognizer = Run(() => new LocalRecognizer());
+        private readonly TaskBasedSerializedCallbackEventsProcessor callbackProcessor = new TaskBasedSerializedCallbackEventsProcessor();
+        private readonly IRemoteRecognizerEvents client;
+
+        public RemoteRecognizerServer()
+        {
+            client = OperationContext.Current.GetCallbackChannel<IRemoteRecognizerEvents>();
+            callbackProcessor.Start(client);
+
+            recognizer.Recognition += (s, e) => Callback(a => client.RecognizedText((RecognitionEventArgs)a), e);
+            recognizer.Command += (s, e) => Callback(a => client.RaiseCommand((Internal.Core.CommandEventArgs)a), e);
+            recognizer.FalseRecognition += (s, e) => Callback(a => client.RaiseFalseRecognition((FalseRecognitionEventArgs)a), e);
+            recognizer.Hypothesis += (s, e) => Callback(a => client.RaiseHypothesis((HypothesisEventArgs)a), e);
+            recognizer.Interference += (s, e) => Callback(a => client.RaiseInterference((InterferenceEventArgs)a), e);
+            recognizer.RecognizerStateChanged += (s, e) => Callback(a => client.RaiseRecognizerStateChanged((RecognizerStateChangeEventArgs)a), e);
+            recognizer.StreamStart += (s, e) => Callback(a => client.RaiseStreamStart((StreamEventArgs)a), e);
+            recognizer.StreamEnd += (s, e) => Callback(a => client.RaiseStreamEnd((StreamEndEventArgs)a), e);
+            Run(recognizer.Initialize);
+        }
+
+        private static BlockingCollection<Action> StartRecognizerThread()
+        {
+            var work = new BlockingCollection<Action>();
+            new Thread(() => { foreach (var action in work.GetConsumingEnumerable()) action(); }) { IsBackground = true, Name = "Recognizer" }.Start();
+            return work;
+        }
+
+        /// <summary>
+        /// Runs the call on the recognizer thread and hands back its result or exception.
+        /// </summary>
+        internal static T Run<T>(Func<T> call)
+        {
+            T result = default(T);
+            Exception error = null;
+            using (var done = new ManualResetEventSlim())
+            {
+                RecognizerThreadWork.Add(() => { try { result = call(); } catch (Exception e) { error = e; } finally { done.Set(); } });
+                done.Wait();
+            }
+
+            if (error != null)
+            {
+                ExceptionDispatchInfo.Capture(error).Throw();
+            }
+
+            return result;
+        }
+
+        internal static void Run(Action call)
+        {
+            Run<object>(() => { call(); return null; });
+        }
+
+        private void Callback(Action<EventArgs> action, EventArgs args)
+        {
+            callbackProcessor.Enqueue(new TaskWithParameter { TaskAction = action, TaskArgs = args });
+        }
+
+        public ReportingGroupCollection GetAssignedReportingGroupsByObject(User user)
+        {
+            return Run(() => recognizer.GetAssignedReportingGroupsByObject(user));
+        }
+
+        public ReportingGroupCollection GetAssignedReportingGroups(string userLogonName)
+        {
+            return Run(() => recognizer.GetAssignedReportingGroups(userLogonName));
+        }
+
+        public AuthenticationResult AuthenticateUser(string logonName, string password, out UserWcf user)
+        {
+            User authenticated = null;
+            var result = Run(() => recognizer.AuthenticateUser(logonName, password, out authenticated));
+            user = authenticated != null ? new UserWcf(authenticated) : null;
+            return result;
+        }
+
+        public ActiveSessionInfo SetUpActiveSessionData(string userName, InputDeviceType inputDeviceType, string reportingGroupName, string clientContextProxyIdParam, string clientInforrmation)
+        {
+            PELVOVANContainer.CurrentLog.Info($"Session of {clientContextProxyIdParam}: {clientInforrmation}");
+            return Run(() => recognizer.SetUpActiveSessionData(userName, inputDeviceType, reportingGroupName, ProfileType.FrontendRemoteRecognition));
+        }
+
+        public void TearDownActiveSessionData()
+        {
+            Run(() => recognizer.TearDownActiveSessionData());
+        }
+
+        public void OpenRecognizer(Guid sapiId, Guid topicPackageId)
+        {
+            Run(() => recognizer.OpenRecognizer(sapiId, topicPackageId, true));
+        }
+
+        public void Emulate(string text)
+        {
+            Run(() => recognizer.Emulate(text));
+        }
+
+        public void SetCursorSurroundings(int position, string text)
+        {
+            Run(() => recognizer.SetCursorSurroundings(position, new SapiString(text)));
+        }
+
+        public void SetSelectAndSayContext(string visibleText)
+        {
+            Run(() => recognizer.SetSelectAndSayContext(new SapiString(visibleText)));
+        }
+
+        public ushort LoadGrammarFromMemory(byte[] grammar)
+        {
+            return Run(() => recognizer.LoadGrammarFromMemory(grammar));
+        }
+
+        public ushort LoadSapiFormatGrammarFromMemory(byte[] grammar)
+        {
+            return Run(() => recognizer.LoadSapiFormatGrammarFromMemory(grammar));
+        }
+
+        public ushort LoadWC3FormatGrammarFromMemory(byte[] grammar)
+        {
+            return Run(() => recognizer.LoadWC3FormatGrammarFromMemory(grammar));
+        }
+
+        public void RemoveCustomGrammar(ushort grammarId)
+        {
+            Run(() => recognizer.RemoveCustomGrammar(grammarId));
+        }
+
+        public void SwitchGrammarRule(ushort grammarId, string ruleName, bool activate)
+        {
+            Run(() => recognizer.SwitchGrammarRule(grammarId, ruleName, activate));
+        }
+
+        public void SetGrammarState(ushort grammarId, bool activate)
+        {
+            Run(() => recognizer.SetGrammarState(grammarId, activate));
+        }
+
+        public void SetDictationState(bool activate)
+        {
+            Run(() => recognizer.SetDictationState(activate));
+        }
+
+        public void AddWord(ushort grammarId, string ruleName, string word, string propertyName, string propertyValue)
+        {
+            Run(() => recognizer.AddWord(grammarId, ruleName, word, propertyName, propertyValue));
+        }
+
+        public void ClearRule(ushort grammarId, string ruleName)
+        {
+            Run(() => recognizer.ClearRule(grammarId, ruleName));
+        }
+
+        public void Record()
+        {
+            Run(() => recognizer.StartRecognition());
+        }
+
+        public int AppendAudio(byte[] buffer)
+        {
+            return Run(() => recognizer.AppendAudio(buffer));
+        }
+
+        public void Stop()
+        {
+            Run(() => recognizer.StopRecognition());
+        }
+
+        public List<TextBlockWithContent> GetTextBlocks(SRLanguage language, string filter)
+        {
+            return Run(() => recognizer.GetTextBlocks(language, filter));
+        }
+
+        public Tuple<bool, CommunicationTimeStamps, string, string> RoundtripSynchronous(CommunicationTimeStamps communicationTimeStamps, string callerMethodName)
+        {
+            communicationTimeStamps.N2_ArrivalReceiverSide = DateTime.UtcNow;
+            communicationTimeStamps.N3_SendBackReceiverSide = DateTime.UtcNow;
+            return Tuple.Create(true, communicationTimeStamps, callerMethodName, Environment.MachineName);
+        }
+
+        public void RoundtripAsynchronous(CommunicationTimeStamps communicationTimeStamps, string callerMethodName, string clientMachineName, string clientIpAddress)
+        {
+            communicationTimeStamps.N2_ArrivalReceiverSide = DateTime.UtcNow;
+            communicationTimeStamps.N3_SendBackReceiverSide = DateTime.UtcNow;
+            client.RoundtripAsynchronousCx(communicationTimeStamps, callerMethodName);
+        }
+
+        public void LogStringServerSide(string message)
+        {
+            PELVOVANContainer.CurrentLog.Info(message);
+        }
+
+        public void _FailSafeTest(Guid canary, int action)
+        {
+            Run(() => recognizer._FailSafeTest(canary, action));
+        }
+
+        /// <summary>
+        /// There is no adaptation service behind this stand-in: the data is refused.
+        /// </summary>
+        public void SubmitForAdaptation(byte[] data, int dataLength, Guid speechDocId, int transmissionIndex, bool endOfTransmission)
+        {
+            throw new NotSupportedException("This server takes no adaptation data.");
+        }
+
+        public void SetWaveFormat(byte[] waveFormatData)
+        {
+            using (var reader = new BinaryReader(new MemoryStream(waveFormatData)))
+            {
+                Run(() => recognizer.SetWaveFormat(new WaveFormat(reader)));
+            }
+        }
+
+        /// <summary>
+        /// Runs when the client's session ends.
+        /// </summary>
+        public void Dispose()
+        {
+            callbackProcessor.Dispose();
+            Run(() => recognizer.Dispose());
+        }
+    }
+}

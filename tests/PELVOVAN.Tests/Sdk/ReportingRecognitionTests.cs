@@ -1,0 +1,89 @@
+using System;
+using System.IO;
+using PELVOVAN.Internal.Common;
+using PELVOVAN.Internal.Common.Configuration;
+using PELVOVAN.Internal.Core;
+using PELVOVAN.Internal.DataManagement.ApplicationAPI;
+using PELVOVAN.Internal.DataManagement.Core;
+using PELVOVAN.Internal.DataManagement.ManagementAPI;
+using PELVOVAN.Internal.DataManagement.SharedClasses;
+using PELVOVAN.Reporting;
+using PELVOVAN.Tests.DataManagement;
+using Xunit;
+using User = PELVOVAN.Internal.DataManagement.SharedClasses.User;
+using ReportingGroup = PELVOVAN.Internal.DataManagement.SharedClasses.ReportingGroup;
+using TopicPackage = PELVOVAN.Internal.DataManagement.SharedClasses.TopicPackage;
+using SpeechRecognitionPackage = PELVOVAN.Internal.DataManagement.SharedClasses.SpeechRecognitionPackage;
+
+namespace PELVOVAN.Tests.Sdk
+{
+    /// <summary>
+    /// Front-end recognition on the local recognizer (the engine stand-in hands emulated text back
+    /// as its result), with a reporting group assigned to the administrator in the SQL CE database.
+    /// </summary>
+    public class ReportingRecognitionTests : IClassFixture<ManagementApiFixture>
+    {
+        [Fact]
+        public void LogonIsRefusedByTheLicenceCheckAndBehindItEmulatedSpeechReachesTheSession()
+        {
+            // The recognizer records PCM here (the Speex codec is a Windows driver).
+            CeDataSiteFixture.WriteConfiguration();
+            File.AppendAllText(Path.Combine(ConfigFramework.LocalFileRepository, "1367469298"), "[PELVOVAN.Core]\r\nUseSpeex=false\r\n");
+            ConfigFramework.Initialize();
+            CreateRadiologyGroupForTheAdministrator();
+            // Reporting needs WPF (its bootstrapper reads Application.Current) and a playback
+            // device (ReportingInternal), which Mono has not: the test takes the steps of
+            // ReportingRecognizer on the recognizer and session it creates for the local mode.
+            using (var recognizer = new LocalRecognizer())
+            using (var session = new RecognizerSession(SpeechDocumentEditReason.FrontEndRecognition, SoundControl.Instance))
+            {
+                recognizer.Initialize();
+                User user;
+                Assert.Throws<PELVOVAN.Internal.Activation.PELVOVANActivationInternalGenericException>(() => recognizer.AuthenticateUser("ADMINISTRATOR", "ADMINISTRATOR", out user));
+
+                // Behind the check: the session of the logged-on author on her reporting group.
+                var metadata = new RecognitionContextMetadata { AuthorName = "ADMINISTRATOR", ReportingGroupName = "Radiology" };
+                session.SetRecognizer(recognizer);
+                recognizer.InitProfile(metadata, ProfileType.Standard);
+                session.Initialize(metadata);
+                session.OpenDocument(new[] { "Findings" });
+                string recognized = null;
+                session.RecognizedText += (s, e) => recognized = e.Text;
+
+                session.EmulateSpeechRecognition("Lunge frei");
+
+                Assert.Equal("Lunge frei", recognized);
+                Assert.Equal("Lunge frei", session.SpeechDocument.GetSubDocument("Findings").Text);
+            }
+        }
+
+        private static void CreateRadiologyGroupForTheAdministrator()
+        {
+            ManagementDataAccess.Close();
+            ManagementDataAccess.Initialize("ADMINISTRATOR", "ADMINISTRATOR", out User administrator);
+            PELVOVANDataSite site = ManagementDataAccess.ServerSite;
+            var srPackage = new SpeechRecognitionPackage { ProductId = Guid.NewGuid(), Name = "German", Language = SRLanguage.DE_DE, Version = "1" };
+            var topic = new TopicPackage { ProductId = Guid.NewGuid(), Name = "Radiology topic", Language = SRLanguage.DE_DE, Version = "1", SpeechRecognitionPackageProductionId = srPackage.ProductId };
+            var profile = new AcousticProfile(administrator, SRLanguage.DE_DE, InputDeviceType.Default, 0, 1);
+            using (site.CreateConnection("test"))
+            {
+                site.SRPackageAdapter.InsertObject(srPackage, false);
+                site.TopicPackageAdapter.InsertObject(topic, false);
+                profile.PrepareForInsert();
+                site.AcousticProfileAdapter.InsertObject(profile);
+                site.AcousticProfileAdapter.ValidateObject(profile);
+            }
+
+            string configuration = Path.GetTempFileName();
+            File.WriteAllLines(configuration, new[] { "[lm.bin]", "Flags=PelvovanSrPackageFile", "[rg.bin]", "Flags=PelvovanReportingGroupFile", "CopyOf=lm.bin" });
+            var fileSet = new FileSet("configuration", true);
+            fileSet.AddFileTransferInfo(new FileSet.FileTransferInfo { SourceFileSystemPath = configuration, DestinationServerPath = SapiConfiguration.GetConfigurationFileName(SRLanguage.DE_DE), FileDescription = "configuration" });
+            fileSet.AddFileTransferInfo(new FileSet.FileTransferInfo { SourceFileContent = new byte[] { 1, 2, 3 }, DestinationServerPath = "SRPackages\\DE_DE\\lm.bin", FileDescription = "lm" });
+            site.PushFileSet(ref fileSet, true);
+            File.Delete(configuration);
+            ManagementDataAccess.ReportingGroupAdministration.CreateReportingGroup(new ReportingGroup("Radiology", "x-ray", topic));
+            ManagementDataAccess.ReportingGroupAdministration.AssignReportingGroup("ADMINISTRATOR", "Radiology");
+            ManagementDataAccess.Close();
+        }
+    }
+}
