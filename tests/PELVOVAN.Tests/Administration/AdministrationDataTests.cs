@@ -91,18 +91,25 @@ namespace PELVOVAN.Tests.Administration
         {
             PELVOVANDataSite site = ManagementDataAccess.ServerSite;
             var job = new AcousticAdaptationJob { UserId = fixture.UserId, ReportingGroupId = fixture.Group.Id, SpeechDocumentId = Guid.NewGuid(), Language = SRLanguage.DE_DE, CollectData = true, SubmitDate = DateTime.UtcNow, LastStatusChange = DateTime.UtcNow, IsValid = true };
+            var groupJob = new ReportingGroupAdaptationJob { UserId = fixture.UserId, ReportingGroupId = fixture.Group.Id, SpeechDocumentId = Guid.NewGuid(), Language = SRLanguage.DE_DE, CollectData = true, SubmitDate = DateTime.UtcNow, LastStatusChange = DateTime.UtcNow, IsValid = true };
             using (site.CreateConnection("test"))
             {
                 site.AcousticAdaptationAdapter.InsertObject(job, false);
+                site.ReportingGroupAdaptationAdapter.InsertObject(groupJob, false);
             }
 
-            AdaptationManager.AdaptationStoreObject entry = Assert.Single(AdaptationManager.GetAdaptationStoreObjects());
+            var entries = AdaptationManager.GetAdaptationStoreObjects();
+            Assert.Equal(2, entries.Count);
+            AdaptationManager.AdaptationStoreObject entry = entries[0];
             Assert.Equal(job.SpeechDocumentId, entry.SpeechDocumentId);
             Assert.Equal("ADMINISTRATOR", entry.User);
             Assert.Equal("Radiology", entry.ReportingGroup);
             Assert.Equal(ProfileType.AcousticAdaptation, entry.Type);
             Assert.Equal(JobStatus.Pending, entry.Status);
             Assert.True(entry.DataCollection);
+            Assert.Equal(groupJob.SpeechDocumentId, entries[1].SpeechDocumentId);
+            Assert.Equal(ProfileType.ReportingGroupAdaptation, entries[1].Type);
+            Assert.True(entries[1].DataCollection);
         }
     }
 }

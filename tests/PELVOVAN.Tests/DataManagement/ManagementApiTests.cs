@@ -13,6 +13,7 @@ using User = PELVOVAN.Internal.DataManagement.SharedClasses.User;
 using ReportingGroup = PELVOVAN.Internal.DataManagement.SharedClasses.ReportingGroup;
 using TextBlock = PELVOVAN.Internal.DataManagement.SharedClasses.TextBlock;
 using TopicPackage = PELVOVAN.Internal.DataManagement.SharedClasses.TopicPackage;
+using SpeechRecognitionPackage = PELVOVAN.Internal.DataManagement.SharedClasses.SpeechRecognitionPackage;
 using Xunit;
 
 namespace PELVOVAN.Tests.DataManagement
@@ -40,9 +41,10 @@ namespace PELVOVAN.Tests.DataManagement
     }
 
     /// <remarks>
-    /// RemoveUser, RemoveReportingGroup and UnassignReportingGroup are left out: they abort jobs through the local cache
-    /// (AppDataAccess), which here is the same SQL CE file, and closing it closes the one SQL CE
-    /// connection of the process under the management site too.
+    /// RemoveUser, RemoveReportingGroup and UnassignReportingGroup abort jobs through the local cache
+    /// (AppDataAccess), here the same SQL CE file; its last Close closes the one SQL CE connection of
+    /// the thread under the management site too. The tests hold it open around those calls, as the
+    /// SDK's workflow holds it for the life of the process.
     /// </remarks>
     public class ManagementApiTests : IClassFixture<ManagementApiFixture>
     {
@@ -96,6 +98,73 @@ namespace PELVOVAN.Tests.DataManagement
             Assert.Equal(AuthenticationResult.InvalidPassword, users.AuthenticateUser("doctor", "secret", out User found));
             Assert.Equal(AuthenticationResult.Authenticated, users.AuthenticateUser("doctor", "other", out found));
 
+            // UpdateUser is refused by the activation check; what it does once the check has passed.
+            user = users.GetUser("doctor");
+            user.FullName = "Ann Lee";
+            Assert.ThrowsAny<Exception>(() => users.UpdateUser(user));
+            user.IncrementVersion();
+            using (Site.CreateConnection("test"))
+            {
+                Site.UserAdapter.UpdateObject(user);
+            }
+            Assert.Equal("Ann Lee", users.GetUser("doctor").FullName);
+
+            using (AppDataAccess.Initialize())
+            {
+                users.RemoveUser("doctor");
+                Assert.False(users.UserExists("doctor"));
+                Assert.Throws<PELVOVANUserNotFoundException>(() => users.RemoveUser("doctor"));
+            }
+        }
+
+        [Fact]
+        public void SpeechRecognitionAndTopicPackagesAreQueriedInstalledAndUninstalled()
+        {
+            // A speech recognition package folder: its descriptor, the engine configuration and the file it names.
+            string srFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            var srInfo = new SpeechRecognitionPackageInfo { ProductId = Guid.NewGuid(), Name = "English", Language = SRLanguage.ENU, Version = "1" };
+            Serialize(srInfo, Path.Combine(srFolder, "SRPackage.xml"));
+            File.WriteAllLines(Path.Combine(srFolder, "SapiConfiguration.ini"), new[] { "[lm.bin]", "Flags=PelvovanSrPackageFile", "[topic.bin]", "Flags=PelvovanTopicFile" });
+            File.WriteAllBytes(Path.Combine(srFolder, "lm.bin"), new byte[] { 1 });
+            // A topic package folder for it, compatible with this version.
+            string topicFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            var topicInfo = new TopicPackageInfo { ProductId = Guid.NewGuid(), Name = "Cardiology", Language = SRLanguage.ENU, Version = "999.0.0.0", SpeechRecognitionPackageId = srInfo.ProductId };
+            Serialize(topicInfo, Path.Combine(topicFolder, "TopicPackage.xml"));
+            File.WriteAllBytes(Path.Combine(topicFolder, "topic.bin"), new byte[] { 2 });
+
+            ISpeechRecognitionPackageAdministration srPackages = ManagementDataAccess.SpeechRecognitionPackageAdministration;
+            ITopicPackageAdministration topics = ManagementDataAccess.TopicPackageAdministration;
+            Assert.Equal(srInfo, srPackages.QuerySpeechRecognitionPackage(srFolder).PackageInfo);
+            // The topic needs its speech recognition package installed.
+            Assert.Throws<PELVOVANSpeechRecognitionPackageNotFoundException>(() => topics.InstallTopicPackage(topicFolder));
+
+            Assert.Equal(srInfo.ProductId, srPackages.InstallSpeechRecognitionPackage(srFolder));
+            Assert.True(Site.FileExists("SRPackages\\ENU\\lm.bin"));
+            Assert.Throws<PELVOVANSpeechRecognitionPackageAlreadyInstalledException>(() => srPackages.InstallSpeechRecognitionPackage(srFolder));
+            Assert.Equal(topicInfo, topics.QueryTopicPackage(topicFolder).PackageInfo);
+            Assert.Equal(topicInfo.ProductId, topics.InstallTopicPackage(topicFolder));
+            Assert.True(Site.FileExists("Topics\\" + topicInfo.ProductId + "\\topic.bin"));
+            Assert.Contains(topics.GetTopicPackages(), (TopicPackage t) => t.ProductId == topicInfo.ProductId);
+            Assert.Contains(srPackages.GetSpeechRecognitionPackages(), (SpeechRecognitionPackage p) => p.ProductId == srInfo.ProductId);
+
+            // A speech recognition package goes only after its topics.
+            Assert.Throws<PELVOVANReferringTopicPackageExistsExceptions>(() => srPackages.UninstallSpeechRecognitionPackage(srInfo.ProductId));
+            topics.UninstallTopicPackage(topicInfo.ProductId);
+            srPackages.UninstallSpeechRecognitionPackage(srInfo.ProductId);
+            Assert.DoesNotContain(topics.GetTopicPackages(), (TopicPackage t) => t.ProductId == topicInfo.ProductId);
+            Assert.DoesNotContain(srPackages.GetSpeechRecognitionPackages(), (SpeechRecognitionPackage p) => p.ProductId == srInfo.ProductId);
+            Assert.False(Site.FileExists("Topics\\" + topicInfo.ProductId + "\\topic.bin"));
+            Assert.False(Site.FileExists("SRPackages\\ENU\\lm.bin"));
+            Directory.Delete(srFolder, true);
+            Directory.Delete(topicFolder, true);
+        }
+
+        private static void Serialize<T>(T packageInfo, string path)
+        {
+            using (var stream = File.Create(path))
+            {
+                new System.Xml.Serialization.XmlSerializer(typeof(T)).Serialize(stream, packageInfo);
+            }
         }
 
         [Fact]
@@ -144,6 +213,8 @@ namespace PELVOVAN.Tests.DataManagement
             // Only eligible words are kept.
             UnknownWord word = Assert.Single((System.Collections.Generic.List<UnknownWord>)words.GetUnknownWords(group, true));
             Assert.Equal("Pneumothorax", word.Grapheme);
+            groups.UpdateUnhandledUnknownWordCount(group.Id);
+            Assert.Equal(1, groups.GetReportingGroup(group.Id).UnhandledUnknownWordCount);
             words.MarkToAdd(word);
             Assert.Single((System.Collections.Generic.List<UnknownWord>)words.GetUnknownWords(group, UnknownWordStatus.ToBeAdded, false));
             words.DeleteUnknownWordFromDB(word);
@@ -153,9 +224,40 @@ namespace PELVOVAN.Tests.DataManagement
             IBackendNodeAdministration nodes = ManagementDataAccess.NodeAdministration;
             BackendNode node = nodes.AddNodeToPELVOVANSystem(BackendActivity.None);
             Assert.Equal(node.Id, nodes.GetNode(Environment.MachineName).Id);
+            node.AssignedActivities = BackendActivity.ReportingGroupAdaptation | BackendActivity.DeferredRecognition;
+            nodes.UpdateNode(node);
+            Assert.Equal(node.AssignedActivities, nodes.GetNode(node.Id).AssignedActivities);
+            // Only one node may adapt reporting groups.
+            BackendNode other = nodes.GetNode(node.Id);
+            other.ComputerName = "OTHER";
+            Assert.Throws<ArgumentException>(() => nodes.UpdateNode(other));
             nodes.RemoveNode(node);
             Assert.Null(nodes.GetNode(Environment.MachineName));
-            Assert.Empty(ManagementDataAccess.DataCollection.GetRecords());
+
+            // A collected document (as the adaptation managers store it) is listed and removed with its file.
+            var collected = new CollectedData { UserId = administrator.Id, ReportingGroupId = group.Id, SpeechDocumentId = Guid.NewGuid(), Language = SRLanguage.DE_DE, Status = JobStatus.Finished, SubmitDate = DateTime.UtcNow, LastStatusChange = DateTime.UtcNow, IsValid = true };
+            using (Site.CreateConnection("test"))
+            {
+                Site.DataCollectionAdapter.InsertObject(collected, false);
+            }
+            fileSet = new FileSet("collected", true);
+            fileSet.AddFileTransferInfo(new FileSet.FileTransferInfo { SourceFileContent = new byte[] { 4 }, DestinationServerPath = collected.DocumentPath, FileDescription = "collected" });
+            Site.PushFileSet(ref fileSet, true);
+            IDataCollection dataCollection = ManagementDataAccess.DataCollection;
+            CollectedData record = Assert.Single(dataCollection.GetRecords());
+            dataCollection.Remove(record);
+            Assert.Empty(dataCollection.GetRecords());
+            Assert.False(Site.FileExists(collected.DocumentPath));
+
+            // Unassigning and removing abort the jobs of the group through the local cache first.
+            using (AppDataAccess.Initialize())
+            {
+                groups.UnassignReportingGroup("ADMINISTRATOR", "Radiology");
+                Assert.False(groups.IsUserAssignedToReportingGroup("ADMINISTRATOR", "Radiology"));
+                groups.RemoveReportingGroup("Radiology");
+                Assert.Null(groups.GetReportingGroup("Radiology"));
+                Assert.False(Site.FileExists("ReportingGroups\\" + group.Id + "\\rg.bin"));
+            }
         }
     }
 }

@@ -95,9 +95,7 @@ namespace PELVOVAN.Internal.DataManagement.Tables
             result.ReportingGroupId = DataSite.DatabaseToManaged<Int64>(dataReader["ReportingGroupId"]);
             result.DeviceType = DataSite.DatabaseToManaged<InputDeviceType>(dataReader["DeviceType"]);
             result.AcousticProfileId = DataSite.DatabaseToManaged<Int64>(dataReader["AcousticProfileId"]);
-            // The column is named LanguageId but is read as a language value, so both sides must
-            // keep the same mapping.
-            result.Language = DataSite.DatabaseToManaged<SRLanguage>(dataReader["LanguageId"]);
+            result.Language = DataSite.DatabaseToManaged<SRLanguage>(dataReader["Language"]);
             result.SubmitDate = DataSite.DatabaseToManaged<DateTime>(dataReader["SubmitDate"]);
             result.Status = DataSite.DatabaseToManaged<JobStatus>(dataReader["Status"]);
             result.LastStatusChange = DataSite.DatabaseToManaged<DateTime>(dataReader["LastStatusChange"]);

@@ -49,9 +49,9 @@ namespace PELVOVAN.Internal.DataManagement.Tables
                 reader[ReportingGroupAdaptationJobDescriptor.LastStatusChangeFieldName]);
             job.NodeId = DataSite.DatabaseToManaged<long>(
                 reader[ReportingGroupAdaptationJobDescriptor.NodeIdFieldName]);
-            // The stored integer is turned into a flag: any non-zero value means true.
-            job.CollectData = DataSite.DatabaseToManaged<int>(
-                reader[ReportingGroupAdaptationJobDescriptor.CollectDataFieldName]) != 0;
+            // The column is a bit, read as a flag as the acoustic adaptation jobs read it.
+            job.CollectData = DataSite.DatabaseToManaged<bool>(
+                reader[ReportingGroupAdaptationJobDescriptor.CollectDataFieldName]);
             job.Valid = DataSite.DatabaseToManaged<string>(
                 reader[SpeechDocumentDescriptor.ValidFieldName]);
 

@@ -71,6 +71,7 @@ namespace PELVOVAN.Internal.DataManagement.Tables
             user.CustomNumericField = DataSite.DatabaseToManaged<long>(reader["customNumericField"]);
             user.CustomStringField = DataSite.DatabaseToManaged<string>(reader["customStringField"]);
             user.Version = DataSite.DatabaseToManaged<int>(reader["version"]);
+            user.Valid = DataSite.DatabaseToManaged<string>(reader["valid"]);
             return user;
         }
     }
