@@ -6,9 +6,12 @@ using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Common.Configuration;
 using PELVOVAN.Internal.Core.Helpers;
 using PELVOVAN.Internal.DataManagement.Core;
+using PELVOVAN.Internal.DataManagement.ManagementAPI;
 using PELVOVAN.Internal.DataManagement.SharedClasses;
 using User = PELVOVAN.Internal.DataManagement.SharedClasses.User;
 using ReportingGroup = PELVOVAN.Internal.DataManagement.SharedClasses.ReportingGroup;
+using TopicPackage = PELVOVAN.Internal.DataManagement.SharedClasses.TopicPackage;
+using SpeechRecognitionPackage = PELVOVAN.Internal.DataManagement.SharedClasses.SpeechRecognitionPackage;
 using Xunit;
 
 namespace PELVOVAN.Tests.DataManagement
@@ -50,6 +53,39 @@ namespace PELVOVAN.Tests.DataManagement
                 + "RSDKCENTRALDBTYPE=SqlCompact\r\nRSDKCENTRALDBMS=" + Path.GetDirectoryName(DatabasePath) + "\r\nRSDKCENTRALDBNAME=" + Path.GetFileName(DatabasePath) + "\r\n"
                 + "RSDKLOCALCACHEDBTYPE=SqlCompact\r\nRSDKLOCALCACHEDBPATH=" + DatabasePath + "\r\n");
             ConfigFramework.Initialize();
+        }
+
+        /// <summary>
+        /// The German reporting group "Radiology" with its configuration and files, assigned to the
+        /// administrator, who gets an acoustic profile for the device; the management session is
+        /// closed again. Gives the group's topic (its SR package is SpeechRecognitionPackageProductionId).
+        /// </summary>
+        internal static TopicPackage CreateRadiologyGroupForTheAdministrator(InputDeviceType device)
+        {
+            ManagementDataAccess.Initialize("ADMINISTRATOR", "ADMINISTRATOR", out User administrator);
+            PELVOVANDataSite site = ManagementDataAccess.ServerSite;
+            var srPackage = new SpeechRecognitionPackage { ProductId = Guid.NewGuid(), Name = "German", Language = SRLanguage.DE_DE, Version = "1" };
+            var topic = new TopicPackage { ProductId = Guid.NewGuid(), Name = "Radiology topic", Language = SRLanguage.DE_DE, Version = "1", SpeechRecognitionPackageProductionId = srPackage.ProductId };
+            var profile = new AcousticProfile(administrator, SRLanguage.DE_DE, device, 0, 1);
+            using (site.CreateConnection("test"))
+            {
+                site.SRPackageAdapter.InsertObject(srPackage, false);
+                site.TopicPackageAdapter.InsertObject(topic, false);
+                profile.PrepareForInsert();
+                site.AcousticProfileAdapter.InsertObject(profile);
+                site.AcousticProfileAdapter.ValidateObject(profile);
+            }
+            string configuration = Path.GetTempFileName();
+            File.WriteAllLines(configuration, new[] { "[lm.bin]", "Flags=PelvovanSrPackageFile", "[rg.bin]", "Flags=PelvovanReportingGroupFile", "CopyOf=lm.bin" });
+            var fileSet = new FileSet("configuration", true);
+            fileSet.AddFileTransferInfo(new FileSet.FileTransferInfo { SourceFileSystemPath = configuration, DestinationServerPath = SapiConfiguration.GetConfigurationFileName(SRLanguage.DE_DE), FileDescription = "configuration" });
+            fileSet.AddFileTransferInfo(new FileSet.FileTransferInfo { SourceFileContent = new byte[] { 1, 2, 3 }, DestinationServerPath = "SRPackages\\DE_DE\\lm.bin", FileDescription = "lm" });
+            site.PushFileSet(ref fileSet, true);
+            File.Delete(configuration);
+            ManagementDataAccess.ReportingGroupAdministration.CreateReportingGroup(new ReportingGroup("Radiology", "x-ray", topic));
+            ManagementDataAccess.ReportingGroupAdministration.AssignReportingGroup("ADMINISTRATOR", "Radiology");
+            ManagementDataAccess.Close();
+            return topic;
         }
 
         public void Dispose()

@@ -22,30 +22,7 @@ namespace PELVOVAN.Tests.DataManagement
         [Fact]
         public void ActiveSessionIsSetUpStoredAndReadBack()
         {
-            // A reporting group with its files, assigned to the administrator with an acoustic profile.
-            ManagementDataAccess.Initialize("ADMINISTRATOR", "ADMINISTRATOR", out User administrator);
-            PELVOVANDataSite site = ManagementDataAccess.ServerSite;
-            var srPackage = new SpeechRecognitionPackage { ProductId = Guid.NewGuid(), Name = "German", Language = SRLanguage.DE_DE, Version = "1" };
-            var topic = new TopicPackage { ProductId = Guid.NewGuid(), Name = "Radiology topic", Language = SRLanguage.DE_DE, Version = "1", SpeechRecognitionPackageProductionId = srPackage.ProductId };
-            var profile = new AcousticProfile(administrator, SRLanguage.DE_DE, InputDeviceType.Microphone, 0, 1);
-            using (site.CreateConnection("test"))
-            {
-                site.SRPackageAdapter.InsertObject(srPackage, false);
-                site.TopicPackageAdapter.InsertObject(topic, false);
-                profile.PrepareForInsert();
-                site.AcousticProfileAdapter.InsertObject(profile);
-                site.AcousticProfileAdapter.ValidateObject(profile);
-            }
-            string configuration = Path.GetTempFileName();
-            File.WriteAllLines(configuration, new[] { "[lm.bin]", "Flags=PelvovanSrPackageFile", "[rg.bin]", "Flags=PelvovanReportingGroupFile", "CopyOf=lm.bin" });
-            var fileSet = new FileSet("configuration", true);
-            fileSet.AddFileTransferInfo(new FileSet.FileTransferInfo { SourceFileSystemPath = configuration, DestinationServerPath = SapiConfiguration.GetConfigurationFileName(SRLanguage.DE_DE), FileDescription = "configuration" });
-            fileSet.AddFileTransferInfo(new FileSet.FileTransferInfo { SourceFileContent = new byte[] { 1, 2, 3 }, DestinationServerPath = "SRPackages\\DE_DE\\lm.bin", FileDescription = "lm" });
-            site.PushFileSet(ref fileSet, true);
-            File.Delete(configuration);
-            ManagementDataAccess.ReportingGroupAdministration.CreateReportingGroup(new ReportingGroup("Radiology", "x-ray", topic));
-            ManagementDataAccess.ReportingGroupAdministration.AssignReportingGroup("ADMINISTRATOR", "Radiology");
-            ManagementDataAccess.Close();
+            TopicPackage topic = CeDataSiteFixture.CreateRadiologyGroupForTheAdministrator(InputDeviceType.Microphone);
 
             AppDataAccess.Initialize();
             try
@@ -54,7 +31,7 @@ namespace PELVOVAN.Tests.DataManagement
                 Assert.Equal("ADMINISTRATOR", session.UserName);
                 Assert.Equal("Radiology", session.ReportingGroup.Name);
                 Assert.Equal(topic.ProductId, session.Topic.ProductId);
-                Assert.Equal(srPackage.ProductId, session.SRPackage.ProductId);
+                Assert.Equal(topic.SpeechRecognitionPackageProductionId, session.SRPackage.ProductId);
 
                 // The session data stored for the engine is read back from the session folder.
                 ActiveSessionData stored = Assert.Single(ActiveSessionData.GetActiveSessions(Guid.Empty, session.EngineAndProfileId, 0));

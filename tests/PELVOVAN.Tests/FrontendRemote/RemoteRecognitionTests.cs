@@ -36,7 +36,7 @@ namespace PELVOVAN.Tests.FrontendRemote
                 settings + "[PELVOVAN.Core]\r\nUseSpeex=false\r\n[PELVOVAN.FrontendRemoteClient]\r\nFerServerUrl=net.tcp://localhost:18086/RemoteRecognizer/\r\n");
             ConfigFramework.Initialize();
             Assert.Equal("net.tcp://localhost:18086/RemoteRecognizer/", FrontendRemoteClient.FerServerUrl);
-            SetUpReportingGroup();
+            CeDataSiteFixture.CreateRadiologyGroupForTheAdministrator(InputDeviceType.Microphone);
 
             // The host program runs in its own process, as the README starts it, on the test's
             // settings beside it. Bounded: a connection that hangs fails the test.
@@ -94,36 +94,6 @@ namespace PELVOVAN.Tests.FrontendRemote
                     }
                 }
             }
-        }
-
-        /// <summary>
-        /// A reporting group with its files, assigned to the administrator with an acoustic profile.
-        /// </summary>
-        private static void SetUpReportingGroup()
-        {
-            ManagementDataAccess.Initialize("ADMINISTRATOR", "ADMINISTRATOR", out User administrator);
-            PELVOVANDataSite site = ManagementDataAccess.ServerSite;
-            var srPackage = new SpeechRecognitionPackage { ProductId = Guid.NewGuid(), Name = "German", Language = SRLanguage.DE_DE, Version = "1" };
-            var topic = new TopicPackage { ProductId = Guid.NewGuid(), Name = "Radiology topic", Language = SRLanguage.DE_DE, Version = "1", SpeechRecognitionPackageProductionId = srPackage.ProductId };
-            var profile = new AcousticProfile(administrator, SRLanguage.DE_DE, InputDeviceType.Microphone, 0, 1);
-            using (site.CreateConnection("test"))
-            {
-                site.SRPackageAdapter.InsertObject(srPackage, false);
-                site.TopicPackageAdapter.InsertObject(topic, false);
-                profile.PrepareForInsert();
-                site.AcousticProfileAdapter.InsertObject(profile);
-                site.AcousticProfileAdapter.ValidateObject(profile);
-            }
-            string configuration = Path.GetTempFileName();
-            File.WriteAllLines(configuration, new[] { "[lm.bin]", "Flags=PelvovanSrPackageFile", "[rg.bin]", "Flags=PelvovanReportingGroupFile", "CopyOf=lm.bin" });
-            var fileSet = new FileSet("configuration", true);
-            fileSet.AddFileTransferInfo(new FileSet.FileTransferInfo { SourceFileSystemPath = configuration, DestinationServerPath = SapiConfiguration.GetConfigurationFileName(SRLanguage.DE_DE), FileDescription = "configuration" });
-            fileSet.AddFileTransferInfo(new FileSet.FileTransferInfo { SourceFileContent = new byte[] { 1, 2, 3 }, DestinationServerPath = "SRPackages\\DE_DE\\lm.bin", FileDescription = "lm" });
-            site.PushFileSet(ref fileSet, true);
-            File.Delete(configuration);
-            ManagementDataAccess.ReportingGroupAdministration.CreateReportingGroup(new ReportingGroup("Radiology", "x-ray", topic));
-            ManagementDataAccess.ReportingGroupAdministration.AssignReportingGroup("ADMINISTRATOR", "Radiology");
-            ManagementDataAccess.Close();
         }
     }
 }

@@ -30,7 +30,8 @@ namespace PELVOVAN.Tests.Sdk
             CeDataSiteFixture.WriteConfiguration();
             File.AppendAllText(Path.Combine(ConfigFramework.LocalFileRepository, "1367469298"), "[PELVOVAN.Core]\r\nUseSpeex=false\r\n");
             ConfigFramework.Initialize();
-            CreateRadiologyGroupForTheAdministrator();
+            ManagementDataAccess.Close();
+            CeDataSiteFixture.CreateRadiologyGroupForTheAdministrator(InputDeviceType.Default);
             // Reporting needs WPF (its bootstrapper reads Application.Current) and a playback
             // device (ReportingInternal), which Mono has not: the test takes the steps of
             // ReportingRecognizer on the recognizer and session it creates for the local mode.
@@ -55,35 +56,6 @@ namespace PELVOVAN.Tests.Sdk
                 Assert.Equal("Lunge frei", recognized);
                 Assert.Equal("Lunge frei", session.SpeechDocument.GetSubDocument("Findings").Text);
             }
-        }
-
-        private static void CreateRadiologyGroupForTheAdministrator()
-        {
-            ManagementDataAccess.Close();
-            ManagementDataAccess.Initialize("ADMINISTRATOR", "ADMINISTRATOR", out User administrator);
-            PELVOVANDataSite site = ManagementDataAccess.ServerSite;
-            var srPackage = new SpeechRecognitionPackage { ProductId = Guid.NewGuid(), Name = "German", Language = SRLanguage.DE_DE, Version = "1" };
-            var topic = new TopicPackage { ProductId = Guid.NewGuid(), Name = "Radiology topic", Language = SRLanguage.DE_DE, Version = "1", SpeechRecognitionPackageProductionId = srPackage.ProductId };
-            var profile = new AcousticProfile(administrator, SRLanguage.DE_DE, InputDeviceType.Default, 0, 1);
-            using (site.CreateConnection("test"))
-            {
-                site.SRPackageAdapter.InsertObject(srPackage, false);
-                site.TopicPackageAdapter.InsertObject(topic, false);
-                profile.PrepareForInsert();
-                site.AcousticProfileAdapter.InsertObject(profile);
-                site.AcousticProfileAdapter.ValidateObject(profile);
-            }
-
-            string configuration = Path.GetTempFileName();
-            File.WriteAllLines(configuration, new[] { "[lm.bin]", "Flags=PelvovanSrPackageFile", "[rg.bin]", "Flags=PelvovanReportingGroupFile", "CopyOf=lm.bin" });
-            var fileSet = new FileSet("configuration", true);
-            fileSet.AddFileTransferInfo(new FileSet.FileTransferInfo { SourceFileSystemPath = configuration, DestinationServerPath = SapiConfiguration.GetConfigurationFileName(SRLanguage.DE_DE), FileDescription = "configuration" });
-            fileSet.AddFileTransferInfo(new FileSet.FileTransferInfo { SourceFileContent = new byte[] { 1, 2, 3 }, DestinationServerPath = "SRPackages\\DE_DE\\lm.bin", FileDescription = "lm" });
-            site.PushFileSet(ref fileSet, true);
-            File.Delete(configuration);
-            ManagementDataAccess.ReportingGroupAdministration.CreateReportingGroup(new ReportingGroup("Radiology", "x-ray", topic));
-            ManagementDataAccess.ReportingGroupAdministration.AssignReportingGroup("ADMINISTRATOR", "Radiology");
-            ManagementDataAccess.Close();
         }
     }
 }
