@@ -6,10 +6,8 @@ using PELVOVAN.Internal.DataManagement.ApplicationAPI;
 using PELVOVAN.Internal.DataManagement.Core;
 using PELVOVAN.Internal.DataManagement.ManagementAPI;
 using PELVOVAN.Internal.DataManagement.SharedClasses;
-using User = PELVOVAN.Internal.DataManagement.SharedClasses.User;
 using ReportingGroup = PELVOVAN.Internal.DataManagement.SharedClasses.ReportingGroup;
 using TopicPackage = PELVOVAN.Internal.DataManagement.SharedClasses.TopicPackage;
-using SpeechRecognitionPackage = PELVOVAN.Internal.DataManagement.SharedClasses.SpeechRecognitionPackage;
 using Xunit;
 
 namespace PELVOVAN.Tests.DataManagement

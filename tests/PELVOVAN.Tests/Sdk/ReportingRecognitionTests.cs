@@ -11,9 +11,6 @@ using PELVOVAN.Reporting;
 using PELVOVAN.Tests.DataManagement;
 using Xunit;
 using User = PELVOVAN.Internal.DataManagement.SharedClasses.User;
-using ReportingGroup = PELVOVAN.Internal.DataManagement.SharedClasses.ReportingGroup;
-using TopicPackage = PELVOVAN.Internal.DataManagement.SharedClasses.TopicPackage;
-using SpeechRecognitionPackage = PELVOVAN.Internal.DataManagement.SharedClasses.SpeechRecognitionPackage;
 
 namespace PELVOVAN.Tests.Sdk
 {
