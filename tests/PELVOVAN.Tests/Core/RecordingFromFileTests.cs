@@ -3,9 +3,9 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using NAudio.Wave;
-using PELVOVAN.Internal.Common.Configuration;
 using PELVOVAN.Internal.Core;
 using PELVOVAN.Internal.Core.AudioStreams;
+using PELVOVAN.Tests.DataManagement;
 using Xunit;
 
 namespace PELVOVAN.Tests.Core
@@ -19,13 +19,7 @@ namespace PELVOVAN.Tests.Core
         [Fact]
         public void RecordingFromAWaveFileWritesItsSoundIntoTheRecordingStream()
         {
-            string bin = Path.GetDirectoryName(typeof(ConfigFramework).Assembly.Location);
-            string repository = Path.Combine(bin, "ConfigRepository");
-            Directory.CreateDirectory(repository);
-            File.WriteAllText(Path.Combine(bin, "1367469402"), "[1367469379]\r\n1367469420=" + repository + "\r\n");
-            File.WriteAllText(Path.Combine(repository, "1367469298"), "[1367470034]\r\n1367470016=1367468713\r\n[PELVOVAN.Core]\r\nUseSpeex=false\r\n");
-            File.WriteAllText(Path.Combine(repository, "PELVOVANNode.config.ini"), "[1367470034]\r\n1367470016=1367468713\r\n");
-            ConfigFramework.Initialize();
+            CeDataSiteFixture.WriteConfiguration();
 
             WaveFormat pcm = WaveFormatFactory.CreatePcmFormat();
             byte[] sound = Enumerable.Range(0, pcm.AverageBytesPerSecond / 4).Select(i => (byte)(i % 251 + 1)).ToArray();

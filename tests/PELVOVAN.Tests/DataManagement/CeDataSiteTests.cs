@@ -46,12 +46,13 @@ namespace PELVOVAN.Tests.DataManagement
             Directory.CreateDirectory(repository);
             File.WriteAllText(Path.Combine(folder, "1367469402"), "[1367469379]\n1367469420=" + repository + "\n");
             // The settings files of the repository (the one read first in the process): the central
-            // database and the local cache are this SQL CE file.
+            // database and the local cache are this SQL CE file; audio is PCM (the Speex codec is a
+            // Windows driver).
             repository = ConfigFramework.LocalFileRepository;
             File.WriteAllText(Path.Combine(repository, "PELVOVANNode.config.ini"), "[1367470034]\r\n1367470016=1367468713\r\n");
             File.WriteAllText(Path.Combine(repository, "1367469298"), "[1367470034]\r\n1367470016=1367468713\r\n[PELVOVAN.DataManagement]\r\n"
                 + "RSDKCENTRALDBTYPE=SqlCompact\r\nRSDKCENTRALDBMS=" + Path.GetDirectoryName(DatabasePath) + "\r\nRSDKCENTRALDBNAME=" + Path.GetFileName(DatabasePath) + "\r\n"
-                + "RSDKLOCALCACHEDBTYPE=SqlCompact\r\nRSDKLOCALCACHEDBPATH=" + DatabasePath + "\r\n");
+                + "RSDKLOCALCACHEDBTYPE=SqlCompact\r\nRSDKLOCALCACHEDBPATH=" + DatabasePath + "\r\n[PELVOVAN.Core]\r\nUseSpeex=false\r\n");
             ConfigFramework.Initialize();
         }
 

@@ -27,10 +27,8 @@ namespace PELVOVAN.Tests.FrontendRemote
         public void ClientReachesTheServerOfItsSettingLogonIsRefusedAndAnEmulatedRecognitionComesBack()
         {
             // The clients' setting names the server of this machine; the host takes its port from it.
-            // PCM audio: the Speex codec is a Windows ACM driver.
-            string settings = File.ReadAllText(Path.Combine(ConfigFramework.LocalFileRepository, "1367469298"));
-            File.WriteAllText(Path.Combine(ConfigFramework.LocalFileRepository, "1367469298"),
-                settings + "[PELVOVAN.Core]\r\nUseSpeex=false\r\n[PELVOVAN.FrontendRemoteClient]\r\nFerServerUrl=net.tcp://localhost:18086/RemoteRecognizer/\r\n");
+            File.AppendAllText(Path.Combine(ConfigFramework.LocalFileRepository, "1367469298"),
+                "[PELVOVAN.FrontendRemoteClient]\r\nFerServerUrl=net.tcp://localhost:18086/RemoteRecognizer/\r\n");
             ConfigFramework.Initialize();
             Assert.Equal("net.tcp://localhost:18086/RemoteRecognizer/", FrontendRemoteClient.FerServerUrl);
             CeDataSiteFixture.CreateRadiologyGroupForTheAdministrator(InputDeviceType.Microphone);

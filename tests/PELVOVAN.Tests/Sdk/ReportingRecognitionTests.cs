@@ -23,10 +23,7 @@ namespace PELVOVAN.Tests.Sdk
         [Fact]
         public void LogonIsRefusedByTheLicenceCheckAndBehindItEmulatedSpeechReachesTheSession()
         {
-            // The recognizer records PCM here (the Speex codec is a Windows driver).
             CeDataSiteFixture.WriteConfiguration();
-            File.AppendAllText(Path.Combine(ConfigFramework.LocalFileRepository, "1367469298"), "[PELVOVAN.Core]\r\nUseSpeex=false\r\n");
-            ConfigFramework.Initialize();
             ManagementDataAccess.Close();
             CeDataSiteFixture.CreateRadiologyGroupForTheAdministrator(InputDeviceType.Default);
             // Reporting needs WPF (its bootstrapper reads Application.Current) and a playback

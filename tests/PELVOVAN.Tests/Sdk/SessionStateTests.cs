@@ -1,8 +1,7 @@
 using System.Collections.Generic;
-using System.IO;
-using PELVOVAN.Internal.Common.Configuration;
 using PELVOVAN.Internal.Common.Exceptions;
 using PELVOVAN.Internal.Core;
+using PELVOVAN.Tests.DataManagement;
 using Xunit;
 
 namespace PELVOVAN.Tests.Sdk
@@ -15,13 +14,7 @@ namespace PELVOVAN.Tests.Sdk
         {
             // The audio writer reads the core configuration (the keys are the hidden-string
             // stand-in's).
-            string bin = Path.GetDirectoryName(typeof(ConfigFramework).Assembly.Location);
-            string repository = Path.Combine(bin, "ConfigRepository");
-            Directory.CreateDirectory(repository);
-            File.WriteAllText(Path.Combine(bin, "1367469402"), "[1367469379]\r\n1367469420=" + repository + "\r\n");
-            File.WriteAllText(Path.Combine(repository, "1367469298"), "[1367470034]\r\n1367470016=1367468713\r\n[PELVOVAN.Core]\r\nUseSpeex=false\r\n");
-            File.WriteAllText(Path.Combine(repository, "PELVOVANNode.config.ini"), "[1367470034]\r\n1367470016=1367468713\r\n");
-            ConfigFramework.Initialize();
+            CeDataSiteFixture.WriteConfiguration();
 
             using (var session = new DigitalDictationSession(SoundControl.Instance))
             {
