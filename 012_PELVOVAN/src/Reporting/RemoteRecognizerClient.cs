@@ -321,9 +321,9 @@ namespace PELVOVAN.Reporting
             var userSid = "Invalid";
             using (var identity = WindowsIdentity.GetCurrent())
             {
-                if (identity != null && UserSid(identity) != null)
+                if (identity != null && SidHelper.UserSid(identity) != null)
                 {
-                    userSid = UserSid(identity).ToString();
+                    userSid = SidHelper.UserSid(identity).ToString();
                 }
             }
 
@@ -442,9 +442,9 @@ namespace PELVOVAN.Reporting
             var userSid = "Invalid";
             using (var identity = WindowsIdentity.GetCurrent())
             {
-                if (identity != null && UserSid(identity) != null)
+                if (identity != null && SidHelper.UserSid(identity) != null)
                 {
-                    userSid = UserSid(identity).ToString();
+                    userSid = SidHelper.UserSid(identity).ToString();
                 }
             }
 
@@ -550,9 +550,9 @@ namespace PELVOVAN.Reporting
             var userSid = "Invalid";
             using (var identity = WindowsIdentity.GetCurrent())
             {
-                if (identity != null && UserSid(identity) != null)
+                if (identity != null && SidHelper.UserSid(identity) != null)
                 {
-                    userSid = UserSid(identity).ToString();
+                    userSid = SidHelper.UserSid(identity).ToString();
                 }
             }
 
@@ -750,22 +750,6 @@ namespace PELVOVAN.Reporting
             if (openRecognizerMetadata != null)
             {
                 ResendLastOpenRecognizerMetadata();
-            }
-        }
-
-        /// <summary>
-        /// The user SID of the identity, or null where the platform gives none (Mono's
-        /// WindowsIdentity.User throws NotImplementedException).
-        /// </summary>
-        private static SecurityIdentifier UserSid(WindowsIdentity identity)
-        {
-            try
-            {
-                return identity.User;
-            }
-            catch (NotImplementedException)
-            {
-                return null;
             }
         }
 

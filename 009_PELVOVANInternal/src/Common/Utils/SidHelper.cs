@@ -42,6 +42,22 @@ namespace PELVOVAN.Internal.Common.Utils
         }
 
         /// <summary>
+        /// The user SID of the identity, or null where there is none; Mono has no process user SID
+        /// (its WindowsIdentity.User is not implemented), which counts as none.
+        /// </summary>
+        public static SecurityIdentifier UserSid(WindowsIdentity identity)
+        {
+            try
+            {
+                return identity == null ? null : identity.User;
+            }
+            catch (NotImplementedException)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
         /// The first 96 bits of the machine id (32 hex digits) as the three sub-authorities.
         /// </summary>
         private static SecurityIdentifier FromMachineId()

@@ -652,10 +652,7 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
         {
             using (WindowsIdentity identity = WindowsIdentity.GetCurrent())
             {
-                // Mono has no process user SID (WindowsIdentity.User is not implemented there):
-                // that counts as no user.
-                SecurityIdentifier user = null;
-                try { user = identity == null ? null : identity.User; } catch (NotImplementedException) { }
+                SecurityIdentifier user = SidHelper.UserSid(identity);
                 if (user != null)
                 {
                     // Returns the SID string of the process identity, or empty when there is no
