@@ -58,7 +58,12 @@ public abstract class DetailsPageBase : UserControl
         get { return parentWindow; }
     }
 
-    public abstract void NewElement();
+    /// <summary>
+    /// Starts a new item on the pages that create items (UserManagementPage, ReportingGroupPage).
+    /// </summary>
+    public virtual void NewElement()
+    {
+    }
 
     internal abstract bool UsageAllowed();
 
@@ -142,11 +147,11 @@ public abstract class DetailsPageBase : UserControl
     }
 
     /// <summary>
-    /// A toolbar button; the name keys it for CreateMenuItem.
+    /// A toolbar button; the name keys it for CreateMenuItem only (page keys are no WPF names).
     /// </summary>
     protected Button CreateToolbarItem(string text, string name, object dataContext)
     {
-        Button button = new Button { Content = text, Name = name, DataContext = dataContext };
+        Button button = new Button { Content = text, DataContext = dataContext };
         toolbarItems[name] = button;
         return button;
     }
@@ -195,7 +200,7 @@ public abstract class DetailsPageBase : UserControl
     /// </summary>
     protected MenuItem CreateMenuItem(string text, string name, object dataContext)
     {
-        MenuItem item = new MenuItem { Header = text, Name = name, DataContext = dataContext };
+        MenuItem item = new MenuItem { Header = text, DataContext = dataContext };
         Button button;
         if (toolbarItems.TryGetValue(name, out button))
         {

@@ -1,9 +1,12 @@
+using System;
 using System.Collections.Generic;
 using PELVOVAN.CentralRepository;
+using PELVOVAN.Exceptions;
+using PELVOVAN.Internal.Common.Utils;
 
 /// <summary>
 /// The users of the central repository for the pages (one instance until vy resets it).
-/// Errors of the repository reach the caller, which reports them.
+/// Errors of the repository reach the caller, which reports them; DeleteUser reports its own.
 /// </summary>
 public sealed class UserService
 {
@@ -40,9 +43,23 @@ public sealed class UserService
         return CentralRepositoryFactory.UserAdministration.GetUsers();
     }
 
+    /// <summary>
+    /// The user of the logon name; null for an empty or unknown name (UserViewModel.LoadUser).
+    /// </summary>
     public User GetUser(string logonName)
     {
-        return CentralRepositoryFactory.UserAdministration.GetUser(logonName);
+        try
+        {
+            return CentralRepositoryFactory.UserAdministration.GetUser(logonName);
+        }
+        catch (PELVOVANInvalidArgumentException)
+        {
+            return null;
+        }
+        catch (PELVOVANUserNotFoundException)
+        {
+            return null;
+        }
     }
 
     public bool AddUser(User user, string password)
@@ -59,6 +76,19 @@ public sealed class UserService
 
     public void DeleteUser(User user)
     {
-        CentralRepositoryFactory.UserAdministration.RemoveUser(user.LogonName);
+        try
+        {
+            CentralRepositoryFactory.UserAdministration.RemoveUser(user.LogonName);
+        }
+        catch (PELVOVANUserNotFoundException ex)
+        {
+            string message = StringResourceHelper.GetString("Apps.Administration.Common.Error.Message.RetrieveUserFailure");
+            ApplicationLogger.ShowErrorDialog(ex, message, System.Windows.MessageBoxImage.Hand, true);
+        }
+        catch (Exception ex)
+        {
+            string message = StringResourceHelper.GetString("DLGUS_DeleteFailure");
+            ApplicationLogger.ShowErrorDialog(ex, message, System.Windows.MessageBoxImage.Hand, true);
+        }
     }
 }

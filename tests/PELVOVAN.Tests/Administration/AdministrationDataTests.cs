@@ -87,6 +87,23 @@ namespace PELVOVAN.Tests.Administration
         }
 
         [Fact]
+        public void AnUnknownLogonNameLoadsNoUserAndItsCreationIsRefusedByTheActivationCheck()
+        {
+            // UserDetailsviewControl.UpdateFromUI: no stored user under the entered name, so a new
+            // one is filled, which SaveNewUser hands to UserService.AddUser.
+            var model = new UserViewModel();
+            model.SetUserName("newcomer");
+            Assert.False(model.LoadUser());
+            model.SetUserName(UserViewModel.GetEmptyValue());
+            Assert.False(model.LoadUser());
+
+            var user = new PELVOVAN.CentralRepository.User { LogonName = "newcomer", Gender = UserGender.Female };
+            Exception refusal = Assert.ThrowsAny<Exception>(() => UserService.GetInstance().AddUser(user, "secret"));
+            Assert.Equal("PELVOVAN.Internal.Activation", refusal.InnerException.GetType().Namespace);
+            Assert.Null(UserService.GetInstance().GetUser("newcomer"));
+        }
+
+        [Fact]
         public void AdaptationStoreShowsEachJobWithItsUserAndReportingGroupNames()
         {
             PELVOVANDataSite site = ManagementDataAccess.ServerSite;

@@ -21,13 +21,17 @@ namespace PELVOVAN.Apps.Administration.UIControls.UIRawControls
 			this.ColumnHeaderStyle = headerStyle;
 			this.PreviewKeyDown += new KeyEventHandler(PersistentLayoutDataGrid_PreviewKeyDown);
 			// The layout is saved after every mouse-up in the grid, also those the column headers
-			// handle themselves (resize, reorder, sort), so a changed layout is kept at once.
+			// handle themselves (resize, reorder, sort), so a changed layout is kept at once; a grid
+			// without layout provider keeps none.
 			this.AddHandler(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventHandler(StoreLayout), true);
 		}
 
 		public void StoreLayout(object sender, MouseButtonEventArgs e)
 		{
-			StoreLayout();
+			if (this.layoutProvider != null)
+			{
+				StoreLayout();
+			}
 		}
 
 		public void StoreLayout()
