@@ -18,13 +18,6 @@ public sealed class AdaStorePage : DetailsPageBase
         Initialize();
     }
 
-    /// <summary>
-    /// Adaptation jobs are submitted by the reporting programs; none is created here.
-    /// </summary>
-    public override void NewElement()
-    {
-    }
-
     internal override bool UsageAllowed()
     {
         return LoggedInUser.IsSystemAdministrator;
@@ -39,7 +32,7 @@ public sealed class AdaStorePage : DetailsPageBase
         }
         SetDetailsviewControl(new AdaStoreDetailsviewControl());
         SOGrid.SetSelectionChangedHandler(new SelectionChangedEventHandler(OnSelectionChanged));
-        SOGrid.TopHeader.Fill("Adaptation Store", "Header_640");
+        SOGrid.TopHeader.Fill(StringResourceHelper.GetString("DLGAS_HeaderTitle"), "Header_640");
         SOGrid.OverviewDataGrid.SetLayoutProvider(new AdaStoreGridLayoutProvider());
         SetGridSplitter(SOGrid, DetailsviewControl);
         BuildSOGrid();

@@ -26,13 +26,6 @@ public sealed class NodePage : DetailsPageBase
     public RelayCommand ConfirmModifyButtonCommand { get; private set; }
     public RelayCommand DismissButtonCommand { get; private set; }
 
-    /// <summary>
-    /// Nodes register themselves; none is created here.
-    /// </summary>
-    public override void NewElement()
-    {
-    }
-
     internal override bool UsageAllowed()
     {
         return LoggedInUser.IsSystemAdministrator;
@@ -51,7 +44,7 @@ public sealed class NodePage : DetailsPageBase
         }
         SetDetailsviewControl(new NodeDetailsviewControl());
         SOGrid.SetSelectionChangedHandler(new SelectionChangedEventHandler(OnSelectionChanged));
-        SOGrid.TopHeader.Fill("Backend Nodes", "Header_640");
+        SOGrid.TopHeader.Fill(StringResourceHelper.GetString("DLGND_HeaderTitle"), "Header_640");
         SOGrid.OverviewDataGrid.SetLayoutProvider(new NodeGridLayoutProvider());
         SetGridSplitter(SOGrid, DetailsviewControl);
 
@@ -193,7 +186,7 @@ public sealed class NodePage : DetailsPageBase
         {
             return;
         }
-        if (MessageBox.Show(string.Format(StringResourceHelper.GetString("HD_AreYouSure"), node.ComputerName),
+        if (MessageBox.Show(string.Format(StringResourceHelper.GetString("DLGND_DeleteQuestion"), node.ComputerName),
             StringResourceHelper.GetString("DLGDelete_QuestionCaption"), MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
         {
             return;

@@ -5,6 +5,7 @@ using System.Windows.Input;
 using PELVOVAN.Apps.Administration.UIControls;
 using PELVOVAN.Apps.Administration.UIControls.UIRawControls;
 using PELVOVAN.CentralRepository;
+using PELVOVAN.Internal.Common.Utils;
 
 /// <summary>
 /// Page of the unknown words of a reporting group (UnknownWordManager): lists the words still to
@@ -25,13 +26,6 @@ public sealed class UnknownWordPage : DetailsPageBase
     public RelayCommand IgnoreButtonCommand { get; private set; }
     public RelayCommand SaveButtonCommand { get; private set; }
 
-    /// <summary>
-    /// Unknown words come from the recognition; none is created here.
-    /// </summary>
-    public override void NewElement()
-    {
-    }
-
     internal override bool UsageAllowed()
     {
         return LoggedInUser.IsSystemAdministrator || LoggedInUser.IsReportingGroupAdministrator;
@@ -50,20 +44,20 @@ public sealed class UnknownWordPage : DetailsPageBase
         occurrencesGrid.SetLayoutProvider(new NewWordLocationGridLayoutProvider());
         SetDetailsviewControl(new UserControl { Content = occurrencesGrid });
         SOGrid.SetSelectionChangedHandler(new SelectionChangedEventHandler(OnSelectionChanged));
-        SOGrid.TopHeader.Fill("Unknown Words", "Header_640");
+        SOGrid.TopHeader.Fill(StringResourceHelper.GetString("DLGUW_HeaderTitle"), "Header_640");
         SOGrid.OverviewDataGrid.SetLayoutProvider(new UnknownWordGridLayoutProvider());
         SetGridSplitter(SOGrid, DetailsviewControl);
 
         reportingGroupBox.ItemsSource = ReportingGroupRepository.GetInstance().GetGroupNames();
         reportingGroupBox.SelectionChanged += delegate { SelectOverviewItemByKey(string.Empty); };
         AddToolbarControl(reportingGroupBox);
-        AddButton("Add", "TBAdd", AddButtonCommand, Key.Insert);
-        AddButton("Ignore", "TBIgnore", IgnoreButtonCommand, Key.Delete);
-        AddButton("Save", "TBSave", SaveButtonCommand, Key.S);
+        AddButton(StringResourceHelper.GetString("DLGUW_Add_Button"), "TBAdd", AddButtonCommand, Key.Insert);
+        AddButton(StringResourceHelper.GetString("DLGUW_Ignore_Button"), "TBIgnore", IgnoreButtonCommand, Key.Delete);
+        AddButton(StringResourceHelper.GetString("DLGUW_Save_Button"), "TBSave", SaveButtonCommand, Key.S);
 
         ContextMenu menu = new ContextMenu();
-        menu.Items.Add(CreateMenuItem("Add", "TBAdd", this));
-        menu.Items.Add(CreateMenuItem("Ignore", "TBIgnore", this));
+        menu.Items.Add(CreateMenuItem(StringResourceHelper.GetString("DLGUW_Add_Button"), "TBAdd", this));
+        menu.Items.Add(CreateMenuItem(StringResourceHelper.GetString("DLGUW_Ignore_Button"), "TBIgnore", this));
         SOGrid.OverviewDataGrid.SetContextMenu(menu);
         BuildSOGrid();
     }

@@ -22,13 +22,6 @@ public sealed class WorkflowPage : DetailsPageBase
 
     public RelayCommand DeleteButtonCommand { get; private set; }
 
-    /// <summary>
-    /// Workflows are submitted by the reporting programs; none is created here.
-    /// </summary>
-    public override void NewElement()
-    {
-    }
-
     internal override bool UsageAllowed()
     {
         return LoggedInUser.IsSystemAdministrator;
@@ -43,7 +36,7 @@ public sealed class WorkflowPage : DetailsPageBase
             return;
         }
         SOGrid.SetSelectionChangedHandler(new SelectionChangedEventHandler(OnSelectionChanged));
-        SOGrid.TopHeader.Fill("Deferred Recognition", "Header_640");
+        SOGrid.TopHeader.Fill(StringResourceHelper.GetString("DLGWF_HeaderTitle"), "Header_640");
         SOGrid.OverviewDataGrid.SetLayoutProvider(new WorkflowInfoGridLayoutProvider());
 
         Button deleteButton = CreateToolbarItem(StringResourceHelper.GetString("DLGUS_Delete_Button"), "TBDelete", this);
@@ -109,7 +102,7 @@ public sealed class WorkflowPage : DetailsPageBase
         {
             return;
         }
-        if (MessageBox.Show(string.Format(StringResourceHelper.GetString("HD_AreYouSure"), workflow.DocumentId),
+        if (MessageBox.Show(string.Format(StringResourceHelper.GetString("DLGWF_DeleteQuestion"), workflow.DocumentId),
             StringResourceHelper.GetString("DLGDelete_QuestionCaption"), MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
         {
             return;

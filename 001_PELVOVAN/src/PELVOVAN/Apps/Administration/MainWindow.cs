@@ -17,21 +17,20 @@ namespace PELVOVAN.Apps.Administration
 
             global::AppContext context = new global::AppContext();
             TabControl pages = new TabControl();
-            pages.Items.Add(new TabItem { Header = "Users", Content = new UserManagementPage(context, this) });
-            pages.Items.Add(new TabItem { Header = "Reporting Groups", Content = new ReportingGroupPage(context, this) });
-            pages.Items.Add(new TabItem { Header = "Unknown Words", Content = new UnknownWordPage(context, this) });
-            pages.Items.Add(new TabItem { Header = "Backend Nodes", Content = new NodePage(context, this) });
-            pages.Items.Add(new TabItem { Header = "Adaptation Store", Content = new AdaStorePage(context, this) });
-            pages.Items.Add(new TabItem { Header = "Deferred Recognition", Content = new WorkflowPage(context, this) });
+            pages.Items.Add(new TabItem { Header = StringResourceHelper.GetString("DLGUS_HeaderTitle"), Content = new UserManagementPage(context, this) });
+            pages.Items.Add(new TabItem { Header = StringResourceHelper.GetString("DLGRG_HeaderTitle"), Content = new ReportingGroupPage(context, this) });
+            pages.Items.Add(new TabItem { Header = StringResourceHelper.GetString("DLGUW_HeaderTitle"), Content = new UnknownWordPage(context, this) });
+            pages.Items.Add(new TabItem { Header = StringResourceHelper.GetString("DLGND_HeaderTitle"), Content = new NodePage(context, this) });
+            pages.Items.Add(new TabItem { Header = StringResourceHelper.GetString("DLGAS_HeaderTitle"), Content = new AdaStorePage(context, this) });
+            pages.Items.Add(new TabItem { Header = StringResourceHelper.GetString("DLGWF_HeaderTitle"), Content = new WorkflowPage(context, this) });
 
             Menu menu = new Menu();
-            MenuItem tools = new MenuItem { Header = "_Tools" };
-            tools.Items.Add(CreateDialogItem("Export Statistics", () => new ExportStatisticsDlg()));
-            tools.Items.Add(CreateDialogItem("Unknown Word Statistics", () => new UWStatDlg()));
-            tools.Items.Add(CreateDialogItem("Submit Training Data", () => new SubmitTrainingDataDlg()));
+            MenuItem tools = new MenuItem { Header = StringResourceHelper.GetString("strMenu_Tools") };
+            tools.Items.Add(CreateDialogItem(StringResourceHelper.GetString("strMenu_ExportStatistics"), () => new ExportStatisticsDlg()));
+            tools.Items.Add(CreateDialogItem(StringResourceHelper.GetString("strMenu_SubmitTrainingData"), () => new SubmitTrainingDataDlg()));
             menu.Items.Add(tools);
-            MenuItem help = new MenuItem { Header = "_Help" };
-            help.Items.Add(CreateDialogItem("About", () => new AboutDlg()));
+            MenuItem help = new MenuItem { Header = StringResourceHelper.GetString("strMenu_Help") };
+            help.Items.Add(CreateDialogItem(StringResourceHelper.GetString("strMenu_About"), () => new AboutDlg()));
             menu.Items.Add(help);
 
             DockPanel layout = new DockPanel();

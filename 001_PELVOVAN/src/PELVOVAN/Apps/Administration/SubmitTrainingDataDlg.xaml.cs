@@ -110,7 +110,8 @@ namespace PELVOVAN.Apps.Administration
 
         /// <summary>
         /// Submits every listed file under the first user of the selected group who holds the
-        /// Manager role, always with ConfirmedPositive and no further options.
+        /// ReportingGroupAdministrator role, always with DoReportingGroupTraining and no further
+        /// options.
         /// </summary>
         private void adaptationCommandSubmitButton_Click(object sender, RoutedEventArgs e)
         {
