@@ -32,10 +32,10 @@ namespace PELVOVAN.Samples.ReportingDemo
 
             switch (item.Key)
             {
-                case "Position":
+                case "position":
                     AudioPosition = Convert.ToInt64(item.Value);
                     break;
-                case "Length":
+                case "length":
                     AudioLength = Convert.ToInt64(item.Value);
                     break;
             }

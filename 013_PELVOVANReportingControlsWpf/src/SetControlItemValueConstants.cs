@@ -6,10 +6,10 @@ namespace PELVOVAN.Reporting.Controls.Wpf
     /// </summary>
     public static class SetControlItemValueConstants
     {
-        public const string ADD_TO_COMBO_BOX = "ADD_TO_COMBO_BOX";
-        public const string CLEAR_COMBO_BOX = "CLEAR_COMBO_BOX";
-        public const string SET_SELECTED_ITEM_COMBO_BOX = "SET_SELECTED_ITEM_COMBO_BOX";
-        public const string SET_TOTAL_TIME = "SET_TOTAL_TIME";
-        public const string SET_CURRENT_TIME = "SET_CURRENT_TIME";
+        public const string ADD_TO_COMBO_BOX = "add";
+        public const string CLEAR_COMBO_BOX = "clear";
+        public const string SET_SELECTED_ITEM_COMBO_BOX = "selected";
+        public const string SET_TOTAL_TIME = "length";
+        public const string SET_CURRENT_TIME = "position";
     }
 }

@@ -177,13 +177,13 @@ namespace ReportingControlDevices
                         {
                             switch (item.Key)
                             {
-                                case "AddItem":
+                                case "add":
                                     _reportingGroups.Add(item.Value);
                                     break;
-                                case "Items":
+                                case "clear":
                                     _reportingGroups.Clear();
                                     break;
-                                case "SetValue":
+                                case "selected":
                                     _selectedReportingGroup = item.Value;
                                     break;
                             }
@@ -197,12 +197,12 @@ namespace ReportingControlDevices
                     {
                         switch (item.Key)
                         {
-                            case "Position":
+                            case "position":
                                 // The dynamic value is converted to long through the property
                                 // setter, which also raises the change event on the UI thread.
                                 AudioPosition = item.Value;
                                 break;
-                            case "Length":
+                            case "length":
                                 AudioLength = item.Value;
                                 break;
                         }

@@ -129,12 +129,12 @@ namespace ReportingControlDevices
             {
                 switch (item.Key)
                 {
-                    case "Position":
+                    case "position":
                         // The dynamic value is cast to long, so a value that cannot be converted
                         // to long throws at runtime.
                         AudioPosition = (long)item.Value;
                         break;
-                    case "Length":
+                    case "length":
                         AudioLength = (long)item.Value;
                         break;
                 }

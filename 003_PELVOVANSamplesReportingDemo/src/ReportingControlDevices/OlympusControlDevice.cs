@@ -98,18 +98,18 @@ namespace ReportingControlDevices
         }
 
         /// <summary>
-        /// Only "Position" and "Length" on the audio position indicator are kept; other keys and control types
+        /// Only "position" and "length" on the audio position indicator are kept; other keys and control types
         /// are ignored. The value must be a boxed long, or the cast throws.
         /// </summary>
         public void SetControlItemValue(ReportingControlItemTypes controlType, KeyValuePair<string, object> item)
         {
             if(controlType == ReportingControlItemTypes.AudioPositionIndicator)
             {
-                if(item.Key == "Position")
+                if(item.Key == "position")
                 {
                     this.AudioPosition = (long)item.Value;
                 }
-                else if(item.Key == "Length")
+                else if(item.Key == "length")
                 {
                     this.AudioLength = (long)item.Value;
                 }

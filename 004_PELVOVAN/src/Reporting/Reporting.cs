@@ -741,9 +741,9 @@ namespace PELVOVAN.Reporting
 					IReportingControl currentControl = control;
 					Timing.CallAndLogDuration(delegate
 					{
-						currentControl.SetControlItemValue(ReportingControlItemTypes.AudioPositionIndicator, new KeyValuePair<string, object>("Position", 0L));
-						currentControl.SetControlItemValue(ReportingControlItemTypes.AudioPositionIndicator, new KeyValuePair<string, object>("Length", 0L));
-						currentControl.SetControlItemValue(ReportingControlItemTypes.AudioLevelMeter, new KeyValuePair<string, object>("Level", 0));
+						currentControl.SetControlItemValue(ReportingControlItemTypes.AudioPositionIndicator, new KeyValuePair<string, object>("position", 0L));
+						currentControl.SetControlItemValue(ReportingControlItemTypes.AudioPositionIndicator, new KeyValuePair<string, object>("length", 0L));
+						currentControl.SetControlItemValue(ReportingControlItemTypes.AudioLevelMeter, new KeyValuePair<string, object>("level", 0));
 					}, string.Format("control.SetControlItemValue({0}, {1})", ReportingControlItemTypes.AudioPositionIndicator, 0));
 				}
 				foreach (SpeechEnabledTextControl textControl in this.uiElementController.SpeechEnabledUiElements)
@@ -1393,7 +1393,7 @@ namespace PELVOVAN.Reporting
 						IReportingControl currentControl = control;
 						Timing.CallAndLogDuration(delegate
 						{
-							currentControl.SetControlItemValue(ReportingControlItemTypes.ReportingGroupPicker, new KeyValuePair<string, object>("Selected", reportingGroupName));
+							currentControl.SetControlItemValue(ReportingControlItemTypes.ReportingGroupPicker, new KeyValuePair<string, object>("selected", reportingGroupName));
 						}, string.Format("control.SetControlItemValue({0}, {1})", ReportingControlItemTypes.ReportingGroupPicker, reportingGroupName));
 					}
 					else

@@ -11,22 +11,22 @@ namespace PELVOVAN.Reporting
         internal static class ReportingControlKeys
         {
             /// <summary>Selects the given item (reporting group picker).</summary>
-            public const string SetValue = "SetValue";
+            public const string SetValue = "selected";
 
             /// <summary>Adds the given item (reporting group picker).</summary>
-            public const string AddItem = "AddItem";
+            public const string AddItem = "add";
 
             /// <summary>Clears all items (reporting group picker).</summary>
-            public const string Items = "Items";
+            public const string Items = "clear";
 
             /// <summary>The audio level.</summary>
-            public const string Level = "Level";
+            public const string Level = "level";
 
             /// <summary>The audio position.</summary>
-            public const string Position = "Position";
+            public const string Position = "position";
 
             /// <summary>The audio length.</summary>
-            public const string Length = "Length";
+            public const string Length = "length";
         }
 
         // Serialization keys of a recording device.

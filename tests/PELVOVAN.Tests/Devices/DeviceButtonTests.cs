@@ -68,9 +68,9 @@ namespace PELVOVAN.Tests.Devices
         {
             using (var device = new OlympusControlDevice())
             {
-                device.SetControlItemValue(ReportingControlItemTypes.AudioPositionIndicator, new KeyValuePair<string, object>("Position", 1200L));
-                device.SetControlItemValue(ReportingControlItemTypes.AudioPositionIndicator, new KeyValuePair<string, object>("Length", 5000L));
-                device.SetControlItemValue(ReportingControlItemTypes.AudioLevelMeter, new KeyValuePair<string, object>("Position", 7L));
+                device.SetControlItemValue(ReportingControlItemTypes.AudioPositionIndicator, new KeyValuePair<string, object>(Constants.ReportingControlKeys.Position, 1200L));
+                device.SetControlItemValue(ReportingControlItemTypes.AudioPositionIndicator, new KeyValuePair<string, object>(Constants.ReportingControlKeys.Length, 5000L));
+                device.SetControlItemValue(ReportingControlItemTypes.AudioLevelMeter, new KeyValuePair<string, object>(Constants.ReportingControlKeys.Position, 7L));
                 Assert.Equal(1200L, device.AudioPosition);
                 Assert.Equal(5000L, device.AudioLength);
             }
