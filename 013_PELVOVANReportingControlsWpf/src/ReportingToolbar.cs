@@ -81,11 +81,11 @@ namespace PELVOVAN.Reporting.Controls.Wpf
 
             this.InvokeIfRequired(() =>
                 {
-                    // Only the Language entry is handled as a combo box. Other control types in
+                    // Only the reporting-group picker is handled as a combo box. Other control types in
                     // that list are skipped.
-                    if (controlType == ReportingControlItemTypes.Language)
+                    if (controlType == ReportingControlItemTypes.ReportingGroupPicker)
                     {
-                        //Language options is a combo box handle it alone
+                        //the reporting-group picker is a combo box handle it alone
                         foreach (var guiContent in controlsPerReportingControlType[controlType])
                         {
                             var comboBox = guiContent as ComboBox;
@@ -576,7 +576,7 @@ namespace PELVOVAN.Reporting.Controls.Wpf
             ReportingBootstrapper.ThreadSafetyManager.CheckConsistency();
 
             // AddedItems is empty when the selection is cleared, for example after
-            // CLEAR_COMBO_BOX, so no Language event is raised then.
+            // CLEAR_COMBO_BOX, so no picker event is raised then.
             if (e.AddedItems.Count > 0)
             {
                 // Only the first added item is reported, which is all a single-selection combo box
@@ -585,7 +585,7 @@ namespace PELVOVAN.Reporting.Controls.Wpf
 
                 if (ReportingControlEvent != null)
                 {
-                    ReportingControlEvent(this, new ReportingControlEventArgs() { Source = ReportingControlItemTypes.Language, Value = value });
+                    ReportingControlEvent(this, new ReportingControlEventArgs() { Source = ReportingControlItemTypes.ReportingGroupPicker, Value = value });
                 }
             }
         }
