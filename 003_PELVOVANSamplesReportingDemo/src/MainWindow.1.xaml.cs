@@ -129,17 +129,27 @@ namespace PELVOVAN.Samples.ReportingDemo
 
         /// <summary>
         /// Creates the edit controls of the current layout in the client area and speech-enables
-        /// them. Word and Outlook documents are bound where they are opened.
+        /// them. A Word or Outlook document is chosen and bound as the Word / Outlook commands do;
+        /// that lists the bound document as the "Word" control in place of the layout's one.
         /// </summary>
         private void SetupControls()
         {
-            foreach (ControlDescription cd in _controlList)
+            foreach (ControlDescription cd in _controlList.ToArray())
             {
                 if (cd.ControlType == ControlDescription.Type.MicrosoftWord || cd.ControlType == ControlDescription.Type.MicrosoftOutlook)
+                {
+                    _controlList.Remove(cd);
+                    if (cd.ControlType == ControlDescription.Type.MicrosoftWord)
+                        BindSelectedWordDocument();
+                    else
+                        BindSelectedOutlookMailItem();
                     continue;
+                }
 
                 Control editControl = AddControlToGrid(cd);
                 _reporting.BindSpeechEnabledUIElement(editControl, cd.EditMode, cd.Phrases);
+                if (cd.ControlType == ControlDescription.Type.DX_RichEdit)
+                    ActivateDXTestMenuItems(true);
             }
         }
 

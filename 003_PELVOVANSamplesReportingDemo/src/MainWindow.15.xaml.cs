@@ -194,7 +194,7 @@ namespace PELVOVAN.Samples.ReportingDemo
                 {
                     wordDocument = (Document)wordDocumentListWindow.SelectedWordDocument;
 
-                    _reporting.BindSpeechEnabledUIElement(wordDocument, null, null);
+                    _reporting.BindSpeechEnabledUIElement(wordDocument);
                     // Registers the bound document under the fixed identifier "Word", the same one
                     // released on failure in OpenWordBasedSdInExistingWindow; it gets an empty
                     // phrase list.
@@ -254,7 +254,7 @@ namespace PELVOVAN.Samples.ReportingDemo
                 {
                     wordDocument = (_Outlook.Inspector)wordDocumentListWindow.SelectedWordDocument;
 
-                    _reporting.BindSpeechEnabledUIElement(wordDocument, null, null);
+                    _reporting.BindSpeechEnabledUIElement(wordDocument);
                     // Outlook items are registered under the same "Word" identifier and Word
                     // control type as Word documents, so the release on failure works for both.
                     _controlList.Add(new ControlDescription { ControlIdentifier = "Word", ControlType = ControlDescription.Type.MicrosoftWord, Phrases = new string[] { } });

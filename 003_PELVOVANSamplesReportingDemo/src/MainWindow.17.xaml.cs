@@ -304,7 +304,7 @@ namespace PELVOVAN.Samples.ReportingDemo
 
                // The document is bound as the speech-enabled element before the session is opened
                // on it.
-               reporting.BindSpeechEnabledUIElement(document, null, null);
+               reporting.BindSpeechEnabledUIElement(document);
 
                reporting.OpenSession(sd, RequestEditControl);
 

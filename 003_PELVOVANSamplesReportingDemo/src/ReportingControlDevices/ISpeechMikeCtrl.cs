@@ -35,6 +35,6 @@ namespace ReportingControlDevices.Interfaces
     {
         event EventHandler<SpMikeButtonEventArgs> SpMikeButtonEvent;
         bool PlayAndRecordToggleModeOn { get; set; }
-        void SpMikeSpmEventButton(int deviceId, OBTAFEN.SpMikeCtrl.SpeechMikeButton eventId);
+        void SpMikeSpmEventButton(int deviceId, OBTAFEN.SpMikeCtrl.spmControlDeviceEvent eventId);
     }
 }

@@ -131,7 +131,7 @@ namespace ReportingControlDevices
         /// <summary>
         /// Called by the device control for each button event.
         /// </summary>
-        public void SpMikeSpmEventButton(int deviceId, SpeechMikeButton eventId)
+        public void SpMikeSpmEventButton(int deviceId, spmControlDeviceEvent eventId)
         {
             SpMikeEventId? id = MapButton(eventId);
             EventHandler<SpMikeButtonEventArgs> handler = SpMikeButtonEvent;
@@ -144,37 +144,37 @@ namespace ReportingControlDevices
         /// <summary>
         /// The event a button sends, or null when it sends none.
         /// </summary>
-        internal SpMikeEventId? MapButton(SpeechMikeButton button)
+        internal SpMikeEventId? MapButton(spmControlDeviceEvent button)
         {
             switch (button)
             {
-                case SpeechMikeButton.RecordPressed:
+                case spmControlDeviceEvent.RecordPressed:
                     return PlayAndRecordToggleModeOn && _recordingIndicator ? SpMikeEventId.Stop : SpMikeEventId.Record;
-                case SpeechMikeButton.PlayPressed:
-                case SpeechMikeButton.PlayStopPressed:
+                case spmControlDeviceEvent.PlayPressed:
+                case spmControlDeviceEvent.PlayStopPressed:
                     return PlayAndRecordToggleModeOn && _playbackIndicator ? SpMikeEventId.Stop : SpMikeEventId.Play;
-                case SpeechMikeButton.ForwardPressed:
+                case spmControlDeviceEvent.ForwardPressed:
                     return SpMikeEventId.FastForward;
-                case SpeechMikeButton.RewindPressed:
+                case spmControlDeviceEvent.RewindPressed:
                     return SpMikeEventId.FastRewind;
-                case SpeechMikeButton.RecordReleased:
-                case SpeechMikeButton.PlayReleased:
-                case SpeechMikeButton.PlayStopReleased:
-                case SpeechMikeButton.ForwardReleased:
-                case SpeechMikeButton.RewindReleased:
+                case spmControlDeviceEvent.RecordReleased:
+                case spmControlDeviceEvent.PlayReleased:
+                case spmControlDeviceEvent.PlayStopReleased:
+                case spmControlDeviceEvent.ForwardReleased:
+                case spmControlDeviceEvent.RewindReleased:
                     if (PlayAndRecordToggleModeOn) { return null; }
                     return SpMikeEventId.Stop;
-                case SpeechMikeButton.EolReleased:
+                case spmControlDeviceEvent.EolReleased:
                     return SpMikeEventId.EOL;
-                case SpeechMikeButton.InsertPressed:
+                case spmControlDeviceEvent.InsertPressed:
                     return SpMikeEventId.InsOvr;
-                case SpeechMikeButton.F1Pressed:
+                case spmControlDeviceEvent.F1Pressed:
                     return SpMikeEventId.F1;
-                case SpeechMikeButton.F2Pressed:
+                case spmControlDeviceEvent.F2Pressed:
                     return SpMikeEventId.F2;
-                case SpeechMikeButton.F3Pressed:
+                case spmControlDeviceEvent.F3Pressed:
                     return SpMikeEventId.F3;
-                case SpeechMikeButton.F4Pressed:
+                case spmControlDeviceEvent.F4Pressed:
                     return SpMikeEventId.F4;
                 default:
                     return null;

@@ -10,6 +10,8 @@ namespace PELVOVAN.Internal.Core
         Insert,
         Preset,
         SelectedTextEditable,
-        EditableReadOnly
+        EditableReadOnly,
+        /// <summary>The client edit mode a bound UI element is dictated and corrected in ("DESK" in the public API).</summary>
+        Desk
     }
 }

@@ -195,7 +195,7 @@ namespace PELVOVAN.Reporting.Interfaces
         /// <param name="uiElement">The object to speech enable</param>
         /// <param name="editMode">The client edit mode.Valid string is "DESK".</param>
         /// <param name="cmdList"></param>
-        void BindSpeechEnabledUIElement(object uiElement, string editMode, IList<string> cmdList);
+        void BindSpeechEnabledUIElement(object uiElement, string editMode = "DESK", IList<string> cmdList = null);
 
         /// <summary>
         /// Releases a bound ui element. Call after a session is closed.
