@@ -25,7 +25,38 @@ namespace OBTAFEN.SpMikeCtrl
         bool SwitchClicks { get; set; }
     }
 
-    /// <summary>The button events a device sends (pressed and released per button).</summary>
+    /// <summary>The button events a device sends (pressed and released per button): the event id of SpmEventButton.</summary>
+    public enum spmControlDeviceEvent
+    {
+        RecordPressed,
+        RecordReleased,
+        PlayPressed,
+        PlayReleased,
+        PlayStopPressed,
+        PlayStopReleased,
+        ForwardPressed,
+        ForwardReleased,
+        RewindPressed,
+        RewindReleased,
+        EolPressed,
+        EolReleased,
+        InsertPressed,
+        InsertReleased,
+        IndexPressed,
+        IndexReleased,
+        CommandPressed,
+        CommandReleased,
+        F1Pressed,
+        F1Released,
+        F2Pressed,
+        F2Released,
+        F3Pressed,
+        F3Released,
+        F4Pressed,
+        F4Released
+    }
+
+    /// <summary>The same button events under the name the support tool's SpeechMikeDevice gives them.</summary>
     public enum SpeechMikeButton
     {
         RecordPressed,
@@ -68,7 +99,7 @@ namespace OBTAFEN.SpMikeCtrl
     }
 
     /// <summary>A button event: which device (index) and which button event.</summary>
-    public delegate void SpmEventButtonHandler(int deviceId, SpeechMikeButton eventId);
+    public delegate void SpmEventButtonHandler(int deviceId, spmControlDeviceEvent eventId);
 
     /// <summary>Identity and firmware of one attached device.</summary>
     public class CSpmDeviceInfo

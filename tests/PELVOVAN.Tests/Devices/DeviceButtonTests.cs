@@ -11,11 +11,11 @@ namespace PELVOVAN.Tests.Devices
     // no WPF type is loaded.
     public class DeviceButtonTests
     {
-        private static List<SpMikeEventId> Press(SpeechMikeCtrl ctrl, params SpeechMikeButton[] buttons)
+        private static List<SpMikeEventId> Press(SpeechMikeCtrl ctrl, params spmControlDeviceEvent[] buttons)
         {
             var raised = new List<SpMikeEventId>();
             ctrl.SpMikeButtonEvent += (s, e) => raised.Add(e.EventId);
-            foreach (SpeechMikeButton button in buttons)
+            foreach (spmControlDeviceEvent button in buttons)
             {
                 ctrl.SpMikeSpmEventButton(0, button);
             }
@@ -29,9 +29,9 @@ namespace PELVOVAN.Tests.Devices
             {
                 Assert.Equal(0, ctrl.NumberOfDevices);
                 List<SpMikeEventId> raised = Press(ctrl,
-                    SpeechMikeButton.RecordPressed, SpeechMikeButton.RecordReleased,
-                    SpeechMikeButton.RewindPressed, SpeechMikeButton.InsertPressed,
-                    SpeechMikeButton.F3Pressed, SpeechMikeButton.CommandPressed);
+                    spmControlDeviceEvent.RecordPressed, spmControlDeviceEvent.RecordReleased,
+                    spmControlDeviceEvent.RewindPressed, spmControlDeviceEvent.InsertPressed,
+                    spmControlDeviceEvent.F3Pressed, spmControlDeviceEvent.CommandPressed);
                 Assert.Equal(new[] { SpMikeEventId.Record, SpMikeEventId.Stop, SpMikeEventId.FastRewind, SpMikeEventId.InsOvr, SpMikeEventId.F3 }, raised.ToArray());
             }
         }
@@ -43,7 +43,7 @@ namespace PELVOVAN.Tests.Devices
             {
                 ctrl.RecordingIndicator = true;
                 List<SpMikeEventId> raised = Press(ctrl,
-                    SpeechMikeButton.RecordPressed, SpeechMikeButton.RecordReleased, SpeechMikeButton.PlayPressed);
+                    spmControlDeviceEvent.RecordPressed, spmControlDeviceEvent.RecordReleased, spmControlDeviceEvent.PlayPressed);
                 Assert.Equal(new[] { SpMikeEventId.Stop, SpMikeEventId.Play }, raised.ToArray());
             }
         }
