@@ -1,8 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Xml;
 using PELVOVAN.Reporting;
+using PELVOVAN.Reporting.Exceptions;
+using PELVOVAN.Reporting.Interfaces;
+using UIElementController = PELVOVAN.ReportingInternal.UIElementController;
 using PELVOVAN.Samples.ReportingDemo;
 using PELVOVAN.Samples.ReportingDemo.Properties;
 using Xunit;
@@ -86,6 +91,45 @@ namespace PELVOVAN.Tests.ReportingDemo
 
             Assert.Throws<InvalidOperationException>(() => ControlDescription.Create(
                 XmlReader.Create(new StringReader("<ControlDescription><TYPE>Notepad</TYPE></ControlDescription>"))));
+        }
+
+        [Fact]
+        public void ShippedLayoutsAndTheWordBindingBindTheirEditMode()
+        {
+            // The edit modes of every control of the shipped layouts, read as the demo reads a
+            // layout, and the one the Word / Outlook binding passes (IReporting's default).
+            var editModes = new List<string>();
+            string[] layouts = Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Layouts"), "*.xml");
+            Assert.Equal(6, layouts.Length);
+            foreach (string layout in layouts)
+            {
+                using (XmlReader reader = XmlReader.Create(layout))
+                {
+                    while (reader.ReadToFollowing("ControlDescription"))
+                    {
+                        editModes.Add(ControlDescription.Create(reader.ReadSubtree()).EditMode);
+                    }
+                }
+            }
+            editModes.Add((string)typeof(IReporting).GetMethod("BindSpeechEnabledUIElement").GetParameters()[1].DefaultValue);
+
+            // Reporting parses the edit mode and hands it to its UI element controller; this one
+            // already holds an element of another type, so it refuses the (non-WPF) element next.
+            Type reportingType = typeof(PELVOVAN.Reporting.Reporting);
+            Type stateType = reportingType.GetNestedType("InitializedState", BindingFlags.NonPublic);
+            object state = stateType.GetMethod("GetInstance").Invoke(null, null);
+            object reporting = FormatterServices.GetUninitializedObject(reportingType);
+            object controller = FormatterServices.GetUninitializedObject(typeof(UIElementController));
+            GC.SuppressFinalize(reporting);
+            GC.SuppressFinalize(controller);
+            typeof(UIElementController).GetField("activeElementType", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, typeof(string));
+            reportingType.GetField("uiElementController", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(reporting, controller);
+            Assert.Equal(13, editModes.Count);
+            foreach (string editMode in editModes)
+            {
+                var ex = Assert.Throws<TargetInvocationException>(() => stateType.GetMethod("AddUIElement").Invoke(state, new object[] { reporting, new object(), editMode, null }));
+                Assert.Equal(RSDKUIElementException.UIElementExceptionReasons.MixedEditorTypes, Assert.IsType<RSDKUIElementException>(ex.InnerException).Reason);
+            }
         }
     }
 }
