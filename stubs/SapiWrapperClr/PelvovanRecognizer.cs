@@ -1,7 +1,8 @@
 // Stand-in for SapiWrapperClr.PelvovanRecognizer, PelvovanAudioPlug and SapiWaveFormat (the C++/CLI
 // speech recognizer of the engine). No engine runs here: the recognizer keeps its state, accepts
 // audio and grammars, and EmulateRecognition hands the given text back as a recognition result
-// through the Recognition event, in the result XML that PELVOVANRecognitionResult.Deserialize reads.
+// through the Recognition event, in the result XML that PELVOVANRecognitionResult.Deserialize reads;
+// its words share the audio the plug received since the previous result (offsets from the result's start).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -127,6 +128,7 @@ namespace SapiWrapperClr
         private bool disposed;
         private uint streamNumber;
         private PelvovanAudioPlug audioPlug;
+        private long resultEnd;
 
         public PelvovanRecognizer(IPelvovanLog log)
         {
@@ -185,6 +187,7 @@ namespace SapiWrapperClr
         public void SetAudioInputPlug(PelvovanAudioPlug plug)
         {
             this.audioPlug = plug;
+            this.resultEnd = 0;
             this.AudioInputFile = null;
         }
 
@@ -231,7 +234,10 @@ namespace SapiWrapperClr
                 throw new ArgumentNullException("text");
             }
 
-            this.Recognition?.Invoke(CreateResultXml(text));
+            long end = this.audioPlug == null ? 0 : this.audioPlug.Length;
+            string result = CreateResultXml(text, end - this.resultEnd);
+            this.resultEnd = end;
+            this.Recognition?.Invoke(result);
         }
 
         public ushort LoadGrammarFromMemory(byte[] dataBuffer)
@@ -342,14 +348,16 @@ namespace SapiWrapperClr
             }
         }
 
-        private static string CreateResultXml(string text)
+        private static string CreateResultXml(string text, long audioLength)
         {
             var words = new System.Text.StringBuilder();
-            foreach (string word in text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+            string[] graphemes = text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            for (int i = 0; i < graphemes.Length; i++)
             {
+                long offset = audioLength * i / graphemes.Length;
                 words.AppendFormat(CultureInfo.InvariantCulture,
-                    "<Word Grapheme=\"{0}\" AudioOffset=\"0\" AudioLength=\"0\" DisplayAttributes=\"02\" />",
-                    SecurityElement.Escape(word));
+                    "<Word Grapheme=\"{0}\" AudioOffset=\"{1}\" AudioLength=\"{2}\" DisplayAttributes=\"02\" />",
+                    SecurityElement.Escape(graphemes[i]), offset, (audioLength * (i + 1) / graphemes.Length) - offset);
             }
 
             return string.Format(CultureInfo.InvariantCulture,

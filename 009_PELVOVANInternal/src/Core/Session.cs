@@ -315,8 +315,18 @@ namespace PELVOVAN.Internal.Core
             this.UpdateCaretSurroundingsEvent?.Invoke(this, new UpdateCaretSurroundingsEventArgs());
         }
 
+        /// <summary>
+        /// Another text control has the focus: the text caret moves to its selection, so text is
+        /// added there.
+        /// </summary>
         public virtual void ActiveTextControlChanged(AudioFocusType? focusType)
         {
+            var e = new UpdateSelectionEventArgs();
+            this.UpdateSelectionEvent?.Invoke(this, e);
+            if (this.SpeechDocument != null && e.Selection != null)
+            {
+                this.SpeechDocument.TextCaretPosition.TextPosition = new TextPositionWithSection(e.Selection.ControlName, e.Selection.Range.Start);
+            }
         }
 
         public void Dispose()
@@ -414,6 +424,33 @@ namespace PELVOVAN.Internal.Core
                 this.audioRecorder.RecordingStopped -= this.RecorderRecordingStopped;
                 this.audioRecorder.Dispose();
                 this.audioRecorder = null;
+            }
+        }
+
+        /// <summary>
+        /// Moves the audio caret to the start of the word at the text caret.
+        /// </summary>
+        protected void SyncAudioCaretToTextCaret()
+        {
+            TextPositionWithSection caret = this.SpeechDocument.TextCaretPosition.TextPosition;
+            long offset = this.SpeechDocument.GetSubDocument(caret.SectionName).GetAudioOffsetAtTextPosition(caret.Position, PositionMatchingModes.Backward);
+            this.audioPosition = this.SpeechDocument.AudioCaretPosition = this.SpeechDocument.Audio.BytesToTime(offset);
+            this.AudioPositionChanged?.Invoke(this, new AudioPositionEventArgs { AudioPosition = this.audioPosition, CorrespondingTextPosition = caret });
+        }
+
+        /// <summary>
+        /// Moves the text caret to the start of the recognized word under the audio caret.
+        /// </summary>
+        protected void SyncTextCaretToAudioCaret()
+        {
+            List<SpeechResultWord> words = this.SpeechDocument.WordListWithTimeStamps;
+            if (words.Count > 0)
+            {
+                SpeechResultWord word = words.GetWordAtAudioPosition((long)this.SpeechDocument.AudioCaretPosition.TotalMilliseconds);
+                SpeechRange range = this.SpeechDocument.GetSubDocument(word.DocumentSectionName).GetSpeechRangeWithId(word.Parent.Id);
+                TextPositionWithSection position = range.Position2Document(range.RcgTxtPosToCorrTxtPos(new RecognizedTextPosition(word.CharacterPositionOffset)));
+                this.SpeechDocument.TextCaretPosition.TextPosition = position;
+                this.MoveCaret?.Invoke(this, new MoveCaretEventArgs { Section = position.SectionName, Position = position.Position });
             }
         }
 

@@ -45,10 +45,12 @@ namespace PELVOVAN.Reporting
 
         public override void SyncSoundToText()
         {
+            this.SyncAudioCaretToTextCaret();
         }
 
         public override void SyncTextToSound()
         {
+            this.SyncTextCaretToAudioCaret();
         }
 
         public override void CutFromTo(long audioStart, long audioEnd)

@@ -132,10 +132,12 @@ namespace PELVOVAN.Reporting
 
         public override void SyncSoundToText()
         {
+            this.SyncAudioCaretToTextCaret();
         }
 
         public override void SyncTextToSound()
         {
+            this.SyncTextCaretToAudioCaret();
         }
 
         public override void CutFromTo(long audioStart, long audioEnd)
@@ -254,8 +256,12 @@ namespace PELVOVAN.Reporting
                 TextPositionWithSection caret = this.SpeechDocument.TextCaretPosition.TextPosition;
                 SubDocument subDocument = this.SpeechDocument.GetSubDocument(caret.SectionName);
                 int positionIncrement;
+                int textLength = subDocument.Text.Length;
                 subDocument.AddRecognitionResult(caret.Position, result, string.Empty, out positionIncrement);
-                caret.Move(positionIncrement);
+                // The result's words are placed on the document audio from the start of its range.
+                result.AudioOffset = subDocument.GetSpeechRangeWithId(result.Id).AudioOffset;
+                // The caret goes behind the inserted text (less a blank the result took from before it).
+                caret.Move(subDocument.Text.Length - textLength);
             }
 
             this.OnRecognizedText(new RecognizedTextEventArgs(result.RecognizedText) { ResultId = result.Id });

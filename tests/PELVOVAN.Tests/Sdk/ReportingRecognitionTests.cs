@@ -45,10 +45,38 @@ namespace PELVOVAN.Tests.Sdk
                 string recognized = null;
                 session.RecognizedText += (s, e) => recognized = e.Text;
 
+                // The recognizer gets each phrase's sound as the session hands it on while recording.
+                recognizer.AppendAudio(new byte[16000]);
                 session.EmulateSpeechRecognition("Lunge frei");
 
                 Assert.Equal("Lunge frei", recognized);
                 Assert.Equal("Lunge frei", session.SpeechDocument.GetSubDocument("Findings").Text);
+
+                // A second phrase follows the first; saved and reopened, the carets sync through
+                // the phrases' audio.
+                recognizer.AppendAudio(new byte[8000]);
+                session.EmulateSpeechRecognition("Herz normal");
+                SpeechDocumentCore saved = session.SaveDocument(true);
+                var reopened = new SpeechDocumentCore();
+                reopened.Deserialize(saved.Serialize(false));
+                // Speech-document audio does not serialize here (its chunk names are hidden
+                // strings, see the README): it is set behind the copy.
+                reopened.Audio = saved.Audio;
+                session.OpenDocument(reopened, "reopened");
+                SubDocument findings = reopened.GetSubDocument("Findings");
+                int second = findings.Text.IndexOf("Herz");
+
+                Assert.Equal("Lunge freiHerz normal", findings.Text);
+                // The UI focuses the field with its caret before the second phrase.
+                session.UpdateSelectionEvent += (s, e) => e.Selection = new MecSelection { ControlName = "Findings", Range = new TextRangeBase(second, second) };
+                session.ActiveTextControlChanged(AudioFocusType.Normal);
+                session.SyncSoundToText();
+                Assert.Equal(reopened.Audio.BytesToTime(16000), session.AudioPosition);
+
+                reopened.TextCaretPosition.TextPosition = new TextPositionWithSection("Findings", 0);
+                session.AdjustToNewAudioPosition(reopened.Audio.BytesToTime(16000 + 1000));
+                session.SyncTextToSound();
+                Assert.Equal(second, reopened.TextCaretPosition.TextPosition.Position);
             }
         }
     }
