@@ -3,7 +3,9 @@
 // own LocalRecognizer (the engine is the SapiWrapperClr stand-in), and the recognizer's events go back
 // to the client through its IRemoteRecognizerEvents callback, one after another through 011's
 // TaskBasedSerializedCallbackEventsProcessor. Logon runs LocalRecognizer.AuthenticateUser with its
-// licence check. The SDK's data sites keep their connection per thread and the application data access
+// licence check; until a logon of the session has passed, its every operation but the round-trip,
+// fail-safe and log calls is refused. Adaptation data goes to the SDK's Adaptation, which runs its own
+// licence check before the adaptation managers. The SDK's data sites keep their connection per thread and the application data access
 // is opened once per process, so, as in the SDK's own programs (one UI thread), the host's data access
 // and every recognizer call of every session run on one thread.
 using System;
@@ -23,6 +25,7 @@ using PELVOVAN.Reporting;
 using PELVOVAN.Reporting.FrontendRemote;
 using PELVOVAN.Reporting.FrontendRemote.Interfaces;
 using PELVOVAN.Reporting.Interfaces;
+using PELVOVAN.Workflow;
 using AuthenticationResult = PELVOVAN.CentralRepository.AuthenticationResult;
 
 namespace PELVOVAN.RemoteRecognizerServer
@@ -34,6 +37,8 @@ namespace PELVOVAN.RemoteRecognizerServer
         private readonly LocalRecognizer recognizer = Run(() => new LocalRecognizer());
         private readonly TaskBasedSerializedCallbackEventsProcessor callbackProcessor = new TaskBasedSerializedCallbackEventsProcessor();
         private readonly IRemoteRecognizerEvents client;
+        private readonly MemoryStream adaptationData = new MemoryStream();
+        private volatile bool loggedOn;
 
         public RemoteRecognizerServer()
         {
@@ -84,6 +89,24 @@ namespace PELVOVAN.RemoteRecognizerServer
             Run<object>(() => { call(); return null; });
         }
 
+        /// <summary>
+        /// Runs an operation of a logged-on session; refused while the session's logon has not passed.
+        /// </summary>
+        private T RunLoggedOn<T>(Func<T> call)
+        {
+            if (!loggedOn)
+            {
+                throw new UnauthorizedAccessException("This session has not logged on.");
+            }
+
+            return Run(call);
+        }
+
+        private void RunLoggedOn(Action call)
+        {
+            RunLoggedOn<object>(() => { call(); return null; });
+        }
+
         private void Callback(Action<EventArgs> action, EventArgs args)
         {
             callbackProcessor.Enqueue(new TaskWithParameter { TaskAction = action, TaskArgs = args });
@@ -91,18 +114,20 @@ namespace PELVOVAN.RemoteRecognizerServer
 
         public ReportingGroupCollection GetAssignedReportingGroupsByObject(User user)
         {
-            return Run(() => recognizer.GetAssignedReportingGroupsByObject(user));
+            return RunLoggedOn(() => recognizer.GetAssignedReportingGroupsByObject(user));
         }
 
         public ReportingGroupCollection GetAssignedReportingGroups(string userLogonName)
         {
-            return Run(() => recognizer.GetAssignedReportingGroups(userLogonName));
+            return RunLoggedOn(() => recognizer.GetAssignedReportingGroups(userLogonName));
         }
 
         public AuthenticationResult AuthenticateUser(string logonName, string password, out UserWcf user)
         {
             User authenticated = null;
+            loggedOn = false;
             var result = Run(() => recognizer.AuthenticateUser(logonName, password, out authenticated));
+            loggedOn = result == AuthenticationResult.Authenticated;
             user = authenticated != null ? new UserWcf(authenticated) : null;
             return result;
         }
@@ -110,97 +135,97 @@ namespace PELVOVAN.RemoteRecognizerServer
         public ActiveSessionInfo SetUpActiveSessionData(string userName, InputDeviceType inputDeviceType, string reportingGroupName, string clientContextProxyIdParam, string clientInforrmation)
         {
             PELVOVANContainer.CurrentLog.Info($"Session of {clientContextProxyIdParam}: {clientInforrmation}");
-            return Run(() => recognizer.SetUpActiveSessionData(userName, inputDeviceType, reportingGroupName, ProfileType.FrontendRemoteRecognition));
+            return RunLoggedOn(() => recognizer.SetUpActiveSessionData(userName, inputDeviceType, reportingGroupName, ProfileType.FrontendRemoteRecognition));
         }
 
         public void TearDownActiveSessionData()
         {
-            Run(() => recognizer.TearDownActiveSessionData());
+            RunLoggedOn(() => recognizer.TearDownActiveSessionData());
         }
 
         public void OpenRecognizer(Guid sapiId, Guid topicPackageId)
         {
-            Run(() => recognizer.OpenRecognizer(sapiId, topicPackageId, true));
+            RunLoggedOn(() => recognizer.OpenRecognizer(sapiId, topicPackageId, true));
         }
 
         public void Emulate(string text)
         {
-            Run(() => recognizer.Emulate(text));
+            RunLoggedOn(() => recognizer.Emulate(text));
         }
 
         public void SetCursorSurroundings(int position, string text)
         {
-            Run(() => recognizer.SetCursorSurroundings(position, new SapiString(text)));
+            RunLoggedOn(() => recognizer.SetCursorSurroundings(position, new SapiString(text)));
         }
 
         public void SetSelectAndSayContext(string visibleText)
         {
-            Run(() => recognizer.SetSelectAndSayContext(new SapiString(visibleText)));
+            RunLoggedOn(() => recognizer.SetSelectAndSayContext(new SapiString(visibleText)));
         }
 
         public ushort LoadGrammarFromMemory(byte[] grammar)
         {
-            return Run(() => recognizer.LoadGrammarFromMemory(grammar));
+            return RunLoggedOn(() => recognizer.LoadGrammarFromMemory(grammar));
         }
 
         public ushort LoadSapiFormatGrammarFromMemory(byte[] grammar)
         {
-            return Run(() => recognizer.LoadSapiFormatGrammarFromMemory(grammar));
+            return RunLoggedOn(() => recognizer.LoadSapiFormatGrammarFromMemory(grammar));
         }
 
         public ushort LoadWC3FormatGrammarFromMemory(byte[] grammar)
         {
-            return Run(() => recognizer.LoadWC3FormatGrammarFromMemory(grammar));
+            return RunLoggedOn(() => recognizer.LoadWC3FormatGrammarFromMemory(grammar));
         }
 
         public void RemoveCustomGrammar(ushort grammarId)
         {
-            Run(() => recognizer.RemoveCustomGrammar(grammarId));
+            RunLoggedOn(() => recognizer.RemoveCustomGrammar(grammarId));
         }
 
         public void SwitchGrammarRule(ushort grammarId, string ruleName, bool activate)
         {
-            Run(() => recognizer.SwitchGrammarRule(grammarId, ruleName, activate));
+            RunLoggedOn(() => recognizer.SwitchGrammarRule(grammarId, ruleName, activate));
         }
 
         public void SetGrammarState(ushort grammarId, bool activate)
         {
-            Run(() => recognizer.SetGrammarState(grammarId, activate));
+            RunLoggedOn(() => recognizer.SetGrammarState(grammarId, activate));
         }
 
         public void SetDictationState(bool activate)
         {
-            Run(() => recognizer.SetDictationState(activate));
+            RunLoggedOn(() => recognizer.SetDictationState(activate));
         }
 
         public void AddWord(ushort grammarId, string ruleName, string word, string propertyName, string propertyValue)
         {
-            Run(() => recognizer.AddWord(grammarId, ruleName, word, propertyName, propertyValue));
+            RunLoggedOn(() => recognizer.AddWord(grammarId, ruleName, word, propertyName, propertyValue));
         }
 
         public void ClearRule(ushort grammarId, string ruleName)
         {
-            Run(() => recognizer.ClearRule(grammarId, ruleName));
+            RunLoggedOn(() => recognizer.ClearRule(grammarId, ruleName));
         }
 
         public void Record()
         {
-            Run(() => recognizer.StartRecognition());
+            RunLoggedOn(() => recognizer.StartRecognition());
         }
 
         public int AppendAudio(byte[] buffer)
         {
-            return Run(() => recognizer.AppendAudio(buffer));
+            return RunLoggedOn(() => recognizer.AppendAudio(buffer));
         }
 
         public void Stop()
         {
-            Run(() => recognizer.StopRecognition());
+            RunLoggedOn(() => recognizer.StopRecognition());
         }
 
         public List<TextBlockWithContent> GetTextBlocks(SRLanguage language, string filter)
         {
-            return Run(() => recognizer.GetTextBlocks(language, filter));
+            return RunLoggedOn(() => recognizer.GetTextBlocks(language, filter));
         }
 
         public Tuple<bool, CommunicationTimeStamps, string, string> RoundtripSynchronous(CommunicationTimeStamps communicationTimeStamps, string callerMethodName)
@@ -228,18 +253,25 @@ namespace PELVOVAN.RemoteRecognizerServer
         }
 
         /// <summary>
-        /// There is no adaptation service behind this stand-in: the data is refused.
+        /// Collects the blocks of a speech document (RemoteAdaptation.Submit); the whole document goes to
+        /// the SDK's Adaptation, which runs the adaptation-submit licence check before the adaptation managers.
         /// </summary>
         public void SubmitForAdaptation(byte[] data, int dataLength, Guid speechDocId, int transmissionIndex, bool endOfTransmission)
         {
-            throw new NotSupportedException("This server takes no adaptation data.");
+            adaptationData.Write(data, 0, dataLength);
+            if (endOfTransmission)
+            {
+                var document = new SpeechDocument(adaptationData.ToArray());
+                adaptationData.SetLength(0);
+                Run(() => WorkflowFactory.Adaptation.Submit(document));
+            }
         }
 
         public void SetWaveFormat(byte[] waveFormatData)
         {
             using (var reader = new BinaryReader(new MemoryStream(waveFormatData)))
             {
-                Run(() => recognizer.SetWaveFormat(new WaveFormat(reader)));
+                RunLoggedOn(() => recognizer.SetWaveFormat(new WaveFormat(reader)));
             }
         }
 

@@ -529,8 +529,11 @@ namespace PELVOVAN.Reporting
 				lock (Reporting.syncRoot)
 				{
 					// Both are read when the internal session for the mode is created: the server
-					// address by the remote recognizer, the credential flag by dictation.
-					this.recognizerConfiguration = frontendRemoteServerURI;
+					// address by the remote recognizer, the credential flag by dictation. A null or
+					// empty address falls back to the configured server URL, as RemoteAdaptation does.
+					this.recognizerConfiguration = !string.IsNullOrEmpty(frontendRemoteServerURI)
+						? frontendRemoteServerURI
+						: PELVOVAN.Internal.Common.Configuration.FrontendRemoteClient.FerServerUrl;
 					this.omitCredentialCheck = omitCredentialsCheck;
 					// The local modes read users, groups and text blocks from the local data
 					// cache, which stays open until the instance is disposed.

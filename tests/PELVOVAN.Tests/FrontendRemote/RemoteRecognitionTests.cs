@@ -7,10 +7,13 @@ using PELVOVAN.Internal.Activation;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Common.Configuration;
 using PELVOVAN.Internal.Core;
+using PELVOVAN.Internal.Core.Exceptions;
 using PELVOVAN.Internal.DataManagement.Core;
 using PELVOVAN.Internal.DataManagement.ManagementAPI;
 using PELVOVAN.Internal.DataManagement.SharedClasses;
+using PELVOVAN.Remote;
 using PELVOVAN.Reporting;
+using PELVOVAN.Reporting.Interfaces;
 using PELVOVAN.Tests.DataManagement;
 using Xunit;
 using User = PELVOVAN.Internal.DataManagement.SharedClasses.User;
@@ -19,12 +22,12 @@ namespace PELVOVAN.Tests.FrontendRemote
 {
     /// <summary>
     /// The frontend-remote server stand-in on this machine, reached by the SDK's RemoteRecognizerClient
-    /// over the duplex net.tcp binding on loopback.
+    /// over the duplex net.tcp binding on loopback; what a logged-on session runs is called in process.
     /// </summary>
     public class RemoteRecognitionTests : IClassFixture<ManagementApiFixture>
     {
         [Fact]
-        public void ClientReachesTheServerOfItsSettingLogonIsRefusedAndAnEmulatedRecognitionComesBack()
+        public void RefusedLogonLeavesTheSessionRefusedAndBehindTheCheckEmulatedSpeechReachesTheClientCallback()
         {
             // The clients' setting names the server of this machine; the host takes its port from it.
             File.AppendAllText(Path.Combine(ConfigFramework.LocalFileRepository, "1367469298"),
@@ -63,17 +66,10 @@ namespace PELVOVAN.Tests.FrontendRemote
                         User user;
                         Assert.Throws<PELVOVANActivationInternalGenericException>(() => client.AuthenticateUser("ADMINISTRATOR", "ADMINISTRATOR", out user));
 
-                        // Behind the check: what the session runs after a passed logon.
-                        var context = new RecognitionContextMetadata { AuthorName = "ADMINISTRATOR", AudioInputDeviceType = InputDeviceType.Microphone, ReportingGroupName = "Radiology" };
-                        client.InitProfile(context, ProfileType.Remote);
-                        Assert.Equal("Radiology topic", context.TopicName);
-
-                        RecognitionEventArgs recognized = null;
-                        var arrived = new ManualResetEventSlim();
-                        client.Recognition += (s, e) => { recognized = e; arrived.Set(); };
-                        client.Emulate("no change in the findings");
-                        Assert.True(arrived.Wait(TimeSpan.FromSeconds(20)), "the recognition reaches the client");
-                        Assert.Equal("no change in the findings", recognized.Result.RecognizedText);
+                        // The refused session is served nothing: no emulation, no recognizer.
+                        Assert.Throws<UnauthorizedAccessException>(() => client.Emulate("no change in the findings"));
+                        var refused = Assert.Throws<PELVOVANRemoteConnectionException>(() => client.OpenRecognizer(Guid.Empty, Guid.Empty, true));
+                        Assert.Contains("has not logged on", refused.Message);
                     }
                 });
                 try
@@ -88,6 +84,28 @@ namespace PELVOVAN.Tests.FrontendRemote
                         host.Kill();
                     }
                 }
+            }
+
+            // Behind the check, in process: what the server runs for a session whose logon passed,
+            // its recognizer's results going to the client's callback object one after another.
+            using (var recognizer = new LocalRecognizer())
+            using (var callbacks = new TaskBasedSerializedCallbackEventsProcessor())
+            {
+                var client = new RemoteRecognizerEvents();
+                callbacks.Start(client);
+                RecognitionEventArgs recognized = null;
+                var arrived = new ManualResetEventSlim();
+                client.Recognition += (s, e) => { recognized = e; arrived.Set(); };
+                recognizer.Recognition += (s, e) => callbacks.Enqueue(new TaskWithParameter { TaskAction = a => client.RecognizedText((RecognitionEventArgs)a), TaskArgs = e });
+                recognizer.Initialize();
+
+                var session = recognizer.SetUpActiveSessionData("ADMINISTRATOR", InputDeviceType.Microphone, "Radiology", ProfileType.FrontendRemoteRecognition);
+                Assert.Equal("Radiology topic", session.Topic.Name);
+                recognizer.OpenRecognizer(session.EngineAndProfileId, Guid.Empty, true);
+                recognizer.Emulate("no change in the findings");
+
+                Assert.True(arrived.Wait(TimeSpan.FromSeconds(20)), "the recognition reaches the client's callback");
+                Assert.Equal("no change in the findings", recognized.Result.RecognizedText);
             }
         }
     }
