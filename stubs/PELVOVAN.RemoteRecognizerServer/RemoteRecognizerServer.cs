@@ -4,10 +4,10 @@
 // to the client through its IRemoteRecognizerEvents callback, one after another through 011's
 // TaskBasedSerializedCallbackEventsProcessor. Logon runs LocalRecognizer.AuthenticateUser with its
 // licence check; until a logon of the session has passed, its every operation but the round-trip,
-// fail-safe and log calls is refused. Adaptation data goes to the SDK's Adaptation, which runs its own
-// licence check before the adaptation managers. The SDK's data sites keep their connection per thread and the application data access
-// is opened once per process, so, as in the SDK's own programs (one UI thread), the host's data access
-// and every recognizer call of every session run on one thread.
+// fail-safe and log calls is refused. Adaptation data passes the adaptation-submit licence check before
+// it goes to the adaptation managers. The SDK's data sites keep their connection per thread and the
+// application data access is opened once per process, so, as in the SDK's own programs (one UI
+// thread), the host's data access and every recognizer call of every session run on one thread.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -18,6 +18,7 @@ using System.Threading;
 using NAudio.Wave;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Core;
+using PELVOVAN.Internal.DataManagement.ApplicationAPI;
 using PELVOVAN.Internal.DataManagement.Collections;
 using PELVOVAN.Internal.DataManagement.SharedClasses;
 using PELVOVAN.Remote;
@@ -25,7 +26,6 @@ using PELVOVAN.Reporting;
 using PELVOVAN.Reporting.FrontendRemote;
 using PELVOVAN.Reporting.FrontendRemote.Interfaces;
 using PELVOVAN.Reporting.Interfaces;
-using PELVOVAN.Workflow;
 using AuthenticationResult = PELVOVAN.CentralRepository.AuthenticationResult;
 
 namespace PELVOVAN.RemoteRecognizerServer
@@ -253,17 +253,31 @@ namespace PELVOVAN.RemoteRecognizerServer
         }
 
         /// <summary>
-        /// Collects the blocks of a speech document (RemoteAdaptation.Submit); the whole document goes to
-        /// the SDK's Adaptation, which runs the adaptation-submit licence check before the adaptation managers.
+        /// Takes a speech document in blocks (RemoteAdaptation.Submit). As the SDK's Adaptation does, each
+        /// block passes the adaptation-submit licence check first; the whole document goes to both
+        /// adaptation managers.
         /// </summary>
         public void SubmitForAdaptation(byte[] data, int dataLength, Guid speechDocId, int transmissionIndex, bool endOfTransmission)
         {
+            Run(() =>
+            {
+                string activationNote;
+                PELVOVANContainer.Activation.ActivationInternalIsAllowedAdaptationDataSubmit(out activationNote);
+                if (!string.IsNullOrEmpty(activationNote))
+                    PELVOVANContainer.CurrentLog.Warn(activationNote);
+            });
             adaptationData.Write(data, 0, dataLength);
             if (endOfTransmission)
             {
-                var document = new SpeechDocument(adaptationData.ToArray());
+                var document = new SpeechDocument(adaptationData.ToArray()).GetInternalSpeechDocument();
                 adaptationData.SetLength(0);
-                Run(() => WorkflowFactory.Adaptation.Submit(document));
+                Run(() =>
+                {
+                    if (!AppDataAccess.IsConnectedToServer)
+                        AppDataAccess.ConnectToServer();
+                    AppDataAccess.AcousticAdaptationManager.SubmitDocument(document, false, false);
+                    AppDataAccess.ReportingGroupAdaptationManager.SubmitDocument(document, true, false);
+                });
             }
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.ServiceModel;
 using System.Threading;
 using System.Threading.Tasks;
 using PELVOVAN.Internal.Activation;
@@ -13,6 +14,7 @@ using PELVOVAN.Internal.DataManagement.ManagementAPI;
 using PELVOVAN.Internal.DataManagement.SharedClasses;
 using PELVOVAN.Remote;
 using PELVOVAN.Reporting;
+using PELVOVAN.Reporting.FrontendRemote;
 using PELVOVAN.Reporting.Interfaces;
 using PELVOVAN.Tests.DataManagement;
 using Xunit;
@@ -31,9 +33,9 @@ namespace PELVOVAN.Tests.FrontendRemote
         {
             // The clients' setting names the server of this machine; the host takes its port from it.
             File.AppendAllText(Path.Combine(ConfigFramework.LocalFileRepository, "1367469298"),
-                "[PELVOVAN.FrontendRemoteClient]\r\nFerServerUrl=net.tcp://localhost:18086/RemoteRecognizer/\r\n");
+                "[PELVOVAN.FrontendRemoteClient]\r\nFerServerUrl=net.tcp://localhost:18116/RemoteRecognizer/\r\n");
             ConfigFramework.Initialize();
-            Assert.Equal("net.tcp://localhost:18086/RemoteRecognizer/", FrontendRemoteClient.FerServerUrl);
+            Assert.Equal("net.tcp://localhost:18116/RemoteRecognizer/", FrontendRemoteClient.FerServerUrl);
             CeDataSiteFixture.CreateRadiologyGroupForTheAdministrator(InputDeviceType.Microphone);
 
             // The host program runs in its own process, as the README starts it, on the test's
@@ -70,6 +72,14 @@ namespace PELVOVAN.Tests.FrontendRemote
                         Assert.Throws<UnauthorizedAccessException>(() => client.Emulate("no change in the findings"));
                         var refused = Assert.Throws<PELVOVANRemoteConnectionException>(() => client.OpenRecognizer(Guid.Empty, Guid.Empty, true));
                         Assert.Contains("has not logged on", refused.Message);
+                    }
+
+                    // Adaptation data, sent on a connection of its own as RemoteAdaptation does, meets
+                    // the adaptation-submit licence check first.
+                    using (var proxy = new FrontendRemoteClientProxy(new InstanceContext(new RemoteRecognizerEvents()), new EndpointAddress(FrontendRemoteClient.FerServerUrl)))
+                    {
+                        Assert.True(proxy.OpenConnection(false));
+                        Assert.Throws<PELVOVANActivationInternalGenericException>(() => proxy.SubmitForAdaptation(new byte[16], 16, Guid.NewGuid(), 0, true));
                     }
                 });
                 try
