@@ -22,6 +22,13 @@ namespace System.Data.SqlServerCe
         private static readonly Regex Output = new Regex(@"\s+OUTPUT\s+Inserted\.(\[?\w+\]?)", Options);
         private static readonly Regex Identity = new Regex(@"\b(?:bigint|int)\s+(?:NOT\s+NULL\s+)?IDENTITY\s*(?:\(\s*\d+\s*,\s*\d+\s*\))?(?:\s+NOT\s+NULL)?\s+PRIMARY\s+KEY", Options);
         private static readonly Regex AddConstraintPrimaryKey = new Regex(@"\bCONSTRAINT\s+\[?\w+\]?\s+PRIMARY\s+KEY\b", Options);
+        private static readonly Regex CharacterType = new Regex(@"(?<!\[)\b(?:n?varchar|n?char|n?text)\b(?:\s*\(\s*(?:\d+|max)\s*\))?(?!\])", Options);
+
+        // SQL CE's catalogue views, answered from SQLite's: user tables, and their columns (type
+        // without its length).
+        private const string InformationSchemaTables = "(SELECT name AS TABLE_NAME, 'TABLE' AS TABLE_TYPE FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite_%')";
+        private const string InformationSchemaColumns = "(SELECT m.name AS TABLE_NAME, c.name AS COLUMN_NAME, lower(trim(substr(c.type, 1, instr(c.type || '(', '(') - 1))) AS DATA_TYPE, "
+            + "CASE WHEN c.\"notnull\" THEN 'NO' ELSE 'YES' END AS IS_NULLABLE FROM sqlite_master m, pragma_table_info(m.name) c WHERE m.type = 'table' AND m.name NOT LIKE 'sqlite_%')";
 
         /// <summary>Which SQL CE type the single value of a scalar query has, where SQLite's differs.</summary>
         internal static ScalarKind ScalarKindOf(string sql)
@@ -94,6 +101,8 @@ namespace System.Data.SqlServerCe
             s = Regex.Replace(s, @"\bNEWID\s*\(\s*\)", "randomblob(16)", Options);
             // Binary literals: 0x0A1B → X'0A1B'.
             s = Regex.Replace(s, @"\b0x([0-9A-Fa-f]+)\b", "X'$1'", Options);
+            s = Regex.Replace(s, @"\bINFORMATION_SCHEMA\.TABLES\b", InformationSchemaTables, Options);
+            s = Regex.Replace(s, @"\bINFORMATION_SCHEMA\.COLUMNS\b", InformationSchemaColumns, Options);
 
             if (Regex.IsMatch(s, @"^CREATE\s+TABLE\b", Options))
             {
@@ -101,6 +110,8 @@ namespace System.Data.SqlServerCe
                 s = Identity.Replace(s, "INTEGER PRIMARY KEY AUTOINCREMENT");
                 s = AddConstraintPrimaryKey.Replace(s, "PRIMARY KEY");
                 s = Regex.Replace(s, @"\bROWGUIDCOL\b", string.Empty, Options);
+                // SQL CE's default collation ignores case: character columns compare without it.
+                s = CharacterType.Replace(s, "$0 COLLATE NOCASE");
             }
 
             if (limit != null)

@@ -32,20 +32,14 @@ namespace PELVOVAN.Tests.DataManagement
 
         public void Dispose()
         {
+            ManagementDataAccess.Close();
             // The class may have left the process-wide local cache open on the file (the workflow
             // factory's deferred recognition opens it for the life of the process).
             AppDataAccess.CheckAndFixReferenceCounter();
-            ManagementDataAccess.Close();
             File.Delete(CeDataSiteFixture.DatabasePath);
         }
     }
 
-    /// <remarks>
-    /// RemoveUser, RemoveReportingGroup and UnassignReportingGroup abort jobs through the local cache
-    /// (AppDataAccess), here the same SQL CE file; its last Close closes the one SQL CE connection of
-    /// the thread under the management site too. The tests hold it open around those calls, as the
-    /// SDK's workflow holds it for the life of the process.
-    /// </remarks>
     public class ManagementApiTests : IClassFixture<ManagementApiFixture>
     {
         public ManagementApiTests(ManagementApiFixture fixture)
@@ -64,7 +58,8 @@ namespace PELVOVAN.Tests.DataManagement
             Assert.Equal(AuthenticationResult.InvalidPassword, ManagementDataAccess.Initialize("ADMINISTRATOR", "wrong", out User user));
             Assert.False(ManagementDataAccess.IsInitialized);
 
-            Assert.Equal(AuthenticationResult.Authenticated, ManagementDataAccess.Initialize("ADMINISTRATOR", "ADMINISTRATOR", out user));
+            // Logon names compare without case, as in SQL CE.
+            Assert.Equal(AuthenticationResult.Authenticated, ManagementDataAccess.Initialize("administrator", "ADMINISTRATOR", out user));
             Assert.True(user.IsSystemAdministrator);
             Assert.True(ManagementDataAccess.IsInitialized);
         }
@@ -109,12 +104,9 @@ namespace PELVOVAN.Tests.DataManagement
             }
             Assert.Equal("Ann Lee", users.GetUser("doctor").FullName);
 
-            using (AppDataAccess.Initialize())
-            {
-                users.RemoveUser("doctor");
-                Assert.False(users.UserExists("doctor"));
-                Assert.Throws<PELVOVANUserNotFoundException>(() => users.RemoveUser("doctor"));
-            }
+            users.RemoveUser("doctor");
+            Assert.False(users.UserExists("doctor"));
+            Assert.Equal("doctor", Assert.Throws<PELVOVANUserNotFoundException>(() => users.RemoveUser("doctor")).LogonName);
         }
 
         [Fact]
@@ -159,6 +151,30 @@ namespace PELVOVAN.Tests.DataManagement
             Directory.Delete(topicFolder, true);
         }
 
+        [Fact]
+        public void RemovingAReportingGroupAndAUserKeepsTheManagementSession()
+        {
+            ManagementDataAccess.Close();
+            CeDataSiteFixture.CreateRadiologyGroupForTheAdministrator(InputDeviceType.Microphone);
+            Assert.Equal(AuthenticationResult.Authenticated, ManagementDataAccess.Initialize("ADMINISTRATOR", "ADMINISTRATOR", out User administrator));
+            var user = new User("typist");
+            user.PrepareForInsert();
+            user.Guid = Guid.NewGuid();
+            user.SetPassword("secret");
+            using (Site.CreateConnection("test"))
+            {
+                Site.UserAdapter.InsertObject(user);
+                Site.UserAdapter.ValidateObject(user);
+            }
+
+            // Both abort their jobs through the local cache, which nothing but the session holds.
+            Assert.False(AppDataAccess.IsInitialized);
+            ManagementDataAccess.ReportingGroupAdministration.RemoveReportingGroup("Radiology");
+            ManagementDataAccess.UserAdministration.RemoveUser("typist");
+            Assert.Null(ManagementDataAccess.ReportingGroupAdministration.GetReportingGroup("Radiology"));
+            Assert.False(ManagementDataAccess.UserAdministration.UserExists("typist"));
+        }
+
         private static void Serialize<T>(T packageInfo, string path)
         {
             using (var stream = File.Create(path))
@@ -193,10 +209,11 @@ namespace PELVOVAN.Tests.DataManagement
             Assert.True(groups.IsUserAssignedToReportingGroup("ADMINISTRATOR", "Radiology"));
             Assert.Contains(groups.GetAssignedUsers("Radiology"), (User u) => u.LogonName == "ADMINISTRATOR");
 
-            // Text blocks
+            // Text blocks; their names compare without case, as in SQL CE.
             ITextBlockAdministration textBlocks = ManagementDataAccess.TextBlockAdministration;
             textBlocks.CreateTextBlock(new TextBlock { Name = "normal", Description = "normal finding", SpokenAs = "normal", Language = SRLanguage.DE_DE }, new byte[] { 7 });
-            TextBlock textBlock = textBlocks.GetTextBlock(SRLanguage.DE_DE, "normal");
+            Assert.Throws<PELVOVANTextBlockAlreadyExistsException>(() => textBlocks.CreateTextBlock(new TextBlock { Name = "Normal", Description = "", SpokenAs = "normal", Language = SRLanguage.DE_DE }, new byte[] { 7 }));
+            TextBlock textBlock = textBlocks.GetTextBlock(SRLanguage.DE_DE, "NORMAL");
             textBlocks.UpdateTextBlock(textBlock, new byte[] { 8, 9 });
             Assert.Equal(new byte[] { 8, 9 }, textBlocks.GetTextBlockContent(textBlock));
             textBlocks.RemoveTextBlock(textBlock);
@@ -227,6 +244,8 @@ namespace PELVOVAN.Tests.DataManagement
             node.AssignedActivities = BackendActivity.ReportingGroupAdaptation | BackendActivity.DeferredRecognition;
             nodes.UpdateNode(node);
             Assert.Equal(node.AssignedActivities, nodes.GetNode(node.Id).AssignedActivities);
+            // The installation's update (given SQL) runs against the created schema.
+            nodes.UpdateNodeAssignmentsUnTouched(node);
             // Only one node may adapt reporting groups.
             BackendNode other = nodes.GetNode(node.Id);
             other.ComputerName = "OTHER";
@@ -250,14 +269,11 @@ namespace PELVOVAN.Tests.DataManagement
             Assert.False(Site.FileExists(collected.DocumentPath));
 
             // Unassigning and removing abort the jobs of the group through the local cache first.
-            using (AppDataAccess.Initialize())
-            {
-                groups.UnassignReportingGroup("ADMINISTRATOR", "Radiology");
-                Assert.False(groups.IsUserAssignedToReportingGroup("ADMINISTRATOR", "Radiology"));
-                groups.RemoveReportingGroup("Radiology");
-                Assert.Null(groups.GetReportingGroup("Radiology"));
-                Assert.False(Site.FileExists("ReportingGroups\\" + group.Id + "\\rg.bin"));
-            }
+            groups.UnassignReportingGroup("ADMINISTRATOR", "Radiology");
+            Assert.False(groups.IsUserAssignedToReportingGroup("ADMINISTRATOR", "Radiology"));
+            groups.RemoveReportingGroup("Radiology");
+            Assert.Null(groups.GetReportingGroup("Radiology"));
+            Assert.False(Site.FileExists("ReportingGroups\\" + group.Id + "\\rg.bin"));
         }
     }
 }

@@ -58,15 +58,14 @@ namespace PELVOVAN.Tests.SupportTool
                     List<string> names = zip.Entries.Select(e => e.FileName).ToList();
                     foreach (string expected in new[] { "metadata.report.xml", "system.txt", "cache.files.csv", "folder1.files.csv", "folder1.zip", "summary.txt", "log.txt" })
                         Assert.Contains(names, n => n.EndsWith(expected));
-                    Assert.Contains(names, n => n.Contains("db.Cache/") || n.Contains("db.Cache-"));
-                    Assert.Contains(names, n => n.Contains("db.Cache.tables.csv"));
+                    // The cache's tables and columns, from the database's catalogue.
+                    Assert.Contains("Users", Extract(zip, "db.Cache/Tables.csv"));
+                    Assert.Contains("Name", Extract(zip, "db.Cache/Columns.csv"));
+                    Assert.Contains("Users", Extract(zip, "db.Cache.tables.csv"));
                     Assert.All(zip.Entries.Where(e => e.UncompressedSize > 0), e => Assert.Equal(EncryptionAlgorithm.WinZipAes256, e.Encryption));
 
-                    ZipEntry listing = zip.Entries.First(e => e.FileName.EndsWith("folder1.files.csv"));
-                    Assert.Throws<BadPasswordException>(() => listing.ExtractWithPassword(new MemoryStream(), "wrong"));
-                    MemoryStream text = new MemoryStream();
-                    listing.ExtractWithPassword(text, "Secret-1");
-                    string csv = System.Text.Encoding.UTF8.GetString(text.ToArray());
+                    Assert.Throws<BadPasswordException>(() => zip["folder1.files.csv"].ExtractWithPassword(new MemoryStream(), "wrong"));
+                    string csv = Extract(zip, "folder1.files.csv");
                     Assert.Contains(Path.Combine(folder, "a.txt"), csv);
                     Assert.Contains(Path.Combine(folder, "sub", "b.log"), csv);
                 }
@@ -76,6 +75,13 @@ namespace PELVOVAN.Tests.SupportTool
                 Settings.Default.LocalCacheFolder = string.Empty;
                 Directory.Delete(root, true);
             }
+        }
+
+        private static string Extract(ZipFile zip, string name)
+        {
+            MemoryStream text = new MemoryStream();
+            zip[name].ExtractWithPassword(text, "Secret-1");
+            return System.Text.Encoding.UTF8.GetString(text.ToArray());
         }
 
         [Theory]

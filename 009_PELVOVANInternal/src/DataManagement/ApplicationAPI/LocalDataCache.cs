@@ -241,7 +241,7 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
             User user = ClientSite.UserAdapter.GetUser(userName);
             if (user == null)
             {
-                throw new PELVOVANUserNotFoundException(userName);
+                throw new PELVOVANUserNotFoundException(userName, true);
             }
             else
             {

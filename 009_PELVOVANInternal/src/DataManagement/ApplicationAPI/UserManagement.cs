@@ -23,7 +23,7 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
         {
             User user = ClientSite.UserAdapter.GetUser(logonName);
             if (user == null)
-                throw new PELVOVANUserNotFoundException(logonName);
+                throw new PELVOVANUserNotFoundException(logonName, true);
             return user;
         }
 

@@ -14,6 +14,9 @@ namespace PELVOVAN.Internal.DataManagement.Core
     {
         private PELVOVANDataSite _serverSite;
 
+        /// <summary>The management session's hold on the local cache (AppDataAccess), from its first job abort.</summary>
+        internal static AppDataAccessScope LocalCacheHold;
+
         //----------------------------------------------------------------------------
         public Administration( PELVOVANDataSite c )
         //----------------------------------------------------------------------------
@@ -73,9 +76,9 @@ namespace PELVOVAN.Internal.DataManagement.Core
         protected void AbortJobs( long c, long f, long h )
         //----------------------------------------------------------------------------------------
         {
-            // The scope must be initialized before ConnectToServer. Disposing it at the end of the
-            // block ends the access for all three job kinds.
-            using (var appDataAccessScope = AppDataAccess.Initialize())
+            // The hold must be taken before ConnectToServer. The management session keeps it until
+            // ManagementDataAccess.Close: its release would close the session's SQL CE connection.
+            LocalCacheHold = LocalCacheHold ?? AppDataAccess.Initialize();
             {
                 AppDataAccess.ConnectToServer();
 

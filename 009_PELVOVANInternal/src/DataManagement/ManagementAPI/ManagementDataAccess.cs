@@ -136,6 +136,8 @@ namespace PELVOVAN.Internal.DataManagement.ManagementAPI
                 m_oTextBlockAdmin = null;
                 m_oUnknownWordAdmin = null;
                 m_oDataCollectionAdmin = null;
+                Administration.LocalCacheHold?.Dispose();
+                Administration.LocalCacheHold = null;
                 PELVOVANContainer.CurrentLog.Debug("Closed ManagementApi");
             }
         } 

@@ -361,7 +361,7 @@ namespace PELVOVAN.Internal.DataManagement.ManagementAPI
             User user = ServerSite.UserAdapter.GetUser(logonName);
             if (user == null)
             {
-                throw new PELVOVANUserNotFoundException(logonName);
+                throw new PELVOVANUserNotFoundException(logonName, true);
             }
 
             ReportingGroup reportingGroup = GetReportingGroup(reportingGroupName);
@@ -443,7 +443,7 @@ namespace PELVOVAN.Internal.DataManagement.ManagementAPI
             User user = ServerSite.UserAdapter.GetUser(logonName);
             if (user == null)
             {
-                throw new PELVOVANUserNotFoundException(logonName);
+                throw new PELVOVANUserNotFoundException(logonName, true);
             }
 
             return GetAssignedReportingGroups(ServerSite.UserAdapter.GetUser(logonName));

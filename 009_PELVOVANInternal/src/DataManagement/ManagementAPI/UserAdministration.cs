@@ -123,7 +123,7 @@ namespace PELVOVAN.Internal.DataManagement.ManagementAPI
             var user = ServerSite.UserAdapter.GetUser(logonName);
             if (user == null)
             {
-                throw new PELVOVANUserNotFoundException(logonName);
+                throw new PELVOVANUserNotFoundException(logonName, true);
             }
 
             AbortJobs(User.NotInitializedId, user.Id, User.NotInitializedId);
@@ -282,7 +282,7 @@ namespace PELVOVAN.Internal.DataManagement.ManagementAPI
 
                 if (user == null)
                 {
-                    throw new PELVOVANUserNotFoundException(logonName);
+                    throw new PELVOVANUserNotFoundException(logonName, true);
                 }
 
                 AssignAcousticModel(user, language, deviceType);
@@ -329,7 +329,7 @@ namespace PELVOVAN.Internal.DataManagement.ManagementAPI
 
                 if (user == null)
                 {
-                    throw new PELVOVANUserNotFoundException(logonName);
+                    throw new PELVOVANUserNotFoundException(logonName, true);
                 }
 
                 return ServerSite.AcousticProfileAdapter.GetUserProfiles(user);
@@ -978,7 +978,7 @@ namespace PELVOVAN.Internal.DataManagement.ManagementAPI
 
                         if (userToAssign == null)
                         {
-                            throw new PELVOVANUserNotFoundException(logonNameToImportTo);
+                            throw new PELVOVANUserNotFoundException(logonNameToImportTo, true);
                         }
 
                         if (userToAssign.Gender != user.Gender)

@@ -833,7 +833,7 @@ namespace PELVOVAN.Internal.DataManagement.Synchronization
 				{
 					user = this.ClientSite.UserAdapter.GetUser(userLogonName);
 					if(user == null)
-						throw new PELVOVANUserNotFoundException(userLogonName);
+						throw new PELVOVANUserNotFoundException(userLogonName, true);
 				}
 				
 				AcousticProfile profile;
