@@ -192,7 +192,7 @@ namespace PELVOVAN.Reporting
             }
             catch (Exception ex)
             {
-                PELVOVANContainer.CurrentLog.Error(string.Format("Login of user '{0}' blocked because of {1}", user.FullName, ex));
+                PELVOVANContainer.CurrentLog.Error(string.Format("Login of user '{0}' blocked because of {1}", userName, ex));
                 throw;
             }
 

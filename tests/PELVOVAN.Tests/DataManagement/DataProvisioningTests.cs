@@ -1,0 +1,130 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading.Tasks;
+using PELVOVAN.CentralRepository;
+using PELVOVAN.Internal.Activation;
+using PELVOVAN.Internal.Common.Configuration;
+using PELVOVAN.Internal.DataManagement.ApplicationAPI;
+using PELVOVAN.Internal.DataManagement.Synchronization;
+using PELVOVAN.Reporting;
+using Xunit;
+using Configuration = PELVOVAN.Internal.Common.Configuration;
+using User = PELVOVAN.Internal.DataManagement.SharedClasses.User;
+
+namespace PELVOVAN.Tests.DataManagement
+{
+    /// <summary>
+    /// The data provisioning server stand-in in its own process, as the README starts it, on the test
+    /// settings beside it (in this process it would share AppDataAccess, whose data sites connect on the
+    /// thread that opened them): it listens at the address the clients' code names (DataProvisioningUrl,
+    /// on loopback) and is stopped with the class.
+    /// </summary>
+    public sealed class DataProvisioningFixture : IDisposable
+    {
+        private readonly ManagementApiFixture database = new ManagementApiFixture();
+        private readonly Process host;
+
+        public DataProvisioningFixture()
+        {
+            // The settings file names the test's repository; the host reads it beside itself.
+            string hostFolder = AppDomain.CurrentDomain.BaseDirectory;
+            File.Copy(Path.Combine(Path.GetDirectoryName(typeof(ConfigFramework).Assembly.Location), "1367469402"), Path.Combine(hostFolder, "1367469402"), true);
+            host = Process.Start(new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName, "PELVOVAN.DataProvisioningServer.exe")
+            {
+                WorkingDirectory = hostFolder,
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true
+            });
+            try
+            {
+                var started = Task.Run(() =>
+                {
+                    string line;
+                    while ((line = host.StandardOutput.ReadLine()) != "Press Enter to stop.")
+                    {
+                        Assert.NotNull(line);
+                    }
+                });
+                Assert.True(started.Wait(TimeSpan.FromSeconds(60)), "the server starts in time");
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
+        }
+
+        public void Dispose()
+        {
+            if (!host.HasExited)
+            {
+                host.StandardInput.WriteLine();
+            }
+            if (!host.WaitForExit(10000))
+            {
+                host.Kill();
+            }
+            host.Dispose();
+            database.Dispose();
+        }
+    }
+
+    public class DataProvisioningTests : IClassFixture<DataProvisioningFixture>
+    {
+        /// <summary>
+        /// Runs the calls within a minute: a server that does not answer fails the test.
+        /// </summary>
+        private static void Bounded(Action calls)
+        {
+            Assert.True(Task.Run(calls).Wait(TimeSpan.FromSeconds(60)), "the calls end in time");
+        }
+
+        [Fact]
+        public void SynchronizationJobRunsThroughARemotingProxyOfTheHostedScheduler()
+        {
+            Bounded(() =>
+            {
+                var proxy = (ISyncRemotingScheduler)Activator.GetObject(typeof(ISyncRemotingScheduler), Configuration.DataManagement.DataProvisioningUrl);
+
+                // The scheduler keeps the flag: the implementation's DisableTimeout would throw.
+                proxy.DisableTimeout(true);
+
+                uint synchronization = proxy.Synchronize();
+                Assert.Equal(SyncRequestStatus.Finished, proxy.WaitJob(synchronization));
+
+                // The one implementation counts the jobs and holds their results.
+                uint upload = proxy.UploadSubmittedRecognitionJobs(10);
+                Assert.Equal(synchronization + 1, upload);
+                Assert.Equal(SyncRequestStatus.Finished, proxy.WaitJob(upload));
+                Assert.Equal(false, proxy.GetResult(upload));
+            });
+        }
+
+        [Fact]
+        public void WrongPasswordIsRefusedAfterTheLocalCacheIsSynchronized()
+        {
+            Bounded(() =>
+            {
+                User user;
+                AppDataAccess.Initialize();
+                try
+                {
+                    Assert.Equal(AuthenticationResult.InvalidPassword, AppDataAccess.LocalDataCache.AuthenticateUser("ADMINISTRATOR", "wrong", out user));
+                    Assert.Null(user);
+                }
+                finally
+                {
+                    AppDataAccess.Close();
+                }
+
+                // The frontend logon: the activation check refuses, whatever the password.
+                using (var recognizer = new LocalRecognizer())
+                {
+                    Assert.Throws<PELVOVANActivationInternalGenericException>(() => recognizer.AuthenticateUser("ADMINISTRATOR", "wrong", out user));
+                }
+            });
+        }
+    }
+}
