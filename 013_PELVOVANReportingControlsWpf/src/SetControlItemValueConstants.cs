@@ -2,7 +2,7 @@ namespace PELVOVAN.Reporting.Controls.Wpf
 {
     /// <summary>
     /// Keys of the items passed to <see cref="ReportingToolbar.SetControlItemValue"/>: what to do
-    /// with the value for a control type (the language combo box, the audio position slider).
+    /// with the value for a control type (the reporting-group picker, the audio position slider).
     /// </summary>
     public static class SetControlItemValueConstants
     {
