@@ -1,10 +1,7 @@
 using System;
-using System.Diagnostics;
-using System.IO;
 using System.Threading.Tasks;
 using PELVOVAN.CentralRepository;
 using PELVOVAN.Internal.Activation;
-using PELVOVAN.Internal.Common.Configuration;
 using PELVOVAN.Internal.DataManagement.ApplicationAPI;
 using PELVOVAN.Internal.DataManagement.Synchronization;
 using PELVOVAN.Reporting;
@@ -23,49 +20,23 @@ namespace PELVOVAN.Tests.DataManagement
     public sealed class DataProvisioningFixture : IDisposable
     {
         private readonly ManagementApiFixture database = new ManagementApiFixture();
-        private readonly Process host;
+        private readonly StandInHost host;
 
         public DataProvisioningFixture()
         {
-            // The settings file names the test's repository; the host reads it beside itself.
-            string hostFolder = AppDomain.CurrentDomain.BaseDirectory;
-            File.Copy(Path.Combine(Path.GetDirectoryName(typeof(ConfigFramework).Assembly.Location), "1367469402"), Path.Combine(hostFolder, "1367469402"), true);
-            host = Process.Start(new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName, "PELVOVAN.DataProvisioningServer.exe")
-            {
-                WorkingDirectory = hostFolder,
-                UseShellExecute = false,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true
-            });
             try
             {
-                var started = Task.Run(() =>
-                {
-                    string line;
-                    while ((line = host.StandardOutput.ReadLine()) != "Press Enter to stop.")
-                    {
-                        Assert.NotNull(line);
-                    }
-                });
-                Assert.True(started.Wait(TimeSpan.FromSeconds(60)), "the server starts in time");
+                host = new StandInHost("PELVOVAN.DataProvisioningServer.exe");
             }
             catch
             {
-                Dispose();
+                database.Dispose();
                 throw;
             }
         }
 
         public void Dispose()
         {
-            if (!host.HasExited)
-            {
-                host.StandardInput.WriteLine();
-            }
-            if (!host.WaitForExit(10000))
-            {
-                host.Kill();
-            }
             host.Dispose();
             database.Dispose();
         }

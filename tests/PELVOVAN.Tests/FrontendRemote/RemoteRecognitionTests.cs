@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.ServiceModel;
 using System.Threading;
@@ -38,27 +37,11 @@ namespace PELVOVAN.Tests.FrontendRemote
             Assert.Equal("net.tcp://localhost:18116/RemoteRecognizer/", FrontendRemoteClient.FerServerUrl);
             CeDataSiteFixture.CreateRadiologyGroupForTheAdministrator(InputDeviceType.Microphone);
 
-            // The host program runs in its own process, as the README starts it, on the test's
-            // settings beside it. Bounded: a connection that hangs fails the test.
-            string hostFolder = AppDomain.CurrentDomain.BaseDirectory;
-            File.Copy(Path.Combine(Path.GetDirectoryName(typeof(ConfigFramework).Assembly.Location), "1367469402"), Path.Combine(hostFolder, "1367469402"), true);
-            var start = new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName, "PELVOVAN.RemoteRecognizerServer.exe")
-            {
-                WorkingDirectory = hostFolder,
-                UseShellExecute = false,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true
-            };
-            using (var host = Process.Start(start))
+            // The host program runs in its own process. Bounded: a connection that hangs fails the test.
+            using (new StandInHost("PELVOVAN.RemoteRecognizerServer.exe"))
             {
                 var run = Task.Run(() =>
                 {
-                    string line;
-                    while ((line = host.StandardOutput.ReadLine()) != "Press Enter to stop.")
-                    {
-                        Assert.NotNull(line);
-                    }
-
                     using (var client = new RemoteRecognizerClient(FrontendRemoteClient.FerServerUrl))
                     {
                         client.Initialize();
@@ -82,18 +65,7 @@ namespace PELVOVAN.Tests.FrontendRemote
                         Assert.Throws<PELVOVANActivationInternalGenericException>(() => proxy.SubmitForAdaptation(new byte[16], 16, Guid.NewGuid(), 0, true));
                     }
                 });
-                try
-                {
-                    Assert.True(run.Wait(TimeSpan.FromSeconds(90)), "the loopback run ends in time");
-                }
-                finally
-                {
-                    host.StandardInput.WriteLine();
-                    if (!host.WaitForExit(10000))
-                    {
-                        host.Kill();
-                    }
-                }
+                Assert.True(run.Wait(TimeSpan.FromSeconds(90)), "the loopback run ends in time");
             }
 
             // Behind the check, in process: what the server runs for a session whose logon passed,
