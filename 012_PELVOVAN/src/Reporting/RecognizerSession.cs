@@ -251,6 +251,7 @@ namespace PELVOVAN.Reporting
         private void RecognizerRecognition(object sender, RecognitionEventArgs e)
         {
             PELVOVANRecognitionResult result = e.Result;
+            string text = result.RecognizedText;
             if (this.SpeechDocument != null)
             {
                 TextPositionWithSection caret = this.SpeechDocument.TextCaretPosition.TextPosition;
@@ -258,13 +259,17 @@ namespace PELVOVAN.Reporting
                 int positionIncrement;
                 int textLength = subDocument.Text.Length;
                 subDocument.AddRecognitionResult(caret.Position, result, string.Empty, out positionIncrement);
+                SpeechRange range = subDocument.GetSpeechRangeWithId(result.Id);
+                // The range (and the control) get the trailing blanks the result's display
+                // attributes give, as the document's continuous text rebuilds them.
+                text = range.Text = subDocument.GetRecognizedContinuousText(new[] { range }).Item1;
                 // The result's words are placed on the document audio from the start of its range.
-                result.AudioOffset = subDocument.GetSpeechRangeWithId(result.Id).AudioOffset;
+                result.AudioOffset = range.AudioOffset;
                 // The caret goes behind the inserted text (less a blank the result took from before it).
                 caret.Move(subDocument.Text.Length - textLength);
             }
 
-            this.OnRecognizedText(new RecognizedTextEventArgs(result.RecognizedText) { ResultId = result.Id });
+            this.OnRecognizedText(new RecognizedTextEventArgs(text) { ResultId = result.Id });
         }
 
         private void RecognizerHypothesis(object sender, HypothesisEventArgs e)

@@ -49,8 +49,8 @@ namespace PELVOVAN.Tests.Sdk
                 recognizer.AppendAudio(new byte[16000]);
                 session.EmulateSpeechRecognition("Lunge frei");
 
-                Assert.Equal("Lunge frei", recognized);
-                Assert.Equal("Lunge frei", session.SpeechDocument.GetSubDocument("Findings").Text);
+                Assert.Equal("Lunge frei ", recognized);
+                Assert.Equal("Lunge frei ", session.SpeechDocument.GetSubDocument("Findings").Text);
 
                 // A second phrase follows the first; saved and reopened, the carets sync through
                 // the phrases' audio.
@@ -66,7 +66,7 @@ namespace PELVOVAN.Tests.Sdk
                 SubDocument findings = reopened.GetSubDocument("Findings");
                 int second = findings.Text.IndexOf("Herz");
 
-                Assert.Equal("Lunge freiHerz normal", findings.Text);
+                Assert.Equal("Lunge frei Herz normal ", findings.Text);
                 // The UI focuses the field with its caret before the second phrase.
                 session.UpdateSelectionEvent += (s, e) => e.Selection = new MecSelection { ControlName = "Findings", Range = new TextRangeBase(second, second) };
                 session.ActiveTextControlChanged(AudioFocusType.Normal);
