@@ -182,13 +182,45 @@ namespace PELVOVAN.Internal.Core
 
         public abstract void Initialize(RecognitionContextMetadata recognitionContextMetadata);
 
-        public abstract void AdjustToNewAudioPosition(TimeSpan newPosition);
+        public virtual void AdjustToNewAudioPosition(TimeSpan newPosition)
+        {
+            if (this.SpeechDocument != null)
+            {
+                this.SpeechDocument.AudioCaretPosition = newPosition;
+            }
+        }
 
-        public abstract void SyncSoundToText();
+        /// <summary>
+        /// Moves the audio caret to the start of the word at the text caret.
+        /// </summary>
+        public virtual void SyncSoundToText()
+        {
+            TextPositionWithSection caret = this.SpeechDocument.TextCaretPosition.TextPosition;
+            long offset = this.SpeechDocument.GetSubDocument(caret.SectionName).GetAudioOffsetAtTextPosition(caret.Position, PositionMatchingModes.Backward);
+            this.audioPosition = this.SpeechDocument.AudioCaretPosition = this.SpeechDocument.Audio.BytesToTime(offset);
+            this.AudioPositionChanged?.Invoke(this, new AudioPositionEventArgs { AudioPosition = this.audioPosition, CorrespondingTextPosition = caret });
+        }
 
-        public abstract void SyncTextToSound();
+        /// <summary>
+        /// Moves the text caret to the start of the recognized word under the audio caret.
+        /// </summary>
+        public virtual void SyncTextToSound()
+        {
+            List<SpeechResultWord> words = this.SpeechDocument.WordListWithTimeStamps;
+            if (words.Count > 0)
+            {
+                SpeechResultWord word = words.GetWordAtAudioPosition((long)this.SpeechDocument.AudioCaretPosition.TotalMilliseconds);
+                SpeechRange range = this.SpeechDocument.GetSubDocument(word.DocumentSectionName).GetSpeechRangeWithId(word.Parent.Id);
+                TextPositionWithSection position = range.Position2Document(range.RcgTxtPosToCorrTxtPos(new RecognizedTextPosition(word.CharacterPositionOffset)));
+                this.SpeechDocument.TextCaretPosition.TextPosition = position;
+                this.MoveCaret?.Invoke(this, new MoveCaretEventArgs { Section = position.SectionName, Position = position.Position });
+            }
+        }
 
-        public abstract void CutFromTo(long audioStart, long audioEnd);
+        public virtual void CutFromTo(long audioStart, long audioEnd)
+        {
+            this.sessionStateObject.CutFromTo(this, audioStart, audioEnd);
+        }
 
         public void OpenDocument(IEnumerable<string> textLines)
         {
@@ -424,33 +456,6 @@ namespace PELVOVAN.Internal.Core
                 this.audioRecorder.RecordingStopped -= this.RecorderRecordingStopped;
                 this.audioRecorder.Dispose();
                 this.audioRecorder = null;
-            }
-        }
-
-        /// <summary>
-        /// Moves the audio caret to the start of the word at the text caret.
-        /// </summary>
-        protected void SyncAudioCaretToTextCaret()
-        {
-            TextPositionWithSection caret = this.SpeechDocument.TextCaretPosition.TextPosition;
-            long offset = this.SpeechDocument.GetSubDocument(caret.SectionName).GetAudioOffsetAtTextPosition(caret.Position, PositionMatchingModes.Backward);
-            this.audioPosition = this.SpeechDocument.AudioCaretPosition = this.SpeechDocument.Audio.BytesToTime(offset);
-            this.AudioPositionChanged?.Invoke(this, new AudioPositionEventArgs { AudioPosition = this.audioPosition, CorrespondingTextPosition = caret });
-        }
-
-        /// <summary>
-        /// Moves the text caret to the start of the recognized word under the audio caret.
-        /// </summary>
-        protected void SyncTextCaretToAudioCaret()
-        {
-            List<SpeechResultWord> words = this.SpeechDocument.WordListWithTimeStamps;
-            if (words.Count > 0)
-            {
-                SpeechResultWord word = words.GetWordAtAudioPosition((long)this.SpeechDocument.AudioCaretPosition.TotalMilliseconds);
-                SpeechRange range = this.SpeechDocument.GetSubDocument(word.DocumentSectionName).GetSpeechRangeWithId(word.Parent.Id);
-                TextPositionWithSection position = range.Position2Document(range.RcgTxtPosToCorrTxtPos(new RecognizedTextPosition(word.CharacterPositionOffset)));
-                this.SpeechDocument.TextCaretPosition.TextPosition = position;
-                this.MoveCaret?.Invoke(this, new MoveCaretEventArgs { Section = position.SectionName, Position = position.Position });
             }
         }
 

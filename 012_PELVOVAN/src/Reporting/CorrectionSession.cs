@@ -35,29 +35,6 @@ namespace PELVOVAN.Reporting
             SessionStateObject.Initialize(this, recognitionContextMetadata.AuthorName, recognitionContextMetadata.ReportingGroupName);
         }
 
-        public override void AdjustToNewAudioPosition(TimeSpan newPosition)
-        {
-            if (this.SpeechDocument != null)
-            {
-                this.SpeechDocument.AudioCaretPosition = newPosition;
-            }
-        }
-
-        public override void SyncSoundToText()
-        {
-            this.SyncAudioCaretToTextCaret();
-        }
-
-        public override void SyncTextToSound()
-        {
-            this.SyncTextCaretToAudioCaret();
-        }
-
-        public override void CutFromTo(long audioStart, long audioEnd)
-        {
-            SessionStateObject.CutFromTo(this, audioStart, audioEnd);
-        }
-
         internal override void HandleOpenDocument(SpeechDocumentCore speechDocument)
         {
             base.HandleOpenDocument(speechDocument);

@@ -122,29 +122,6 @@ namespace PELVOVAN.Reporting
             }
         }
 
-        public override void AdjustToNewAudioPosition(TimeSpan newPosition)
-        {
-            if (this.SpeechDocument != null)
-            {
-                this.SpeechDocument.AudioCaretPosition = newPosition;
-            }
-        }
-
-        public override void SyncSoundToText()
-        {
-            this.SyncAudioCaretToTextCaret();
-        }
-
-        public override void SyncTextToSound()
-        {
-            this.SyncTextCaretToAudioCaret();
-        }
-
-        public override void CutFromTo(long audioStart, long audioEnd)
-        {
-            SessionStateObject.CutFromTo(this, audioStart, audioEnd);
-        }
-
         internal void _FailSafeTest(Guid id, int value)
         {
             this.recognizer._FailSafeTest(id, value);
