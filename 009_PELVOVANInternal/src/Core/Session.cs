@@ -180,7 +180,11 @@ namespace PELVOVAN.Internal.Core
             get { return this.sessionStateObject; }
         }
 
-        public abstract void Initialize(RecognitionContextMetadata recognitionContextMetadata);
+        public virtual void Initialize(RecognitionContextMetadata recognitionContextMetadata)
+        {
+            this.RecognitionContextMetadata = recognitionContextMetadata;
+            this.sessionStateObject.Initialize(this, recognitionContextMetadata.AuthorName, recognitionContextMetadata.ReportingGroupName);
+        }
 
         public virtual void AdjustToNewAudioPosition(TimeSpan newPosition)
         {

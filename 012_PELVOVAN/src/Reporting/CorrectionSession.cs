@@ -29,12 +29,6 @@ namespace PELVOVAN.Reporting
             get { return false; }
         }
 
-        public override void Initialize(RecognitionContextMetadata recognitionContextMetadata)
-        {
-            this.RecognitionContextMetadata = recognitionContextMetadata;
-            SessionStateObject.Initialize(this, recognitionContextMetadata.AuthorName, recognitionContextMetadata.ReportingGroupName);
-        }
-
         internal override void HandleOpenDocument(SpeechDocumentCore speechDocument)
         {
             base.HandleOpenDocument(speechDocument);

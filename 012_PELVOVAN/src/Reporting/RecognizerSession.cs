@@ -69,12 +69,6 @@ namespace PELVOVAN.Reporting
             }
         }
 
-        public override void Initialize(RecognitionContextMetadata recognitionContextMetadata)
-        {
-            this.RecognitionContextMetadata = recognitionContextMetadata;
-            SessionStateObject.Initialize(this, recognitionContextMetadata.AuthorName, recognitionContextMetadata.ReportingGroupName);
-        }
-
         /// <summary>
         /// Hands the text to the recognizer, which gives it back as a recognition result.
         /// </summary>
