@@ -415,7 +415,14 @@ namespace PELVOVAN.Internal.Core
 
         protected abstract void HandleInitialize(string authorName, string reportingGroup);
 
-        protected abstract SpeechDocumentCore HandleSaveDocument(bool append = true);
+        /// <summary>
+        /// Ends the document's current edit with the recorder events of the session.
+        /// </summary>
+        protected virtual SpeechDocumentCore HandleSaveDocument(bool append = true)
+        {
+            this.SpeechDocument.EndEditing(append, this.RegisteredAudioRecorderEvents);
+            return this.SpeechDocument;
+        }
 
         protected abstract bool HandleRecord();
 

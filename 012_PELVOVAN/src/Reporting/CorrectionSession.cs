@@ -1,4 +1,3 @@
-using System;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Common.Exceptions;
 using PELVOVAN.Internal.Core;
@@ -40,12 +39,6 @@ namespace PELVOVAN.Reporting
             this.RecognitionContextMetadata.AuthorName = authorName;
             this.RecognitionContextMetadata.ReportingGroupName = reportingGroup;
             this.isInitialized = true;
-        }
-
-        protected override SpeechDocumentCore HandleSaveDocument(bool append = true)
-        {
-            this.SpeechDocument.EndEditing(append, this.RegisteredAudioRecorderEvents);
-            return this.SpeechDocument;
         }
 
         /// <summary>

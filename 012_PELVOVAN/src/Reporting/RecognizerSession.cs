@@ -149,12 +149,6 @@ namespace PELVOVAN.Reporting
             this.isInitialized = true;
         }
 
-        protected override SpeechDocumentCore HandleSaveDocument(bool append = true)
-        {
-            this.SpeechDocument.EndEditing(append, this.RegisteredAudioRecorderEvents);
-            return this.SpeechDocument;
-        }
-
         protected override bool HandleRecord()
         {
             this.StartRecognizing();
