@@ -715,9 +715,6 @@ namespace PELVOVAN.Internal.Core
                     case SessionStates.SessionRecord:
                     case SessionStates.Listening:
                     case SessionStates.CommandsOnly:
-                        session.ChangeState(SessionStates.Stopping);
-                        session.StopAudio();
-                        break;
                     case SessionStates.SessionPlayback:
                     case SessionStates.Winding:
                     case SessionStates.Rewinding:
