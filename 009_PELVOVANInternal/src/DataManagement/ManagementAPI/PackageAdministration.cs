@@ -48,14 +48,10 @@ namespace PELVOVAN.Internal.DataManagement.ManagementAPI
                 return InstallPackageFromFolder(packagePath);
             }
 
-            string folder = ExtractPackage(packagePath, null);
-            try
+            using (var folder = new TemporaryDirectory("package", "Packages"))
             {
-                return InstallPackageFromFolder(folder);
-            }
-            finally
-            {
-                Directory.Delete(folder, true);
+                ExtractPackage(packagePath, null, folder.FullName);
+                return InstallPackageFromFolder(folder.FullName);
             }
         }
 
@@ -69,14 +65,10 @@ namespace PELVOVAN.Internal.DataManagement.ManagementAPI
                 return DeserializePackageInfo(Path.Combine(packagePath, PackageDescriptorFile));
             }
 
-            string folder = ExtractPackage(packagePath, PackageDescriptorFile);
-            try
+            using (var folder = new TemporaryDirectory("package", "Packages"))
             {
-                return DeserializePackageInfo(Path.Combine(folder, PackageDescriptorFile));
-            }
-            finally
-            {
-                Directory.Delete(folder, true);
+                ExtractPackage(packagePath, PackageDescriptorFile, folder.FullName);
+                return DeserializePackageInfo(Path.Combine(folder.FullName, PackageDescriptorFile));
             }
         }
 
@@ -131,12 +123,10 @@ namespace PELVOVAN.Internal.DataManagement.ManagementAPI
         }
 
         /// <summary>
-        /// Extracts the zip file (only the given entry, or all when null) to a new temporary folder.
+        /// Extracts the zip file (only the given entry, or all when null) to the given folder.
         /// </summary>
-        private static string ExtractPackage(string packagePath, string entryName)
+        private static void ExtractPackage(string packagePath, string entryName, string folder)
         {
-            string folder = TemporaryFileSystemInfo.GenerateFullFilePathName("package", "Packages", string.Empty);
-            Directory.CreateDirectory(folder);
             using (ZipFile zip = ZipFile.Read(packagePath))
             {
                 foreach (ZipEntry entry in zip)
@@ -147,7 +137,6 @@ namespace PELVOVAN.Internal.DataManagement.ManagementAPI
                     }
                 }
             }
-            return folder;
         }
     }
 }
