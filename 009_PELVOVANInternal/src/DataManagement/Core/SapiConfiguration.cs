@@ -242,11 +242,10 @@ namespace PELVOVAN.Internal.DataManagement.Core
                 throw new FileNotFoundException("The speech engine configuration file was not found in the datasite.", configurationFileName);
             }
 
-            string tempFileName = Path.GetTempFileName();
-            try
+            using (var tempFile = new TemporaryFile("SapiConfiguration", KnownTemporaryDirectories.Misc.ToString()))
             {
-                File.WriteAllBytes(tempFileName, content);
-                var ini = new IniFile(tempFileName, false);
+                File.WriteAllBytes(tempFile.FullName, content);
+                var ini = new IniFile(tempFile.FullName, false);
                 foreach (string key in ini.GetSectionNames())
                 {
                     var file = new SapiFile(
@@ -260,10 +259,6 @@ namespace PELVOVAN.Internal.DataManagement.Core
                     file.DatabasePath = GetDatabasePath(file);
                     _installerDictionary[key] = file;
                 }
-            }
-            finally
-            {
-                File.Delete(tempFileName);
             }
 
             foreach (SapiFile file in _installerDictionary.Values)
