@@ -143,14 +143,18 @@ namespace PELVOVAN.Internal.DataManagement.Core
                 {
                     continue;
                 }
-                SapiFile source = file.DatabasePath != null && DataSite.FileExists(file.DatabasePath) ? file : GetSourceFile(file);
-                if (source == null || source.DatabasePath == null || !DataSite.FileExists(source.DatabasePath))
+                SapiFile source = file;
+                if (file.DatabasePath == null || !DataSite.FileExists(file.DatabasePath))
                 {
-                    if (file.IsOptional)
+                    source = GetSourceFile(file);
+                    if (source == null || source.DatabasePath == null || !DataSite.FileExists(source.DatabasePath))
                     {
-                        continue;
+                        if (file.IsOptional)
+                        {
+                            continue;
+                        }
+                        throw new PELVOVANInternalErrorException(string.Format("The file {0} of the speech engine environment {1} is missing in the datasite.", file, EnvironmentGuid), null, true);
                     }
-                    throw new PELVOVANInternalErrorException(string.Format("The file {0} of the speech engine environment {1} is missing in the datasite.", file, EnvironmentGuid), null, true);
                 }
                 File.WriteAllBytes(target, DataSite.PullFile(source.DatabasePath));
             }
