@@ -143,14 +143,18 @@ namespace PELVOVAN.Internal.DataManagement.Core
                 {
                     continue;
                 }
-                SapiFile source = file.DatabasePath != null && DataSite.FileExists(file.DatabasePath) ? file : GetSourceFile(file);
-                if (source == null || source.DatabasePath == null || !DataSite.FileExists(source.DatabasePath))
+                SapiFile source = file;
+                if (file.DatabasePath == null || !DataSite.FileExists(file.DatabasePath))
                 {
-                    if (file.IsOptional)
+                    source = GetSourceFile(file);
+                    if (source == null || source.DatabasePath == null || !DataSite.FileExists(source.DatabasePath))
                     {
-                        continue;
+                        if (file.IsOptional)
+                        {
+                            continue;
+                        }
+                        throw new PELVOVANInternalErrorException(string.Format("The file {0} of the speech engine environment {1} is missing in the datasite.", file, EnvironmentGuid), null, true);
                     }
-                    throw new PELVOVANInternalErrorException(string.Format("The file {0} of the speech engine environment {1} is missing in the datasite.", file, EnvironmentGuid), null, true);
                 }
                 File.WriteAllBytes(target, DataSite.PullFile(source.DatabasePath));
             }
@@ -242,11 +246,10 @@ namespace PELVOVAN.Internal.DataManagement.Core
                 throw new FileNotFoundException("The speech engine configuration file was not found in the datasite.", configurationFileName);
             }
 
-            string tempFileName = Path.GetTempFileName();
-            try
+            using (var tempFile = new TemporaryFile("SapiConfiguration", KnownTemporaryDirectories.Misc.ToString()))
             {
-                File.WriteAllBytes(tempFileName, content);
-                var ini = new IniFile(tempFileName, false);
+                File.WriteAllBytes(tempFile.FullName, content);
+                var ini = new IniFile(tempFile.FullName, false);
                 foreach (string key in ini.GetSectionNames())
                 {
                     var file = new SapiFile(
@@ -260,10 +263,6 @@ namespace PELVOVAN.Internal.DataManagement.Core
                     file.DatabasePath = GetDatabasePath(file);
                     _installerDictionary[key] = file;
                 }
-            }
-            finally
-            {
-                File.Delete(tempFileName);
             }
 
             foreach (SapiFile file in _installerDictionary.Values)
