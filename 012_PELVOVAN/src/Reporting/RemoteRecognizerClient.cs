@@ -321,9 +321,10 @@ namespace PELVOVAN.Reporting
             var userSid = "Invalid";
             using (var identity = WindowsIdentity.GetCurrent())
             {
-                if (identity != null && SidHelper.UserSid(identity) != null)
+                var user = SidHelper.UserSid(identity);
+                if (user != null)
                 {
-                    userSid = SidHelper.UserSid(identity).ToString();
+                    userSid = user.ToString();
                 }
             }
 
@@ -442,9 +443,10 @@ namespace PELVOVAN.Reporting
             var userSid = "Invalid";
             using (var identity = WindowsIdentity.GetCurrent())
             {
-                if (identity != null && SidHelper.UserSid(identity) != null)
+                var user = SidHelper.UserSid(identity);
+                if (user != null)
                 {
-                    userSid = SidHelper.UserSid(identity).ToString();
+                    userSid = user.ToString();
                 }
             }
 
@@ -550,9 +552,10 @@ namespace PELVOVAN.Reporting
             var userSid = "Invalid";
             using (var identity = WindowsIdentity.GetCurrent())
             {
-                if (identity != null && SidHelper.UserSid(identity) != null)
+                var user = SidHelper.UserSid(identity);
+                if (user != null)
                 {
-                    userSid = SidHelper.UserSid(identity).ToString();
+                    userSid = user.ToString();
                 }
             }
 
