@@ -23,8 +23,6 @@ namespace PELVOVAN.Tests.Sdk
         [Fact]
         public void LogonIsRefusedByTheLicenceCheckAndBehindItEmulatedSpeechReachesTheSession()
         {
-            CeDataSiteFixture.WriteConfiguration();
-            ManagementDataAccess.Close();
             CeDataSiteFixture.CreateRadiologyGroupForTheAdministrator(InputDeviceType.Default);
             // Reporting needs WPF (its bootstrapper reads Application.Current) and a playback
             // device (ReportingInternal), which Mono has not: the test takes the steps of
