@@ -33,13 +33,7 @@ namespace PELVOVAN.Tests.Administration
             {
                 site.TopicPackageAdapter.InsertObject(topic, false);
             }
-            string configuration = Path.GetTempFileName();
-            File.WriteAllLines(configuration, new[] { "[lm.bin]", "Flags=PelvovanSrPackageFile", "[rg.bin]", "Flags=PelvovanReportingGroupFile", "CopyOf=lm.bin" });
-            var fileSet = new FileSet("configuration", true);
-            fileSet.AddFileTransferInfo(new FileSet.FileTransferInfo { SourceFileSystemPath = configuration, DestinationServerPath = SapiConfiguration.GetConfigurationFileName(SRLanguage.DE_DE), FileDescription = "configuration" });
-            fileSet.AddFileTransferInfo(new FileSet.FileTransferInfo { SourceFileContent = new byte[] { 1 }, DestinationServerPath = "SRPackages\\DE_DE\\lm.bin", FileDescription = "lm" });
-            site.PushFileSet(ref fileSet, true);
-            File.Delete(configuration);
+            CeDataSiteFixture.PushGermanConfiguration(site);
             ManagementDataAccess.ReportingGroupAdministration.CreateReportingGroup(new PELVOVAN.Internal.DataManagement.SharedClasses.ReportingGroup("Radiology", "x-ray", topic));
             Group = ManagementDataAccess.ReportingGroupAdministration.GetReportingGroup("Radiology");
             UserId = ManagementDataAccess.UserAdministration.GetUser("ADMINISTRATOR").Id;

@@ -76,6 +76,19 @@ namespace PELVOVAN.Tests.DataManagement
                 site.AcousticProfileAdapter.InsertObject(profile);
                 site.AcousticProfileAdapter.ValidateObject(profile);
             }
+            PushGermanConfiguration(site);
+            ManagementDataAccess.ReportingGroupAdministration.CreateReportingGroup(new ReportingGroup("Radiology", "x-ray", topic));
+            ManagementDataAccess.ReportingGroupAdministration.AssignReportingGroup("ADMINISTRATOR", "Radiology");
+            ManagementDataAccess.Close();
+            return topic;
+        }
+
+        /// <summary>
+        /// The German engine configuration, whose reporting-group file is a copy of the SR package's
+        /// lm.bin, and that lm.bin, pushed to the site.
+        /// </summary>
+        internal static void PushGermanConfiguration(PELVOVANDataSite site)
+        {
             string configuration = Path.GetTempFileName();
             File.WriteAllLines(configuration, new[] { "[lm.bin]", "Flags=PelvovanSrPackageFile", "[rg.bin]", "Flags=PelvovanReportingGroupFile", "CopyOf=lm.bin" });
             var fileSet = new FileSet("configuration", true);
@@ -83,10 +96,6 @@ namespace PELVOVAN.Tests.DataManagement
             fileSet.AddFileTransferInfo(new FileSet.FileTransferInfo { SourceFileContent = new byte[] { 1, 2, 3 }, DestinationServerPath = "SRPackages\\DE_DE\\lm.bin", FileDescription = "lm" });
             site.PushFileSet(ref fileSet, true);
             File.Delete(configuration);
-            ManagementDataAccess.ReportingGroupAdministration.CreateReportingGroup(new ReportingGroup("Radiology", "x-ray", topic));
-            ManagementDataAccess.ReportingGroupAdministration.AssignReportingGroup("ADMINISTRATOR", "Radiology");
-            ManagementDataAccess.Close();
-            return topic;
         }
 
         public void Dispose()

@@ -191,13 +191,7 @@ namespace PELVOVAN.Tests.DataManagement
             {
                 Site.TopicPackageAdapter.InsertObject(topic, false);
             }
-            string configuration = Path.GetTempFileName();
-            File.WriteAllLines(configuration, new[] { "[lm.bin]", "Flags=PelvovanSrPackageFile", "[rg.bin]", "Flags=PelvovanReportingGroupFile", "CopyOf=lm.bin" });
-            var fileSet = new FileSet("configuration", true);
-            fileSet.AddFileTransferInfo(new FileSet.FileTransferInfo { SourceFileSystemPath = configuration, DestinationServerPath = SapiConfiguration.GetConfigurationFileName(SRLanguage.DE_DE), FileDescription = "configuration" });
-            fileSet.AddFileTransferInfo(new FileSet.FileTransferInfo { SourceFileContent = new byte[] { 1, 2, 3 }, DestinationServerPath = "SRPackages\\DE_DE\\lm.bin", FileDescription = "lm" });
-            Site.PushFileSet(ref fileSet, true);
-            File.Delete(configuration);
+            CeDataSiteFixture.PushGermanConfiguration(Site);
 
             // Reporting groups and assignments
             IReportingGroupAdministration groups = ManagementDataAccess.ReportingGroupAdministration;
@@ -259,7 +253,7 @@ namespace PELVOVAN.Tests.DataManagement
             {
                 Site.DataCollectionAdapter.InsertObject(collected, false);
             }
-            fileSet = new FileSet("collected", true);
+            var fileSet = new FileSet("collected", true);
             fileSet.AddFileTransferInfo(new FileSet.FileTransferInfo { SourceFileContent = new byte[] { 4 }, DestinationServerPath = collected.DocumentPath, FileDescription = "collected" });
             Site.PushFileSet(ref fileSet, true);
             IDataCollection dataCollection = ManagementDataAccess.DataCollection;
