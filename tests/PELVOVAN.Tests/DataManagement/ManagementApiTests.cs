@@ -74,16 +74,8 @@ namespace PELVOVAN.Tests.DataManagement
         [Fact]
         public void UsersAreReadAndAuthenticatedAndTheirPasswordChanged()
         {
-            // What CreateUser does once the activation check has passed.
             var user = new User("doctor") { FullName = "Ann" };
-            user.PrepareForInsert();
-            user.Guid = Guid.NewGuid();
-            user.SetPassword("secret");
-            using (Site.CreateConnection("test"))
-            {
-                Site.UserAdapter.InsertObject(user);
-                Site.UserAdapter.ValidateObject(user);
-            }
+            InsertUser(user, "secret");
 
             IUserAdministration users = ManagementDataAccess.UserAdministration;
             Assert.Contains(users.GetUsers(), (User u) => u.LogonName == "doctor");
@@ -157,15 +149,7 @@ namespace PELVOVAN.Tests.DataManagement
             ManagementDataAccess.Close();
             CeDataSiteFixture.CreateRadiologyGroupForTheAdministrator(InputDeviceType.Microphone);
             Assert.Equal(AuthenticationResult.Authenticated, ManagementDataAccess.Initialize("ADMINISTRATOR", "ADMINISTRATOR", out User administrator));
-            var user = new User("typist");
-            user.PrepareForInsert();
-            user.Guid = Guid.NewGuid();
-            user.SetPassword("secret");
-            using (Site.CreateConnection("test"))
-            {
-                Site.UserAdapter.InsertObject(user);
-                Site.UserAdapter.ValidateObject(user);
-            }
+            InsertUser(new User("typist"), "secret");
 
             // Both abort their jobs through the local cache, which nothing but the session holds.
             Assert.False(AppDataAccess.IsInitialized);
@@ -173,6 +157,21 @@ namespace PELVOVAN.Tests.DataManagement
             ManagementDataAccess.UserAdministration.RemoveUser("typist");
             Assert.Null(ManagementDataAccess.ReportingGroupAdministration.GetReportingGroup("Radiology"));
             Assert.False(ManagementDataAccess.UserAdministration.UserExists("typist"));
+        }
+
+        /// <summary>
+        /// What CreateUser does once the activation check has passed.
+        /// </summary>
+        private static void InsertUser(User user, string password)
+        {
+            user.PrepareForInsert();
+            user.Guid = Guid.NewGuid();
+            user.SetPassword(password);
+            using (Site.CreateConnection("test"))
+            {
+                Site.UserAdapter.InsertObject(user);
+                Site.UserAdapter.ValidateObject(user);
+            }
         }
 
         private static void Serialize<T>(T packageInfo, string path)
