@@ -74,16 +74,8 @@ namespace PELVOVAN.Tests.DataManagement
         [Fact]
         public void UsersAreReadAndAuthenticatedAndTheirPasswordChanged()
         {
-            // What CreateUser does once the activation check has passed.
             var user = new User("doctor") { FullName = "Ann" };
-            user.PrepareForInsert();
-            user.Guid = Guid.NewGuid();
-            user.SetPassword("secret");
-            using (Site.CreateConnection("test"))
-            {
-                Site.UserAdapter.InsertObject(user);
-                Site.UserAdapter.ValidateObject(user);
-            }
+            InsertUser(user, "secret");
 
             IUserAdministration users = ManagementDataAccess.UserAdministration;
             Assert.Contains(users.GetUsers(), (User u) => u.LogonName == "doctor");
@@ -157,15 +149,7 @@ namespace PELVOVAN.Tests.DataManagement
             ManagementDataAccess.Close();
             CeDataSiteFixture.CreateRadiologyGroupForTheAdministrator(InputDeviceType.Microphone);
             Assert.Equal(AuthenticationResult.Authenticated, ManagementDataAccess.Initialize("ADMINISTRATOR", "ADMINISTRATOR", out User administrator));
-            var user = new User("typist");
-            user.PrepareForInsert();
-            user.Guid = Guid.NewGuid();
-            user.SetPassword("secret");
-            using (Site.CreateConnection("test"))
-            {
-                Site.UserAdapter.InsertObject(user);
-                Site.UserAdapter.ValidateObject(user);
-            }
+            InsertUser(new User("typist"), "secret");
 
             // Both abort their jobs through the local cache, which nothing but the session holds.
             Assert.False(AppDataAccess.IsInitialized);
@@ -173,6 +157,21 @@ namespace PELVOVAN.Tests.DataManagement
             ManagementDataAccess.UserAdministration.RemoveUser("typist");
             Assert.Null(ManagementDataAccess.ReportingGroupAdministration.GetReportingGroup("Radiology"));
             Assert.False(ManagementDataAccess.UserAdministration.UserExists("typist"));
+        }
+
+        /// <summary>
+        /// What CreateUser does once the activation check has passed.
+        /// </summary>
+        private static void InsertUser(User user, string password)
+        {
+            user.PrepareForInsert();
+            user.Guid = Guid.NewGuid();
+            user.SetPassword(password);
+            using (Site.CreateConnection("test"))
+            {
+                Site.UserAdapter.InsertObject(user);
+                Site.UserAdapter.ValidateObject(user);
+            }
         }
 
         private static void Serialize<T>(T packageInfo, string path)
@@ -191,13 +190,7 @@ namespace PELVOVAN.Tests.DataManagement
             {
                 Site.TopicPackageAdapter.InsertObject(topic, false);
             }
-            string configuration = Path.GetTempFileName();
-            File.WriteAllLines(configuration, new[] { "[lm.bin]", "Flags=PelvovanSrPackageFile", "[rg.bin]", "Flags=PelvovanReportingGroupFile", "CopyOf=lm.bin" });
-            var fileSet = new FileSet("configuration", true);
-            fileSet.AddFileTransferInfo(new FileSet.FileTransferInfo { SourceFileSystemPath = configuration, DestinationServerPath = SapiConfiguration.GetConfigurationFileName(SRLanguage.DE_DE), FileDescription = "configuration" });
-            fileSet.AddFileTransferInfo(new FileSet.FileTransferInfo { SourceFileContent = new byte[] { 1, 2, 3 }, DestinationServerPath = "SRPackages\\DE_DE\\lm.bin", FileDescription = "lm" });
-            Site.PushFileSet(ref fileSet, true);
-            File.Delete(configuration);
+            CeDataSiteFixture.PushGermanConfiguration(Site);
 
             // Reporting groups and assignments
             IReportingGroupAdministration groups = ManagementDataAccess.ReportingGroupAdministration;
@@ -259,7 +252,7 @@ namespace PELVOVAN.Tests.DataManagement
             {
                 Site.DataCollectionAdapter.InsertObject(collected, false);
             }
-            fileSet = new FileSet("collected", true);
+            var fileSet = new FileSet("collected", true);
             fileSet.AddFileTransferInfo(new FileSet.FileTransferInfo { SourceFileContent = new byte[] { 4 }, DestinationServerPath = collected.DocumentPath, FileDescription = "collected" });
             Site.PushFileSet(ref fileSet, true);
             IDataCollection dataCollection = ManagementDataAccess.DataCollection;
