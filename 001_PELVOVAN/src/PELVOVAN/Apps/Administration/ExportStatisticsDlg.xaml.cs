@@ -204,10 +204,10 @@ namespace PELVOVAN.Apps.Administration
                 // later step writes under _destPath, so ZipFilesAndShowStatistics must run first.
                 if (dataCollectionsRadioButton.IsChecked == true)
                 {
-                    ZipFilesAndShowStatistics();
-
                     try
                     {
+                        ZipFilesAndShowStatistics();
+
                         msg = StringResourceHelper.GetString("ExportStatisticsDlg..EXPORTING.GRAMMAR.FILES");
 
                         // Invoke at Background priority lets pending rendering run, so the message
@@ -624,9 +624,9 @@ namespace PELVOVAN.Apps.Administration
                 catch (Exception ex)
                 {
                     PELVOVANContainer.CurrentLog.Error("ExportStatisticsDlg", ex);
-                    // If Statistics cannot be created, this only logs and returns. _destPath keeps
-                    // its previous value, and the caller still goes on to write the settings file.
-                    return;
+                    // If Statistics cannot be created, this logs and rethrows, so the caller
+                    // reports the error and does not write the settings file.
+                    throw;
                 }
 
                 foreach (string file in files)
