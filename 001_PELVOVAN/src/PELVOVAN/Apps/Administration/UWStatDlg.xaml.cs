@@ -58,7 +58,7 @@ namespace PELVOVAN.Apps.Administration
                 if (exportOccurrences == true)
                 {
                     occurrenceStreamWriter = new StreamWriter(occurrenceFile, false, System.Text.Encoding.UTF8);
-                    occurrenceStreamWriter.WriteLine("Reporting_Group;Grapheme;OccurrenceFileName;TextSurrounding");
+                    occurrenceStreamWriter.WriteLine("Reporting_Group;Status;Count;DetectedGrapheme;Last_time_detected;Occurrence_Count;TextSurrounding");
                 }
 
                 using (StreamWriter outputFileWriter = new StreamWriter(outputFile, false, System.Text.Encoding.UTF8))
