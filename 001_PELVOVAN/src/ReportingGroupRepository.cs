@@ -13,14 +13,17 @@ public sealed partial class ReportingGroupRepository : ResettableService {
     }
 
     /// <summary>
-    /// Lazily created, unsynchronized singleton; groups load once and stay cached until
+    /// Lazily created, unsynchronized singleton; groups load once successfully and stay cached until
     /// ClearInstance.
     /// </summary>
     public static ReportingGroupRepository GetInstance() {
         if (instance == null) {
             instance = new ReportingGroupRepository();
+        }
+
+        if (instance.groups == null) {
             // LoadGroups returns null after showing its error dialog, and GetGroups then hands
-            // back that null.
+            // back that null; the next GetInstance call loads again.
             instance.groups = instance.LoadGroups();
         }
 
@@ -61,10 +64,14 @@ public sealed partial class ReportingGroupRepository : ResettableService {
     public bool AddGroup(ReportingGroup group) {
         try {
             ApplicationLogger.LogMessage(StringLookup.jk(1707406966), null);
+            ReportingGroupRepository current = GetInstance();
             CentralRepositoryFactory.ReportingGroupAdministration.CreateReportingGroup(group);
             // The cache stores the group as read back by name from the repository, not the object
             // passed in.
-            GetInstance().groups.Add(CentralRepositoryFactory.ReportingGroupAdministration.GetReportingGroup(group.Name));
+            ReportingGroup added = CentralRepositoryFactory.ReportingGroupAdministration.GetReportingGroup(group.Name);
+            if (current.groups != null) {
+                current.groups.Add(added);
+            }
             return true;
         } catch (PELVOVANTopicPackageNotFoundException ex) {
             string message = StringResourceHelper.GetString(StringLookup.jk(1707407041));
@@ -94,7 +101,10 @@ public sealed partial class ReportingGroupRepository : ResettableService {
         try {
             ApplicationLogger.LogMessage(StringLookup.jk(1707407076), null);
             CentralRepositoryFactory.ReportingGroupAdministration.RemoveReportingGroup(group.Name);
-            GetInstance().groups.Remove(group);
+            ReportingGroupRepository current = GetInstance();
+            if (current.groups != null) {
+                current.groups.Remove(group);
+            }
         } catch (PELVOVANReportingGroupNotFoundException ex) {
             string message = StringResourceHelper.GetString(StringLookup.jk(1707406640));
             ApplicationLogger.ShowErrorDialog(ex, message, System.Windows.MessageBoxImage.Hand, true);
