@@ -45,12 +45,17 @@ public sealed class WorkflowInfoViewModel : ItemWrapper
     #endregion
     #region Static Methods
     /// <summary>
-    /// Reloads every workflow on each call. Throws NullReferenceException when the load fails and
-    /// returns null, and returns null when no DocumentId matches.
+    /// Reloads every workflow on each call. Returns null when the load fails, and returns null
+    /// when no DocumentId matches.
     /// </summary>
     public static WorkflowInfo FindWorkflowById(string documentIdString)
     {
-        return LoadWorkflowInfos().Find(delegate(WorkflowInfo wi)
+        List<WorkflowInfo> workflowInfos = LoadWorkflowInfos();
+        if (workflowInfos == null)
+        {
+            return null;
+        }
+        return workflowInfos.Find(delegate(WorkflowInfo wi)
                                                                 {
                                                                     return wi.DocumentId.ToString() == documentIdString;
                                                                 });
