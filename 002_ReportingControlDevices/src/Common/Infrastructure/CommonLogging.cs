@@ -26,7 +26,7 @@ namespace Common.Infrastructure {
             this.logTraceSource.Switch.Level = SourceLevels.Information;
             this.logTraceSource.Listeners.Clear();
 
-            this.logFileTextListener = new TextWriterTraceListener(this.logFileStream);
+            this.logFileTextListener = new TextWriterTraceListener();
             this.logTraceSource.Listeners.Add(this.logFileTextListener);
             Trace.AutoFlush = true;
         }
@@ -53,8 +53,10 @@ namespace Common.Infrastructure {
                                              TraceEventType.Information,
                                              logLine);
 
-			this.logFileTextListener.WriteLine(message);
-			this.logFileTextListener.Flush();
+			lock (this.logFileTextListener) {
+				this.logFileTextListener.WriteLine(message);
+				this.logFileTextListener.Flush();
+			}
 			log.Info(logLine);
 			
         }
@@ -73,7 +75,9 @@ namespace Common.Infrastructure {
             this.logFileTextListener.Close();            
 			
 			this.logFileTextListener.Dispose();			
-			this.logFileStream.Dispose();
+			if (this.logFileStream != null) {
+				this.logFileStream.Dispose();
+			}
         }
     }
 }
