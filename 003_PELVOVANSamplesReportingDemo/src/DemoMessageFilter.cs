@@ -59,8 +59,13 @@ namespace PELVOVAN.Samples.ReportingDemo
         public int RetryRejectedCall(IntPtr taskCallee, uint tickCount, uint rejectType)
         {
             System.Diagnostics.Trace.WriteLine("DemoMessageFilter: RetryRejectedCall");
-            // Asks COM to retry the rejected call after 100 milliseconds.
-            return 100;
+            // Asks COM to retry after 100 milliseconds when the server asks to retry later;
+            // otherwise the call is cancelled.
+            if (rejectType == 2) //SERVERCALL_RETRYLATER
+            {
+                return 100;
+            }
+            return -1;
         }
 
         public int MessagePending(IntPtr taskCallee, uint tickCount, uint pendingType)
