@@ -136,7 +136,7 @@ namespace PELVOVAN.Samples.ReportingDemo
                     XmlReader xmlReader = XmlReader.Create(memstream);
 
                     XmlSerializer serializerFilterDataList = 
-                        XmlSerializer.FromTypes(new Type[] { typeof(List<FilterData>) })[0];
+                        new XmlSerializer(typeof(List<FilterData>));
 
                     retval = (List<FilterData>)serializerFilterDataList.Deserialize(xmlReader);
                     return retval;
