@@ -120,14 +120,23 @@ namespace PELVOVAN.Samples.ReportingDemo
         }
 
         /// <summary>
-        /// Exceptions from Activate propagate to the caller; the local flag is updated only after
-        /// the backend call returns.
+        /// Exceptions from Activate are reported in a message box; the local flag is updated only
+        /// after the backend call succeeds.
         /// </summary>
         private void HandleGrammarActivation(bool activate)
         {
             var currentItem = (GrammarData)_grammarListView.SelectedItem;
 
-            _reporting.Grammars.Activate(currentItem.PELVOVANId, activate);
+            try
+            {
+                _reporting.Grammars.Activate(currentItem.PELVOVANId, activate);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(
+                    String.Format("Failed to change grammar activation.\nReason: {0}", ex.Message));
+                return;
+            }
 
             // Updates the shared GrammarData so the list reflects the new state without reloading.
             currentItem.IsActivated = activate;
