@@ -40,6 +40,7 @@ namespace PELVOVAN.Samples.ReportingDemo
                     // Replacing the result range with an empty string clears what the field shows
                     // and leaves its code range as it is.
                     replaceMethodInfo.Invoke(subDocument, new[] { rslt.ResultRange, string.Empty });
+                    rslt.ResultRange.EndUpdateDocument(subDocument);
                     // ReSharper disable once PossibleInvalidCastException
                     ((dynamic)c).EndUpdate();
                 }
@@ -73,7 +74,8 @@ namespace PELVOVAN.Samples.ReportingDemo
                     var txt = (string)((dynamic)c).Document.GetText(rslt.CodeRange);
                     // Only the result range is replaced, so the field code is kept and each field
                     // shows the text for its current counter value.
-                    replaceMethodInfo.Invoke(subDocument, new[] { rslt.ResultRange, GetReplacementText(i++) });
+                    replaceMethodInfo.Invoke(subDocument, new[] { rslt.ResultRange, GetReplacementText(i) });
+                    rslt.ResultRange.EndUpdateDocument(subDocument);
                     
                     // ReSharper disable once PossibleInvalidCastException
                     ((dynamic)c).EndUpdate();
