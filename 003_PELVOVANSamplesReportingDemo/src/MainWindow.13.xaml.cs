@@ -60,7 +60,7 @@ namespace PELVOVAN.Samples.ReportingDemo
 					// variable loop, so every field gets its own batch.
 					objDocument.BeginUpdate(); // lock the document before changing the field
 
-					objDXField.ResultRange.BeginUpdateDocument();
+					var objSubDocument = objDXField.ResultRange.BeginUpdateDocument();
 
 					string strFieldCode = objDocument.GetText(objDXField.CodeRange);
 
@@ -91,6 +91,7 @@ namespace PELVOVAN.Samples.ReportingDemo
 							Trace.WriteLine($"UpdateDXFields - updated field {intIntFieldCounter} (before EndUpdate): code: {strFieldCode}, result: {strFieldResult}");
 						}
 					}
+					objDXField.ResultRange.EndUpdateDocument(objSubDocument);
 					objDocument.EndUpdate(); // unlock the document after the update
 
 					// The code and result are read again after EndUpdate because the text traced
@@ -217,6 +218,8 @@ namespace PELVOVAN.Samples.ReportingDemo
 
 				#region change hidden content
 
+				objDocument.BeginUpdate();
+
 				foreach (String strBookmarkName in arrFieldNamesAccodingToChance)
 				{
 					// One REF field is placed at the document start with its result hidden and a
@@ -232,7 +235,7 @@ namespace PELVOVAN.Samples.ReportingDemo
 					methodInfo.Invoke(objDocument, new object[] { objVisibleField.ResultRange, $"{strBookmarkName}.{strNextField}" });
 				}
 
-				// There is no BeginUpdate in this region that matches this call.
+				// Ends the batch begun at the start of this region.
 				objDocument.EndUpdate();
 
 				#endregion
