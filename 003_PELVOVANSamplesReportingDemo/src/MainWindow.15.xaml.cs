@@ -166,6 +166,16 @@ namespace PELVOVAN.Samples.ReportingDemo
                     }
 
                 }
+                else
+                {
+                    // No speech document was chosen, so the "Word" element bound earlier and its
+                    // control entry are released again.
+                    _reporting.ReleaseSpeechEnabledUIElement("Word");
+                    foreach (var control in _controlList.Where(c => c.ControlIdentifier == "Word").ToList())
+                    {
+                        _controlList.Remove(control);
+                    }
+                }
             }
         }
 
