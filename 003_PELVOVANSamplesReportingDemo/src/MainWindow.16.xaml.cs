@@ -296,7 +296,7 @@ namespace PELVOVAN.Samples.ReportingDemo
                     // The devices are matched by their previous names against what the new remote
                     // session offers. If no match is found, the options dialog lets the user pick
                     // devices instead of assigning them.
-                    if (!ValidateAndMatchAudioDevices(audioSource.Name, playbackDevice.Name, out selectedAudioSource, out selectedPlaybackDevice))
+                    if ((audioSource == null) || (playbackDevice == null) || !ValidateAndMatchAudioDevices(audioSource.Name, playbackDevice.Name, out selectedAudioSource, out selectedPlaybackDevice))
                     {
                         OpenOptionsDlg(this, null);
                     }
