@@ -1031,10 +1031,11 @@ namespace PELVOVAN.Samples.ReportingDemo
           }
           catch (Exception ex)
           {
-            // After any other failure, execution continues with sd still null, so the save below
-            // ends in the generic error message.
+            // After any other failure, the message is shown and nothing is saved, so an existing
+            // file stays untouched.
             Trace.WriteLine(ex.Message);
             MessageBox.Show(ex.Message);
+            return;
           }
 
           try
