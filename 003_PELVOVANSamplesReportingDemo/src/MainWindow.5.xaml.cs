@@ -59,9 +59,9 @@ namespace PELVOVAN.Samples.ReportingDemo
                     break;
                 }
 
-                // Description is used as a regex pattern unescaped, so characters such as
-                // parentheses in it change what matches.
-                Match match = Regex.Match(waveInCaps.ProductName, _reporting.AudioSource.Description + @" *\([0-9 -]*");
+                // Description is escaped before use in the pattern, so characters such as
+                // parentheses in it are matched literally.
+                Match match = Regex.Match(waveInCaps.ProductName, Regex.Escape(_reporting.AudioSource.Description) + @" *\([0-9 -]*");
                 if (match.Success)
                 {
                     // What is left after removing the "Description (" prefix is compared with Name
