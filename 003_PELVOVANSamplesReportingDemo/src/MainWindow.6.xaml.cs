@@ -31,9 +31,8 @@ namespace PELVOVAN.Samples.ReportingDemo {
                 }
 
                 // Device names may carry a suffix such as " (2- " after the description. The
-                // description is used as a regex pattern, so any regex characters in it take
-                // effect.
-                Match match = Regex.Match(waveOutCaps.ProductName, _reporting.PlaybackDevice.Description + " *\\([0-9 -]*");
+                // description is escaped, so any regex characters in it match literally.
+                Match match = Regex.Match(waveOutCaps.ProductName, Regex.Escape(_reporting.PlaybackDevice.Description) + " *\\([0-9 -]*");
                 if (match.Success)
                 {
                     string strippedCapName = waveOutCaps.ProductName.Replace(match.Value, string.Empty);
@@ -81,9 +80,9 @@ namespace PELVOVAN.Samples.ReportingDemo {
 
                 // Position is scaled by the ratio of byte rates so playback resumes at the same
                 // time offset in the converted stream. Example: 88200 bytes at 44100 bytes/s in
-                // the source, with the device at 176400 bytes/s, gives 352800. The division comes
-                // first, so with integer byte rates any part of a second is dropped.
-                _workingInstructionPlaybackStream.Position = (long)(_workingInstructionStream.Position / GetWorkingInstructionWaveFormat().AverageBytesPerSecond * GetNativeWaveFormat().AverageBytesPerSecond);
+                // the source, with the device at 176400 bytes/s, gives 352800. The ratio is
+                // computed in floating point, so any part of a second is kept.
+                _workingInstructionPlaybackStream.Position = (long)((double)_workingInstructionStream.Position / GetWorkingInstructionWaveFormat().AverageBytesPerSecond * GetNativeWaveFormat().AverageBytesPerSecond);
                 _waveOut.Init(_workingInstructionPlaybackStream);
             }
 
