@@ -42,7 +42,8 @@ namespace PELVOVAN.Samples.ReportingDemo
             {
                 // Move the stream to the chosen time, converted from milliseconds to a byte offset
                 // at the average byte rate.
-                _workingInstructionStream.Position = ((long)(dlg.WIPosition / 1000.0 * GetWorkingInstructionWaveFormat().AverageBytesPerSecond));
+                long position = ((long)(dlg.WIPosition / 1000.0 * GetWorkingInstructionWaveFormat().AverageBytesPerSecond));
+                _workingInstructionStream.Position = position - position % GetWorkingInstructionWaveFormat().BlockAlign;
             }
         }
 
