@@ -44,7 +44,7 @@ namespace PELVOVAN.Samples.ReportingDemo
             // captured audio after appending the new data...
             long written = _waveInBufferStream.Position;
             _waveInBufferStream.Seek(0x0, SeekOrigin.End);
-            _waveInBufferStream.Write(e.Buffer, 0x0, e.Buffer.Length);
+            _waveInBufferStream.Write(e.Buffer, 0x0, e.BytesRecorded);
             // Restoring the saved position lets the next read start at data that has not been
             // consumed yet, rather than at the end.
             _waveInBufferStream.Position = written;
