@@ -141,6 +141,7 @@ namespace ReportingControlDevices
                 case "PLAY OFF":
                 case "FF OFF":
                 case "REW OFF":
+                case "REV OFF":
                 case "REC OFF":
                 case "STOP ON":
                     handler(this, new OlympusButtonEventArgs { EventId = OlympusEventId.Stop });
