@@ -58,10 +58,15 @@ namespace PELVOVAN.Samples.ReportingDemo
         {
             get
             {
+                if (this.lbWordDocuments.SelectedItem == null)
+                {
+                    return null;
+                }
+
                 if (_isWordDocument)
                 {
                     // Documents are matched by displayed name, so with duplicate names the first
-                    // match is returned; SelectedItem null throws here.
+                    // match is returned; with no selection null is returned above.
                     MsWord.Document selectedDoc =
                             (from document in _documents.OfType<MsWord.Document>()
                              where document.Name == this.lbWordDocuments.SelectedItem.ToString()
