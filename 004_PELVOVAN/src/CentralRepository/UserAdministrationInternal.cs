@@ -514,8 +514,7 @@ namespace PELVOVAN.CentralRepository
         }
 
         /// <summary>
-        /// The result starts as UserNotFound and is never reassigned from the backend call, so this
-        /// method always returns UserNotFound.
+        /// The result starts as UserNotFound and is replaced by the result of the backend call.
         /// </summary>
         internal AuthenticationResult AuthenticateUser(string logonName, string password, out User out_User)
         {
@@ -523,7 +522,7 @@ namespace PELVOVAN.CentralRepository
             AuthenticationResult returnValue = AuthenticationResult.UserNotFound;
 
             PELVOVAN.Internal.DataManagement.SharedClasses.User ret_User = null;
-            ManagementApiCheck.ThreadSafetyCheckAndPelvovanExceptionMapping(() => _managementUserAdministration.AuthenticateUser(logonName, password, out ret_User), "Failed to authenticate user");
+            ManagementApiCheck.ThreadSafetyCheckAndPelvovanExceptionMapping(() => returnValue = _managementUserAdministration.AuthenticateUser(logonName, password, out ret_User), "Failed to authenticate user");
 
             // If the backend leaves ret_User null, the User constructor throws
             // ArgumentNullException here.
