@@ -130,7 +130,17 @@ namespace PELVOVAN.Internal
         // already thrown.
         ThreadPool.UnsafeRegisterWaitForSingleObject(
                                                       waitHandle,
-                                                      new WaitOrTimerCallback(delegate(Object state, bool timedOut) { function.EndInvoke(ar); }),
+                                                      new WaitOrTimerCallback(delegate(Object state, bool timedOut)
+                                                      {
+                                                        try
+                                                        {
+                                                          function.EndInvoke(ar);
+                                                        }
+                                                        catch (Exception ex)
+                                                        {
+                                                          PELVOVANContainer.CurrentLog.Warn("The timed out operation ended with an exception : " + ex.Message);
+                                                        }
+                                                      }),
                                                       null,
                                                       -1,
                                                       true
