@@ -141,8 +141,8 @@ namespace PELVOVAN.Reporting
 
                         // the following structure is required for handling words that extend over separate ranges (e.g. corrections)
                         List<List<SpeechRange>> rangeGroupsOfConsecutiveSpeechRanges = new List<List<SpeechRange>>();
-                        // A trailing run of speech ranges after the last non-speech range is never
-                        // added to the groups, so it is not searched in this pass.
+                        // A trailing run of speech ranges after the last non-speech range is
+                        // added as a final group after the loop, so it is searched as well.
                         List<SpeechRange> consecutiveSpeechRanges = new List<SpeechRange>();
 
                         // ranges are processed in groups of consecutive rcg ranges
@@ -160,6 +160,11 @@ namespace PELVOVAN.Reporting
                                 rangeGroupsOfConsecutiveSpeechRanges.Add(consecutiveSpeechRanges);
                                 consecutiveSpeechRanges = new List<SpeechRange>();
                             }
+                        }
+
+                        if (consecutiveSpeechRanges.Count > 0)
+                        {
+                            rangeGroupsOfConsecutiveSpeechRanges.Add(consecutiveSpeechRanges);
                         }
 
                         // now the anonymization is applied to the concatenated rcg texts of each group separately
