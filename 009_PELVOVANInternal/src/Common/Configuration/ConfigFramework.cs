@@ -251,10 +251,9 @@ namespace PELVOVAN.Internal.Common.Configuration
                                 var iniFilenameWithLocalRepoPath = Path.Combine(LocalFileRepository, attrNow.IniFileName);
 
                                 // A missing file is fatal only for the default INI name. A missing
-                                // optional file is skipped without an error. Its settings then
-                                // fail later in GetIniFile, which is called from
-                                // getTypeSpecificString below, because iniFiles has no entry for
-                                // that file.
+                                // optional file is skipped without an error. Its settings are not
+                                // cached below and fail later in GetIniFile when read, because
+                                // iniFiles has no entry for that file.
                                 if (!File.Exists(iniFilenameWithLocalRepoPath))
                                 {
                                     var msg = string.Format(p.ku(1367469208), iniFilenameWithLocalRepoPath,
@@ -293,6 +292,12 @@ namespace PELVOVAN.Internal.Common.Configuration
                     {
                         throw new PELVOVANInternalErrorException(string.Format(
                             p.ku(1367469843), attrNow.IniFileName));
+                    }
+
+                    // settings of an optional file that was not found are not cached
+                    if (!iniFiles.ContainsKey(attrNow.IniFileName))
+                    {
+                        continue;
                     }
 
                     // at this point the current value determination logic takes place
@@ -885,7 +890,7 @@ namespace PELVOVAN.Internal.Common.Configuration
         /// <summary>
         /// Initialize must have run first. Unlike the getters, this method does not initialise on
         /// demand. The value is stored as given, with no encryption, even for an encrypted setting.
-        /// A null value clears the cached entry and deletes the key from the file.
+        /// A null value resets the cached entry to the default and deletes the key from the file.
         /// </summary>
         internal static void SetValue(Guid guid, string value)
         {
@@ -907,7 +912,7 @@ namespace PELVOVAN.Internal.Common.Configuration
                 // even if the INI write throws.
                 if (!setting.Volatile)
                 {
-                    localValues[guid] = value;
+                    localValues[guid] = value ?? setting.DefaultValue;
                 }
 
                 setValueToIni(setting, value);
