@@ -21,9 +21,9 @@ namespace PELVOVAN.Internal.Common.Configuration
             // A missing key falls back to true here, so Speex is used unless the ini says
             // otherwise.
             useSpeex = ConfigFramework.TryGetBool(new Guid("56e2fb35-79d2-41d0-aac5-09e9ff9c7ff9")) ?? true;
-            // When the key is missing, this line falls back to true, not to the false given in the
-            // attribute below, so sound is dumped unless the ini turns it off.
-            dumpSoundDuringRecord = ConfigFramework.TryGetBool(new Guid("078b466f-81e9-485f-9881-6f640d83e350")) ?? true;
+            // When the key is missing, this line falls back to false, as given in the attribute
+            // below, so sound is dumped only if the ini turns it on.
+            dumpSoundDuringRecord = ConfigFramework.TryGetBool(new Guid("078b466f-81e9-485f-9881-6f640d83e350")) ?? false;
             logSpeiHypothesisDetails = ConfigFramework.GetBool(new Guid("2636fe3a-0664-4037-a82b-2e693eeb1b81"));
             // Holds the raw keyword list as read; no splitting or trimming happens here.
             logDetails = ConfigFramework.GetString(new Guid("45ECA38A-1322-4D22-BDBD-6CB4681839DA"));
