@@ -68,12 +68,10 @@ namespace PELVOVAN.Internal.Common
         [SuppressMessage("Microsoft.Design", "CA1063:ImplementIDisposableCorrectly", Justification = "Dispose fuse")]
         ~CsvWriter()
         {
-            // Dispose object, dispose can be call multiple times.
-            this.Dispose();
+            // The writer and stream are not touched here; they may already have been finalized.
 
-           // Dispose clears both fields, so it is a no-op when called again; the finalizer runs
-           // only if Dispose was never called, because Dispose suppresses finalization, and the
-           // leak is then reported.
+           // The finalizer runs only if Dispose was never called, because Dispose suppresses
+           // finalization, and the leak is then reported.
            PELVOVANObjectNotDisposedException.NotifyNotDisposed(this);
         }
 
@@ -154,9 +152,8 @@ namespace PELVOVAN.Internal.Common
             // The line break comes before the record, so a record written before any header would
             // leave the file starting with an empty line.
             this._csvWriter.WriteLine();
-            // OfType<object> skips null elements, so a null value drops its column instead of
-            // writing an empty field, and later columns shift left.
-            this._csvWriter.Write(string.Join(RecordSep, fieldValues.OfType<object>().Select(x => _AsCsvFieldValue(x))));
+            // Cast<object> keeps null elements, so a null value is written as an empty field.
+            this._csvWriter.Write(string.Join(RecordSep, fieldValues.Cast<object>().Select(x => _AsCsvFieldValue(x))));
         }
 
         /// <summary>
