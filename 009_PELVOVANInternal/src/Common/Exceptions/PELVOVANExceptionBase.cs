@@ -102,6 +102,8 @@ namespace PELVOVAN.Internal.Common.Exceptions
         public PELVOVANExceptionBase(string message, Exception innerException, Level level)
             : base(message, innerException)
         {
+            this.Guid = System.Guid.NewGuid();
+            this.CreationTime = DateTime.Now;
             // A null level turns logging off; the bool constructor passes null when writeToLog is
             // false.
             if (level != null)
