@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using PELVOVAN.Common;
 
@@ -66,11 +67,25 @@ namespace PELVOVAN.Internal.Common
 			processName = proc.ProcessName;
 			processId = proc.Id;
 			sessionId = proc.SessionId;
-			mainModule = proc.MainModule;
+			try
+			{
+				mainModule = proc.MainModule;
+			}
+			catch (Win32Exception)
+			{
+				mainModule = null;
+			}
 			startTime = proc.StartTime;
             // Returns a system specific value for address of the first loaded module (or executable file) of the process.
             // Although defined as a system-specific base address in WinDbg they ALL return the name and file path for the executable file of the process.  
-            fileName = proc.Modules[0].FileName;
+            try
+            {
+                fileName = proc.Modules[0].FileName;
+            }
+            catch (Win32Exception)
+            {
+                fileName = null;
+            }
 			
 			// get the correct machine name, if it has not been set yet
 			machineName = proc.MachineName;
