@@ -241,6 +241,7 @@ namespace PELVOVAN.Internal.Common.RichText
         public RtfParser(string rtfText)
         {
             this._rtfText = rtfText;
+            this._encoding = Encoding.ASCII;
             this._showFieldResults = true;
             this._showTableRowDelimiter = true;
         }
@@ -424,7 +425,7 @@ namespace PELVOVAN.Internal.Common.RichText
                                 {
                                     if (anchorKeyBuilder.ToString().StartsWith("<v:testFirstAssociativeList"))
                                     {
-                                        var match = Regex.Match(anchorKeyBuilder.ToString(), "<*:(\\w+) .+>");
+                                        var match = Regex.Match(anchorKeyBuilder.ToString(), "<*:(?<id>\\w+) .+>");
                                         if (match.Success)
                                         {
                                             // The range spans the tag from '<' through '>', with
