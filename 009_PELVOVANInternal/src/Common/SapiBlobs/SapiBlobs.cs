@@ -804,7 +804,7 @@ namespace PELVOVAN.Internal.Common.SapiBlobs
                             // 0xC0 skips 3 bytes and 0x00 skips 1.
                             byte x = nodes[loop];
                             byte mask = 128;
-                            while ((x & mask) == mask)
+                            while (mask != 0 && (x & mask) == mask)
                             {
                                 ++loop;
                                 mask >>= 1;
@@ -863,7 +863,7 @@ namespace PELVOVAN.Internal.Common.SapiBlobs
                         {
                             byte x = nodes[loop];
                             byte mask = 128;
-                            while ((x & mask) == mask)
+                            while (mask != 0 && (x & mask) == mask)
                             {
                                 ++loop;
                                 mask >>= 1;
@@ -892,7 +892,7 @@ namespace PELVOVAN.Internal.Common.SapiBlobs
                         {
                             byte x = nodes[loop];
                             byte mask = 128;
-                            while ((x & mask) == mask)
+                            while (mask != 0 && (x & mask) == mask)
                             {
                                 ++loop;
                                 mask >>= 1;
@@ -1327,6 +1327,15 @@ namespace PELVOVAN.Internal.Common.SapiBlobs
         public override void SetLength(long value)
         {
             baseStream.SetLength(value);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && xorBytes > 0)
+            {
+                Flush();
+            }
+            base.Dispose(disposing);
         }
 
         private Stream baseStream;
