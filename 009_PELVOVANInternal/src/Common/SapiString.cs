@@ -18,7 +18,7 @@ namespace PELVOVAN.Internal.Common
         /// <summary>
         /// Vertical tab is turned into a newline. The first Replace leaves the text unchanged.
         /// </summary>
-        public string ToString()
+        public override string ToString()
         {
             return text.Replace('\n', '\n').Replace('\x0B', '\n');
         }
