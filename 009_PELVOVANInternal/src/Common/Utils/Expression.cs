@@ -453,8 +453,8 @@ namespace PELVOVAN.Internal.Common.Utils
         private LanguageElement[] Tokenize(string input)
         {
             // The text is read one token at a time. tokenizerPosition is the absolute offset of
-            // the unread rest. The loop ends at the end of the input, or at the first character no
-            // rule recognizes; text from there on is not part of the expression.
+            // the unread rest. The loop ends at the end of the input. A character no rule
+            // recognizes throws a PELVOVANParserException.
             List<LanguageElement> elementList = new List<LanguageElement>();
             LanguageElement next = null;
             int tokenizerPosition = 0;
@@ -668,7 +668,7 @@ namespace PELVOVAN.Internal.Common.Utils
             }
 
             // nothing found
-            return null;
+            throw new PELVOVAN.Internal.Common.Exceptions.PELVOVANParserException(string.Format(PELVOVAN.Internal.Common.Resources.ExcInvalidOperatorIdentifier, position, input[0]), expressionString, position);
         }
 
         /// <summary>
@@ -840,6 +840,10 @@ namespace PELVOVAN.Internal.Common.Utils
 
             // If the first argument is a string then always do a string comparison.
             TypeCode ct = t1 == TypeCode.String ? TypeCode.String : GetTypeCode(new object[] { value1, value2 });
+            if ((t1 == TypeCode.Single || t2 == TypeCode.Single) && ct != TypeCode.String && ct != TypeCode.Decimal)
+            {
+                ct = TypeCode.Double;
+            }
 
             switch (ct)
             {
