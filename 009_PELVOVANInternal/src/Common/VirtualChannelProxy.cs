@@ -224,8 +224,15 @@ namespace PELVOVAN.Internal.Common
                                 {
                                     // ReleaseMutex must run on the thread that created the mutex,
                                     // and SystemEvents may raise this on another thread, where it
-                                    // would throw.
-                                    mutex.ReleaseMutex();
+                                    // throws; the handle is still closed below.
+                                    try
+                                    {
+                                        mutex.ReleaseMutex();
+                                    }
+                                    catch (ApplicationException)
+                                    {
+                                        // Not owned by this thread; disposing closes the handle.
+                                    }
                                     mutex.Dispose();
                                     mutex = null;
                                 }
