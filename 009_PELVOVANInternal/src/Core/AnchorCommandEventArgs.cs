@@ -10,11 +10,27 @@ namespace PELVOVAN.Internal.Core
         [DataMember]
         public Guid Id { get; set; }
 
+        private bool _deserializing;
+
+        [OnDeserializing]
+        private void OnDeserializingAnchor(StreamingContext context)
+        {
+            _deserializing = true;
+        }
+
+        [OnDeserialized]
+        private void OnDeserializedAnchor(StreamingContext context)
+        {
+            _deserializing = false;
+        }
+
         [DataMember]
         public override PELVOVANPhraseInfo PhraseInfo
         {
             set
             {
+                if (_deserializing)
+                    return;
                 PELVOVANContainer.CurrentLog.Error("PhraseInfo must be set by the anchors");
                 throw new InvalidOperationException("PhraseInfo must be set by the anchors");
             }
@@ -25,6 +41,8 @@ namespace PELVOVAN.Internal.Core
         {
             set
             {
+                if (_deserializing)
+                    return;
                 PELVOVANContainer.CurrentLog.Error("SpeechDisplayAttribute must be set by the anchors");
                 throw new InvalidOperationException("SpeechDisplayAttribute must be set by the anchors");
             }
