@@ -248,12 +248,9 @@ namespace PELVOVAN.Internal.Core.AudioCodec
                         intercomBlockAlign,
                         fmtSampleRatePcm16bitSpeex.BitsPerSample);
 
-                    // The memory stream is disposed as soon as the resampler is built, so the
-                    // resampler is handed a stream that is already disposed.
-                    using (var pcmStream = new WaveMemoryStream(sourceData, sourceDataFormat))
-                    {
-                        sourceStream = new ResamplerDmoStream(pcmStream, resampleDecodedFormat);
-                    }
+                    // The memory stream is handed to the resampler and stays open while it is read.
+                    var pcmStream = new WaveMemoryStream(sourceData, sourceDataFormat);
+                    sourceStream = new ResamplerDmoStream(pcmStream, resampleDecodedFormat);
                 }
                 else
                 {
