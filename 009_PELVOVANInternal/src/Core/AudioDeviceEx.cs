@@ -160,7 +160,7 @@ namespace PELVOVAN.Internal.Core {
 
             foreach (ManagementObject queryObj in collection)
             {
-              return (uint) queryObj.GetPropertyValue("OSArchitecture") != 1;
+              return Convert.ToString(queryObj.GetPropertyValue("OSArchitecture")).Contains("32");
             }
 
             collection.Dispose();
