@@ -66,7 +66,7 @@ namespace PELVOVAN.Internal.Core {
 				else {
 					_setLocalVolume(value);
 				}
-			    PELVOVANContainer.CurrentLog.Info(string.Format("Volume is now: DeviceName = {0}, Mute = {1} ; Volume = {2}", cap_mixer.DeviceName, cap_mixer.Mute, cap_mixer.Volume));
+			    PELVOVANContainer.CurrentLog.Info(string.Format("Volume is now: DeviceName = {0}, Mute = {1} ; Volume = {2}", cap_mixer.DeviceName, cap_mixer.Mute, GetLocalVolume()));
 			}
 		}
 
