@@ -382,8 +382,6 @@ namespace PELVOVAN.Internal.Core
                             string errorCode = "ErrorInAudioRecorderThreadProcedure";
                             PELVOVANContainer.CurrentLog.Error("AudioRecorder: recordingThreadMethod error: " + errorCode, ex);
 
-                            this.ResetPartialInitializedRecording(errorCode);
-
                             var mmException = ex as MmException;
 
                             // but we don't stop recording for some cases, for example
@@ -426,6 +424,8 @@ namespace PELVOVAN.Internal.Core
                                     PELVOVANContainer.CurrentLog.Info(string.Format("AudioRecorder: Exception trying to unprepare buffers {0}", innerEx.Message));
                                 }
                             }
+
+                            this.ResetPartialInitializedRecording(errorCode);
 
                             captureException = ex;
                         }
@@ -536,7 +536,7 @@ namespace PELVOVAN.Internal.Core
         public void Dispose()
         {
             // only stop the thread if it is actually running
-            if ((this.recordingThread != null) && (this.recordingThread.ThreadState == System.Threading.ThreadState.Running))
+            if ((this.recordingThread != null) && this.recordingThread.IsAlive)
             {
                 this.StopRecording();
             }
@@ -573,9 +573,9 @@ namespace PELVOVAN.Internal.Core
             // Start the recording in its own thread to prevent recording from affecting speech recognition.
             lock (Lock)
             {
-                // The check accepts only Running, the same way Dispose does, so a thread blocked
-                // in its wait does not count as running here.
-                if ((this.recordingThread != null) && (this.recordingThread.ThreadState == System.Threading.ThreadState.Running))
+                // The check accepts any live thread, the same way Dispose does, so a thread blocked
+                // in its wait counts as running here.
+                if ((this.recordingThread != null) && this.recordingThread.IsAlive)
                 {
                     PELVOVANContainer.CurrentLog.Error("RecordingAlreadyRunning");
                     throw new InvalidOperationException("RecordingAlreadyRunning");
@@ -778,10 +778,13 @@ namespace PELVOVAN.Internal.Core
             {
                 RecordingStoppedEventArgs args = new RecordingStoppedEventArgs()
                 {
-                    Exception = captureException,
-                    RecordedBytes = this.dataTotalSizeInBytes.TotalSizeInBytes(),
-                    RecordingTime = this.dataTotalSizeInBytes.TotalRecordingTime()
+                    Exception = captureException
                 };
+                if (this.dataTotalSizeInBytes != null)
+                {
+                    args.RecordedBytes = this.dataTotalSizeInBytes.TotalSizeInBytes();
+                    args.RecordingTime = this.dataTotalSizeInBytes.TotalRecordingTime();
+                }
                 this.FireRecordingStoppedEvent(args);
             }
             catch (Exception ex)
