@@ -28,7 +28,7 @@ namespace PELVOVAN.Internal.Core.AudioStreams
             // Do some format checks to ensure we can handle it
             if (sourceStream.Format.Encoding != WaveFormatEncoding.Pcm)
             {
-                // Every later step treats each source block as a 16-bit little-endian sample, so
+                // Every later step treats each source block as an 8-bit or 16-bit PCM sample, so
                 // non-PCM input is rejected here.
                 throw new NotSupportedException("AudioConversionStreamFloat: Can only convert from PCM formats.");
             }
@@ -92,7 +92,9 @@ namespace PELVOVAN.Internal.Core.AudioStreams
             {
                 // A trailing odd byte in readBytes would make this read past the data returned.
                 // ToInt16 then reads stale zero bytes, or throws at the end of the array.
-                short bits = BitConverter.ToInt16(sourceBuffer, readOffset);
+                short bits = BaseStream.Format.BitsPerSample == 8
+                    ? (short)((sourceBuffer[readOffset] - 128) << 8)
+                    : BitConverter.ToInt16(sourceBuffer, readOffset);
 
                 // Performing the conversion to floating point equivalent
                 float floatNum = (float)bits / (float)32767;
