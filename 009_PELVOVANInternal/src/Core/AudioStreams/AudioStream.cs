@@ -250,12 +250,12 @@ namespace PELVOVAN.Internal.Core.AudioStreams
             }
 
             // The position is rounded to the nearest block boundary, with ties rounding up. With
-            // BlockAlign 4, position 5 becomes 4 and position 6 becomes 8. Rounding up at the end
-            // of data can give a value beyond Length.
+            // BlockAlign 4, position 5 becomes 4 and position 6 becomes 8. Where rounding up would
+            // go beyond Length, the position is rounded down instead.
             long extraBytes = newpos % pelvovanAudioData.Format.BlockAlign;
             if (extraBytes > 0)
             {
-                if (extraBytes < (pelvovanAudioData.Format.BlockAlign / 2))
+                if (extraBytes < (pelvovanAudioData.Format.BlockAlign / 2) || newpos + (pelvovanAudioData.Format.BlockAlign - extraBytes) > Length)
                 {
                     newpos = newpos - extraBytes;
                 }
