@@ -236,13 +236,14 @@ namespace PELVOVAN.Internal.Core.AudioStreams
                 // Padding
                 int blockAlignedSize = (destinationCodingFormat.BlockAlign * sourceCodingFormat.AverageBytesPerSecond) /
                     destinationCodingFormat.AverageBytesPerSecond;
-                if (pad)
+                bool isLastChunk = pad && todo <= acmStreamHeader.SourceBuffer.Length;
+                if (isLastChunk)
                 {
-                    // Padding uses the total count, not this chunk, to round the input up to a
+                    // Padding uses this last chunk's size to round the input up to a
                     // whole output block. It is capped at the buffer size.
-                    if (count % blockAlignedSize > 0)
+                    if (toConvert % blockAlignedSize > 0)
                     {
-                        int bytesToAdd = blockAlignedSize - (count % blockAlignedSize);
+                        int bytesToAdd = blockAlignedSize - (toConvert % blockAlignedSize);
                         PELVOVANContainer.CurrentLog.Debug(
                             string.Format("ConversionStreamAcm.Write: Padding. Adding {0} bytes", bytesToAdd));
                         toConvert = toConvert + bytesToAdd;
@@ -254,7 +255,13 @@ namespace PELVOVAN.Internal.Core.AudioStreams
                 int destinationBytesConverted = acmStreamHeader.Convert(
                     toConvert,              // Bytes in 
                     out converted,  // Bytes converted
-                    pad);
+                    isLastChunk);
+
+                if (converted == 0)
+                {
+                    throw new PELVOVANInternalErrorException(
+                        "ConversionStreamAcm.Write: The codec consumed no input bytes.");
+                }
 
                 if (converted != toConvert)
                 {
