@@ -60,7 +60,7 @@ namespace PELVOVAN.Internal.Core.DataTransferObjects
 
         public override bool Equals(object obj) => obj is PELVOVANWord other && this == other;
 
-        public override int GetHashCode() => base.GetHashCode();
+        public override int GetHashCode() => grapheme?.Trim().GetHashCode() ?? 0;
 
         /// <summary>
         /// Copies of this struct share one list, so trimmed pronunciations show in every copy, but
