@@ -74,7 +74,7 @@ namespace PELVOVAN.Internal.Core
             }
         }
 
-        private static readonly Regex AnchorTagRegex = new Regex(@"<(\w+)[^>]*>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        private static readonly Regex AnchorTagRegex = new Regex(@"<anchor\b(?:\s+(?<Name>\w+)\s*=\s*(?:""(?<Value>[^""]*)""|'(?<Value>[^']*)'))*\s*>(?=(?<2>.*?)(?<1></anchor>))", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
         /// <summary>
         /// Non-greedy and Singleline, so it matches the first anchor, even across lines, up to its
