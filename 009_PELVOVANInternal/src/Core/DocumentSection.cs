@@ -310,6 +310,7 @@ namespace PELVOVAN.Internal.Core
                             string textRangeText = currentRange.Text;
                             int index = this._ranges.IndexOf(currentRange);
                             this._ranges[index] = new Range(textRangeText, this);
+                            currentRange = this._ranges[index];
                         }
                     }
 
@@ -437,6 +438,13 @@ namespace PELVOVAN.Internal.Core
             else
             {
                 this.Delete(position, repLength, isRecognitionText);
+                if (this._ranges.Count == 0)
+                {
+                    this._ranges.Add(new Range(characters, this));
+
+                    return;
+                }
+
                 positionRTO = this.ToRangeBasedPosition(position);
                 positionRTO.Range.InsertText(positionRTO.Position, characters);
             }
