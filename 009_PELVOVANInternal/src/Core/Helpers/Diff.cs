@@ -763,7 +763,7 @@ namespace PELVOVAN.Internal.Core.Helpers
             {
                 char[] whiteSpaceChars = new char[] { ' ', '\t', '\r', '\v', '\n' };
                 String anyWhiteSpace = $@"[{new string(whiteSpaceChars)}]";
-                var pattern = anyWhiteSpace;
+                var pattern = $@"[^{new string(whiteSpaceChars)}]+|{anyWhiteSpace}";
                 wordMatches = Regex.Matches(text, pattern);
             }
             else
