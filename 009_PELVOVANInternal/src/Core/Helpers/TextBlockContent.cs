@@ -33,7 +33,7 @@ namespace PELVOVAN.Internal.Core.Helpers
         public Guid GetAnchorId(string anchor)
         {
             // To support forms the anchor can come in as JSON, if it does try and parse it to find the id
-            Match strippedAnchor = Regex.Match(anchor, @"^\{""id"":""(.*)"",.*\}$", RegexOptions.IgnoreCase);
+            Match strippedAnchor = Regex.Match(anchor, @"^\{""id"":""(.*?)"",.*\}$", RegexOptions.IgnoreCase);
             if (strippedAnchor.Success && strippedAnchor.Groups.Count > 1)
             {
                 var pos = Anchors.Find(c => c.Key == strippedAnchor.Groups[1].Value);
@@ -92,14 +92,17 @@ namespace PELVOVAN.Internal.Core.Helpers
                     info.DefaultContent = placeholder;
                 }
 
-                var repLength = info.DefaultContent.Length;
+                var repLength = info.DefaultContent?.Length ?? 0;
                 // The position covers the content shown in place of the anchor, so it depends on
                 // the placeholder applied above.
                 info.Position = new TextRangeBase() { Start = lpos.Position, End = lpos.Position + repLength };
                 Anchors.Add(info);
 
                 _data = contentParser.ConvertAnchorToField(info.Key, info.Id, attributes.AnchorFieldType, attributes.AnchorPlaceholder as string);
-                contentParser = new RtfParser(_data);
+                contentParser = new RtfParser(_data)
+                {
+                    ImageReplacementString = imageReplPlaceholder
+                };
             }
 
             Text = contentParser.PlainText;
