@@ -41,7 +41,7 @@ namespace PELVOVAN.Internal.Core.Helpers
             {
                 // Split in the base class returns plain ranges; each is rewrapped so the pieces
                 // keep the block type.
-                result[i] = new TextBlockRange(result[i]);
+                result[i] = new TextBlockRange(result[i]) { Name = Name, ID = ID, IsIntact = false };
             }
 
             return result;
