@@ -62,9 +62,8 @@ namespace PELVOVAN.Internal.Core.Helpers
                         if (!string.IsNullOrEmpty(soundLengthString))
                         {
                             // The value is written using TotalMilliseconds with the invariant
-                            // culture. A fractional millisecond value such as "1500.5" would make
-                            // int.Parse throw.
-                            return int.Parse(soundLengthString);
+                            // culture. A fractional value is truncated to whole milliseconds.
+                            return (int)double.Parse(soundLengthString, CultureInfo.InvariantCulture);
                         }
                     }
                 }
@@ -83,11 +82,9 @@ namespace PELVOVAN.Internal.Core.Helpers
                 XmlNode history = xmlContent.GetElementsByTagName("History").Item(0);
                 if (history != null)
                 {
-                    // The path is EditRate/EditDistance, but
-                    // ConvertModificationHistoryToXmlElement writes EditRate and EditDistance as
-                    // siblings that hold text. A document built by this class therefore yields no
-                    // nodes here, and the result stays -1.
-                    XmlNodeList cdataContainers = history.SelectNodes("EditRate/EditDistance");
+                    // ConvertModificationHistoryToXmlElement writes EditDistance as a text child
+                    // of each ModificationHistoryEditInfo entry.
+                    XmlNodeList cdataContainers = history.SelectNodes("ModificationHistoryEditInfo/EditDistance");
                     if (cdataContainers != null)
                     {
                         DateTime maxTotalTime = DateTime.MinValue;
@@ -604,7 +601,7 @@ namespace PELVOVAN.Internal.Core.Helpers
 
                 foreach (XmlSpeechDocSection xmlContentSection in DocumentSections)
                 {
-                    string originalText = xmlContentSection.GetCorrectedContinuousText();
+                    string originalText = xmlContentSection.GetRecognizedContinuousText() ?? string.Empty;
                     string modifiedtext = xmlContentSection.GetCorrectedContinuousText();
 
                     // To prevent problems while comparing strings, replacing non-breaking spaces with spaces.
