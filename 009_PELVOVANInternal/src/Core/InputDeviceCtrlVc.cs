@@ -179,7 +179,7 @@ namespace PELVOVAN.Internal.Core
                 {
                     if (deviceNode.Name.Equals("AudioDevice"))
                     {
-                        var dev = new AudioDevice(DeviceType.AudioInput);
+                        var dev = new AudioDevice(DeviceType.AudioOutput);
                         var nameNode = deviceNode.SelectSingleNode("Name");
                         dev.Name = (nameNode != null) ? nameNode.InnerText : string.Empty;
                         var descriptionNode = deviceNode.SelectSingleNode("Description");
