@@ -411,9 +411,9 @@ namespace PELVOVAN.Internal.Core
         {
             StringBuilder stringBuilder = new StringBuilder();
 
-            // This throws NullReferenceException when Rule was never set. That happens, for
+            // The rule fields are printed empty when Rule was never set. That happens, for
             // example, when the XML had no Rule child or ParseRule returned null.
-            stringBuilder.AppendFormat("Phrase Info: Rule [{0}, {1}]", this.Rule.Id, this.Rule.Name);
+            stringBuilder.AppendFormat("Phrase Info: Rule [{0}, {1}]", this.Rule != null ? (object)this.Rule.Id : string.Empty, this.Rule != null ? this.Rule.Name : string.Empty);
 
             if (this.Properties != null)
             {
@@ -443,7 +443,7 @@ namespace PELVOVAN.Internal.Core
         public string ExtractRuleInfoAsString()
         {
             // This returns an empty string when Rule is null, unlike ExtractPhraseInfoAsString,
-            // which throws in that case.
+            // which prints empty rule fields in that case.
             return ExtractRuleInfoAsString(this.Rule);
         }
 
