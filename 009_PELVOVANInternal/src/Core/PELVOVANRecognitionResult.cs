@@ -170,10 +170,10 @@ namespace PELVOVAN.Internal.Core
                 {
                     if (recognitionResultTag.Attributes != null)
                     {
-                        // If the root has no Type attribute, the indexer returns null and this
-                        // throws NullReferenceException.
-                        string typeAttribute = recognitionResultTag.Attributes[XmlResultTypeAttribute].Value;
-                        if (typeAttribute.Equals(@"partial", StringComparison.OrdinalIgnoreCase))
+                        // If the root has no Type attribute, the indexer returns null and the
+                        // result is not treated as partial.
+                        string typeAttribute = recognitionResultTag.Attributes[XmlResultTypeAttribute]?.Value;
+                        if (string.Equals(typeAttribute, @"partial", StringComparison.OrdinalIgnoreCase))
                         {
                             id = Guid.NewGuid();
                         }
@@ -194,7 +194,7 @@ namespace PELVOVAN.Internal.Core
                                 }
                                 catch (Exception e)
                                 {
-                                    PELVOVANContainer.CurrentLog.Error(string.Format(@"Failed to parse DisplayAttribute: {0}", xmlNode.Attributes[XmlDisplayAttributeAttribute].Value), e);
+                                    PELVOVANContainer.CurrentLog.Error(string.Format(@"Failed to parse DisplayAttribute: {0}", xmlNode.Attributes[XmlDisplayAttributeAttribute]?.Value), e);
                                     error = true;
                                 }
                             }
@@ -334,8 +334,8 @@ namespace PELVOVAN.Internal.Core
                 {
                     if (recognitionResultTag.Attributes != null)
                     {
-                        string typeAttribute = recognitionResultTag.Attributes[XmlResultTypeAttribute].Value;
-                        if (typeAttribute.Equals(@"partial", StringComparison.OrdinalIgnoreCase))
+                        string typeAttribute = recognitionResultTag.Attributes[XmlResultTypeAttribute]?.Value;
+                        if (string.Equals(typeAttribute, @"partial", StringComparison.OrdinalIgnoreCase))
                         {
                             id = Guid.NewGuid();
                         }
