@@ -57,12 +57,14 @@ namespace PELVOVAN.Internal.Core
                 pos = pos - pos % _targetFormat.BlockAlign;
 
                 // Negative times clamp to the start of the stream.
-                _position = pos > 0 ? pos : 0;
+                pos = pos > 0 ? pos : 0;
 
                 // Seeking exactly to the end is allowed. Only a position past Length throws.
-                if (_audioStore.Length < _position)
+                if (_audioStore.Length < pos)
                     throw new ArgumentOutOfRangeException(
-                        string.Format(m.RecordingStream_CurrentTime_OutOfRange, _position, _audioStore.Length));
+                        string.Format(m.RecordingStream_CurrentTime_OutOfRange, pos, _audioStore.Length));
+
+                _position = pos;
 
                 if (AudioPositionChanged != null)
                     AudioPositionChanged(this, new AudioPositionEventArgs {
