@@ -33,10 +33,9 @@ namespace PELVOVAN.Internal.Core
 		}
 
 		/// <summary>
-		/// Static, yet every constructor replaces it, so the newest instance's queue is the one all
-		/// instances use.
+		/// Each instance has its own queue, guarded by its own lock.
 		/// </summary>
-		static List<WordHighlightEventArgs> s_queue;
+		List<WordHighlightEventArgs> s_queue;
 		readonly Object m_lockObj = new Object();
 		readonly Thread m_worker;
 		volatile bool m_done;
@@ -186,6 +185,7 @@ namespace PELVOVAN.Internal.Core
 				PELVOVANContainer.CurrentLog.Debug("PlaybackHighlighting: Is disabled using this.IsEnabled");
 				// Turning highlighting off during playback makes the worker leave its inner loop
 				// and post a clear.
+				m_idle.Reset();
 				m_running = false;
 				return;
 			}
@@ -198,7 +198,7 @@ namespace PELVOVAN.Internal.Core
 				return;
 			// The "." check runs before m_lastWordHighlighted is updated, so a following real word
 			// still counts as a change.
-			if (wordToHighlight.Grapheme == ".")
+			if (wordToHighlight != null && wordToHighlight.Grapheme == ".")
 				return;
 
 			m_lastWordHighlighted = wordToHighlight;
@@ -208,7 +208,7 @@ namespace PELVOVAN.Internal.Core
                                     Speed = m_lastWordHighlighted == null ? 0 : mSpeed //dont need to highlight words which are dont need to be read (eg <silence>)
             };
 
-			if (PELVOVANContainer.PlaybackTrace)
+			if (PELVOVANContainer.PlaybackTrace && eventArgs.WordToHighlight != null)
 			{
 				PELVOVANContainer.TestLog.DebugFormat("TraceHighlightingDateToScreen|{0}: {1:hh.mm.ss.ffff}", eventArgs.WordToHighlight.Grapheme, eventArgs.WordToHighlight.AudioLength);
 			}
