@@ -285,7 +285,7 @@ namespace PELVOVAN.Internal.Core
             if (Math.Abs(this._playbackSpeed - 1.0f) < 0.01)
             {
                 // No speed modification, read directly from src stream
-                read = this._sourceFloatStream.Read(destBuffer, 0, count);
+                read = this._sourceFloatStream.Read(destBuffer, offset, count);
 
                 // Stream position is already set by BaseStream
             }
@@ -314,8 +314,8 @@ namespace PELVOVAN.Internal.Core
                 // Pulls ratio times the requested bytes from the source. Example: count 4096 at
                 // ratio 1.5 reads 6144 input bytes.
                 int numBytesToReadForInput = (int)(numBytesToReadForOutput * this.InputOutputRatio);
-                // This adds the remainder, so the result is not always block-aligned.
-                numBytesToReadForInput += numBytesToReadForInput % this._sourceFloatStream.Format.BlockAlign;
+                // Rounds up to the next whole block, so the result is always block-aligned.
+                numBytesToReadForInput += (this._sourceFloatStream.Format.BlockAlign - numBytesToReadForInput % this._sourceFloatStream.Format.BlockAlign) % this._sourceFloatStream.Format.BlockAlign;
 
                 // Near the end, both the input and the expected output are limited to what the
                 // source still holds.
@@ -350,7 +350,7 @@ namespace PELVOVAN.Internal.Core
                 uint numSamplesLeftToReturn = this.FloatSamples(numBytesToReadForOutput);
 
                 //Create Output memory stream
-                using (var destBuffStream = new MemoryStream(destBuffer, true))
+                using (var destBuffStream = new MemoryStream(destBuffer, offset, destBuffer.Length - offset, true))
                 {
                     // The loop body runs exactly once. It exists only as a scope around the drain
                     // step.
