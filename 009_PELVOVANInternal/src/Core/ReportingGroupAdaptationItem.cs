@@ -254,6 +254,12 @@ namespace PELVOVAN.Internal.Core
 			while (toSplitted.Length - start > length)
 			{
 				int actualSubstringLength = toSplitted.LastIndexOf(' ', start + length, length);
+				if (actualSubstringLength < 0)
+				{
+					subStrings.Add(toSplitted.Substring(start, length));
+					start += length;
+					continue;
+				}
 				subStrings.Add(toSplitted.Substring(start, actualSubstringLength - start));
 				start = actualSubstringLength + 1;
 			}
