@@ -232,23 +232,24 @@ namespace PELVOVAN.Internal.Core
                 // GetEditInfoForAcousticAdaptation ignores it.
                 if (current.IsRecognitionOrTrainingSession() || current.EditReason == SpeechDocumentEditReason.ImportSound)
                 {
+                    long addedAudio = current.AudioLength == -1 ? 0 : current.AudioLength - lastAudioLength;
                     // The first contributing session fixes the first author.
                     if (string.IsNullOrEmpty(result.FirstAuthorName))
                     {
                         result.FirstAuthorName = current.AuthorName;
-                        result.SoundAmountFirstAuthor = current.AudioLength - lastAudioLength;
+                        result.SoundAmountFirstAuthor = addedAudio;
                         result.ContributingAuthors.Add(current.AuthorName);
                     }
                     else
                     {
                         if (current.AuthorName.Equals(result.FirstAuthorName))
                         {
-                            result.SoundAmountFirstAuthor += current.AudioLength - lastAudioLength;
+                            result.SoundAmountFirstAuthor += addedAudio;
                         }
                         else
                         {
                             result.IsMultiAuthor = true;
-                            var soundSubSeqAuthor = current.AudioLength - lastAudioLength;
+                            var soundSubSeqAuthor = addedAudio;
                             result.SoundAmountSubSeqAuthors += soundSubSeqAuthor;
                             // A second author makes the document ineligible only if that author
                             // added audio. A zero-length session still marks it as multi-author.
