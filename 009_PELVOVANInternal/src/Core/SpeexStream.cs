@@ -26,10 +26,10 @@ namespace PELVOVAN.Internal.Core
 			m_wavFormat = WaveFormatFactory.CreatePcmFormat();
 			m_speexManager = SpeexCompressionManager.Instance;
 
-		    using (var memoryStream = new WaveMemoryStream(encodedBytes, SpeexCompressionManager.SpeexWaveFormat))
+		    var memoryStream = new WaveMemoryStream(encodedBytes, SpeexCompressionManager.SpeexWaveFormat);
 		    {
-		        // The source stream is disposed once the conversion stream is built, so the
-		        // converter must not read from it afterwards.
+		        // The source stream stays open after the conversion stream is built, so the
+		        // converter can read from it afterwards.
 		        m_waveStream = new WaveFormatConversionStream(m_wavFormat, memoryStream);
 		    }
 		}
@@ -45,7 +45,7 @@ namespace PELVOVAN.Internal.Core
             m_wavFormat = WaveFormatFactory.CreatePcmFormat();
             m_speexManager = SpeexCompressionManager.Instance;
 
-            using (var memoryStream = new PelvovanAudioDataStream(src))
+            var memoryStream = new PelvovanAudioDataStream(src);
             {
                 m_waveStream = new WaveFormatConversionStream(m_wavFormat, memoryStream);
             }
