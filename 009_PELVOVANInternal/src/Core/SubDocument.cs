@@ -460,7 +460,7 @@ namespace PELVOVAN.Internal.Core
                 foundAssembly = callingAssemblyName.Contains("PELVOVAN.IVR")
                     ? true
                     : allowedassemblies.OfType<InternalsVisibleToAttribute>()
-                        .Any(x => x.AssemblyName.Split(',')[0].Contains(callingAssemblyName.Split(',')[0]));
+                        .Any(x => string.Equals(x.AssemblyName.Split(',')[0].Trim(), callingAssemblyName.Split(',')[0], StringComparison.OrdinalIgnoreCase));
             }
 
             if (callingAssembly != Assembly.GetExecutingAssembly() && !foundAssembly)
