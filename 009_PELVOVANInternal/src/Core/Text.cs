@@ -89,7 +89,7 @@ namespace PELVOVAN.Internal.Core
             return result;
         }
 
-        public string ToString()
+        public override string ToString()
         {
             return _string;
         }
