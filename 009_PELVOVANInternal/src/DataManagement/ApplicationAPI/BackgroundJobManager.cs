@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.IO;
+using System.Runtime.ExceptionServices;
 using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Common.Exceptions;
 using PELVOVAN.Internal.Common.Utils;
@@ -762,13 +763,17 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
                               string message = string.Format("Cannot sync server to local database for file {0} (Job '{1}').", jobCopy.DocumentPath, jobCopy);
                               PELVOVANContainer.CurrentLog.Error(message, e);
 
-                              // When a check fails, the local job is dropped before rethrowing, so
+                              // When a check rejects the job, the local job is dropped before rethrowing, so
                               // a job that can never be accepted is not retried again and again.
-                              this.RemoveLocalDatabaseJob(jobCopy);
+                              if (e is PELVOVANDocumentAlreadySubmittedException || e is PELVOVANUserNotFoundException || e is PELVOVANReportingGroupNotFoundException || e is PELVOVANUserIsNotAssignedToReportingGroupException)
+                              {
+                                   this.RemoveLocalDatabaseJob(jobCopy);
+                              }
 
                               throw;
                          }
 
+                         bool insertedOnServer = false;
                          try
                          {
                               FileSet fileSet = new FileSet(connectionName, false);
@@ -780,6 +785,7 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
                               jobToSubmit.Status = JobStatus.Pending;
                               jobToSubmit.IsValid = false;
                               ServerTableAdapter.InsertObject(jobToSubmit, true);
+                              insertedOnServer = true;
                               fileSet.Action = () =>
                               {
                                    jobToSubmit.IsValid = true;
@@ -799,12 +805,20 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
                          }
                          catch (PELVOVANExceptionBase)
                          {
+                              if (insertedOnServer)
+                              {
+                                   this.RemoveIncompleteServerJob(jobToSubmit);
+                              }
                               throw;
                          }
                          catch (Exception exc)
                          {
                               string message = string.Format("Cannot upload file {0} to a server.", jobCopy);
                               PELVOVANContainer.CurrentLog.Error(message, exc);
+                              if (insertedOnServer)
+                              {
+                                   this.RemoveIncompleteServerJob(jobToSubmit);
+                              }
                               throw;
                          }
 
@@ -813,6 +827,19 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
                          // is complete.
                          RemoveLocalDatabaseJob(jobCopy);
                     }
+               }
+          }
+
+          private void RemoveIncompleteServerJob(TJob serverJob)
+          {
+               try
+               {
+                    this.ServerTableAdapter.RemoveJob(serverJob);
+                    this.ServerSite.RemoveFileCollection(new List<string> { serverJob.DocumentPath });
+               }
+               catch (Exception exc)
+               {
+                    PELVOVANContainer.CurrentLog.Error(string.Format("Cannot remove the incomplete job {0} from the server.", serverJob), exc);
                }
           }
 
@@ -944,6 +971,7 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
                           FileDescription = jobToSubmit.JobName
                      }
                );
+               Exception pushError = null;
                try
                {
                     // On success the in-memory job gets the target status, matching the stored
@@ -956,12 +984,12 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
                {
                     string message = string.Format("Cannot upload file {1} for job {0} to a server.", jobToSubmit, fileSet);
                     PELVOVANContainer.CurrentLog.Error(message, e);
+                    pushError = e;
                }
 
                // After a failed push, the status is restored and both the file and the row are
                // removed on a best-effort basis, so a later retry is not blocked by the duplicate
-               // checks above. The failure is only logged and is not thrown, so the caller cannot
-               // tell it apart from success.
+               // checks above. The original failure is then rethrown to the caller.
                jobToSubmit.Status = originalStatus;
 
                try
@@ -971,6 +999,7 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
                catch { }
 
                tableAdapter.RemoveJob(jobToSubmit);
+               ExceptionDispatchInfo.Capture(pushError).Throw();
           }
 
           /// <summary>
