@@ -1048,7 +1048,7 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
             try
             {
                 // Turns off the sync manager's timeout wait for the text block sync. It is reset
-                // to false only when the sync throws; after a successful sync it stays true.
+                // to false once the sync has finished, whether or not it throws.
                 AppDataAccess.DisableSyncManagerTimeoutWait = true;
                 AppDataAccess.SyncManager.SyncTextBlocks(language, topicName);
             }
@@ -1058,6 +1058,10 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
                 // A failed text block sync is logged and swallowed, so the text blocks below are
                 // still read from whatever the local cache already holds.
                 PELVOVANContainer.CurrentLog.Error(string.Format(p.ku(1367592615), ex.ToString()));
+            }
+            finally
+            {
+                AppDataAccess.DisableSyncManagerTimeoutWait = false;
             }
 
             // but read after
