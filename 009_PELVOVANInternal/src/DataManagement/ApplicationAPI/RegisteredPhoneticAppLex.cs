@@ -78,7 +78,7 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
 							PELVOVANContainer.CurrentLog.Error(string.Format("Unloading pending PApplex_ registry value {0}.", item));
 							allRemoved = false;
 							// Get registration id
-							string tempRegistrationId = item.Substring(item.IndexOf("{") + 9, Guid.NewGuid().ToString().Length);
+							string tempRegistrationId = item.Substring(item.IndexOf("PApplex_") + "PApplex_".Length, Guid.NewGuid().ToString().Length);
 							Guid registrationID = Guid.Parse(tempRegistrationId);
 							// Get full applex path
 							string fullPathApplex = KeyFullPath;
