@@ -595,6 +595,7 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
 								if (ReusePossible(imagePath, ref sessionData, ref lastUseTime))
 								{
 									cfg = new SapiConfiguration(ClientSite, sessionData.Id, resources, calibration, GetSpeechEngineUsage(profileType));
+									checkChangesForReuse = new CheckChangesForReuse();
 									var result = IsReusable(sessionData, cfg, ref checkChangesForReuse);
 									if (result != ReuseDescription.OK)
 									{
@@ -625,9 +626,8 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
 										foundReusableEnvironment = true;
 
 										// Stops at the first reusable environment.
-										// checkChangesForReuse holds only the items queued so far,
-										// and rejected candidates may also have queued files into
-										// it.
+										// checkChangesForReuse holds only the items queued for
+										// this candidate.
 										break;
 									}
 								}
