@@ -755,7 +755,7 @@ namespace PELVOVAN.Internal.DataManagement.Core
 
 						try
 						{
-							if (fileInfos.ContainsKey(pullFile))
+							if (fileInfos.ContainsKey(pullFile) && fileInfos[pullFile] != null)
 							{
 								FileInfoBase fileIdentity = fileInfos[pullFile];
 
