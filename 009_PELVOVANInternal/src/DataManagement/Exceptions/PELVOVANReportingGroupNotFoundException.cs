@@ -66,9 +66,9 @@ namespace PELVOVAN.Internal.DataManagement.Exceptions
         protected PELVOVANReportingGroupNotFoundException(SerializationInfo info, StreamingContext context)
            : base(info, context)
         {
-            // Only ID and name are read back; the GUID written by GetObjectData is not restored
-            // and stays Guid.Empty after a round trip.
+            // ID, GUID and name written by GetObjectData are all read back.
             SetReportingGroupID((long)info.GetValue("ReportingGroupId", typeof(long)));
+            SetReportingGroupGuid((Guid)info.GetValue("ReportingGroupGuid", typeof(Guid)));
             SetName((string)info.GetValue("Name", typeof(string)));
         }
 
