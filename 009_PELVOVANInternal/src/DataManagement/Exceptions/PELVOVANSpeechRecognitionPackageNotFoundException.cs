@@ -45,6 +45,9 @@ namespace PELVOVAN.Internal.DataManagement.Exceptions
         protected PELVOVANSpeechRecognitionPackageNotFoundException(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
+            foreach (SerializationEntry entry in info)
+                if (entry.Name == "SpeechRecognitionPackageID")
+                    this.speechRecognitionPackageId = (Guid)entry.Value;
         }
         public Guid SpeechRecognitionPackageID => speechRecognitionPackageId;
         void SetSpeechRecognitionPackageID(Guid value)
@@ -54,6 +57,7 @@ namespace PELVOVAN.Internal.DataManagement.Exceptions
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);
+            info.AddValue("SpeechRecognitionPackageID", this.speechRecognitionPackageId);
         }
     }
 }
