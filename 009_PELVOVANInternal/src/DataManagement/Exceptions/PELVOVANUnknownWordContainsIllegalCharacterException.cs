@@ -41,8 +41,17 @@ namespace PELVOVAN.Internal.DataManagement.Exceptions
         }
 
         /// <summary>
-        /// Writes the word and character, but there is no serialization constructor to read them
-        /// back.
+        /// Restores the word and character written by GetObjectData.
+        /// </summary>
+        protected PELVOVANUnknownWordContainsIllegalCharacterException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+            SetGrapheme(info.GetString("Grapheme"));
+            SetIllegalCharacter(info.GetChar("IllegalCharacter"));
+        }
+
+        /// <summary>
+        /// Writes the word and character, which the serialization constructor reads back.
         /// </summary>
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
