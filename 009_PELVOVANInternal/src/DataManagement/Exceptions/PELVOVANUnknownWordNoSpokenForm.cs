@@ -40,7 +40,17 @@ namespace PELVOVAN.Internal.DataManagement.Exceptions
         }
 
         /// <summary>
-        /// Writes both values, but with no serialization constructor they cannot be restored.
+        /// Restores the grapheme and the problematic character after deserialization.
+        /// </summary>
+        protected PELVOVANUnknownWordNoSpokenForm(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+            SetGrapheme(info.GetString("Grapheme"));
+            SetProblematicCharacter(info.GetChar("ProblematicCharacter"));
+        }
+
+        /// <summary>
+        /// Writes both values so the serialization constructor can restore them.
         /// </summary>
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
