@@ -48,13 +48,13 @@ namespace PELVOVAN.Internal.DataManagement.ManagementAPI
         }
 
         /// <summary>
-        /// Always returns true; whatever PullFile yields, including null, is handed back as the
+        /// Returns true only when PullFile yields data; whatever PullFile yields, including null, is handed back as the
         /// data.
         /// </summary>
         bool IDataCollection.DownloadFileContent(CollectedData oCollectedData, out byte[] oData)
         {
             oData = ServerSite.PullFile(oCollectedData.DocumentPath);
-            return true;
+            return oData != null;
         }
 
         void IDataCollection.Remove(CollectedData dataset)
