@@ -38,8 +38,17 @@ namespace PELVOVAN.Internal.DataManagement.ManagementAPI
             CreateSite();
             // The header request confirms that the freshly created connection answers before any
             // credentials are checked.
-            ServerSite.GetHeader();
-            AuthenticationResult res = UserAdministration.AuthenticateUser(a_sName, a_sPassword, out a_oUser);
+            AuthenticationResult res;
+            try
+            {
+                ServerSite.GetHeader();
+                res = UserAdministration.AuthenticateUser(a_sName, a_sPassword, out a_oUser);
+            }
+            catch
+            {
+                Close();
+                throw;
+            }
             if (AuthenticationResult.Authenticated == res)
             {
                 // Only system or reporting group administrators keep the connection open; any
