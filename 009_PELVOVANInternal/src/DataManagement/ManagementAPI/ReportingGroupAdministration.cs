@@ -330,8 +330,8 @@ namespace PELVOVAN.Internal.DataManagement.ManagementAPI
                 // The assignment is built from the stored user, not the passed one, so a caller
                 // may pass a user that only carries the logon name.
                 var fullUser = ServerSite.UserAdapter.GetUser(user.LogonName);
-                // The duplicate check uses the passed user's id, so that id must already be set.
-                if (GetReportingGroupAssignment(user, reportingGroup) != null)
+                // The duplicate check uses the stored user's id as well.
+                if (GetReportingGroupAssignment(fullUser, reportingGroup) != null)
                 {
                     PELVOVANContainer.CurrentLog.Info(UiText.Msg_ReportingGroupAlreadyAssignedToUser);
                     throw new InvalidOperationException(UiText.Msg_ReportingGroupAlreadyAssignedToUser);
@@ -408,9 +408,9 @@ namespace PELVOVAN.Internal.DataManagement.ManagementAPI
             User user = ServerSite.UserAdapter.GetUser(logonName);
             ReportingGroup reportingGroup = GetReportingGroup(reportingGroupName);
 
-            if (reportingGroup == null)
+            if (user == null || reportingGroup == null)
             {
-                // An unknown group name yields false rather than an exception, unlike the other
+                // An unknown user or group name yields false rather than an exception, unlike the other
                 // name based methods here.
                 return false;
             }
