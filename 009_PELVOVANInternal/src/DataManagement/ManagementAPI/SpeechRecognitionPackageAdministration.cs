@@ -164,9 +164,22 @@ namespace PELVOVAN.Internal.DataManagement.ManagementAPI
                 string configurationFileName = SapiConfiguration.GetConfigurationFileName(packageToUninstall.Language);
                 PELVOVANContainer.CurrentLog.Debug(string.Format("configurationFileName {0}", configurationFileName));
 
-                List<string> toRemove = new List<string>();
-                toRemove.Add(configurationFileName);
-                ServerSite.RemoveFileCollection(toRemove);
+                bool languageStillUsed = false;
+                foreach (SpeechRecognitionPackage remainingPackage in GetSpeechRecognitionPackages())
+                {
+                    if (remainingPackage.Language == packageToUninstall.Language)
+                    {
+                        languageStillUsed = true;
+                        break;
+                    }
+                }
+
+                if (!languageStillUsed)
+                {
+                    List<string> toRemove = new List<string>();
+                    toRemove.Add(configurationFileName);
+                    ServerSite.RemoveFileCollection(toRemove);
+                }
             }
             catch (Exception ex)
             {
