@@ -164,8 +164,8 @@ namespace PELVOVAN.Internal.DataManagement.ManagementAPI
 
 			TopicPackageInfo packageInfo = newTopicPkg.PackageInfo;
 
-			// Version gate: every one of the four parts of the package version must be at least
-			// the matching part of VersionNumber.
+			// Version gate: the package version, compared part by part in order, must be at least
+			// VersionNumber.
 			if (!IsPELVOVANVersionLargerOrEqual(packageInfo))
 			{
 				throw new PELVOVANPackageInstallationFailedException(
@@ -258,7 +258,7 @@ namespace PELVOVAN.Internal.DataManagement.ManagementAPI
 		/// Each of these versions consists of 4 numbers, we will compare each of the four numbers of versions.
 		/// </summary>
 		/// <param name="packageInfo"></param>
-		/// <returns>Returns 'false' if any number of the topic version is smaller than the corresponding number of the PELVOVAN version, else 'true'</returns>
+		/// <returns>Returns 'false' if the topic version, compared part by part in order, is smaller than the PELVOVAN version, else 'true'</returns>
 		private bool IsPELVOVANVersionLargerOrEqual(TopicPackageInfo packageInfo)
 		{
 			// these array compare 4 digits at a time
@@ -267,12 +267,12 @@ namespace PELVOVAN.Internal.DataManagement.ManagementAPI
 			var effectiveTopicVersion = GetVersionNumbers(packageInfo.Version); //topicpackage version parsed
 			var tsVersionArray = GetVersionNumbers(VersionNumber);              // TSVersion Parsed
 
-			// once any of the compared version digit is smaller in the topic version, return false.
+			// the first differing version digit, in order, decides the result.
 			for (var i = 0; i < effectiveTopicVersion.Length; i++)
 			{
-				if (effectiveTopicVersion[i] < tsVersionArray[i])
+				if (effectiveTopicVersion[i] != tsVersionArray[i])
 				{
-					retVal = false;
+					retVal = effectiveTopicVersion[i] > tsVersionArray[i];
 					break;
 				}
 			}
