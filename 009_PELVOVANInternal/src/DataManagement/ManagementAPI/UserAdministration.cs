@@ -308,6 +308,12 @@ namespace PELVOVAN.Internal.DataManagement.ManagementAPI
             {
                 PELVOVANContainer.CurrentLog.Info(msg);
                 var user = ServerSite.UserAdapter.GetUser(logonName);
+
+                if (user == null)
+                {
+                    throw new PELVOVANUserNotFoundException(logonName);
+                }
+
                 UnassignAcousticModel(user, language, deviceType, null);
                 PELVOVANContainer.CurrentLog.Info($"Unassigned AcousticModel for User {logonName}");
             }
