@@ -65,6 +65,7 @@ namespace PELVOVAN.Internal.DataManagement.SharedClasses {
                 Version = info.GetInt32("_version");
                 DeviceType = (InputDeviceType) info.GetValue("_recordingDeviceType", typeof (InputDeviceType));
                 Language = (SRLanguage) info.GetValue("_srLanguage", typeof (SRLanguage));
+                UserId = info.GetInt64("_userId");
             }
             catch {
                 // Value from old version (SDK version 4.1)
@@ -75,6 +76,7 @@ namespace PELVOVAN.Internal.DataManagement.SharedClasses {
                     Version = info.GetInt32("_adaptationAlgorithmVersion");
                     DeviceType = (InputDeviceType) info.GetValue("_inputDeviceType", typeof (InputDeviceType));
                     Language = (SRLanguage) info.GetValue("_language", typeof (SRLanguage));
+                    UserId = info.GetInt64("_userId");
                 } catch {
                     // Ignore as failing props will be null.
                 }
