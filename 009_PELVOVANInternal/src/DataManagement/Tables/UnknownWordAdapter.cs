@@ -305,8 +305,7 @@ namespace PELVOVAN.Internal.DataManagement.Tables
             long reportingGroupId,
             int unknownWordsPageSize )
         {
-            // The page size parameter is not passed on: the query always fetches every matching
-            // row.
+            // The page size parameter caps the number of rows fetched.
             var checkForExistingWordsCountConnectionMessage
                 = string.Format(
                     RS.Resources.Dal.DebugConnectionUnknownWordsGetUnknownWordsToAdd,
@@ -323,7 +322,7 @@ namespace PELVOVAN.Internal.DataManagement.Tables
             {
                 var result = new UnknownWordCollection();
 
-                this.AddAll( result, commandText, -1 );
+                this.AddAll( result, commandText, unknownWordsPageSize );
 
                 return result;
             }
