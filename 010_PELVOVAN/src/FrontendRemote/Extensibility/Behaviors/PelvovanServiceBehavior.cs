@@ -58,7 +58,8 @@ namespace PELVOVAN.FrontendRemote.Extensibility.Behaviors
          foreach (var endpoint in serviceDescription.Endpoints)
             foreach (var operation in endpoint.Contract.Operations)
             {
-               operation.Behaviors.Add(new PelvovanOperationBehavior());
+               if (!operation.Behaviors.Contains(typeof(PelvovanOperationBehavior)))
+                  operation.Behaviors.Add(new PelvovanOperationBehavior());
             }
       }
    }
