@@ -131,9 +131,8 @@ namespace PELVOVAN.FrontendRemote.Extensibility.MessageInspectors
         {
             var correlator = correlationState as MessageCorrelator;
 
-            // The fault path runs before the null reply check and reads reply.Version, so a null
-            // reply with a failed validation throws.
-            if (correlator != null && correlator.ReplaceResponseWithFault)
+            // The fault path runs only for a non-null reply, since it reads reply.Version.
+            if (reply != null && correlator != null && correlator.ReplaceResponseWithFault)
             {
                 var e = new PELVOVANSequenceValidationException("Message Sequencing Callback Validation failed.", correlator);
                 var faultException = new FaultException<ExceptionDetail>(
