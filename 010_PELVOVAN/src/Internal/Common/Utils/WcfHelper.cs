@@ -142,9 +142,9 @@ namespace PELVOVAN.Internal.Common.Utils
             }
             catch (System.ServiceModel.ProtocolException)
             {
-                // A protocol error marks the proxy faulted and is not rethrown, so the caller sees
-                // no exception.
+                // A protocol error marks the proxy faulted and is then rethrown to the caller.
                 remoteClientProxy.FrontendRemoteClientProxy_Faulted();
+                throw;
             }
             catch (System.ServiceModel.CommunicationObjectFaultedException cofe)
             {
