@@ -380,10 +380,14 @@ namespace PELVOVAN.Reporting.FrontendRemote
         PELVOVANContainer.CurrentLog.Error("CloseConnection(bool) caused an error", e);
       }
 
-      // On a faulted connection the channel has already been closed or aborted by
-      // COMObject_Faulted, so only the thread is stopped here.
+      // On a faulted connection no graceful close is attempted: the channel and the factory are
+      // aborted after the thread is stopped.
       if (IsFaulted)
+      {
+        (m_frontendRemoteDuplex as ICommunicationObject)?.Abort();
+        Abort();
         return;
+      }
       PELVOVANContainer.CurrentLog.Info($"Closing connection to RTSI --> {Endpoint.Address.Uri}");
       try
       {
