@@ -30,17 +30,23 @@ namespace PELVOVAN.Reporting.FrontendRemote.MessageInspectors
 
         private static DateTime lateDayEnd = new DateTime(2014, 1, 24, 0, 0, 0);
 
-        private readonly double secondsInADayWithEarlyDayEndConvention =
+        private static readonly double secondsInADayWithEarlyDayEndConvention =
             (earlyDayEnd - timeStartReferenceValue).TotalSeconds;
 
-        private readonly double secondsInADayWithLateDayEndConvention = 
+        private static readonly double secondsInADayWithLateDayEndConvention = 
             (lateDayEnd - timeStartReferenceValue).TotalSeconds;
 
-        private readonly int hoursAmountToConsiderAnEntryAsOld = 4;
+        private static readonly int hoursAmountToConsiderAnEntryAsOld = 4;
 
         public MultiSequenceIndex() {
             // The creation time is taken at construction, so age is measured from when the index
             // object was created.
+            _creationTimeStamp = DateTime.UtcNow.ToUniversalTime();
+        }
+
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext context) {
+            // Deserialization runs no constructor, so the creation time is taken here.
             _creationTimeStamp = DateTime.UtcNow.ToUniversalTime();
         }
 
