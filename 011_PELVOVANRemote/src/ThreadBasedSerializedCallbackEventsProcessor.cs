@@ -10,27 +10,33 @@ namespace PELVOVAN.Remote
     {
         private Thread _thread;
         private readonly Queue<TaskWithParameter> _taskQueue = new Queue<TaskWithParameter>();
+        private volatile bool _stopRequested;
 
        
 
         public void Start(IRemoteRecognizerEvents remoteRecognizerEvents)
         {
+            _stopRequested = false;
             _thread = new Thread(() => {
                 // The captured parameter is never reassigned in this code, so a non-null argument
-                // keeps the loop running for the thread's lifetime.
-                while(remoteRecognizerEvents != null)
+                // keeps the loop running until Stop is called.
+                while(remoteRecognizerEvents != null && !_stopRequested)
                {
                   try
                   {
-                     if (_taskQueue.Count > 1)
+                     var runTask = false;
+                     var currentTask = default(TaskWithParameter);
+                     lock (_taskQueue)
                      {
-                        var currentTask = _taskQueue.Dequeue();
-                        var nextTask    = _taskQueue.Peek();
-                        if (!nextTask.TaskAction.Method.Equals(currentTask.TaskAction.Method))
+                        if (_taskQueue.Count > 0)
                         {
-                           currentTask.TaskAction(currentTask.TaskArgs);
-                           _taskQueue.Dequeue();
+                           currentTask = _taskQueue.Dequeue();
+                           runTask = _taskQueue.Count == 0 || !_taskQueue.Peek().TaskAction.Method.Equals(currentTask.TaskAction.Method);
                         }
+                     }
+                     if (runTask)
+                     {
+                        currentTask.TaskAction(currentTask.TaskArgs);
                      }
 
                      // The queue should remain small if everything works as intended. In that case the remote code access is single threaded.
@@ -61,11 +67,15 @@ namespace PELVOVAN.Remote
 
         public void Enqueue(TaskWithParameter taskWithParameter)
         {
-            _taskQueue.Enqueue(taskWithParameter);
+            lock (_taskQueue)
+            {
+                _taskQueue.Enqueue(taskWithParameter);
+            }
         }
 
         public void Stop()
         {
+            _stopRequested = true;
             // Join returns after at most one second, whether or not the thread has ended.
             _thread.Join(TimeSpan.FromSeconds(1));
         }
