@@ -67,12 +67,12 @@ namespace PELVOVAN.Reporting.FrontendRemote
         }
 
         /// <summary>
-        /// The finalizer closes the host when it is collected without an explicit Close, which also
-        /// disposes the shared data access scope.
+        /// The finalizer aborts the host when it is collected without an explicit Close, leaving the
+        /// shared data access scope open.
         /// </summary>
         ~PELVOVANFrontendRemoteServiceHost()
         {
-            Close();
+            Abort();
         }
 
         public int MaxNumberOfClients
@@ -93,6 +93,7 @@ namespace PELVOVAN.Reporting.FrontendRemote
         public String Close(TimeSpan timeout)
         {
             base.Close(timeout);
+            GC.SuppressFinalize(this);
             return "RemoteRecognizer_" + baseAddress;
         }
 
@@ -102,8 +103,7 @@ namespace PELVOVAN.Reporting.FrontendRemote
         /// </summary>
         public new void Close()
         {
-            // Nulling the field makes repeated calls, including from the finalizer, dispose the
-            // scope only once.
+            // Nulling the field makes repeated calls dispose the scope only once.
             if (DataAccessScope != null)
             {
                 DataAccessScope.Dispose();
@@ -111,6 +111,7 @@ namespace PELVOVAN.Reporting.FrontendRemote
             }
             
             base.Close();
+            GC.SuppressFinalize(this);
         }
 
     }
