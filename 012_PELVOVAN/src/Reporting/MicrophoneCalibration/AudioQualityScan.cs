@@ -81,7 +81,7 @@ namespace PELVOVAN.Reporting.MicrophoneCalibration
                 {
                     case 1:
                         // image to 16 bit.
-                        s = dataArray[i] << 8;
+                        s = (dataArray[i] - 128) << 8;
                         break;
                     case 2:
                         s = BitConverter.ToInt16(dataArray, i);
