@@ -407,6 +407,8 @@ namespace PELVOVAN.Reporting.MicrophoneCalibration
                 Directory.CreateDirectory(Path.Combine(CommonConfiguration.TempPath, "CallibrationWiteWav"));
             }
 
+            try
+            {
             RecordingStream stream = new RecordingStream(format);
             using (AudioStreamWriter writer = new AudioStreamWriter(stream, format))
             {
@@ -567,6 +569,12 @@ namespace PELVOVAN.Reporting.MicrophoneCalibration
                     SoundLevel = 0;
                 }
             }
+            }
+            catch (PELVOVANInternalErrorException ex)
+            {
+                PELVOVANContainer.CurrentLog.Error(ex.Message);
+                SetError(CalibrationErrors.NoSignal);
+            }
 
             if (_calibrationFinished != null)
             {
@@ -655,8 +663,8 @@ namespace PELVOVAN.Reporting.MicrophoneCalibration
                 // Protection against infinite loop
                 if (zeroCounter > 10)
                 {
-                    // Nothing in ThreadProc catches this, so CalibrationFinished is not raised
-                    // when it is thrown.
+                    // ThreadProc catches this and reports NoSignal before raising
+                    // CalibrationFinished.
                     throw new PELVOVANInternalErrorException("Proposed to be infinite loop in microphone reading");
                 }
 
