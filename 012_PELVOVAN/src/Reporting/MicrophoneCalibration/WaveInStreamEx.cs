@@ -124,13 +124,23 @@ namespace PELVOVAN.Reporting.MicrophoneCalibration
             {
                 // Polls every 50 ms with no timeout, so Read blocks until the device has delivered
                 // enough audio; a request of 0 bytes returns an empty array at once.
-                while (m_Queue.Count == 0)
+                byte[] curBuffer = null;
+                while (curBuffer == null)
                 {
-                    Thread.Sleep(50);
-                }
+                    lock (m_Queue)
+                    {
+                        if (m_Queue.Count > 0)
+                        {
+                            //Get first queue element
+                            curBuffer = m_Queue.Peek();
+                        }
+                    }
 
-                //Get first queue element
-                byte[] curBuffer = m_Queue.Peek();
+                    if (curBuffer == null)
+                    {
+                        Thread.Sleep(50);
+                    }
+                }
 
                 // Strict less-than: when the head chunk holds exactly the bytes still needed, it
                 // stays queued with m_FirstReadPos at its length, and the next Read dequeues it as
