@@ -80,15 +80,21 @@ namespace PELVOVAN.Reporting
                 PELVOVANContainer.CurrentLog.Error("Module id may not be empty!");
                 throw new ArgumentException("Module id may not be empty!", "moduleId");
             }
+            AdaptationContext newContext;
             try
             {
-                _adaptationContext = new AdaptationContext(backend, engineName, moduleId, topicName);
+                newContext = new AdaptationContext(backend, engineName, moduleId, topicName);
             }
             catch (Exception ex)
             {
                 throw new PELVOVANAdaptationContextInitializationException(String.Format("Exception while accessing module with id {0} and topic {1}: {2}",
                     moduleId, topicName, ex.Message), ex);
             }
+            if (_adaptationContext != null)
+            {
+                _adaptationContext.Dispose();
+            }
+            _adaptationContext = newContext;
             // These fields are set only after the context was created successfully. A failed
             // re-initialize keeps the old topic and reporting group but has already replaced
             // nothing.
