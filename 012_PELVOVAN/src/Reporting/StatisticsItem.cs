@@ -599,7 +599,7 @@ namespace PELVOVAN.Reporting
 				// mdEditingDuration is the total of the Correction sessions in seconds, summed by
 				// evaluateModificationHistory, which must therefore have run first.
 				mdEditSpeed = mdEditingDuration == 0 ? -1 : miEditedTextLength / mdEditingDuration;
-				mdEditTimePerAudio = miAudioLength == 0 ? -1 : mdEditingDuration / (miAudioLength / 60.0);
+				mdEditTimePerAudio = miAudioLength == 0 ? -1 : mdEditingDuration / (miAudioLength / 1000.0 / 60.0);
 			}
 			else if (lastAuthorSessionReference != null)
 			{
@@ -1163,7 +1163,7 @@ namespace PELVOVAN.Reporting
 											insertedText,
 											deletedWordCount,
 											insertedWordCount,
-											mCore.Header.ModificationHistory.GetLastAuthorSession().AuthorName,
+											mCore.Header.ModificationHistory.GetLastAuthorSession()?.AuthorName,
 											string.Empty,
 											msDocumentPath,
 											segmentDistance,
