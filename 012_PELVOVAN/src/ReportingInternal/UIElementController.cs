@@ -419,6 +419,11 @@ namespace PELVOVAN.ReportingInternal
                 focusedUiElement = null;
             }
 
+            if ((object)highlightedUiElement == uiElement)
+            {
+                highlightedUiElement = null;
+            }
+
             if (speechEnabledUiElement is SpeechEnabledTextControl)
             {
                 // The element is disposed in finally, so it is released even if unlocking its text
@@ -811,8 +816,15 @@ namespace PELVOVAN.ReportingInternal
             // The text control navigates under the UI element lock. Unlocking with the
             // NavigateToAnchor reason refreshes the caret surroundings.
             this.LockUiElements(UiElementLockReasons.NavigateToAnchor);
-            Guid anchor = this.GetTextControl().NavigateToAnchor(e.Direction.Value);
-            this.UnlockUiElements();
+            Guid anchor;
+            try
+            {
+                anchor = this.GetTextControl().NavigateToAnchor(e.Direction.Value);
+            }
+            finally
+            {
+                this.UnlockUiElements();
+            }
 
             if (anchor != Guid.Empty)
             {
@@ -1006,11 +1018,14 @@ namespace PELVOVAN.ReportingInternal
 
             if (anchorId == DefaultAnchors.DocumentEnd)
             {
-                // Document end uses the active element count as an index. For example, three
-                // elements with two active gives index 1.
-                textControl = ((SpeechEnabledTextControl)this.speechEnabledUiElements[this.ActiveUIElementCount - 1]).TextControl;
-                textControl.NavigateToAnchor(DefaultAnchors.DocumentEnd);
-                FocusUIElement(SpeechEnabledUiElements[this.ActiveUIElementCount - 1], AudioFocusType.Normal);
+                // Document end means the last active element in the list.
+                SpeechEnabledUiElement lastActiveElement = this.speechEnabledUiElements.LastOrDefault(o => o.IsActive);
+                if (lastActiveElement != null)
+                {
+                    textControl = ((SpeechEnabledTextControl)lastActiveElement).TextControl;
+                    textControl.NavigateToAnchor(DefaultAnchors.DocumentEnd);
+                    FocusUIElement(lastActiveElement, AudioFocusType.Normal);
+                }
 
                 handled = true;
             }
@@ -1447,6 +1462,7 @@ namespace PELVOVAN.ReportingInternal
                         // original exception.
                         if (speechEnabledTextControl != null)
                         {
+                            speechEnabledUiElements.Remove(speechEnabledTextControl);
                             speechEnabledTextControl.Dispose();
                             speechEnabledTextControl = null;
                         }
