@@ -42,7 +42,7 @@ namespace PELVOVAN.Reporting.Controls.Wpf
         {
             DefaultStyleKeyProperty.OverrideMetadata(typeof(ReportingToolbar), new FrameworkPropertyMetadata(typeof(ReportingToolbar)));
 
-            GadgetPositionsProperty = DependencyProperty.Register("ReportingStatePanels", typeof(GadgetPositions), typeof(ReportingToolbar), new PropertyMetadata(new GadgetPositions()));
+            GadgetPositionsProperty = DependencyProperty.Register("GadgetPositions", typeof(GadgetPositions), typeof(ReportingToolbar), new PropertyMetadata(new GadgetPositions()));
         }
 
         /// <summary>
