@@ -26,7 +26,7 @@ namespace PELVOVAN.Reporting.Visuals.Wpf
             base(element, cellBounds, fontSize)
         {
             _words = index == 0 ? "Select" : index.ToString();
-
+            _pixelsPerDip = VisualTreeHelper.GetDpi(this).PixelsPerDip;
         }
 
         protected override void OnRender(DrawingContext drawingContext)
