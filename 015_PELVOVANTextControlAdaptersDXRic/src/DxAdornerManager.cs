@@ -486,6 +486,7 @@ namespace PELVOVAN.TextControlAdapters.DXRichEdit
                     var bound = Rectangle.Union(refLineRect, lastCarLineBounds);
                     rects.Add(PhysRectToPelvovanRect(bound));
                     refLineRect = currentPhysRect;
+                    lastCarLineBounds = currentPhysRect;
                 }
                 else
                 {
