@@ -214,21 +214,26 @@ namespace PELVOVAN.TextControlAdapters.DXRichEdit
 						// text and make the break-only test fail.
 						docExportOptions.ExportFinalParagraphMark = DevExpress.XtraRichEdit.Export.PlainText.ExportFinalParagraphMark.Never;
 
+						bool allGapsAreBreaks = true;
 						for (int k = 1; k < docRangesInfo.Count; k++)
 							{
 							DocumentRange textInbetweenRange = doc.CreateRange(docRangesInfo[k - 1].Item2.End,
 							docRangesInfo[k].Item2.Start.ToInt() - docRangesInfo[k - 1].Item2.End.ToInt());
 							var textInbetween = doc.GetText(textInbetweenRange, docExportOptions);
-							// The gap between neighbouring pieces is tested here. A range is added
-							// when a gap is not made only of breaks, or is only form feeds. It is
-							// added once per such gap, so one anchor hit can add the same range
-							// more than once.
+							// The gap between neighbouring pieces is tested here. A match is rejected
+							// when a gap is not made only of breaks, or is only form feeds. The range
+							// is added once, after every gap has passed.
 							if (!(Regex.Match(textInbetween, "^[\r\n\v\f\x1E\x85\u2028\u2029]+$")).Success ||
 							(Regex.Match(textInbetween, "^[\f]+$")).Success)
 								{
-								var docRange = docRangesInfo.First().Item2.Start;
-								docRangesToReturn.Add(doc.CreateRange(docRange, docRangesInfo.Last().Item2.End.ToInt() - docRange.ToInt()));
+								allGapsAreBreaks = false;
+								break;
 								}
+							}
+						if (allGapsAreBreaks)
+							{
+							var docRange = docRangesInfo.First().Item2.Start;
+							docRangesToReturn.Add(doc.CreateRange(docRange, docRangesInfo.Last().Item2.End.ToInt() - docRange.ToInt()));
 							}
 						}
 					}
