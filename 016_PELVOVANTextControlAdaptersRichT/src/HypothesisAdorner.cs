@@ -112,11 +112,15 @@ namespace PELVOVAN.TextControlAdapters.RichTextBoxWPF
             // Cut off word at beginning, so the popup can always been shown if the cursor is at the end
             while (formattedText.Width > RTB.ActualWidth)
             {
-                // Drops the leading word. With no space left, IndexOf returns -1, so Substring(0)
-                // keeps the whole string.
+                if (textClone.IndexOf(' ') < 0)
+                {
+                    break;
+                }
+
+                // Drops the leading word.
                 textClone = textClone.Substring(textClone.IndexOf(' ') + 1);
 
-                if ((string.IsNullOrEmpty(textClone) || !textClone.Contains(Environment.NewLine)) && formattedText.Width > RTB.ActualWidth)
+                if (string.IsNullOrEmpty(textClone))
                 {
                     break;
                 }
