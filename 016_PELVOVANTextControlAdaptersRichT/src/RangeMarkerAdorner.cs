@@ -74,6 +74,7 @@ namespace PELVOVAN.TextControlAdapters.RichTextBoxWPF
                             nextPos = positer;
 
                         Rect nextRect = nextPos.GetCharacterRect(LogicalDirection.Forward);
+                        nextRect.Offset(offset);
                         // A lower bottom on the next character means the line wraps here:
                         // underline from the segment start to this character, then begin the next
                         // segment on the new line.
