@@ -14,6 +14,7 @@ namespace PELVOVAN.TextControlAdapters.WordOffice10
         private readonly object m_editLock;
         private readonly _Document m_doc;
         private readonly bool m_saveRequired;
+        private readonly WdProtectionType m_protectionType;
         private bool m_windowLockAcquired;
 
         public EditProtectedWordDoc(_Document doc, object editLock, ref bool presentationMode)
@@ -50,6 +51,7 @@ namespace PELVOVAN.TextControlAdapters.WordOffice10
                         try
                         {
                             object missing = Missing.Value;
+                            this.m_protectionType = this.m_doc.ProtectionType;
                             this.m_doc.Unprotect(ref missing);
                             this.m_saveRequired = true;
                         }
@@ -106,15 +108,15 @@ namespace PELVOVAN.TextControlAdapters.WordOffice10
         {
             try
             {
-                // Protection is restored only if this instance removed it, and always as read-only
-                // whatever the type was before.
+                // Protection is restored only if this instance removed it, and with the type it
+                // had before.
                 if (this.m_saveRequired)
                 {
-                    object noReset = Missing.Value;
+                    object noReset = true;
                     object password = Missing.Value;
                     object useIrm = Missing.Value;
                     object enforceStyleLock = Missing.Value;
-                    this.m_doc.Protect(WdProtectionType.wdAllowOnlyReading, ref noReset, ref password,
+                    this.m_doc.Protect(this.m_protectionType, ref noReset, ref password,
                         ref useIrm, ref enforceStyleLock);
                 }
             }
