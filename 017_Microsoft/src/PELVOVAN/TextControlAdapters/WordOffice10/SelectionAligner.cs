@@ -341,9 +341,8 @@ namespace PELVOVAN.TextControlAdapters.WordOffice10
         switch (terms[1])
         {
           case "\\":
-            // terms[3] is read although only three terms are guaranteed. A marker with exactly
-            // three terms throws IndexOutOfRangeException here.
-            if (!string.IsNullOrWhiteSpace(terms[3]))
+            // terms[3] is read only when a fourth term is present.
+            if ((terms.Length > 3) && !string.IsNullOrWhiteSpace(terms[3]))
             {
                 _helper.PushField(termOfinterest);
                 return true;
