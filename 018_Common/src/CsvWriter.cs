@@ -167,16 +167,17 @@ sealed class CsvWriter : IDisposable
         }
         else if (item is string[])
         {
-            // Joined arrays are not quoted, so a separator inside an element is written as it is.
-            return string.Join(";", (string[])item);
+            // A joined array is quoted when an element holds a comma.
+            string joined = string.Join(";", (string[])item);
+            return joined.IndexOf(',') >= 0 ? FixupCsv(joined) : joined;
         }
         else if (item is ushort[])
         {
-            return string.Join(", ", ((ushort[])item).Select(v => v.ToString()).ToArray()); 
+            return FixupCsv(string.Join(", ", ((ushort[])item).Select(v => v.ToString()).ToArray())); 
         }
         else if (item is byte[])
         {
-            return string.Join(", ", ((byte[])item).Select(v => v.ToString()).ToArray());
+            return FixupCsv(string.Join(", ", ((byte[])item).Select(v => v.ToString()).ToArray()));
         }
         else if (!(item is ushort
             || item is uint

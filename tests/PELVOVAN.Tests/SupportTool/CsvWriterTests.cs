@@ -33,7 +33,7 @@ namespace PELVOVAN.Tests.SupportTool
         public void DatesKeepTicksAndArraysAreJoined()
         {
             string csv = Write(w => w.WriteObjects(new object[] { new DateTime(2020, 1, 2, 3, 4, 5).AddTicks(7), new[] { "x", "y" }, new byte[] { 1, 2 } }));
-            Assert.Equal("\r\n2020-01-02T03:04:05.0000007,x;y,1, 2,", csv.Replace(Environment.NewLine, "\r\n"));
+            Assert.Equal("\r\n2020-01-02T03:04:05.0000007,x;y,\"1, 2\",", csv.Replace(Environment.NewLine, "\r\n"));
         }
 
         [Fact]
