@@ -33,7 +33,7 @@ sealed class DatabaseSource : DataSourceBase
             string q = null;
             if (colonPos < 0)
             {
-                c = null;
+                c = "Query" + (Queries.Count + 1);
                 q = str;
             }
             else
@@ -41,8 +41,8 @@ sealed class DatabaseSource : DataSourceBase
                 c = str.Substring(0, colonPos);
                 q = str.Substring(colonPos + 1);
             }
-            // Dictionary.Add throws on a null key, so a query with no colon throws here; a
-            // repeated key also throws, which means keys must be unique across the queries.
+            // A query with no colon gets a numbered key; a repeated key throws, which means
+            // keys must be unique across the queries.
             Queries.Add(c, q);
         }
     }
