@@ -545,7 +545,7 @@ internal sealed class IniFile
     {
         // This bypasses the ASCII fallback in WriteString; the invariant format is what
         // ReadDateTime parses.
-        WriteValueFunctionInternal(section, key, value.ToString(_invariantCulture.DateTimeFormat));
+        WriteValueFunctionInternal(section, key, value.ToString("o", _invariantCulture));
     }
 
     /// <summary>
