@@ -19,7 +19,7 @@ sealed class MetadataXmlSource : StreamSource
 
         XmlWriterSettings settings = new XmlWriterSettings();
         settings.Indent = true;
-        using (XmlWriter writer = XmlWriter.Create(xml, settings))
+        using (XmlWriter writer = XmlWriter.Create(new Utf8StringWriter(xml), settings))
         {
             writer.WriteStartDocument();
             writer.WriteStartElement(@"report");
@@ -52,5 +52,12 @@ sealed class MetadataXmlSource : StreamSource
         {
             writer.Dispose();
         }
+    }
+
+    private sealed class Utf8StringWriter : StringWriter
+    {
+        public Utf8StringWriter(StringBuilder sb) : base(sb) { }
+
+        public override Encoding Encoding { get { return new UTF8Encoding(false); } }
     }
 }
