@@ -5,7 +5,7 @@ namespace PELVOVAN.Internal.Common
     // https://msdn.microsoft.com/en-us/library/windows/desktop/ms724509.aspx
     // http://forum.sysinternals.com/examples-for-fsctl-that-dont-access-device_topic18038.html
 
-    [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Pack = 1)]
+    [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential)]
     internal struct UNICODE_STRING
     {
         /// <summary>
