@@ -461,6 +461,8 @@ public sealed class SpeechMikeDevice : DeviceBase, IDisposable
 
     private bool CreateSpeechMikeControl()
     {
+        ReleaseDevice(true);
+
         try
         {
             // Creating by CLSID needs the COM server to be registered; failure is handled by the
