@@ -209,7 +209,7 @@ public static class SystemExtensions
             long startTicks = long.Parse(registryValue.Substring(idSeparatorIdx + 1, startTicksSeparatorIdx - idSeparatorIdx - 1));
             if (startTicks != process.StartTime.Ticks) return null;
 
-            if (!process.ProcessName.Equals(registryValue.Substring(startTicksSeparatorIdx + 1), StringComparison.OrdinalIgnoreCase)) return null;
+            if (!process.ProcessName.Equals(registryValue.Substring(startTicksSeparatorIdx + 1).Trim(), StringComparison.OrdinalIgnoreCase)) return null;
 
             return process;
         }
