@@ -64,6 +64,19 @@ namespace PELVOVAN.Tests.Devices
         }
 
         [Fact]
+        public void OlympusRewindUnderItsOtherSpellingStopsOnRelease()
+        {
+            using (var ctrl = new OlympusCtrl())
+            {
+                var raised = new List<OlympusEventId>();
+                ctrl.OlympusButtonEvent += (s, e) => raised.Add(e.EventId);
+                ctrl.OnButtonNotify(oaButtonID.OA_BUTTONID_REV, oaFunctionID.OA_FUNCTIONID_REV, oaButtonEvent.OA_EVENT_BUTTON_PUSH);
+                ctrl.OnButtonNotify(oaButtonID.OA_BUTTONID_REV, oaFunctionID.OA_FUNCTIONID_REV, oaButtonEvent.OA_EVENT_BUTTON_RELEASE);
+                Assert.Equal(new[] { OlympusEventId.FastRewind, OlympusEventId.Stop }, raised.ToArray());
+            }
+        }
+
+        [Fact]
         public void OlympusDeviceKeepsThePositionTheSdkSends()
         {
             using (var device = new OlympusControlDevice())
