@@ -77,6 +77,15 @@ namespace PELVOVAN.Tests.ReportingDemo
         }
 
         [Fact]
+        public void ACallTheServerRejectsIsCancelledAndOnlyABusyServerIsRetried()
+        {
+            var filter = new DemoMessageFilter();
+            // SERVERCALL_REJECTED (1) cancels the call, SERVERCALL_RETRYLATER (2) retries it.
+            Assert.Equal(-1, filter.RetryRejectedCall(IntPtr.Zero, 0, 1));
+            Assert.Equal(100, filter.RetryRejectedCall(IntPtr.Zero, 0, 2));
+        }
+
+        [Fact]
         public void LayoutElementIsReadAndAnUnknownControlTypeIsRefused()
         {
             const string xml = "<ControlDescription><TYPE>DX_RichEdit</TYPE><CAPTION>Findings</CAPTION><LEFT>10</LEFT>"
