@@ -366,6 +366,10 @@ namespace PELVOVAN.Internal.Common.Utils
                 // ulong, double or decimal, so 2 + 3 returns an Int64 5, and true + true returns a
                 // UInt64 2.
                 TypeCode code = GetTypeCode(new object[] { a, b });
+                if ((a is float || b is float) && code != System.TypeCode.Decimal)
+                {
+                    code = System.TypeCode.Double;
+                }
 
                 switch (code)
                 {
