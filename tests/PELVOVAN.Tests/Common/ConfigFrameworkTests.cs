@@ -42,5 +42,28 @@ namespace PELVOVAN.Tests.Common
                 ConfigFramework.Initialize();
             }
         }
+
+        [Fact]
+        public void AMissingOptionalIniFileLeavesTheOtherSettingsReadable()
+        {
+            string bin = Path.GetDirectoryName(typeof(ConfigFramework).Assembly.Location);
+            string repository = Path.Combine(bin, "ConfigRepository");
+            Directory.CreateDirectory(repository);
+            File.WriteAllText(Path.Combine(bin, "1367469402"), "[1367469379]\r\n1367469420=" + repository + "\r\n");
+            File.WriteAllText(Path.Combine(repository, "1367469298"), VersionSection + "[PELVOVAN.Core]\r\nUseSpeex=false\r\n");
+            string nodeIni = Path.Combine(repository, "PELVOVANNode.config.ini");
+            File.Delete(nodeIni);
+
+            try
+            {
+                ConfigFramework.Initialize();
+                Assert.False(ConfigFramework.GetBool(new Guid("56e2fb35-79d2-41d0-aac5-09e9ff9c7ff9")));
+            }
+            finally
+            {
+                File.WriteAllText(nodeIni, VersionSection);
+                ConfigFramework.Initialize();
+            }
+        }
     }
 }
