@@ -38,5 +38,11 @@ namespace PELVOVAN.Tests.Common
             Assert.Throws<PELVOVANEvaluationException>(() => new Expression("unknown = 1").Evaluate(new Block()));
             Assert.ThrowsAny<PELVOVANExceptionBase>(() => new Expression("(1 + 2").Evaluate(null));
         }
+
+        [Fact]
+        public void AnUnrecognisedCharacterIsReportedNotIgnored()
+        {
+            Assert.Throws<PELVOVANParserException>(() => new Expression("size > 1.5").Evaluate(new Block { Size = 1 }));
+        }
     }
 }
