@@ -43,6 +43,19 @@ namespace PELVOVAN.Tests.Sdk
         }
 
         [Fact]
+        public void ReplacingAllTextOfASectionOfSeveralRangesKeepsTheNewText()
+        {
+            var document = new SpeechDocumentCore();
+            SubDocument findings = document.AddSubDocument("Findings");
+            document.AddCorrectedText("Lunge ");
+            document.AddTextBlock("frei.");
+
+            findings.ReplaceRangeText(0, 11, "Herz klein.");
+
+            Assert.Equal("Herz klein.", findings.Text);
+        }
+
+        [Fact]
         public void DocumentOfAnotherMajorVersionOrOtherDataIsRefused()
         {
             byte[] otherVersion;
