@@ -53,5 +53,38 @@ namespace PELVOVAN.Tests.Core
             Assert.True(data.Length > sound.Length, "silence follows the end of the file");
             Assert.Equal(sound, data.Take(sound.Length).ToArray());
         }
+
+        [Fact]
+        public void DisposingWhileRecordingStopsTheRecordingFirst()
+        {
+            CeDataSiteFixture.WriteConfiguration();
+
+            WaveFormat pcm = WaveFormatFactory.CreatePcmFormat();
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".wav");
+            using (var waveFile = new WaveFileWriter(file, pcm))
+            {
+                waveFile.Write(new byte[pcm.AverageBytesPerSecond / 4], 0, pcm.AverageBytesPerSecond / 4);
+            }
+
+            RecordingStoppedEventArgs stopped = null;
+            try
+            {
+                using (var writer = new AudioStreamWriter(new RecordingStream(pcm), pcm))
+                {
+                    var recorder = new AudioRecorder(file, writer);
+                    recorder.RecordingStopped += (s, e) => stopped = e;
+                    recorder.StartRecording();
+                    Thread.Sleep(300);
+                    recorder.Dispose();
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+
+            Assert.NotNull(stopped);
+            Assert.Null(stopped.Exception);
+        }
     }
 }
