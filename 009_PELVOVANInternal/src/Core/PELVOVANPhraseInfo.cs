@@ -332,10 +332,10 @@ namespace PELVOVAN.Internal.Core
                     if (child.Attributes != null && child.Attributes.Count > 0)
                     {
                         // get result type (command or dictation).
-                        string resultTypeAttrValue = child.Attributes[XmlResultTypeAttribute].Value;
+                        string resultTypeAttrValue = child.Attributes[XmlResultTypeAttribute]?.Value;
                         
                         // we do not need dictation!
-                        if (resultTypeAttrValue.Equals("dictation", StringComparison.OrdinalIgnoreCase))
+                        if (string.Equals(resultTypeAttrValue, "dictation", StringComparison.OrdinalIgnoreCase))
                         {
                             // Dictation is dropped here, before any Text, Rule or Property child
                             // is read. Callers therefore get null rather than a phrase without a
