@@ -51,6 +51,17 @@ namespace PELVOVAN.Tests.Core
         }
 
         [Fact]
+        public void AResultWithoutTypeIsReadAsFinal()
+        {
+            string untypedXml = ResultXml.Replace(" Type=\"partial\"", string.Empty);
+
+            PELVOVANRecognitionResult result = PELVOVANRecognitionResult.Deserialize(untypedXml, 2);
+
+            Assert.Equal(Guid.Empty, result.Id);
+            Assert.Equal("Lunge frei, unauffällig", result.RecognizedText);
+        }
+
+        [Fact]
         public void OverlappingWordsAreRejected()
         {
             string overlapping = ResultXml.Replace("AudioOffset=\"4001\"", "AudioOffset=\"3000\"");
