@@ -31,6 +31,21 @@ namespace PELVOVAN.Tests.Core
         }
 
         [Fact]
+        public void SecondAuthorWithUnknownAudioLengthKeepsTheDocumentEligible()
+        {
+            var history = new SpeechDocumentHistory
+            {
+                Session(SpeechDocumentEditReason.FrontEndRecognition, "anna", 5000),
+                Session(SpeechDocumentEditReason.FrontEndRecognition, "ben", -1),
+            };
+
+            AcousticAdaptationEligibility eligibility = history.GetEligiblityForAcousticAdaptation(Guid.NewGuid());
+
+            Assert.True(eligibility.Eligible);
+            Assert.Equal(0, eligibility.SoundAmountSubSeqAuthors);
+        }
+
+        [Fact]
         public void SecondAuthorAddingAudioMakesTheDocumentIneligible()
         {
             var history = new SpeechDocumentHistory
