@@ -80,7 +80,7 @@ namespace PELVOVAN.CentralRepository
                 byte[] content = null;
                 result = dataCollection.DownloadFileContent(job, out content);
 
-                resultDocument = new PELVOVAN.Reporting.SpeechDocument(content);
+                resultDocument = result ? new PELVOVAN.Reporting.SpeechDocument(content) : null;
             }, "Retrieve");
 
             return result == false ? null : resultDocument;
