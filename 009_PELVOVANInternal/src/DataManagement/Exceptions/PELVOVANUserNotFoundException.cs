@@ -92,10 +92,9 @@ namespace PELVOVAN.Internal.DataManagement.Exceptions
         protected PELVOVANUserNotFoundException(SerializationInfo info, StreamingContext context)
            : base(info, context)
         {
-            // UserGuid is written in GetObjectData but not read here, so it comes back as
-            // Guid.Empty.
             SetLogonName((string)info.GetValue("LogonName", typeof(string)));
             SetUserId((long)info.GetValue("UserId", typeof(long)));
+            SetUserGuid((Guid)info.GetValue("UserGuid", typeof(Guid)));
         }
 
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
