@@ -41,7 +41,17 @@ namespace PELVOVAN.Internal.DataManagement.Exceptions
         }
 
         /// <summary>
-        /// Writes the values, but with no serialization constructor they cannot be restored.
+        /// Restores the word and limit written by GetObjectData.
+        /// </summary>
+        protected PELVOVANUnknownWordTooLongException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+            SetGrapheme(info.GetString("Grapheme"));
+            SetMaximumLength(info.GetInt32("MaximumLength"));
+        }
+
+        /// <summary>
+        /// Writes the word and limit, which the serialization constructor reads back.
         /// </summary>
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
