@@ -42,7 +42,17 @@ namespace PELVOVAN.Internal.DataManagement.Exceptions
         }
 
         /// <summary>
-        /// Writes the values, but with no serialization constructor they cannot be restored.
+        /// Restores the word and limit written by GetObjectData.
+        /// </summary>
+        protected PELVOVANUnknownWordTooShortException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+            SetGrapheme(info.GetString("Grapheme"));
+            SetMinimumLength(info.GetInt32("MinimumLength"));
+        }
+
+        /// <summary>
+        /// Writes the word and limit, which the serialization constructor reads back.
         /// </summary>
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
