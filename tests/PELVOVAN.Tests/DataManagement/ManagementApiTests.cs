@@ -200,6 +200,8 @@ namespace PELVOVAN.Tests.DataManagement
             Assert.Throws<PELVOVANAlreadyExistsException>(() => groups.CreateReportingGroup(new ReportingGroup("Radiology", null, topic)));
             groups.AssignReportingGroup("ADMINISTRATOR", "Radiology");
             Assert.True(groups.IsUserAssignedToReportingGroup("ADMINISTRATOR", "Radiology"));
+            // A user that carries only the logon name meets the stored assignment.
+            Assert.Throws<InvalidOperationException>(() => groups.AssignReportingGroup(new User("ADMINISTRATOR"), group));
             Assert.Contains(groups.GetAssignedUsers("Radiology"), (User u) => u.LogonName == "ADMINISTRATOR");
 
             // Text blocks; their names compare without case, as in SQL CE.
