@@ -143,6 +143,15 @@ namespace PELVOVAN.Tests.DataManagement
         }
 
         [Fact]
+        public void PullWithoutCopyingSkipsAMissingOptionalFile()
+        {
+            var fileSet = new FileSet("optional", true);
+            fileSet.AddFileTransferInfo(new FileSet.FileTransferInfo { SourceServerPath = "Users\\missing.bin", IsOptionalForPull = true, FileDescription = "optional" });
+
+            Assert.Equal(PullFileResult.Success, site.PullFileSet(ref fileSet, false));
+        }
+
+        [Fact]
         public void NewDatabaseHasTheSchemaVersionAndTheAdministratorLogon()
         {
             Assert.Equal(56, site.GetHeader().Version);
