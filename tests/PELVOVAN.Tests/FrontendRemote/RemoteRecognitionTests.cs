@@ -90,5 +90,17 @@ namespace PELVOVAN.Tests.FrontendRemote
                 Assert.Equal("no change in the findings", recognized.Result.RecognizedText);
             }
         }
+
+        [Fact]
+        public void AProxyWhoseConnectionFailsIsClosed()
+        {
+            // No server listens on this port.
+            using (var proxy = new FrontendRemoteClientProxy(new InstanceContext(new RemoteRecognizerEvents()), new EndpointAddress("net.tcp://localhost:18117/RemoteRecognizer/")))
+            {
+                Assert.False(proxy.OpenConnection(false));
+                Assert.True(proxy.IsFaulted);
+                Assert.Equal(CommunicationState.Closed, proxy.State);
+            }
+        }
     }
 }
