@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.ServiceModel;
 using System.Threading;
@@ -101,6 +102,28 @@ namespace PELVOVAN.Tests.FrontendRemote
                 Assert.True(proxy.IsFaulted);
                 Assert.Equal(CommunicationState.Closed, proxy.State);
             }
+        }
+
+        [Fact]
+        public void TheThreadBasedProcessorRunsEachQueuedCallbackUntilStopped()
+        {
+            var processor = new ThreadBasedSerializedCallbackEventsProcessor();
+            var ran = new List<string>();
+            var threeRan = new CountdownEvent(3);
+            Action<EventArgs> hypothesis = a => { lock (ran) ran.Add("hypothesis"); threeRan.Signal(); };
+            Action<EventArgs> recognition = a => { lock (ran) ran.Add("recognition"); threeRan.Signal(); };
+            processor.Start(new RemoteRecognizerEvents());
+
+            processor.Enqueue(new TaskWithParameter { TaskAction = hypothesis, TaskArgs = EventArgs.Empty });
+            processor.Enqueue(new TaskWithParameter { TaskAction = recognition, TaskArgs = EventArgs.Empty });
+            processor.Enqueue(new TaskWithParameter { TaskAction = hypothesis, TaskArgs = EventArgs.Empty });
+            Assert.True(threeRan.Wait(TimeSpan.FromSeconds(5)), "every callback runs, the last one too");
+            Assert.Equal(new[] { "hypothesis", "recognition", "hypothesis" }, ran);
+
+            processor.Stop();
+            processor.Enqueue(new TaskWithParameter { TaskAction = recognition, TaskArgs = EventArgs.Empty });
+            Thread.Sleep(500);
+            Assert.Equal(3, ran.Count);
         }
     }
 }
