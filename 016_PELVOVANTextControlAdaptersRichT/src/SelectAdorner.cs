@@ -129,6 +129,7 @@ namespace PELVOVAN.TextControlAdapters.RichTextBoxWPF
                     for (TextPointer pointer = this.StartPosition; pointer.GetOffsetToPosition(this.EndPosition) > 0; pointer = cachedPointer)
                     {
                         Rect currentRect = pointer.GetCharacterRect(LogicalDirection.Forward);
+                        currentRect.Offset(offset);
                         // At the document end there is no next insertion position; reusing the
                         // current pointer avoids a null dereference.
                         cachedPointer = pointer.GetNextInsertionPosition(LogicalDirection.Forward);
@@ -138,6 +139,7 @@ namespace PELVOVAN.TextControlAdapters.RichTextBoxWPF
                         }
 
                         Rect cachedRect = cachedPointer.GetCharacterRect(LogicalDirection.Forward);
+                        cachedRect.Offset(offset);
                         // The next character starts a new line: close the box for this line and
                         // begin the next one at that character.
                         if ((int)cachedRect.Bottom > (int)currentRect.Bottom)
