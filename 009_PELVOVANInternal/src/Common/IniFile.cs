@@ -353,8 +353,6 @@ namespace PELVOVAN.Internal.Common
         {
             DateTime dateTime;
             // A value with no zone is taken as UTC and returned with Kind set to Utc.
-            // Set(DateTime) writes the text without a zone marker, so local times are read back as
-            // UTC.
             if (!DateTime.TryParse(GetString(section, key, null), this.CurrentCulture.DateTimeFormat, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out dateTime))
             {
                 return defaultValue;
@@ -675,9 +673,7 @@ namespace PELVOVAN.Internal.Common
         /// <exception cref="ArgumentNullException">If key is null.</exception>
         public void Set(string section, string key, DateTime value)
         {
-            // Uses the invariant full date/time pattern with no zone marker; GetDate then reads
-            // the value as UTC.
-            this.WritePrivateProfileStringErrorHandling(section, key, value.ToString(this.CurrentCulture.DateTimeFormat));
+            this.WritePrivateProfileStringErrorHandling(section, key, value.ToString("o", this.CurrentCulture));
         }
 
         /// <summary>
