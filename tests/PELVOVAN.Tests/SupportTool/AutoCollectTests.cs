@@ -5,6 +5,7 @@ using System.Data.SqlServerCe;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Xml.Linq;
 using Ionic.Zip;
 using Xunit;
 
@@ -68,6 +69,12 @@ namespace PELVOVAN.Tests.SupportTool
                     string csv = Extract(zip, "folder1.files.csv");
                     Assert.Contains(Path.Combine(folder, "a.txt"), csv);
                     Assert.Contains(Path.Combine(folder, "sub", "b.log"), csv);
+
+                    // The report's XML declaration names the encoding its bytes are in.
+                    MemoryStream metadata = new MemoryStream();
+                    zip["metadata.report.xml"].ExtractWithPassword(metadata, "Secret-1");
+                    metadata.Position = 0;
+                    Assert.Equal("report", XDocument.Load(metadata).Root.Name.LocalName);
                 }
             }
             finally
