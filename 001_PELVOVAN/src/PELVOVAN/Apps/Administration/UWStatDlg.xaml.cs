@@ -63,7 +63,7 @@ namespace PELVOVAN.Apps.Administration
 
                 using (StreamWriter outputFileWriter = new StreamWriter(outputFile, false, System.Text.Encoding.UTF8))
                 {
-                    outputFileWriter.WriteLine("Reporting_Group;Status;Count;DetectedGrapheme;Grapheme;Last_time_detected");
+                    outputFileWriter.WriteLine("Reporting_Group;Status;Count;DetectedGrapheme;Grapheme;Last_time_detected;Occurrence_Count");
 
                     List<UnknownWord> indexWords;
                     foreach (ReportingGroup reportingGroup in reportingGroups)
