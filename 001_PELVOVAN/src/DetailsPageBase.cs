@@ -294,29 +294,8 @@ public abstract class DetailsPageBase : UserControl
         return SOGrid != null && SOGrid.GetSelectedItem() != null && SOGrid.IsEnabled;
     }
 
-    #region The same members under the short names ReportingGroupPage calls
-
-    protected void cy(UserControl control) { SetDetailsviewControl(control); }
-    protected void cy(OverviewControl overview, UserControl details) { SetGridSplitter(overview, details); }
-    protected KeyBinding cy(ICommand command, ModifierKeys modifiers, Key key) { return CreateKeyBinding(command, modifiers, key); }
-    protected Button cy(string text, string name, object dataContext) { return CreateToolbarItem(text, name, dataContext); }
-    protected void cy(Button button, KeyBinding keyBinding) { SetKeyBinding(button, keyBinding); }
-    protected void cy(Button button) { AddToolbarItem(button); }
-    protected void cy(bool enabled) { SetDetailsviewEnabled(enabled); }
-    protected void cz(Button button) { SetDescriptionText(button); }
-    protected void cz(string key) { SelectOverviewItemByKey(key); }
-    protected MenuItem vm(string text, string name, object dataContext) { return CreateMenuItem(text, name, dataContext); }
-    protected OverviewControl vd() { return SOGrid; }
-    protected UserControl vf() { return DetailsviewControl; }
-    protected void da() { UpdateToolbar(); }
     /// <summary>
     /// Locks the overview while a new item is entered.
     /// </summary>
-    protected void db() { SOGrid.IsEnabled = false; }
-    protected void dc() { BuildSOGrid(); }
-    protected void dd() { UpdateDetailviewControl(); }
-    protected void de() { UpdateOverviewState(); }
-    protected bool vl(object parameter) { return CanExecuteDetailsCommand(parameter); }
-
-    #endregion
+    protected void LockOverview() { SOGrid.IsEnabled = false; }
 }

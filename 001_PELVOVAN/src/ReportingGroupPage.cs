@@ -79,30 +79,30 @@ public sealed class ReportingGroupPage : DetailsPageBase {
     protected override void Initialize() {
         base.Initialize();
         InitializeCommands();
-        this.cy(new PELVOVAN.Apps.Administration.UIControls.ReportingGroupDetailsviewControl());
-        vd().SetSelectionChangedHandler(new SelectionChangedEventHandler(OnSelectionChanged));
+        SetDetailsviewControl(new PELVOVAN.Apps.Administration.UIControls.ReportingGroupDetailsviewControl());
+        SOGrid.SetSelectionChangedHandler(new SelectionChangedEventHandler(OnSelectionChanged));
         string text = StringResourceHelper.GetString(StringLookup.jk(1707405371));
-        vd().TopHeader.Fill(text, StringLookup.jk(1707405386));
-        vd().OverviewDataGrid.SetLayoutProvider(new PELVOVAN.Apps.Administration.UIControls.ReportingGroupGridLayoutProvider());
-        this.cy(vd(), vf());
-        KeyBinding newKeyBinding = this.cy(NewButtonCommand, ModifierKeys.Control, Key.N);
+        SOGrid.TopHeader.Fill(text, StringLookup.jk(1707405386));
+        SOGrid.OverviewDataGrid.SetLayoutProvider(new PELVOVAN.Apps.Administration.UIControls.ReportingGroupGridLayoutProvider());
+        SetGridSplitter(SOGrid, DetailsviewControl);
+        KeyBinding newKeyBinding = CreateKeyBinding(NewButtonCommand, ModifierKeys.Control, Key.N);
         text = StringResourceHelper.GetString(StringLookup.jk(1707405379));
-        Button newButton = this.cy(text, StringLookup.jk(1707405394), this);
-        this.cy(newButton, newKeyBinding);
-        this.cz(newButton);
-        KeyBinding deleteKeyBinding = this.cy(DeleteButtonCommand, ModifierKeys.Control, Key.Delete);
+        Button newButton = CreateToolbarItem(text, StringLookup.jk(1707405394), this);
+        SetKeyBinding(newButton, newKeyBinding);
+        SetDescriptionText(newButton);
+        KeyBinding deleteKeyBinding = CreateKeyBinding(DeleteButtonCommand, ModifierKeys.Control, Key.Delete);
         text = StringResourceHelper.GetString(StringLookup.jk(1707397690));
-        Button deleteButton = this.cy(text, StringLookup.jk(1707397709), this);
-        this.cy(deleteButton, deleteKeyBinding);
-        this.cz(deleteButton);
+        Button deleteButton = CreateToolbarItem(text, StringLookup.jk(1707397709), this);
+        SetKeyBinding(deleteButton, deleteKeyBinding);
+        SetDescriptionText(deleteButton);
         ContextMenu contextMenu = new ContextMenu();
         text = StringResourceHelper.GetString(StringLookup.jk(1707396218));
-        contextMenu.Items.Add(vm(text, StringLookup.jk(1707397709), this));
-        vd().OverviewDataGrid.SetContextMenu(contextMenu);
-        PELVOVAN.Apps.Administration.UIControls.ReportingGroupDetailsviewControl detailsControl = (PELVOVAN.Apps.Administration.UIControls.ReportingGroupDetailsviewControl)vf();
+        contextMenu.Items.Add(CreateMenuItem(text, StringLookup.jk(1707397709), this));
+        SOGrid.OverviewDataGrid.SetContextMenu(contextMenu);
+        PELVOVAN.Apps.Administration.UIControls.ReportingGroupDetailsviewControl detailsControl = (PELVOVAN.Apps.Administration.UIControls.ReportingGroupDetailsviewControl)DetailsviewControl;
         detailsControl.TopicPackageChanged(new EventHandler(OnTopicPackageChanged));
-        dc();
-        dd();
+        BuildSOGrid();
+        UpdateDetailviewControl();
     }
 
     protected override System.Collections.IList GetOverviewItems() {
@@ -147,27 +147,27 @@ public sealed class ReportingGroupPage : DetailsPageBase {
         // Replaces the shared wrapper with the one passed in and refreshes the details control
         // from it.
         currentGroup = (ReportingGroupWrapper)item;
-        PELVOVAN.Apps.Administration.UIControls.ReportingGroupDetailsviewControl detailsControl = (PELVOVAN.Apps.Administration.UIControls.ReportingGroupDetailsviewControl)vf();
+        PELVOVAN.Apps.Administration.UIControls.ReportingGroupDetailsviewControl detailsControl = (PELVOVAN.Apps.Administration.UIControls.ReportingGroupDetailsviewControl)DetailsviewControl;
         detailsControl.UpdateDetailsviewControl(currentGroup);
     }
 
     protected override void EditModeStarted() {
         base.EditModeStarted();
-        db();
-        PELVOVAN.Apps.Administration.UIControls.ReportingGroupDetailsviewControl detailsControl = (PELVOVAN.Apps.Administration.UIControls.ReportingGroupDetailsviewControl)vf();
+        LockOverview();
+        PELVOVAN.Apps.Administration.UIControls.ReportingGroupDetailsviewControl detailsControl = (PELVOVAN.Apps.Administration.UIControls.ReportingGroupDetailsviewControl)DetailsviewControl;
         detailsControl.SetFocusElement();
     }
 
     protected override void EditModeFinished() {
         base.EditModeFinished();
-        dc();
+        BuildSOGrid();
     }
 
     private void InitializeCommands() {
         Action<object> executeNew = new Action<object>(ExecuteNew);
 
         NewButtonCommand = new RelayCommand(executeNew, new Predicate<object>(CanExecuteNew));
-        DeleteButtonCommand = new RelayCommand(new Action<object>(ExecuteDelete), new Predicate<object>(vl));
+        DeleteButtonCommand = new RelayCommand(new Action<object>(ExecuteDelete), new Predicate<object>(CanExecuteDetailsCommand));
         ConfirmNewButtonCommand = new RelayCommand(new Action<object>(ExecuteConfirmNew), new Predicate<object>(CanExecuteConfirmNew));
         DismissButtonCommand = new RelayCommand(new Action<object>(ExecuteDismiss), new Predicate<object>(CanExecuteDismiss));
     }
@@ -177,7 +177,7 @@ public sealed class ReportingGroupPage : DetailsPageBase {
             // The wait cursor is cleared in finally, so it is also reset on the early return below
             // and if the lookup throws.
             Mouse.OverrideCursor = Cursors.Wait;
-            PELVOVAN.Apps.Administration.UIControls.ReportingGroupDetailsviewControl detailsControl = (PELVOVAN.Apps.Administration.UIControls.ReportingGroupDetailsviewControl)vf();
+            PELVOVAN.Apps.Administration.UIControls.ReportingGroupDetailsviewControl detailsControl = (PELVOVAN.Apps.Administration.UIControls.ReportingGroupDetailsviewControl)DetailsviewControl;
 
             // With nothing selected the language field keeps its previous value.
             if (detailsControl.TopicPackage.ValueCombo.SelectedValue == null) {
@@ -207,13 +207,13 @@ public sealed class ReportingGroupPage : DetailsPageBase {
         // changes nothing.
         if (e.AddedItems.Count > 0 && e.AddedItems[0] is ReportingGroup) {
             ApplicationLogger.LogMessage(StringLookup.jk(1707406112), null);
-            ReportingGroup selected = (ReportingGroup)vd().GetSelectedItem();
+            ReportingGroup selected = (ReportingGroup)SOGrid.GetSelectedItem();
 
             if (selected != null) {
                 currentGroup.dw(selected);
                 SetSelectedItem(currentGroup, false);
-                da();
-                this.cy(true);
+                UpdateToolbar();
+                SetDetailsviewEnabled(true);
             }
         }
     }
@@ -228,7 +228,7 @@ public sealed class ReportingGroupPage : DetailsPageBase {
     private void ExecuteConfirmNew(object parameter) {
         try {
             Mouse.OverrideCursor = Cursors.Wait;
-            PELVOVAN.Apps.Administration.UIControls.ReportingGroupDetailsviewControl detailsControl = (PELVOVAN.Apps.Administration.UIControls.ReportingGroupDetailsviewControl)vf();
+            PELVOVAN.Apps.Administration.UIControls.ReportingGroupDetailsviewControl detailsControl = (PELVOVAN.Apps.Administration.UIControls.ReportingGroupDetailsviewControl)DetailsviewControl;
 
             if (!detailsControl.CheckIfValidInput()) {
                 string message = StringResourceHelper.GetString(StringLookup.jk(1707405476));
@@ -241,9 +241,9 @@ public sealed class ReportingGroupPage : DetailsPageBase {
                 // with the entered values for correction.
                 if (ReportingGroupRepository.GetInstance().AddGroup(currentGroup.dw())) {
                     EditModeFinished();
-                    // Edit mode is closed before cz is called with the new name.
-                    de();
-                    this.cz(currentGroup.dw().Name);
+                    // Edit mode is closed before SelectOverviewItemByKey is called with the new name.
+                    UpdateOverviewState();
+                    SelectOverviewItemByKey(currentGroup.dw().Name);
                 }
             }
         } finally {
@@ -258,9 +258,9 @@ public sealed class ReportingGroupPage : DetailsPageBase {
         if (MessageBox.Show(message, caption, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes) {
             try {
                 Mouse.OverrideCursor = Cursors.Wait;
-                de();
+                UpdateOverviewState();
                 EditModeFinished();
-                this.cz(string.Empty);
+                SelectOverviewItemByKey(string.Empty);
             } finally {
                 Mouse.OverrideCursor = null;
             }
@@ -271,7 +271,7 @@ public sealed class ReportingGroupPage : DetailsPageBase {
         MessageBoxResult result;
         // The wrapper is created even when nothing is selected; a null dw() is how that case is
         // detected.
-        ReportingGroupWrapper selected = new ReportingGroupWrapper((ReportingGroup)vd().GetSelectedItem());
+        ReportingGroupWrapper selected = new ReportingGroupWrapper((ReportingGroup)SOGrid.GetSelectedItem());
         string message, caption;
 
         if (selected.dw() == null) {
@@ -289,12 +289,13 @@ public sealed class ReportingGroupPage : DetailsPageBase {
         try {
             Mouse.OverrideCursor = Cursors.Wait;
 
-            // cz with an empty string runs after either answer; only Yes removes the group.
+            // SelectOverviewItemByKey with an empty string runs after either answer; only Yes removes
+            // the group.
             if (result == MessageBoxResult.Yes) {
                 ReportingGroupRepository.GetInstance().RemoveGroup(selected.dw());
             }
 
-            this.cz(string.Empty);
+            SelectOverviewItemByKey(string.Empty);
         } finally {
             Mouse.OverrideCursor = null;
         }
@@ -305,16 +306,16 @@ public sealed class ReportingGroupPage : DetailsPageBase {
     /// details control is emptied before edit mode starts.
     /// </summary>
     private void StartNewElement() {
-        KeyBinding confirmKeyBinding = this.cy(ConfirmNewButtonCommand, ModifierKeys.Control, Key.F);
+        KeyBinding confirmKeyBinding = CreateKeyBinding(ConfirmNewButtonCommand, ModifierKeys.Control, Key.F);
         string text = StringResourceHelper.GetString(StringLookup.jk(1707396276));
-        Button confirmButton = this.cy(text, StringLookup.jk(1707407164), this);
-        this.cy(confirmButton, confirmKeyBinding);
-        this.cy(confirmButton);
-        KeyBinding dismissKeyBinding = this.cy(DismissButtonCommand, ModifierKeys.Control, Key.S);
+        Button confirmButton = CreateToolbarItem(text, StringLookup.jk(1707407164), this);
+        SetKeyBinding(confirmButton, confirmKeyBinding);
+        AddToolbarItem(confirmButton);
+        KeyBinding dismissKeyBinding = CreateKeyBinding(DismissButtonCommand, ModifierKeys.Control, Key.S);
         text = StringResourceHelper.GetString(StringLookup.jk(1707396324));
-        Button dismissButton = this.cy(text, StringLookup.jk(1707396343), this);
-        this.cy(dismissButton, dismissKeyBinding);
-        this.cy(dismissButton);
+        Button dismissButton = CreateToolbarItem(text, StringLookup.jk(1707396343), this);
+        SetKeyBinding(dismissButton, dismissKeyBinding);
+        AddToolbarItem(dismissButton);
         // A new wrapper is needed here; reusing currentGroup would show the previously selected
         // group in the blank form.
         currentGroup = new ReportingGroupWrapper();
@@ -331,10 +332,10 @@ public sealed class ReportingGroupPage : DetailsPageBase {
     /// edit mode.
     /// </summary>
     private bool CanExecuteConfirmNew(object parameter) {
-        return vf().IsEnabled;
+        return DetailsviewControl.IsEnabled;
     }
 
     private bool CanExecuteDismiss(object parameter) {
-        return vf().IsEnabled;
+        return DetailsviewControl.IsEnabled;
     }
 }
