@@ -39,14 +39,9 @@ public abstract class DetailsPageBase : UserControl
         set { loggedInUser = value; }
     }
 
-    internal static void cy(User user)
+    internal static void SetLoggedInUser(User user)
     {
         LoggedInUser = user;
-    }
-
-    internal static User cy()
-    {
-        return LoggedInUser;
     }
 
     protected OverviewControl SOGrid { get; private set; }

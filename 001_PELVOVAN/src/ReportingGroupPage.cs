@@ -73,7 +73,7 @@ public sealed class ReportingGroupPage : DetailsPageBase {
     /// Only system administrators may use this page.
     /// </summary>
     internal override bool UsageAllowed() {
-        return DetailsPageBase.cy().IsSystemAdministrator;
+        return LoggedInUser.IsSystemAdministrator;
     }
 
     protected override void Initialize() {

@@ -117,7 +117,7 @@ namespace PELVOVAN.Apps.Administration
 				if (authenticationResult1 == AuthenticationResult.Authenticated)
 				{
 					// The session is already open here. The user is handed on only on success.
-					DetailsPageBase.cy(user);
+					DetailsPageBase.SetLoggedInUser(user);
 					flag = true;
 				}
 				else if (authenticationResult1 == AuthenticationResult.InsufficientRights)
