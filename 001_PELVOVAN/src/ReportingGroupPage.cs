@@ -118,7 +118,7 @@ public sealed class ReportingGroupPage : DetailsPageBase {
     protected override ItemWrapper GetWrapperObject(object item) {
         // The same currentGroup wrapper is reused and rebound on every call, so callers that keep
         // the returned wrapper see it change on the next call.
-        currentGroup.dw(item as ReportingGroup);
+        currentGroup.ReportingGroup = item as ReportingGroup;
         return currentGroup;
     }
 
@@ -210,7 +210,7 @@ public sealed class ReportingGroupPage : DetailsPageBase {
             ReportingGroup selected = (ReportingGroup)SOGrid.GetSelectedItem();
 
             if (selected != null) {
-                currentGroup.dw(selected);
+                currentGroup.ReportingGroup = selected;
                 SetSelectedItem(currentGroup, false);
                 UpdateToolbar();
                 SetDetailsviewEnabled(true);
@@ -235,15 +235,15 @@ public sealed class ReportingGroupPage : DetailsPageBase {
                 string caption = StringResourceHelper.GetString(StringLookup.jk(1707405514));
                 MessageBox.Show(message, caption);
             } else {
-                currentGroup.dw(detailsControl.GetReportingGroupFromUI());
+                currentGroup.ReportingGroup = detailsControl.GetReportingGroupFromUI();
 
                 // On failure AddGroup has already shown the error dialog, so edit mode stays open
                 // with the entered values for correction.
-                if (ReportingGroupRepository.GetInstance().AddGroup(currentGroup.dw())) {
+                if (ReportingGroupRepository.GetInstance().AddGroup(currentGroup.ReportingGroup)) {
                     EditModeFinished();
                     // Edit mode is closed before SelectOverviewItemByKey is called with the new name.
                     UpdateOverviewState();
-                    SelectOverviewItemByKey(currentGroup.dw().Name);
+                    SelectOverviewItemByKey(currentGroup.ReportingGroup.Name);
                 }
             }
         } finally {
@@ -269,12 +269,12 @@ public sealed class ReportingGroupPage : DetailsPageBase {
 
     private void ExecuteDelete(object parameter) {
         MessageBoxResult result;
-        // The wrapper is created even when nothing is selected; a null dw() is how that case is
-        // detected.
+        // The wrapper is created even when nothing is selected; a null ReportingGroup is how that
+        // case is detected.
         ReportingGroupWrapper selected = new ReportingGroupWrapper((ReportingGroup)SOGrid.GetSelectedItem());
         string message, caption;
 
-        if (selected.dw() == null) {
+        if (selected.ReportingGroup == null) {
             message = StringResourceHelper.GetString(StringLookup.jk(1707405551));
             caption = StringResourceHelper.GetString(StringLookup.jk(1707405514));
             MessageBox.Show(message, caption, MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -284,7 +284,7 @@ public sealed class ReportingGroupPage : DetailsPageBase {
         message = StringResourceHelper.GetString(StringLookup.jk(1707405557));
         caption = StringResourceHelper.GetString(StringLookup.jk(1707407131));
         // The format string receives the group name as its first argument.
-        result = MessageBox.Show(string.Format(message, selected.dw().Name), caption, MessageBoxButton.YesNo, MessageBoxImage.Question);
+        result = MessageBox.Show(string.Format(message, selected.ReportingGroup.Name), caption, MessageBoxButton.YesNo, MessageBoxImage.Question);
 
         try {
             Mouse.OverrideCursor = Cursors.Wait;
@@ -292,7 +292,7 @@ public sealed class ReportingGroupPage : DetailsPageBase {
             // SelectOverviewItemByKey with an empty string runs after either answer; only Yes removes
             // the group.
             if (result == MessageBoxResult.Yes) {
-                ReportingGroupRepository.GetInstance().RemoveGroup(selected.dw());
+                ReportingGroupRepository.GetInstance().RemoveGroup(selected.ReportingGroup);
             }
 
             SelectOverviewItemByKey(string.Empty);

@@ -15,17 +15,7 @@ public sealed class ReportingGroupWrapper : ItemWrapper
         ReportingGroup = reportingGroup;
     }
 
-    public ReportingGroup ReportingGroup { get; private set; }
-
-    public ReportingGroup dw()
-    {
-        return ReportingGroup;
-    }
-
-    public void dw(ReportingGroup reportingGroup)
-    {
-        ReportingGroup = reportingGroup;
-    }
+    public ReportingGroup ReportingGroup { get; set; }
 
     /// <summary>
     /// The users assigned to the group.
