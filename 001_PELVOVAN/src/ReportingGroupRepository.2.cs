@@ -4,7 +4,7 @@ public sealed partial class ReportingGroupRepository
 {
     private sealed partial class NameMatcher
     {
-        public bool lm(ReportingGroup group)
+        public bool Matches(ReportingGroup group)
         {
             return group.Name == targetName;
         }
@@ -12,7 +12,7 @@ public sealed partial class ReportingGroupRepository
 
     private sealed partial class IdMatcher
     {
-        public bool lo(ReportingGroup group)
+        public bool Matches(ReportingGroup group)
         {
             return group.GetGuid() == targetId;
         }

@@ -37,13 +37,13 @@ public sealed partial class ReportingGroupRepository : ResettableService {
     public ReportingGroup FindByName(string name) {
         NameMatcher matcher = new NameMatcher();
         matcher.targetName = name;
-        return groups.Find(new Predicate<ReportingGroup>(matcher.lm));
+        return groups.Find(new Predicate<ReportingGroup>(matcher.Matches));
     }
 
     public ReportingGroup FindById(System.Guid id) {
         IdMatcher matcher = new IdMatcher();
         matcher.targetId = id;
-        return groups.Find(new Predicate<ReportingGroup>(matcher.lo));
+        return groups.Find(new Predicate<ReportingGroup>(matcher.Matches));
     }
 
     public List<string> GetGroupNames() {
