@@ -2,7 +2,7 @@ public class ResettableService {
     public static void ResetAllState() {
         // Clears user service state and drops the cached repository, so the next GetInstance
         // reloads groups from the central repository.
-        UserService.vy();
+        UserService.ClearInstance();
         ReportingGroupRepository.ClearInstance();
     }
 }

@@ -5,7 +5,7 @@ using PELVOVAN.Exceptions;
 using PELVOVAN.Internal.Common.Utils;
 
 /// <summary>
-/// The users of the central repository for the pages (one instance until vy resets it).
+/// The users of the central repository for the pages (one instance until ClearInstance resets it).
 /// Errors of the repository reach the caller, which reports them; DeleteUser reports its own.
 /// </summary>
 public sealed class UserService
@@ -33,7 +33,7 @@ public sealed class UserService
     /// <summary>
     /// Drops the instance (ResettableService.ResetAllState).
     /// </summary>
-    internal static void vy()
+    internal static void ClearInstance()
     {
         instance = null;
     }
