@@ -23,13 +23,13 @@ namespace PELVOVAN.Apps.Administration
 			object[] customAttributes = assembly.GetCustomAttributes(typeof(AssemblyProductAttribute), false);
 			if (customAttributes.Length == 1)
 			{
-				string str = ((AssemblyProductAttribute)customAttributes[0]).Product;
-				string str1 = "Microsoft ";
-				if (str != null && str.StartsWith(str1))
+				string product = ((AssemblyProductAttribute)customAttributes[0]).Product;
+				string prefix = "Microsoft ";
+				if (product != null && product.StartsWith(prefix))
 				{
-					str = str.Remove(0, str1.Length - 1);
+					product = product.Remove(0, prefix.Length - 1);
 				}
-				this.TitleText.Text = str;
+				this.TitleText.Text = product;
 			}
 			if (string.IsNullOrEmpty(Settings.Default.LastLogOnName))
 			{
@@ -80,7 +80,7 @@ namespace PELVOVAN.Apps.Administration
 		/// </summary>
 		public static bool TryLogOn(string userName, string password, bool suppressUI)
 		{
-			bool flag;
+			bool loggedOn;
 			try
 			{
 				Mouse.OverrideCursor = Cursors.Wait;
@@ -91,11 +91,11 @@ namespace PELVOVAN.Apps.Administration
 					Mouse.OverrideCursor = null;
 					Settings.Default.LastLogOnName = userName;
 					Settings.Default.Save();
-					flag = true;
+					loggedOn = true;
 				}
 				else
 				{
-					flag = false;
+					loggedOn = false;
 				}
 			}
 			finally
@@ -103,13 +103,13 @@ namespace PELVOVAN.Apps.Administration
 				// Resets the cursor on the failure path and if Save throws.
 				Mouse.OverrideCursor = null;
 			}
-			return flag;
+			return loggedOn;
 		}
 
 		private static bool DoLogonInternal(string userName, string password, bool suppressUI)
 		{
 			User user;
-			bool flag;
+			bool loggedOn;
 			try
 			{
 				AuthenticationResult authenticationResult = CentralRepositoryFactory.OpenDataSession(userName, password, out user);
@@ -118,74 +118,74 @@ namespace PELVOVAN.Apps.Administration
 				{
 					// The session is already open here. The user is handed on only on success.
 					DetailsPageBase.SetLoggedInUser(user);
-					flag = true;
+					loggedOn = true;
 				}
 				else if (authenticationResult1 == AuthenticationResult.InsufficientRights)
 				{
 					// An account without the rights to log on here gets the same message resource as
 					// a wrong password.
-					string str = StringResourceHelper.GetString("strIncorrectUserNamePasswordWarning");
+					string message = StringResourceHelper.GetString("strIncorrectUserNamePasswordWarning");
 					if (!suppressUI)
 					{
-						string str1 = StringResourceHelper.GetString("strCaption_Error");
-						MessageBox.Show(str, str1, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+						string caption = StringResourceHelper.GetString("strCaption_Error");
+						MessageBox.Show(message, caption, MessageBoxButton.OK, MessageBoxImage.Exclamation);
 					}
 					else
 					{
-						PELVOVANContainer.CurrentLog.Warn(str);
-						Console.WriteLine(str);
+						PELVOVANContainer.CurrentLog.Warn(message);
+						Console.WriteLine(message);
 					}
-					flag = false;
+					loggedOn = false;
 				}
 				else if (authenticationResult1 == AuthenticationResult.InvalidPassword || authenticationResult1 == AuthenticationResult.UserNotFound)
 				{
-					string str2 = StringResourceHelper.GetString("strInvalidUserNameOrPassword");
+					string message = StringResourceHelper.GetString("strInvalidUserNameOrPassword");
 					if (!suppressUI)
 					{
-						string str3 = StringResourceHelper.GetString("strCaption_Error");
-						MessageBox.Show(str2, str3, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+						string caption = StringResourceHelper.GetString("strCaption_Error");
+						MessageBox.Show(message, caption, MessageBoxButton.OK, MessageBoxImage.Exclamation);
 					}
 					else
 					{
-						PELVOVANContainer.CurrentLog.Warn(str2);
-						Console.WriteLine(str2);
+						PELVOVANContainer.CurrentLog.Warn(message);
+						Console.WriteLine(message);
 					}
-					flag = false;
+					loggedOn = false;
 				}
 				else
 				{
-					string str4 = StringResourceHelper.GetString("strLogonFailed");
+					string message = StringResourceHelper.GetString("strLogonFailed");
 					if (!suppressUI)
 					{
-						string str5 = StringResourceHelper.GetString("strCaption_Error");
-						MessageBox.Show(str4, str5, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+						string caption = StringResourceHelper.GetString("strCaption_Error");
+						MessageBox.Show(message, caption, MessageBoxButton.OK, MessageBoxImage.Exclamation);
 					}
 					else
 					{
-						PELVOVANContainer.CurrentLog.Warn(str4);
-						Console.WriteLine(str4);
+						PELVOVANContainer.CurrentLog.Warn(message);
+						Console.WriteLine(message);
 					}
-					flag = false;
+					loggedOn = false;
 				}
 			}
 			catch (Exception exception1)
 			{
 				Exception exception = exception1;
-				string str6 = StringResourceHelper.GetString("strLogonFailed");
+				string message = StringResourceHelper.GetString("strLogonFailed");
 				if (suppressUI)
 				{
-					ApplicationLogger.BuildErrorMessage(exception, str6);
+					ApplicationLogger.BuildErrorMessage(exception, message);
 				}
 				else
 				{
-					ApplicationLogger.ShowErrorDialog(exception, str6, MessageBoxImage.Hand, true);
+					ApplicationLogger.ShowErrorDialog(exception, message, MessageBoxImage.Hand, true);
 				}
 				// Close any session left open by a failed attempt, so a later attempt starts
 				// fresh.
 				CentralRepositoryFactory.CloseDataSession();
-				flag = false;
+				loggedOn = false;
 			}
-			return flag;
+			return loggedOn;
 		}
 
 		private void LanguageComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -197,9 +197,9 @@ namespace PELVOVAN.Apps.Administration
 				// When no language was ever saved, store it silently without asking for a restart.
 				if (!string.IsNullOrEmpty(Settings.Default.LastLogOnLanguage))
 				{
-					string str = StringResourceHelper.GetString("strSystemMustRestartOnLanguageChange");
-					string str1 = StringResourceHelper.GetString("strCaption_PELVOVANForAD");
-					messageBoxResult = MessageBox.Show(str, str1, MessageBoxButton.YesNo, MessageBoxImage.Question);
+					string message = StringResourceHelper.GetString("strSystemMustRestartOnLanguageChange");
+					string caption = StringResourceHelper.GetString("strCaption_PELVOVANForAD");
+					messageBoxResult = MessageBox.Show(message, caption, MessageBoxButton.YesNo, MessageBoxImage.Question);
 				}
 				// Saved before restarting so the new process reads the chosen language.
 				Settings.Default.LastLogOnLanguage = ((ComboBoxItem)e.AddedItems[0]).Tag.ToString();
