@@ -113,14 +113,13 @@ namespace PELVOVAN.Apps.Administration
 			try
 			{
 				AuthenticationResult authenticationResult = CentralRepositoryFactory.OpenDataSession(userName, password, out user);
-				AuthenticationResult authenticationResult1 = authenticationResult;
-				if (authenticationResult1 == AuthenticationResult.Authenticated)
+				if (authenticationResult == AuthenticationResult.Authenticated)
 				{
 					// The session is already open here. The user is handed on only on success.
 					DetailsPageBase.SetLoggedInUser(user);
 					loggedOn = true;
 				}
-				else if (authenticationResult1 == AuthenticationResult.InsufficientRights)
+				else if (authenticationResult == AuthenticationResult.InsufficientRights)
 				{
 					// An account without the rights to log on here gets the same message resource as
 					// a wrong password.
@@ -137,7 +136,7 @@ namespace PELVOVAN.Apps.Administration
 					}
 					loggedOn = false;
 				}
-				else if (authenticationResult1 == AuthenticationResult.InvalidPassword || authenticationResult1 == AuthenticationResult.UserNotFound)
+				else if (authenticationResult == AuthenticationResult.InvalidPassword || authenticationResult == AuthenticationResult.UserNotFound)
 				{
 					string message = StringResourceHelper.GetString("strInvalidUserNameOrPassword");
 					if (!suppressUI)
@@ -168,9 +167,8 @@ namespace PELVOVAN.Apps.Administration
 					loggedOn = false;
 				}
 			}
-			catch (Exception exception1)
+			catch (Exception exception)
 			{
-				Exception exception = exception1;
 				string message = StringResourceHelper.GetString("strLogonFailed");
 				if (suppressUI)
 				{
