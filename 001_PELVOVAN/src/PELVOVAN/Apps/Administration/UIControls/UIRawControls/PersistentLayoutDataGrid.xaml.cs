@@ -80,8 +80,8 @@ namespace PELVOVAN.Apps.Administration.UIControls.UIRawControls
 			MenuItem menuItem = sender as MenuItem;
 			foreach (DataGridColumn column in this.Columns)
 			{
-				// The menu header comes from GetDisplayHeader while the column header is the raw
-				// column name, so this only matches when both are the same text.
+				// SetColumnLayout set the column header to ColDisplayName, the text GetDisplayHeader
+				// gave the menu item, so the two match (unless ColDisplayName is empty).
 				if (column.Header.ToString() == menuItem.Header.ToString())
 				{
 					// Hidden keeps the column's space in the layout, unlike Collapsed; StoreLayout
