@@ -16,7 +16,7 @@ using PELVOVAN.Reporting.Interfaces;
 namespace PELVOVAN.Samples.ReportingDemo
 {
     /// <summary>
-    /// The main window's state and the members the topic pieces (MainWindow.2 … .18) share:
+    /// The main window's state and the members the other pieces of this partial class share:
     /// the edit controls of the current layout, the devices and the working-instruction audio.
     /// </summary>
     public partial class MainWindow : Window, IDisposable
