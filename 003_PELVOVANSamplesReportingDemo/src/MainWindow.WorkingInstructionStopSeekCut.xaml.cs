@@ -86,33 +86,33 @@ namespace PELVOVAN.Samples.ReportingDemo
                     return;
                 }
                 // Copy parts of the original stream to new stream
-                byte[] g1 = null;
+                byte[] head = null;
                 // Bytes before the cut are kept only when the cut does not start at zero.
                 if (cutStart > 0)
                 {
-                    g1 = new byte[cutStart];
+                    head = new byte[cutStart];
                     _workingInstructionStream.Position = 0;
-                    _workingInstructionStream.Read(g1, 0, g1.Length);
+                    _workingInstructionStream.Read(head, 0, head.Length);
                 }
-                byte[] g2 = null;
+                byte[] tail = null;
                 // There is a tail only when cutEnd lies before the end. An end that rounds up to
                 // or past the length leaves no tail.
                 if (_workingInstructionStream.Length > cutEnd)
                 {
-                    g2 = new byte[_workingInstructionStream.Length - cutEnd];
+                    tail = new byte[_workingInstructionStream.Length - cutEnd];
                     _workingInstructionStream.Position = cutEnd;
-                    _workingInstructionStream.Read(g2, 0, g2.Length);
+                    _workingInstructionStream.Read(tail, 0, tail.Length);
                 }
                 // The new stream holds the head and then the tail. Its position is left at the end
                 // of the written data.
                 _workingInstructionStream = new MemoryStream();
-                if (g1 != null)
+                if (head != null)
                 {
-                    _workingInstructionStream.Write(g1, 0, g1.Length);
+                    _workingInstructionStream.Write(head, 0, head.Length);
                 }
-                if (g2 != null)
+                if (tail != null)
                 {
-                    _workingInstructionStream.Write(g2, 0, g2.Length);
+                    _workingInstructionStream.Write(tail, 0, tail.Length);
                 }
             }
         }
