@@ -2141,17 +2141,17 @@ namespace PELVOVAN.Reporting
 			/// Aborting state. LoggedOn is then entered before the base call disposes the instance
 			/// through the factory.
 			/// </summary>
-			public override void ReleaseInstance(Reporting a)
+			public override void ReleaseInstance(Reporting r)
 			{
-				this.Transition(a, Reporting.AbortingState.GetInstance());
-				a.reportingInternal.Abort();
-				this.Transition(a, Reporting.LoggedOnState.GetInstance());
-				base.ReleaseInstance(a);
+				this.Transition(r, Reporting.AbortingState.GetInstance());
+				r.reportingInternal.Abort();
+				this.Transition(r, Reporting.LoggedOnState.GetInstance());
+				base.ReleaseInstance(r);
 			}
 
-			public override void PlaybackDeviceChanged(Reporting r, PlaybackDevice a)
+			public override void PlaybackDeviceChanged(Reporting r, PlaybackDevice device)
 			{
-				r.reportingInternal.SwitchPlaybackDevice((a != null) ? a.ToCoreAudioDevice() : null);
+				r.reportingInternal.SwitchPlaybackDevice((device != null) ? device.ToCoreAudioDevice() : null);
 			}
 
 			public override void AddUIElement(Reporting r, object uiElement, string editMode, IList<string> commands)
@@ -2228,16 +2228,16 @@ namespace PELVOVAN.Reporting
 				r.reportingInternal.NewDocument(buffer, bufferDataFormat);
 			}
 
-			public override void PlaybackDeviceChanged(Reporting r, PlaybackDevice a)
+			public override void PlaybackDeviceChanged(Reporting r, PlaybackDevice device)
 			{
-				r.reportingInternal.SwitchPlaybackDevice((a != null) ? a.ToCoreAudioDevice() : null);
+				r.reportingInternal.SwitchPlaybackDevice((device != null) ? device.ToCoreAudioDevice() : null);
 			}
 
-			public override void AudioInputChanged(Reporting r, string a, InputDeviceType d)
+			public override void AudioInputChanged(Reporting r, string audioFile, InputDeviceType inputDeviceType)
 			{
 				try
 				{
-					r.reportingInternal.SwitchAudioInputFile(a, d);
+					r.reportingInternal.SwitchAudioInputFile(audioFile, inputDeviceType);
 				}
 				catch (Exception ex)
 				{
@@ -2347,18 +2347,18 @@ namespace PELVOVAN.Reporting
 				r.reportingInternal.SetUpTextBlocks(filter);
 			}
 
-			public override void PlaybackDeviceChanged(Reporting r, PlaybackDevice a)
+			public override void PlaybackDeviceChanged(Reporting r, PlaybackDevice device)
 			{
 				// Unlike the other states, this override passes the device on without a null
 				// check.
-				r.reportingInternal.SwitchPlaybackDevice(a.ToCoreAudioDevice());
+				r.reportingInternal.SwitchPlaybackDevice(device.ToCoreAudioDevice());
 			}
 
-			public override void AudioInputChanged(Reporting r, string a, InputDeviceType d)
+			public override void AudioInputChanged(Reporting r, string audioFile, InputDeviceType inputDeviceType)
 			{
 				try
 				{
-					r.reportingInternal.SwitchAudioInputFile(a, d);
+					r.reportingInternal.SwitchAudioInputFile(audioFile, inputDeviceType);
 				}
 				catch (Exception ex)
 				{
@@ -2419,11 +2419,11 @@ namespace PELVOVAN.Reporting
 			/// Unlike ListeningState and DocumentState, this override does not move to LoggedOn
 			/// after Abort. The base release runs while the state is still Aborting.
 			/// </summary>
-			public override void ReleaseInstance(Reporting a)
+			public override void ReleaseInstance(Reporting r)
 			{
-				this.Transition(a, Reporting.AbortingState.GetInstance());
-				a.reportingInternal.Abort();
-				base.ReleaseInstance(a);
+				this.Transition(r, Reporting.AbortingState.GetInstance());
+				r.reportingInternal.Abort();
+				base.ReleaseInstance(r);
 			}
 
 			public override void AddUIElement(Reporting r, object uiElement, string editMode, IList<string> commands)
@@ -2483,16 +2483,16 @@ namespace PELVOVAN.Reporting
 				}
 			}
 
-			public override void PlaybackDeviceChanged(Reporting r, PlaybackDevice a)
+			public override void PlaybackDeviceChanged(Reporting r, PlaybackDevice device)
 			{
-				r.reportingInternal.SwitchPlaybackDevice((a != null) ? a.ToCoreAudioDevice() : null);
+				r.reportingInternal.SwitchPlaybackDevice((device != null) ? device.ToCoreAudioDevice() : null);
 			}
 
-			public override void AudioInputChanged(Reporting r, string a, InputDeviceType d)
+			public override void AudioInputChanged(Reporting r, string audioFile, InputDeviceType inputDeviceType)
 			{
 				try
 				{
-					r.reportingInternal.SwitchAudioInputFile(a, d);
+					r.reportingInternal.SwitchAudioInputFile(audioFile, inputDeviceType);
 				}
 				catch (Exception ex)
 				{
@@ -2597,11 +2597,11 @@ namespace PELVOVAN.Reporting
 				r.reportingInternal.SetUpTextBlocks(filter);
 			}
 
-			public override void AudioInputChanged(Reporting r, string a, InputDeviceType d)
+			public override void AudioInputChanged(Reporting r, string audioFile, InputDeviceType inputDeviceType)
 			{
 				try
 				{
-					r.reportingInternal.SwitchAudioInputFile(a, d);
+					r.reportingInternal.SwitchAudioInputFile(audioFile, inputDeviceType);
 				}
 				catch (Exception ex)
 				{
