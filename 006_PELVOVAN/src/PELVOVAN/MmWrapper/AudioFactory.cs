@@ -37,25 +37,25 @@ namespace PELVOVAN.MmWrapper
     {
       if (_logger != null)
       {
-        string text = new string((char*) msg);
+        string text = new string(msg);
         // Levels 2 to 6 map to error, warn, info, debug and details; any other level is silently
         // ignored.
         switch (level)
         {
           case 2:
-            _logger.Error((object) text);
+            _logger.Error(text);
             break;
           case 3:
-            _logger.Warn((object) text);
+            _logger.Warn(text);
             break;
           case 4:
-            _logger.Info((object) text);
+            _logger.Info(text);
             break;
           case 5:
-            _logger.Debug((object) text);
+            _logger.Debug(text);
             break;
           case 6:
-            _logger.Details("NAudioActivity", (object) text);
+            _logger.Details("NAudioActivity", text);
             break;
         }
       }
@@ -72,7 +72,7 @@ namespace PELVOVAN.MmWrapper
     public void Dispose()
     {
       Dispose(true);
-      GC.SuppressFinalize((object) this);
+      GC.SuppressFinalize(this);
     }
 
     private unsafe delegate void LogDelegate(uint A_0, char* A_1);

@@ -44,7 +44,7 @@ namespace PELVOVAN.MmWrapper
     {
       Dispose(true);
       // After full cleanup the finalizer is not needed, so it is suppressed.
-      GC.SuppressFinalize((object) this);
+      GC.SuppressFinalize(this);
     }
   }
 }
