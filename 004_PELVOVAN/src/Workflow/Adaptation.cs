@@ -90,9 +90,8 @@ namespace PELVOVAN.Workflow{
         {
             PELVOVANContainer.CurrentLog.PelvovanApiTraceActivity(String.Format("[IAdaptation] Start SubmitTrainingDataFromFile(string name = {0}, string reportingGroupName = {1}, TrainingFlags = {2}, string correctedTextFilePath = {3}, audioFilePath = {4}, synchronous = {5}.", name, reportingGroupName, trainingFlags, correctedTextFilePath, rawAudioFilePath, synchronous));
             ManagementApiCheck.ThreadSafetyCheckAndPelvovanExceptionMapping(() => {
-                // The cast to Encoding picks the overload that takes an encoding; null makes it
-                // detect the encoding from the file.
-                this.SubmitTrainingDataFromFile(name, reportingGroupName, trainingFlags, correctedTextFilePath, (Encoding)null, rawAudioFilePath, synchronous);
+                // A null encoding makes the overload detect the encoding from the file.
+                this.SubmitTrainingDataFromFile(name, reportingGroupName, trainingFlags, correctedTextFilePath, null, rawAudioFilePath, synchronous);
             }, "[IAdaptation] SubmitTrainingDataFromFile");
         }
 
