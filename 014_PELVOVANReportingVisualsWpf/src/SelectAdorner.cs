@@ -56,21 +56,20 @@ namespace PELVOVAN.Reporting.Visuals.Wpf
 
         protected void Highlight(DrawingContext drawingContext, SolidColorBrush color, int x, int y)
         {
-            // color2 is the same brush object, so setting Opacity fades the caller's brush
-            // everywhere it is used and also affects the pen below; a frozen brush throws.
-            var color2 = color;
-            color2.Opacity = 0.4;
+            // Setting Opacity fades the caller's brush everywhere it is used and also affects
+            // the pen below; a frozen brush throws.
+            color.Opacity = 0.4;
             var pen = new Pen(color, 0.5);
 
             // Single-rect adorners highlight Position; multi-rect ones highlight every rect but
             // not Position separately.
             if (rects == null)
             {
-                drawingContext.DrawRectangle(color2, pen, Position);
+                drawingContext.DrawRectangle(color, pen, Position);
                 return;
             }
             foreach (var rect in rects)
-                drawingContext.DrawRectangle(color2, pen, rect);
+                drawingContext.DrawRectangle(color, pen, rect);
         }
 
         protected void DrawTag(DrawingContext drawingContext, SolidColorBrush color, FormattedText label)
