@@ -22,11 +22,11 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
         private SapiConfiguration sapiConfiguration;
         private bool disposed;
 
-        internal SpeechEngine(SapiConfiguration c, ActiveSessionData f)
+        internal SpeechEngine(SapiConfiguration configuration, ActiveSessionData sessionData)
         {
             disposed = false;
-            sapiConfiguration = c;
-            activeSessionData = f;
+            sapiConfiguration = configuration;
+            activeSessionData = sessionData;
         }
 
         public Guid Id
@@ -290,7 +290,7 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
             return result;
         }
 
-        private void StoreAcousticAdaptationInfo(bool c)
+        private void StoreAcousticAdaptationInfo(bool strict)
         {
             if (GetSapiConfiguration() == null)
             {
@@ -328,7 +328,7 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
                 // This reassigns the variable captured by the label lambda, so StoreSessionFiles
                 // sees this descriptive label and not the connection activity id.
                 text = string.Format("StoreAcousticAdaptationInfo '{0}' '{1}' '{2}'", GetSapiConfiguration().User.LogonName, GetSapiConfiguration().Language, GetSapiConfiguration().Device);
-                GetSapiConfiguration().StoreSessionFiles(FilePropertyFlags.PelvovanAcousticModelFile, (SapiFile _) => text, updateCompleteAction, c);
+                GetSapiConfiguration().StoreSessionFiles(FilePropertyFlags.PelvovanAcousticModelFile, (SapiFile _) => text, updateCompleteAction, strict);
             }
             stringBuilder.AppendLine(string.Format("\tStoreInfoToLC completed {0} msecs", stopwatch.ElapsedMilliseconds));
             if (stopwatch.ElapsedMilliseconds > num + 60000L)
@@ -338,7 +338,7 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
             stopwatch.Stop();
         }
 
-        private void StoreSingleAdaptationFile(int c, FilePropertyFlags f, bool h)
+        private void StoreSingleAdaptationFile(int numCharsOrWords, FilePropertyFlags fileFlag, bool strict)
         {
             if (GetSapiConfiguration() == null)
             {
@@ -349,7 +349,7 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
             DateTime minValue = DateTime.MinValue;
             try
             {
-                string activityId = string.Format("SingleFileAdaptation Pelvovan{0} '{1}'", f, GetSapiConfiguration().ReportingGroupName);
+                string activityId = string.Format("SingleFileAdaptation Pelvovan{0} '{1}'", fileFlag, GetSapiConfiguration().ReportingGroupName);
                 TimeTracker.AddItem(string.Format("StoreSingleAdaptationFile {0}", activityId));
                 using (GetSapiConfiguration().DataSite.CreateConnection(activityId))
                 {
@@ -363,13 +363,13 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
                     // The count is added to the in-memory group now and is saved only in the
                     // completion callback, so an error in StoreSessionFiles leaves the database
                     // total unchanged.
-                    if (f == FilePropertyFlags.PelvovanLanguageModelFile)
+                    if (fileFlag == FilePropertyFlags.PelvovanLanguageModelFile)
                     {
-                        @object.ReportingGroupAdaptationChars += c;
+                        @object.ReportingGroupAdaptationChars += numCharsOrWords;
                     }
-                    else if (f == FilePropertyFlags.PelvovanLexiconFile)
+                    else if (fileFlag == FilePropertyFlags.PelvovanLexiconFile)
                     {
-                        @object.AddedUnknownWordCount += c;
+                        @object.AddedUnknownWordCount += numCharsOrWords;
                     }
                     Func<object> updateCompleteAction = () =>
                     {
@@ -379,7 +379,7 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
                     };
                     ConsoleMessageFactory.AddNewMessage(activityId, TraceEventType.Verbose);
                     string path = "Adapted with additional '" + @object.Name;
-                    GetSapiConfiguration().StoreSessionFiles(f, (SapiFile _) => path, updateCompleteAction, h);
+                    GetSapiConfiguration().StoreSessionFiles(fileFlag, (SapiFile _) => path, updateCompleteAction, strict);
                     TimeTracker.AddItem("StoreSessionFiles");
                 }
                 TimeTracker.AddItem("Done");
@@ -394,9 +394,9 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
             }
         }
 
-        private bool CheckAcousticModelFilesReleased(bool c, bool f)
+        private bool CheckAcousticModelFilesReleased(bool strict, bool dumpUsages)
         {
-            if (!CheckFilesReleased(IsAcousticModelFile, f, c))
+            if (!CheckFilesReleased(IsAcousticModelFile, dumpUsages, strict))
             {
                 PELVOVANContainer.CurrentLog.Debug("Acoustic model files are not yet written to disk");
                 return false;
@@ -404,9 +404,9 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
             return true;
         }
 
-        private bool CheckProfileFilesReleased(bool c, bool f)
+        private bool CheckProfileFilesReleased(bool strict, bool dumpUsages)
         {
-            if (!CheckFilesReleased(IsProfileFile, f, c))
+            if (!CheckFilesReleased(IsProfileFile, dumpUsages, strict))
             {
                 PELVOVANContainer.CurrentLog.Debug("Profile files are not yet written to disk");
                 return false;
@@ -415,18 +415,18 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
         }
 
         /// <summary>
-        /// c picks the files, f asks for their usages to be dumped when they are held, and h is
-        /// handed to GetCurrentPath. The release check runs once more after the dump, and that
-        /// second result is returned.
+        /// selector picks the files, dumpUsages asks for their usages to be dumped when they are
+        /// held, and strict is handed to GetCurrentPath. The release check runs once more after
+        /// the dump, and that second result is returned.
         /// </summary>
-        private bool CheckFilesReleased(Predicate<SapiFile> c, bool f, bool h)
+        private bool CheckFilesReleased(Predicate<SapiFile> selector, bool dumpUsages, bool strict)
         {
             List<string> list = new List<string>();
-            foreach (SapiFile item3 in GetSapiConfiguration().Files)
+            foreach (SapiFile file in GetSapiConfiguration().Files)
             {
-                if (c(item3))
+                if (selector(file))
                 {
-                    list.Add(item3.GetCurrentPath(h));
+                    list.Add(file.GetCurrentPath(strict));
                 }
             }
             if (FileSystemHelper.CheckIfReleased(list))
@@ -434,7 +434,7 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
                 return true;
             }
             PELVOVANContainer.CurrentLog.Warn(string.Format("Waiting for {0} files to be released in sesion space", list.Count));
-            if (f)
+            if (dumpUsages)
             {
                 foreach (string item in list)
                 {
@@ -445,14 +445,14 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
             return FileSystemHelper.CheckIfReleased(list) ? true : false;
         }
 
-        private static bool IsAcousticModelFile(SapiFile c)
+        private static bool IsAcousticModelFile(SapiFile file)
         {
-            return c.HasFlag(FilePropertyFlags.PelvovanAcousticModelFile) && !c.UseCommon;
+            return file.HasFlag(FilePropertyFlags.PelvovanAcousticModelFile) && !file.UseCommon;
         }
 
-        private static bool IsProfileFile(SapiFile c)
+        private static bool IsProfileFile(SapiFile file)
         {
-            return !c.UseCommon;
+            return !file.UseCommon;
         }
     }
 }
