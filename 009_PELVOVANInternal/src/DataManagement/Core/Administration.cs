@@ -18,24 +18,24 @@ namespace PELVOVAN.Internal.DataManagement.Core
         internal static AppDataAccessScope LocalCacheHold;
 
         //----------------------------------------------------------------------------
-        public Administration( PELVOVANDataSite c )
+        public Administration( PELVOVANDataSite serverSite )
         //----------------------------------------------------------------------------
         {
-            _SetServerSite(c);
+            _SetServerSite(serverSite);
         }
 
         //----------------------------------------------------------------------------------------
         protected PELVOVANDataSite ServerSite => _serverSite;
 
         //----------------------------------------------------------------------------------------
-        private void _SetServerSite( PELVOVANDataSite c )
+        private void _SetServerSite( PELVOVANDataSite serverSite )
         //----------------------------------------------------------------------------------------
         {
-            _serverSite = c;
+            _serverSite = serverSite;
         }
 
         //----------------------------------------------------------------------------------------
-        protected void RemoveFiles(SapiConfiguration c, FilePropertyFlags f, string h)
+        protected void RemoveFiles(SapiConfiguration configuration, FilePropertyFlags flags, string description)
         //----------------------------------------------------------------------------------------
         {
             // Files are collected first and removed in one call at the end. A missing mandatory
@@ -45,10 +45,10 @@ namespace PELVOVAN.Internal.DataManagement.Core
             //
             // Assemble the installer files to be removed
             //
-            foreach (SapiFile file in c.InstallerDictionary.Values)
+            foreach (SapiFile file in configuration.InstallerDictionary.Values)
             {
                 // Only installer files carrying the requested flag are considered.
-                if (file.HasFlag(f))
+                if (file.HasFlag(flags))
                 {
                     PELVOVAN.Internal.DataManagement.SharedClasses.FileMetaInfo metainfo = null;
                     PELVOVAN.Internal.DataManagement.SharedClasses.FileInfoBase fileInfo = null;
@@ -73,7 +73,7 @@ namespace PELVOVAN.Internal.DataManagement.Core
         }
 
         //----------------------------------------------------------------------------------------
-        protected void AbortJobs( long c, long f, long h )
+        protected void AbortJobs( long reportingGroupId, long userId, long acousticProfileId )
         //----------------------------------------------------------------------------------------
         {
             // The hold must be taken before ConnectToServer. The management session keeps it until
@@ -86,7 +86,7 @@ namespace PELVOVAN.Internal.DataManagement.Core
                 // adaptation, then reporting-group adaptation. An exception stops the later kinds
                 // from being aborted.
                 var deferredRecognitionJobs = this.ServerSite.DeferredRecognitionAdapter.GetObjects(
-                    JobStatus.Any, c, f, h, -1);
+                    JobStatus.Any, reportingGroupId, userId, acousticProfileId, -1);
 
                 foreach (var job in deferredRecognitionJobs)
                 {
@@ -94,7 +94,7 @@ namespace PELVOVAN.Internal.DataManagement.Core
                 }
 
                 var adaptationJobs = this.ServerSite.AcousticAdaptationAdapter.GetObjects(
-                    JobStatus.Any, c, f, h, -1);
+                    JobStatus.Any, reportingGroupId, userId, acousticProfileId, -1);
 
                 foreach (var job in adaptationJobs)
                 {
@@ -102,7 +102,7 @@ namespace PELVOVAN.Internal.DataManagement.Core
                 }
 
                 var reportingGroupAdaptationJobs = this.ServerSite.ReportingGroupAdaptationAdapter.GetObjects(
-                    JobStatus.Any, c, f, h, -1);
+                    JobStatus.Any, reportingGroupId, userId, acousticProfileId, -1);
 
                 foreach (var job in reportingGroupAdaptationJobs)
                 {

@@ -24,12 +24,12 @@ namespace PELVOVAN.Internal.DataManagement.Core
         /// </summary>
         private static int commandTimeout = PELVOVAN.Internal.Common.Configuration.DataManagement.SqlLocalDBCommandTimeoutSec;
 
-        public PELVOVANDataLocalDbSite(SqlLocalDbConnectionInfo c, string f = null)
-            : base(c, f)
+        public PELVOVANDataLocalDbSite(SqlLocalDbConnectionInfo connectionInfo, string filesSource = null)
+            : base(connectionInfo, filesSource)
         {
             // Runs after the base constructor has opened no connection of its own, so setup talks
             // only to master.
-            SetupLocalDb(c);
+            SetupLocalDb(connectionInfo);
         }
 
         protected override bool UseConnectionTable
@@ -63,7 +63,7 @@ namespace PELVOVAN.Internal.DataManagement.Core
         }
 
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Security", "CA2100:Review SQL queries for security vulnerabilities", Justification = "However the strings which are used in query substitution comes from the config.ini file, they are used also for connection buildup. If they contain SQL snippets the connection cannot open.")]
-        private static void SetupLocalDb(SqlLocalDbConnectionInfo c)
+        private static void SetupLocalDb(SqlLocalDbConnectionInfo connectionInfo)
         {
             //mutex is explicitly disposed
             var mutex = (CustomMutex)null;
@@ -79,7 +79,7 @@ namespace PELVOVAN.Internal.DataManagement.Core
                 int state = RegistryHelper.GetPelvovanRegistryKeyValue(Resources.MutexGlobalLocalDbSetup);
 
                 // this has to goto the master database
-                var masterCsb = new SqlConnectionStringBuilder(c.ConnectionString);
+                var masterCsb = new SqlConnectionStringBuilder(connectionInfo.ConnectionString);
                 // The target database name must be read before InitialCatalog is pointed at
                 // master, since it is substituted into the script.
                 string database = masterCsb.InitialCatalog;

@@ -12,8 +12,8 @@ namespace PELVOVAN.Internal.DataManagement.Core
     {
         private readonly OdbcConnection odbcConnection;
 
-        public PELVOVANDataOdbcSite(OdbcConnectionInfo c)
-            : base(c)
+        public PELVOVANDataOdbcSite(OdbcConnectionInfo connectionInfo)
+            : base(connectionInfo)
         {
             try
             {

@@ -19,8 +19,8 @@ namespace PELVOVAN.Internal.DataManagement.Core
         /// </summary>
         private int commandTimeout = 120;
 
-        public PELVOVANDataServerSite(SqlServerConnectionInfo c, string filesSource)
-            : base(c)
+        public PELVOVANDataServerSite(SqlServerConnectionInfo connectionInfo, string filesSource)
+            : base(connectionInfo)
         {
             this.sqlConnection = new SqlConnection(ConnectionInfo.ConnectionString);
             CustomDataBaseConnection = sqlConnection;
