@@ -18,19 +18,19 @@ namespace PELVOVAN.Internal.DataManagement.Collections
         }
 
         //----------------------------------------------------------------------------
-        public AcousticProfileCollection(IEnumerable<AcousticProfile> c)
-            : base(c)
+        public AcousticProfileCollection(IEnumerable<AcousticProfile> collection)
+            : base(collection)
         //----------------------------------------------------------------------------
         {
         }
 
         //----------------------------------------------------------------------------
-        public bool Contains(SRLanguage c, InputDeviceType f)
+        public bool Contains(SRLanguage language, InputDeviceType deviceType)
         //----------------------------------------------------------------------------
         {
             // Returns true on the first profile that matches both language and device. An empty
             // collection gives false.
-            return this.Any<AcousticProfile>(x => (x.Language == c && x.DeviceType == f));
+            return this.Any<AcousticProfile>(x => (x.Language == language && x.DeviceType == deviceType));
         }
     }
 }

@@ -20,15 +20,15 @@ namespace PELVOVAN.Internal.DataManagement.Collections
         }
 
         //----------------------------------------------------------------------------
-        public BackendNodeCollection(int c)
-            : base(c)
+        public BackendNodeCollection(int capacity)
+            : base(capacity)
         //----------------------------------------------------------------------------
         {
         }
 
         //----------------------------------------------------------------------------
-        public BackendNodeCollection(IEnumerable<BackendNode> c)
-            : base(c)
+        public BackendNodeCollection(IEnumerable<BackendNode> collection)
+            : base(collection)
         //----------------------------------------------------------------------------
         {
         }

@@ -17,15 +17,15 @@ namespace PELVOVAN.Internal.DataManagement.Collections
         }
 
         //----------------------------------------------------------------------------
-        public DeferredRecognitionCollection(int c)
-            : base(c)
+        public DeferredRecognitionCollection(int capacity)
+            : base(capacity)
         //----------------------------------------------------------------------------
         {
         }
 
         //----------------------------------------------------------------------------
-        public DeferredRecognitionCollection(IEnumerable<DeferredRecognitionJob> c)
-            : base(c)
+        public DeferredRecognitionCollection(IEnumerable<DeferredRecognitionJob> collection)
+            : base(collection)
         //----------------------------------------------------------------------------
         {
         }

@@ -17,15 +17,15 @@ namespace PELVOVAN.Internal.DataManagement.Collections
         }
 
         //----------------------------------------------------------------------------
-        public PackageCollection(int c)
-            : base(c)
+        public PackageCollection(int capacity)
+            : base(capacity)
         //----------------------------------------------------------------------------
         {
         }
 
         //----------------------------------------------------------------------------
-        public PackageCollection(IEnumerable<T> c)
-            : base(c)
+        public PackageCollection(IEnumerable<T> collection)
+            : base(collection)
         //----------------------------------------------------------------------------
         {
         }

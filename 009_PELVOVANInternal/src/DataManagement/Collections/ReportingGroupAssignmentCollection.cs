@@ -17,8 +17,8 @@ namespace PELVOVAN.Internal.DataManagement.Collections
         }
 
         //----------------------------------------------------------------------------
-        public ReportingGroupAssignmentCollection( IEnumerable<ReportingGroupAssignment> c)
-            : base(c)
+        public ReportingGroupAssignmentCollection( IEnumerable<ReportingGroupAssignment> collection)
+            : base(collection)
         //----------------------------------------------------------------------------
         {
         }

@@ -16,15 +16,15 @@ namespace PELVOVAN.Internal.DataManagement.Collections
         }
 
         //----------------------------------------------------------------------------
-        public SpeechRecognitionPackageCollection(int c)
-            : base(c)
+        public SpeechRecognitionPackageCollection(int capacity)
+            : base(capacity)
         //----------------------------------------------------------------------------
         {
         }
 
         //----------------------------------------------------------------------------
-        public SpeechRecognitionPackageCollection(IEnumerable<SpeechRecognitionPackage> c)
-            : base(c)
+        public SpeechRecognitionPackageCollection(IEnumerable<SpeechRecognitionPackage> collection)
+            : base(collection)
         //----------------------------------------------------------------------------
         {
         }

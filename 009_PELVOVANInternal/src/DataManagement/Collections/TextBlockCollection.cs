@@ -17,45 +17,45 @@ namespace PELVOVAN.Internal.DataManagement.Collections
         }
 
         //----------------------------------------------------------------------------
-        internal TextBlockCollection(IEnumerable<TextBlock> c)
-            : base(c)
+        internal TextBlockCollection(IEnumerable<TextBlock> collection)
+            : base(collection)
         //----------------------------------------------------------------------------
         {
         }
 
         //----------------------------------------------------------------------------
-        public new TextBlock this[string c]
+        public new TextBlock this[string name]
         //----------------------------------------------------------------------------
         {
             get
             {
-                string f = c;
+                string f = name;
                 // This lookup is a linear scan and takes the first match. The name comparison is
                 // ordinal and case-sensitive.
-                TextBlock g = this.Find(delegate (TextBlock h)
+                TextBlock found = this.Find(delegate (TextBlock textBlock)
                 {
                 	// A TextBlock whose Name is null makes this throw NullReferenceException. A
                 	// null argument simply matches nothing.
-                	return h.Name.Equals( f );
+                	return textBlock.Name.Equals( f );
                 } );
                 // The indexer throws on a miss. Use GetTextBlock when a null result is wanted
                 // instead.
-                if (g == null)
+                if (found == null)
                 {
                     throw new KeyNotFoundException("No TextBlock can be found for name: " + f);
                 }
-                return g;
+                return found;
             }
         }
 
         //----------------------------------------------------------------------------
-        public TextBlock GetTextBlock(string c)
+        public TextBlock GetTextBlock(string name)
         //----------------------------------------------------------------------------
         {
             // Same comparison as the indexer, but a miss returns null instead of throwing.
-            return this.Find(delegate(TextBlock f)
+            return this.Find(delegate(TextBlock textBlock)
             {
-            	return f.Name.Equals(c);
+            	return textBlock.Name.Equals(name);
             } );
         }
 

@@ -14,17 +14,17 @@ namespace PELVOVAN.Internal.DataManagement.Collections
         }
 
         //----------------------------------------------------------------------------
-        public new TopicPackage this[string c]
+        public new TopicPackage this[string name]
         //----------------------------------------------------------------------------
         {
             get
             {
-                string f = c;
+                string f = name;
                 // Unlike the other name indexers, a miss here returns null. The == comparison also
                 // tolerates a null Name.
-                return this.Find(delegate(TopicPackage g)
+                return this.Find(delegate(TopicPackage package)
                 {
-                    return (g.Name == f);
+                    return (package.Name == f);
                 });
             }
         }

@@ -20,15 +20,15 @@ namespace PELVOVAN.Internal.DataManagement.Collections
         }
 
         //----------------------------------------------------------------------------
-        internal UniqueObjectCollection(IEnumerable<T> c)
-            : base( c )
+        internal UniqueObjectCollection(IEnumerable<T> collection)
+            : base( collection )
         //----------------------------------------------------------------------------
         {
         }
 
         //----------------------------------------------------------------------------
-        internal UniqueObjectCollection(int c)
-            : base( c )
+        internal UniqueObjectCollection(int capacity)
+            : base( capacity )
         //----------------------------------------------------------------------------
         {
         }
@@ -63,7 +63,7 @@ namespace PELVOVAN.Internal.DataManagement.Collections
         /// <summary>
         /// The interface indexer goes through the typed indexer, so it also throws on a miss.
         /// </summary>
-        UniqueObject<IdType> IUniqueObjectCollection<T, IdType>.this[IdType c] => (UniqueObject<IdType>)this[c];
+        UniqueObject<IdType> IUniqueObjectCollection<T, IdType>.this[IdType id] => (UniqueObject<IdType>)this[id];
 
         //----------------------------------------------------------------------------
         public bool ContainsKey(IdType id)
@@ -72,9 +72,9 @@ namespace PELVOVAN.Internal.DataManagement.Collections
             return this.Any<T>(x => x.Id.Equals(id));
         }
 
-        bool IUniqueObjectCollection<T, IdType>.ContainsKey(IdType c)
+        bool IUniqueObjectCollection<T, IdType>.ContainsKey(IdType id)
         {
-            return this.ContainsKey(c);
+            return this.ContainsKey(id);
         }
 
         /// <summary>

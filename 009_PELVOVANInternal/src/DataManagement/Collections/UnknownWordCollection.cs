@@ -17,24 +17,24 @@ namespace PELVOVAN.Internal.DataManagement.Collections
         }
 
         //----------------------------------------------------------------------------
-        internal UnknownWordCollection(IEnumerable<UnknownWord> c)
-            : base(c)
+        internal UnknownWordCollection(IEnumerable<UnknownWord> collection)
+            : base(collection)
         //----------------------------------------------------------------------------
         {
         }
 
         //----------------------------------------------------------------------------
-        public new UnknownWord this[string c]
+        public new UnknownWord this[string grapheme]
         //----------------------------------------------------------------------------
         {
             get
             {
-                string f = c;
+                string f = grapheme;
                 // Returns null when no word matches. The comparison is ordinal and case-sensitive.
-                return this.Find(delegate(UnknownWord g)
+                return this.Find(delegate(UnknownWord word)
                 {
                     // An element with a null Grapheme throws NullReferenceException here.
-                    return g.Grapheme.Equals(f);
+                    return word.Grapheme.Equals(f);
                 });
             }
         }

@@ -17,8 +17,8 @@ namespace PELVOVAN.Internal.DataManagement.Collections
         }
 
         //----------------------------------------------------------------------------
-        internal UnknownWordOccurrenceCollection( IEnumerable<UnknownWordOccurrence> c )
-            : base(c)
+        internal UnknownWordOccurrenceCollection( IEnumerable<UnknownWordOccurrence> collection )
+            : base(collection)
         //----------------------------------------------------------------------------
         {
         }

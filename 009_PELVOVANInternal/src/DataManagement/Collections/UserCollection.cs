@@ -17,42 +17,42 @@ namespace PELVOVAN.Internal.DataManagement.Collections
         }
 
         //----------------------------------------------------------------------------
-        internal UserCollection(IEnumerable<User> c)
-            : base(c)
+        internal UserCollection(IEnumerable<User> collection)
+            : base(collection)
         //----------------------------------------------------------------------------
         {
         }
 
         //----------------------------------------------------------------------------
-        public new User this[string c]
+        public new User this[string logonName]
         //----------------------------------------------------------------------------
         {
             get
             {
-                User f;
+                User found;
                 // Uses an ordinal, case-sensitive match on LogonName. An element with a null
                 // LogonName throws.
-                f = Find(delegate (User g)
+                found = Find(delegate (User user)
                 {
-                    return g.LogonName.Equals(c);
+                    return user.LogonName.Equals(logonName);
                 } );
                 // The indexer throws on a miss, while GetUser returns null.
-                if (f == null)
+                if (found == null)
                 {
-                    throw new KeyNotFoundException("User with LogonName " + c + " not found in collection");
+                    throw new KeyNotFoundException("User with LogonName " + logonName + " not found in collection");
                 }
-                return f;
+                return found;
             }
         }
 
         //----------------------------------------------------------------------------
-        public User GetUser(string c)
+        public User GetUser(string logonName)
         //----------------------------------------------------------------------------
         {
             // Same match as the indexer, but a miss yields null.
-            return this.Find(delegate(User f)
+            return this.Find(delegate(User user)
             {
-                return f.LogonName.Equals(c);
+                return user.LogonName.Equals(logonName);
             });
         }
     }
