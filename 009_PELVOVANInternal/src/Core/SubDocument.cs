@@ -35,21 +35,21 @@ namespace PELVOVAN.Internal.Core
             ParentSpeechDoc = null;
         }
 
-        public SubDocument(SpeechDocumentCore c)
+        public SubDocument(SpeechDocumentCore parent)
         {
             _anchorData = null;
             _formattedData = null;
             _internalDocument = new InternalDocument(this);
-            ParentSpeechDoc = c;
+            ParentSpeechDoc = parent;
         }
 
         /// <summary>
         /// The name is stored here only; AddRecognitionResult stamps it onto each result as its
         /// section name.
         /// </summary>
-        public SubDocument(SpeechDocumentCore c, string f) : this(c)
+        public SubDocument(SpeechDocumentCore parent, string name) : this(parent)
         {
-            _name = f;
+            _name = name;
         }
 
         public string Name
@@ -475,51 +475,51 @@ namespace PELVOVAN.Internal.Core
         /// The write order here is the stream format; Deserialize reads in exactly this order, so
         /// both must change together.
         /// </summary>
-        public void Serialize(IFormatter f, Stream s)
+        public void Serialize(IFormatter formatter, Stream stream)
         {
-            f.Serialize(s, _name);
+            formatter.Serialize(stream, _name);
             _internalDocument.Parent = this;
-            _internalDocument.Serialize(f, s);
+            _internalDocument.Serialize(formatter, stream);
 
             var hasFormattedData = !(_formattedData == null);
             // A boolean flag precedes each optional blob so that null round-trips as null instead
             // of failing to serialize.
-            f.Serialize(s, hasFormattedData);
+            formatter.Serialize(stream, hasFormattedData);
             if (hasFormattedData)
             {
-                f.Serialize(s, _formattedData);
+                formatter.Serialize(stream, _formattedData);
             }
 
             var hasAnchorData = !(_anchorData == null);
-            f.Serialize(s, hasAnchorData);
+            formatter.Serialize(stream, hasAnchorData);
             if (hasAnchorData)
             {
-                f.Serialize(s, _anchorData);
+                formatter.Serialize(stream, _anchorData);
             }
         }
 
-        public void Deserialize(IFormatter f, Stream s)
+        public void Deserialize(IFormatter formatter, Stream stream)
         {
-            _name = (string)f.Deserialize(s);
+            _name = (string)formatter.Deserialize(stream);
             // Set before reading so the internal document can reach its owner while it
             // deserializes.
             _internalDocument.Parent = this;
-            _internalDocument.Deserialize(f, s);
+            _internalDocument.Deserialize(formatter, stream);
 
-            var hasFormattedData = (bool)f.Deserialize(s);
+            var hasFormattedData = (bool)formatter.Deserialize(stream);
             if (hasFormattedData)
             {
-                _formattedData = (byte[])f.Deserialize(s);
+                _formattedData = (byte[])formatter.Deserialize(stream);
             }
             else
             {
                 _formattedData = null;
             }
 
-            var hasAnchorData = (bool)f.Deserialize(s);
+            var hasAnchorData = (bool)formatter.Deserialize(stream);
             if (hasAnchorData)
             {
-                _anchorData = (byte[])f.Deserialize(s);
+                _anchorData = (byte[])formatter.Deserialize(stream);
             }
             else
             {

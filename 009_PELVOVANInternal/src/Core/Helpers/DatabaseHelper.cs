@@ -20,24 +20,24 @@ namespace PELVOVAN.Internal.Core.Helpers
         /// The reader is returned open, so the caller owns it and its connection, and must dispose
         /// of it; a reader that throws while executing never reaches the caller.
         /// </summary>
-        public static IDataReader ExecuteReader(IDbCommand c, CommandBehavior f)
+        public static IDataReader ExecuteReader(IDbCommand command, CommandBehavior behavior)
         {
             try
             {
-                var r = c.ExecuteReader(f);
+                var r = command.ExecuteReader(behavior);
 
                 // RecordsAffected is -1 for a plain SELECT, so this debug line is written only
                 // when a data-changing statement touched zero rows.
                 if (r.RecordsAffected == 0)
                 {
-                    PELVOVANContainer.CurrentLog.Debug(string.Format("Command: {0}, SQL: {1}", r.RecordsAffected, c.CommandText));
+                    PELVOVANContainer.CurrentLog.Debug(string.Format("Command: {0}, SQL: {1}", r.RecordsAffected, command.CommandText));
                 }
 
                 return r;
             }
             catch (Exception e)
             {
-                var proccessedError = ProcessErrorMessage(c, e);
+                var proccessedError = ProcessErrorMessage(command, e);
                 PELVOVANContainer.CurrentLog.Error(proccessedError, e);
                 // Only this path logs before rethrowing and passes true as the third argument; the
                 // other two wrappers pass false and leave logging to the caller.
@@ -45,29 +45,29 @@ namespace PELVOVAN.Internal.Core.Helpers
             }
         }
 
-        public static int ExecuteNonQuery(IDbCommand c)
+        public static int ExecuteNonQuery(IDbCommand command)
         {
             try
             {
-                var n = c.ExecuteNonQuery();
+                var n = command.ExecuteNonQuery();
                 return n;
             }
             catch (Exception e)
             {
-                var proccessedError = ProcessErrorMessage(c, e);
+                var proccessedError = ProcessErrorMessage(command, e);
                 throw new PELVOVANInternalErrorException(proccessedError, e, false);
             }
         }
 
-        public static object ExecuteScalar(IDbCommand c)
+        public static object ExecuteScalar(IDbCommand command)
         {
             try
             {
-                return c.ExecuteScalar();
+                return command.ExecuteScalar();
             }
             catch (Exception e)
             {
-                var proccessedError = ProcessErrorMessage(c, e);
+                var proccessedError = ProcessErrorMessage(command, e);
                 throw new PELVOVANInternalErrorException(proccessedError, e, false);
             }
         }
@@ -76,7 +76,7 @@ namespace PELVOVAN.Internal.Core.Helpers
         /// The message has the exception type and text, the SQL, the parameter count, then one line
         /// per parameter; a null exception yields an empty string.
         /// </summary>
-        private static string ProcessErrorMessage(IDbCommand c, Exception e)
+        private static string ProcessErrorMessage(IDbCommand command, Exception e)
         {
             var sb = new StringBuilder();
             // sp is never set, so parameters are listed only when an exception is present.
@@ -86,12 +86,12 @@ namespace PELVOVAN.Internal.Core.Helpers
                 sb.Append("Exception Type: ");
                 sb.Append(e.GetType().FullName);
                 sb.Append(Environment.NewLine).Append("Exception Message: ").Append(e.Message);
-                sb.Append(Environment.NewLine).Append("SQL: ").Append(c.CommandText);
+                sb.Append(Environment.NewLine).Append("SQL: ").Append(command.CommandText);
             }
             if (e != null || sp)
             {
-                sb.Append(Environment.NewLine).Append("Parameter Count: ").Append(c.Parameters.Count);
-                foreach (IDbDataParameter p in c.Parameters)
+                sb.Append(Environment.NewLine).Append("Parameter Count: ").Append(command.Parameters.Count);
+                foreach (IDbDataParameter p in command.Parameters)
                 {
                     // A null Value has no type to report, so this shorter line avoids calling
                     // GetType on null; the Value placeholder prints as empty.

@@ -172,11 +172,11 @@ namespace PELVOVAN.Internal.DataManagement.ManagementAPI
         /// <returns></returns>
         public BackendNodeCollection GetNodes()
         {
-            BackendNodeCollection c = new BackendNodeCollection(ServerSite.BackendNodeAdapter.GetObjects());
+            BackendNodeCollection nodes = new BackendNodeCollection(ServerSite.BackendNodeAdapter.GetObjects());
 
             // The stored dates come back without a kind, so they are marked as UTC without
             // shifting their values.
-            foreach (var oNode in c)
+            foreach (var oNode in nodes)
             {
                 // make MS SQL backed dates/times reliable as utc
                 oNode.LastHeartBeat = DateTime.SpecifyKind(oNode.LastHeartBeat, DateTimeKind.Utc);
@@ -184,7 +184,7 @@ namespace PELVOVAN.Internal.DataManagement.ManagementAPI
                 oNode.InstallationDate = DateTime.SpecifyKind(oNode.InstallationDate, DateTimeKind.Utc);
             }
 
-            return c;
+            return nodes;
         }
 
         /// <summary>
