@@ -81,8 +81,7 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
         {
             get
             {
-                long num = activeSessionData.GetAdaptedMaterialSeconds();
-                return num;
+                return activeSessionData.GetAdaptedMaterialSeconds();
             }
         }
 
@@ -133,8 +132,7 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
         /// </summary>
         public void StoreInfoToLC(int numCharsOrWords, SpeechResourceFileHandling resourceFileContext)
         {
-            SpeechResourceFileHandling speechResourceFileHandling = resourceFileContext;
-            switch (speechResourceFileHandling)
+            switch (resourceFileContext)
             {
                 case SpeechResourceFileHandling.AcousticAdaptation:
                     StoreAcousticAdaptationInfo(false);
@@ -172,8 +170,7 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
                     SapiFile sapiFile = enumerator.Current;
                     if (sapiFile.Key.Equals("xgram.xsd", StringComparison.OrdinalIgnoreCase))
                     {
-                        bool flag = true;
-                        return sapiFile.GetSessionSpacePath(flag);
+                        return sapiFile.GetSessionSpacePath(true);
                     }
                 }
             }
@@ -219,12 +216,11 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
                                 customMutex = new CustomMutex("PELVOVANSapiSessionDispose", "Global\\PELVOVANSapiSessionDispose", 60000);
                                 customMutex.OpenAndLock();
                                 stringBuilder.AppendLine(string.Format("\tDispose acquired global named mutex {0} msecs", stopwatch.ElapsedMilliseconds));
-                                bool flag = false;
                                 // The session data is released only when the data site is
                                 // reachable and the files have been moved back. Otherwise the
                                 // session environment is torn down, and any files not yet moved
                                 // are lost with it.
-                                if (GetSapiConfiguration().DataSite.IsAvailable && GetSapiConfiguration().MoveSapiEnvironmentFilesToAsdFolder(flag))
+                                if (GetSapiConfiguration().DataSite.IsAvailable && GetSapiConfiguration().MoveSapiEnvironmentFilesToAsdFolder(false))
                                 {
                                     stringBuilder.AppendLine(string.Format("\tDispose acquired MoveSapiEnvironmentFilesToAsdFolder {0} msecs", stopwatch.ElapsedMilliseconds));
                                     activeSessionData.Release(DateTime.Now);
@@ -284,8 +280,7 @@ namespace PELVOVAN.Internal.DataManagement.ApplicationAPI
             bool result = false;
             if (GetSapiConfiguration().DataSite.IsAvailable)
             {
-                bool flag = true;
-                result = GetSapiConfiguration().MoveSapiEnvironmentFilesToAsdFolder(flag);
+                result = GetSapiConfiguration().MoveSapiEnvironmentFilesToAsdFolder(true);
             }
             return result;
         }
