@@ -189,8 +189,7 @@ namespace PELVOVAN.Internal.Core
 
         public SpeechRange GetSpeechRangeWithId(Guid id)
         {
-            var id1 = id;
-            Range speechRange = this._ranges.Find(r => r is SpeechRange && (r as SpeechRange).RcgResult.Id == id1);
+            Range speechRange = this._ranges.Find(r => r is SpeechRange && (r as SpeechRange).RcgResult.Id == id);
             return speechRange as SpeechRange;
         }
 

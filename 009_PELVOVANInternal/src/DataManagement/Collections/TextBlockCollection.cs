@@ -29,20 +29,19 @@ namespace PELVOVAN.Internal.DataManagement.Collections
         {
             get
             {
-                string f = name;
                 // This lookup is a linear scan and takes the first match. The name comparison is
                 // ordinal and case-sensitive.
                 TextBlock found = this.Find(delegate (TextBlock textBlock)
                 {
                 	// A TextBlock whose Name is null makes this throw NullReferenceException. A
                 	// null argument simply matches nothing.
-                	return textBlock.Name.Equals( f );
+                	return textBlock.Name.Equals( name );
                 } );
                 // The indexer throws on a miss. Use GetTextBlock when a null result is wanted
                 // instead.
                 if (found == null)
                 {
-                    throw new KeyNotFoundException("No TextBlock can be found for name: " + f);
+                    throw new KeyNotFoundException("No TextBlock can be found for name: " + name);
                 }
                 return found;
             }

@@ -19,12 +19,11 @@ namespace PELVOVAN.Internal.DataManagement.Collections
         {
             get
             {
-                string f = name;
                 // Unlike the other name indexers, a miss here returns null. The == comparison also
                 // tolerates a null Name.
                 return this.Find(delegate(TopicPackage package)
                 {
-                    return (package.Name == f);
+                    return (package.Name == name);
                 });
             }
         }

@@ -29,12 +29,11 @@ namespace PELVOVAN.Internal.DataManagement.Collections
         {
             get
             {
-                string f = grapheme;
                 // Returns null when no word matches. The comparison is ordinal and case-sensitive.
                 return this.Find(delegate(UnknownWord word)
                 {
                     // An element with a null Grapheme throws NullReferenceException here.
-                    return word.Grapheme.Equals(f);
+                    return word.Grapheme.Equals(grapheme);
                 });
             }
         }
