@@ -7,14 +7,10 @@ namespace PELVOVAN.Internal.DataManagement.Core
 			try
 			{
 				// Close on a thread with no connection does nothing but clear the slot.
-				var flag = this.CustomDataBaseConnection != null;
-				if (flag)
+				if (this.CustomDataBaseConnection != null)
 				{
-					var text = "Closing " + base.SiteName;
-					var message = text;
-					PELVOVAN.Internal.Common.PELVOVANContainer.CurrentLog.Debug(message);
-					var customDataBaseConnection = this.CustomDataBaseConnection;
-					customDataBaseConnection.Dispose();
+					PELVOVAN.Internal.Common.PELVOVANContainer.CurrentLog.Debug("Closing " + base.SiteName);
+					this.CustomDataBaseConnection.Dispose();
 				}
 			}
 			finally
@@ -36,8 +32,7 @@ namespace PELVOVAN.Internal.DataManagement.Core
 			}
 			set
 			{
-				var flag = threadLocalDBConnection == value;
-				if (!flag)
+				if (threadLocalDBConnection != value)
 				{
 					threadLocalDBConnection = value;
 				}
