@@ -37,7 +37,7 @@ namespace PELVOVAN.Internal.Core
         {
             // Every document starts with one empty section, so position 0 always resolves to a
             // section even before any text is inserted.
-            this._sections.Add(new DocumentSection((SubDocument)null));
+            this._sections.Add(new DocumentSection(null));
             this._subDoc = null;
         }
 

@@ -66,7 +66,7 @@ namespace PELVOVAN.Internal.DataManagement.Core
         private static void SetupLocalDb(SqlLocalDbConnectionInfo connectionInfo)
         {
             //mutex is explicitly disposed
-            var mutex = (CustomMutex)null;
+            CustomMutex mutex = null;
             try
             {
                 // Machine-wide lock so two processes cannot run the setup script at once; waits up
