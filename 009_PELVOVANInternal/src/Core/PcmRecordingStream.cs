@@ -6,7 +6,6 @@ using PELVOVAN.Internal.Common.Exceptions;
 using PELVOVAN.Internal.Core.Helpers;
 using NAudio.Wave;
 using NAudio.Wave;
-using m=PELVOVAN.Internal.Common.ResourcesDB;
 
 namespace PELVOVAN.Internal.Core
 {
@@ -62,7 +61,7 @@ namespace PELVOVAN.Internal.Core
                 // Seeking exactly to the end is allowed. Only a position past Length throws.
                 if (_audioStore.Length < pos)
                     throw new ArgumentOutOfRangeException(
-                        string.Format(m.RecordingStream_CurrentTime_OutOfRange, pos, _audioStore.Length));
+                        string.Format(ResourcesDB.RecordingStream_CurrentTime_OutOfRange, pos, _audioStore.Length));
 
                 _position = pos;
 
@@ -135,7 +134,7 @@ namespace PELVOVAN.Internal.Core
             // Only the encoding is compared. All later timing uses the supplied store's own
             // format.
             if (shouldCheckFormat && audio.Format.Encoding != _incomingAudioFormat.Encoding)
-                PELVOVANConstructorFailedException.NotifyConstructorFailed(this, new ArgumentException(m.OperationNotSupported_Message_Format));
+                PELVOVANConstructorFailedException.NotifyConstructorFailed(this, new ArgumentException(ResourcesDB.OperationNotSupported_Message_Format));
 
             _targetFormat = audio.Format;
             // The supplied store is used directly, so changes here, including the clearing in
