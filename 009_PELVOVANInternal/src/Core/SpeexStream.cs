@@ -27,11 +27,9 @@ namespace PELVOVAN.Internal.Core
 			m_speexManager = SpeexCompressionManager.Instance;
 
 		    var memoryStream = new WaveMemoryStream(encodedBytes, SpeexCompressionManager.SpeexWaveFormat);
-		    {
-		        // The source stream stays open after the conversion stream is built, so the
-		        // converter can read from it afterwards.
-		        m_waveStream = new WaveFormatConversionStream(m_wavFormat, memoryStream);
-		    }
+		    // The source stream stays open after the conversion stream is built, so the
+		    // converter can read from it afterwards.
+		    m_waveStream = new WaveFormatConversionStream(m_wavFormat, memoryStream);
 		}
 
         public SpeexStream(IPelvovanAudioData src)
@@ -46,9 +44,7 @@ namespace PELVOVAN.Internal.Core
             m_speexManager = SpeexCompressionManager.Instance;
 
             var memoryStream = new PelvovanAudioDataStream(src);
-            {
-                m_waveStream = new WaveFormatConversionStream(m_wavFormat, memoryStream);
-            }
+            m_waveStream = new WaveFormatConversionStream(m_wavFormat, memoryStream);
         }
 
         #region Microsoft Dispose methods
