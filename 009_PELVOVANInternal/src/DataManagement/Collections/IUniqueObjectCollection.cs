@@ -1,19 +1,15 @@
-using System.Collections;
+using System;
 using System.Collections.Generic;
 using PELVOVAN.Internal.DataManagement.Core;
 namespace PELVOVAN.Internal.DataManagement.Collections
 {
     /// <summary>
-    /// Interface applied to objects which require to be accessible by a key
+    /// Collection of Guid-identified objects (the older generation, see UniqueObjectCollection{T}).
     /// </summary>
-    public interface IUniqueObjectCollection<T, IdType> : IEnumerable<UniqueObject<IdType>>
+    public interface IUniqueObjectCollection : IEnumerable<UniqueObject>
     {
-        /// <summary>
-        /// Lookup by key returns the base UniqueObject, not T, so callers cast when they need the
-        /// element type.
-        /// </summary>
-        UniqueObject<IdType> this[IdType id] { get; }
+        UniqueObject this[Guid id] { get; }
 
-        bool ContainsKey(IdType id);
+        bool ContainsKey(Guid id);
     }
 }
