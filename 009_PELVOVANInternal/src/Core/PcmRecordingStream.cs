@@ -5,7 +5,6 @@ using PELVOVAN.Internal.Common;
 using PELVOVAN.Internal.Common.Exceptions;
 using PELVOVAN.Internal.Core.Helpers;
 using NAudio.Wave;
-using NAudio.Wave;
 
 namespace PELVOVAN.Internal.Core
 {

@@ -49,8 +49,7 @@ namespace PELVOVAN.Internal.Core.Helpers
         {
             try
             {
-                var n = command.ExecuteNonQuery();
-                return n;
+                return command.ExecuteNonQuery();
             }
             catch (Exception e)
             {

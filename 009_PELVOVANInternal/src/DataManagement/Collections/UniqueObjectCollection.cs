@@ -63,7 +63,7 @@ namespace PELVOVAN.Internal.DataManagement.Collections
         /// <summary>
         /// The interface indexer goes through the typed indexer, so it also throws on a miss.
         /// </summary>
-        UniqueObject<IdType> IUniqueObjectCollection<T, IdType>.this[IdType id] => (UniqueObject<IdType>)this[id];
+        UniqueObject<IdType> IUniqueObjectCollection<T, IdType>.this[IdType id] => this[id];
 
         //----------------------------------------------------------------------------
         public bool ContainsKey(IdType id)
