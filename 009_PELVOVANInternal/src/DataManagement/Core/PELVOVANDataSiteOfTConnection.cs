@@ -45,7 +45,7 @@ namespace PELVOVAN.Internal.DataManagement.Core
 				return this.CustomDataBaseConnection;
 			}
 		}
-		protected PELVOVANDataSite(DbConnectionInfo dataBaseConnection) : base(dataBaseConnection)
+		protected PELVOVANDataSite(DbConnectionInfo connectionInfo) : base(connectionInfo)
 		{
 		}
 		/// <summary>
