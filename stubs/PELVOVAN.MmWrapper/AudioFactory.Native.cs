@@ -1,6 +1,6 @@
 // Stand-in for the native (C++/CLI, winmm mixer and device) half of PELVOVAN.MmWrapper.AudioFactory,
 // which is lost. It reports no audio devices. It is compiled into PELVOVAN.MmWrapper together with
-// the managed half in 006_PELVOVAN (a partial class cannot span assemblies).
+// the managed half in src/PELVOVAN.MmWrapper (a partial class cannot span assemblies).
 using System.Collections.Generic;
 using PELVOVAN.Common;
 

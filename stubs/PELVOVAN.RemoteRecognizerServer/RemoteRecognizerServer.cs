@@ -1,7 +1,7 @@
 // Stand-in for the frontend-remote recognition server (the service behind IRemoteRecognizer, which is
 // not in the tree). Each client session gets its own instance: the operations are handed to the SDK's
 // own LocalRecognizer (the engine is the SapiWrapperClr stand-in), and the recognizer's events go back
-// to the client through its IRemoteRecognizerEvents callback, one after another through 011's
+// to the client through its IRemoteRecognizerEvents callback, one after another through the SDK's
 // TaskBasedSerializedCallbackEventsProcessor. Logon runs LocalRecognizer.AuthenticateUser with its
 // licence check; until a logon of the session has passed, its every operation but the round-trip,
 // fail-safe and log calls is refused. Adaptation data passes the adaptation-submit licence check before

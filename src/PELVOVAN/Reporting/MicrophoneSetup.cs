@@ -20,8 +20,8 @@ namespace PELVOVAN.Reporting
     /// references this one), so it is loaded by name.
     /// </summary>
     /// <remarks>
-    /// This file is compiled into the PELVOVAN assembly (build/PELVOVAN); it sits beside part 013
-    /// because its user interface is there.
+    /// This file is compiled into the PELVOVAN assembly (build/PELVOVAN); its user interface is in
+    /// PELVOVAN.Reporting.Controls.Wpf.
     /// </remarks>
     internal class MicrophoneSetup
     {

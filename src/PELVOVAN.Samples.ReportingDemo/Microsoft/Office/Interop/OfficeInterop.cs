@@ -1,4 +1,4 @@
-// Word and Outlook COM interop types for the demo, added beside the tree's own (004 and 017 keep
+// Word and Outlook COM interop types for the demo, added beside the tree's own (PELVOVAN and the WordOffice10 adapter keep
 // theirs as embedded types, which other assemblies cannot use). Only the members the demo calls
 // are declared; the interfaces are IDispatch-only, so each call goes to the running Office by
 // member name and no vtable layout is assumed. The GUIDs are those of Office's interfaces.
