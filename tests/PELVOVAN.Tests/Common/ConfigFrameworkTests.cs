@@ -18,12 +18,7 @@ namespace PELVOVAN.Tests.Common
         [Fact]
         public void SettingsComeFromTheRepositoryIniOrTheirDefaultAndTheVersionIsChecked()
         {
-            string bin = Path.GetDirectoryName(typeof(ConfigFramework).Assembly.Location);
-            string repository = Path.Combine(bin, "ConfigRepository");
-            Directory.CreateDirectory(repository);
-            File.WriteAllText(Path.Combine(bin, "1367469402"), "[1367469379]\r\n1367469420=" + repository + "\r\n");
-            File.WriteAllText(Path.Combine(repository, "1367469298"), VersionSection + "[PELVOVAN.Core]\r\nUseSpeex=false\r\n[PELVOVAN.Core.Test]\r\nRcgFromFileFrameSize=abc\r\n");
-            string nodeIni = Path.Combine(repository, "PELVOVANNode.config.ini");
+            string nodeIni = WriteRepository("[PELVOVAN.Core.Test]\r\nRcgFromFileFrameSize=abc\r\n");
             File.WriteAllText(nodeIni, VersionSection);
 
             ConfigFramework.Initialize();
@@ -46,12 +41,7 @@ namespace PELVOVAN.Tests.Common
         [Fact]
         public void AMissingOptionalIniFileLeavesTheOtherSettingsReadable()
         {
-            string bin = Path.GetDirectoryName(typeof(ConfigFramework).Assembly.Location);
-            string repository = Path.Combine(bin, "ConfigRepository");
-            Directory.CreateDirectory(repository);
-            File.WriteAllText(Path.Combine(bin, "1367469402"), "[1367469379]\r\n1367469420=" + repository + "\r\n");
-            File.WriteAllText(Path.Combine(repository, "1367469298"), VersionSection + "[PELVOVAN.Core]\r\nUseSpeex=false\r\n");
-            string nodeIni = Path.Combine(repository, "PELVOVANNode.config.ini");
+            string nodeIni = WriteRepository(string.Empty);
             File.Delete(nodeIni);
 
             try
@@ -64,6 +54,19 @@ namespace PELVOVAN.Tests.Common
                 File.WriteAllText(nodeIni, VersionSection);
                 ConfigFramework.Initialize();
             }
+        }
+
+        // Points the settings file beside the binaries at a repository folder and writes the
+        // repository's default settings there (the version section, UseSpeex off and the given
+        // sections); returns the path of the node's settings file, which is left to the caller.
+        private static string WriteRepository(string moreDefaults)
+        {
+            string bin = Path.GetDirectoryName(typeof(ConfigFramework).Assembly.Location);
+            string repository = Path.Combine(bin, "ConfigRepository");
+            Directory.CreateDirectory(repository);
+            File.WriteAllText(Path.Combine(bin, "1367469402"), "[1367469379]\r\n1367469420=" + repository + "\r\n");
+            File.WriteAllText(Path.Combine(repository, "1367469298"), VersionSection + "[PELVOVAN.Core]\r\nUseSpeex=false\r\n" + moreDefaults);
+            return Path.Combine(repository, "PELVOVANNode.config.ini");
         }
     }
 }
