@@ -23,11 +23,7 @@ namespace PELVOVAN.Tests.Core
 
             WaveFormat pcm = WaveFormatFactory.CreatePcmFormat();
             byte[] sound = Enumerable.Range(0, pcm.AverageBytesPerSecond / 4).Select(i => (byte)(i % 251 + 1)).ToArray();
-            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".wav");
-            using (var waveFile = new WaveFileWriter(file, pcm))
-            {
-                waveFile.Write(sound, 0, sound.Length);
-            }
+            string file = WriteWaveFile(pcm, sound);
 
             var recorded = new RecordingStream(pcm);
             RecordingStoppedEventArgs stopped = null;
@@ -60,11 +56,7 @@ namespace PELVOVAN.Tests.Core
             CeDataSiteFixture.WriteConfiguration();
 
             WaveFormat pcm = WaveFormatFactory.CreatePcmFormat();
-            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".wav");
-            using (var waveFile = new WaveFileWriter(file, pcm))
-            {
-                waveFile.Write(new byte[pcm.AverageBytesPerSecond / 4], 0, pcm.AverageBytesPerSecond / 4);
-            }
+            string file = WriteWaveFile(pcm, new byte[pcm.AverageBytesPerSecond / 4]);
 
             RecordingStoppedEventArgs stopped = null;
             try
@@ -85,6 +77,18 @@ namespace PELVOVAN.Tests.Core
 
             Assert.NotNull(stopped);
             Assert.Null(stopped.Exception);
+        }
+
+        // Writes the sound to a new temporary WAV file in the given format and returns its path.
+        private static string WriteWaveFile(WaveFormat format, byte[] sound)
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".wav");
+            using (var waveFile = new WaveFileWriter(file, format))
+            {
+                waveFile.Write(sound, 0, sound.Length);
+            }
+
+            return file;
         }
     }
 }
