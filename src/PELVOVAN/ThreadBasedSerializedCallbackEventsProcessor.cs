@@ -44,12 +44,10 @@ namespace PELVOVAN.Remote
                      // Maximize performance.
                      Thread.Sleep(_taskQueue.Count > 2 ? 0 : _taskQueue.Count > 0 ? 100 : 300);
                   }
-                  catch(InvalidOperationException e)
+                  catch(InvalidOperationException)
                   {
-                     // Only the empty-queue error is tolerated; any other
-                     // InvalidOperationException is rethrown.
-                     if (!e.Message.Equals("Queue empty."))
-                        throw;
+                     // Tolerated like every other error below: a throw out of the thread body
+                     // would end the process.
                   }
                   catch
                   {
