@@ -363,11 +363,11 @@ namespace PELVOVAN.CentralRepository
         /// <summary>
         /// Private constructor initializes the session and obtains a logon ticket to the central repository.
         /// </summary>
-        private CentralRepositoryFactoryDataSessionScope()
+        private CentralRepositoryFactoryDataSessionScope(string logonName, string password)
         {
-            // Logs in at construction with a fixed account. The authentication result is ignored,
+            // Logs in at construction with the caller's account. The authentication result is ignored,
             // so a failed login still yields a scope object, and later accessors then throw.
-            CentralRepositoryFactory.OpenDataSession("reporter", "reporter", out user);
+            CentralRepositoryFactory.OpenDataSession(logonName, password, out user);
         }
 
         /// <summary>
@@ -388,9 +388,9 @@ namespace PELVOVAN.CentralRepository
         /// <summary>
         /// The constructor is private, so this factory method is the only way to get a scope.
         /// </summary>
-        internal static CentralRepositoryFactoryDataSessionScope Initialize()
+        internal static CentralRepositoryFactoryDataSessionScope Initialize(string logonName, string password)
         {
-            return new CentralRepositoryFactoryDataSessionScope();
+            return new CentralRepositoryFactoryDataSessionScope(logonName, password);
         }
     }
 }

@@ -35,6 +35,17 @@ namespace PELVOVAN.Tests.Sdk
         }
 
         [Fact]
+        public void ASessionScopeLogsOnWithTheGivenAccount()
+        {
+            using (CentralRepositoryFactoryDataSessionScope.Initialize("ADMINISTRATOR", "ADMINISTRATOR"))
+            {
+                Assert.True(CentralRepositoryFactory.IsInitialized);
+            }
+
+            Assert.False(CentralRepositoryFactory.IsInitialized);
+        }
+
+        [Fact]
         public void DeferredRecognitionSubmitIsRefusedWithoutActivation()
         {
             // The licence check comes before the document is read.
