@@ -34,6 +34,7 @@ namespace PELVOVAN.Internal.Core
         /// </summary>
         private bool dictationStateSynchronized = true;
         private bool isDictationActive;
+        private bool numbersOnlyActive;
         private bool forceSynchWithSapi;
         private string grammarFile;
 
@@ -263,6 +264,7 @@ namespace PELVOVAN.Internal.Core
         {
             PELVOVANContainer.CurrentLog.Debug(string.Format(SessionStrings.GrammarNumbersOnly, activate));
 
+            numbersOnlyActive = activate;
             selectAndSayRule.ActivateNumbersOnly(activate);
 
             if (activate)
@@ -300,10 +302,10 @@ namespace PELVOVAN.Internal.Core
         {
             PELVOVANContainer.CurrentLog.Debug(string.Format(SessionStrings.GrammarForceSynchDialog, ForceSynchWithSapi));
             // ForceSynchWithSapi pushes every grammar again, even ones marked valid; it is reset
-            // after one pass.
+            // after one pass. Dictation stays off while numbers-only mode is on.
             if (!dictationStateSynchronized || ForceSynchWithSapi)
             {
-                sapiGrammars.SetDictationState(IsDictationActive);
+                sapiGrammars.SetDictationState(IsDictationActive && !numbersOnlyActive);
                 dictationStateSynchronized = true;
             }
 
