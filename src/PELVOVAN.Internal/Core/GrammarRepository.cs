@@ -668,8 +668,9 @@ namespace PELVOVAN.Internal.Core
 
                 numbersOnlyActive = activate;
                 // Numbers-only mode swaps the rule set: the normal rules go off and the dictionary
-                // rule goes on, and the reverse when it ends.
-                Sapi.SwitchGrammarRule(SapiGrammarId, null, !numbersOnlyActive);
+                // rule goes on, and the reverse when it ends; the normal rules come back on only
+                // while the grammar is active.
+                Sapi.SwitchGrammarRule(SapiGrammarId, null, !numbersOnlyActive && Active);
                 Sapi.SwitchGrammarRule(SapiGrammarId, SessionStrings.DictionaryRule, numbersOnlyActive);
             }
 

@@ -41,5 +41,17 @@ namespace PELVOVAN.Tests.Core
 
             Assert.False(engine.DictationState);
         }
+
+        [Fact]
+        public void LeavingNumbersOnlyModeKeepsAnInactiveSelectAndSayGrammarOff()
+        {
+            var engine = new RecordingEngine();
+            var grammars = new GrammarRepository(engine);
+            grammars.ActivateNumbersOnly(true);
+
+            grammars.ActivateNumbersOnly(false);
+
+            Assert.False(engine.TopLevelRules);
+        }
     }
 }
