@@ -538,18 +538,14 @@ namespace PELVOVAN.Samples.ReportingDemo {
                                     MessageBox.Show("The chosen audio device is not suitable for speech recognition");
                                 else
                                     MessageBox.Show("The chosen audio device can not be set");
-                                // The audio device error is shown and then rethrown, which leaves
-                                // the method through the finally block and skips the playback,
-                                // cursor and language settings below.
-                                throw;
                             }
                         }
                     }
 
                     if (_options.PlaybackDevice != null) {
                         // The same name-and-description comparison decides whether the playback
-                        // device is reassigned. Unlike the recording device, every failure here is
-                        // reported and swallowed, so the remaining options are still applied.
+                        // device is reassigned. Every failure here is reported and swallowed, so
+                        // the remaining options are still applied.
                         if ((oldPlaybackDevice == null || oldPlaybackDevice.Name != _options.PlaybackDevice.Name || oldPlaybackDevice.Description != _options.PlaybackDevice.Description)) { 
                             // new device has been selected, so set it in the speech client
                             try {
