@@ -47,12 +47,13 @@ namespace PELVOVAN.Samples.ReportingDemo
             {
                 this.textBoxFilePath.Text = openFileDialog.FileName;
                 // Speech documents carry their own author and reporting group, so those fields are
-                // filled from the file and can still be edited.
+                // filled from the file and cannot be edited: the document is submitted as it is.
                 if (submitSD)
                 {
                     this.speechDocumentToSubmit = new SpeechDocument(textBoxFilePath.Text);
                     this.textBoxAuthor.Text = this.speechDocumentToSubmit.Info.AuthorName;
                     this.textBoxReportingGroup.Text = this.speechDocumentToSubmit.Info.ReportingGroupName;
+                    this.textBoxAuthor.IsReadOnly = this.textBoxReportingGroup.IsReadOnly = true;
                 }
                 // Only fills the job name when the user left it blank, so a typed name survives a
                 // new browse.
@@ -69,10 +70,9 @@ namespace PELVOVAN.Samples.ReportingDemo
                 try
                 {
                     DeferredRecognitionPriorities prio;
-                    // For audio the document is built at submit time from the current fields; the
-                    // ReportingGroup property is used, not the reporting group text box.
+                    // For audio the document is built at submit time from the current fields.
                     if (!submitSD)
-                        this.speechDocumentToSubmit = new SpeechDocument(textBoxFilePath.Text, this.textBoxAuthor.Text, this.ReportingGroup, this.checkBoxTelephony.IsChecked == true);
+                        this.speechDocumentToSubmit = new SpeechDocument(textBoxFilePath.Text, this.textBoxAuthor.Text, this.textBoxReportingGroup.Text, this.checkBoxTelephony.IsChecked == true);
                     try
                     {
                         prio = (DeferredRecognitionPriorities)comboBoxPriority.SelectedItem;
