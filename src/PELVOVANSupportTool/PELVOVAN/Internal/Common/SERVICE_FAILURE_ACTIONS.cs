@@ -26,8 +26,7 @@ namespace PELVOVAN.Internal.Common
         /// </summary>
         public int ChnActions;
 
-        // This is how the Win32 structure defines this field, e.g.:
-        // http://www.pinvoke.net/default.aspx/Structures/SERVICE_FAILURE_ACTIONS.html
-        public int LpsahnActions;
+        // The Win32 structure defines this field as a pointer to the SC_ACTION array.
+        public System.IntPtr LpsahnActions;
     }
 }
