@@ -183,6 +183,20 @@ namespace PELVOVAN.Tests.DataManagement
         }
 
         [Fact]
+        public void AnExportedAcousticModelsBinaryEntriesBindTheUserButNoOtherType()
+        {
+            var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter { Binder = new SerializationTypeConverter() };
+            using (var stream = new MemoryStream())
+            {
+                formatter.Serialize(stream, new User("doctor") { Gender = UserGender.Female, IntegrationGuid = Guid.NewGuid() });
+                formatter.Serialize(stream, new Version(1, 2));
+                stream.Position = 0;
+                Assert.Equal("doctor", ((User)formatter.Deserialize(stream)).LogonName);
+                Assert.Throws<System.Runtime.Serialization.SerializationException>(() => formatter.Deserialize(stream));
+            }
+        }
+
+        [Fact]
         public void ReportingGroupsTextBlocksUnknownWordsAndNodes()
         {
             var topic = new TopicPackage { ProductId = Guid.NewGuid(), Name = "Radiology topic", Language = SRLanguage.DE_DE, Version = "1" };
