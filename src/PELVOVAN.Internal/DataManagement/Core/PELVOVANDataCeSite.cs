@@ -31,6 +31,12 @@ namespace PELVOVAN.Internal.DataManagement.Core
 
         private SqlCeGlobalConnection _globalConnection;
 
+        /// <summary>
+        /// Set while a corrupt database is being recovered: a corruption failure inside the
+        /// recovery (its Init opens connections again) is rethrown instead of recovered again.
+        /// </summary>
+        private bool _recoveringFromCorruption;
+
         #endregion Private fields
 
         #region Public Constructors
@@ -159,7 +165,7 @@ namespace PELVOVAN.Internal.DataManagement.Core
 
                 // Native error 25155 is a corrupt file header. The global connection is rebuilt
                 // and the call is repeated once through recursion.
-                if (oException.NativeError == 25155)
+                if (oException.NativeError == 25155 && !_recoveringFromCorruption)
                 {
                     // "Corrupt header", the db file headers is likely to be corrupted since last close did not release
                     // resources, that is possible after a power loss or a connection closed without being closed properly
@@ -168,13 +174,13 @@ namespace PELVOVAN.Internal.DataManagement.Core
                     // Getting rid of old objects as seems to be unhealthy to attempt connecting with them
                     try
                     {
+                        _recoveringFromCorruption = true;
                         conn.Dispose();
                         conn = null;
                         _globalConnection = new SqlCeGlobalConnection(this, _sqlCeConnectionInfo);
                         CustomDataBaseConnection = _globalConnection;
                         CustomDataBaseConnection.Init();
-                        // If this retry hits 25155 again, the same recovery runs again on that
-                        // nested call.
+                        // If this retry hits 25155 again, that nested call rethrows it.
                         return CreateConnection(name, useTransactionIfAvailable);
                     }
                     catch (Exception oException2)
@@ -196,6 +202,10 @@ namespace PELVOVAN.Internal.DataManagement.Core
                         // The failure from the recovery attempt is what propagates, not the
                         // original 25155 error.
                         throw;
+                    }
+                    finally
+                    {
+                        _recoveringFromCorruption = false;
                     }
                 }
 
@@ -653,7 +663,7 @@ namespace PELVOVAN.Internal.DataManagement.Core
                                                                                           .Contains(Resources
                                                                                               .SqlCeHasCorruptedBytesInHeader) ||
                                                                                       sqlCeException.Message.Contains(Resources.Ssce_E_Corrupted));
-                    if (hasSqlCeCorruptionInfoInMessage)
+                    if (hasSqlCeCorruptionInfoInMessage && !_recoveringFromCorruption)
                     {
                         PELVOVANContainer.CurrentLog.Warn(Resources.DbConnectionFailedDisposingAllResourcesMarkedWithSqlCe,
                             oException);
@@ -686,8 +696,16 @@ namespace PELVOVAN.Internal.DataManagement.Core
 
                         // Init runs again, so a database whose creation was interrupted is deleted
                         // and created afresh before the retry.
-                        CustomDataBaseConnection = CreateGlobalConnection(_sqlCeConnectionInfo);
-                        CustomDataBaseConnection.Init();
+                        _recoveringFromCorruption = true;
+                        try
+                        {
+                            CustomDataBaseConnection = CreateGlobalConnection(_sqlCeConnectionInfo);
+                            CustomDataBaseConnection.Init();
+                        }
+                        finally
+                        {
+                            _recoveringFromCorruption = false;
+                        }
 
                         // Doing it again after re-creating the connection 
                         continue;
