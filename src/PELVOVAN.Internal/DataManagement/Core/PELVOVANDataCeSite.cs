@@ -159,14 +159,14 @@ namespace PELVOVAN.Internal.DataManagement.Core
                 PELVOVANContainer.CurrentLog.Error(
                     string.Format(Resources.ConnectionToSqlServerCeDatabaseFailedWithNativeError,
                         oException.NativeError), oException);
-                // The site is disposed before the native error is examined. The shared connection
-                // is therefore already closed when recovery begins.
-                Dispose();
-
                 // Native error 25155 is a corrupt file header. The global connection is rebuilt
                 // and the call is repeated once through recursion.
                 if (oException.NativeError == 25155 && !_recoveringFromCorruption)
                 {
+                    // The site is disposed before it is rebuilt, so the shared connection is
+                    // already closed when recovery begins; any other error leaves the site as it is.
+                    Dispose();
+
                     // "Corrupt header", the db file headers is likely to be corrupted since last close did not release
                     // resources, that is possible after a power loss or a connection closed without being closed properly
                     PELVOVANContainer.CurrentLog.Info(Resources.HandlingDbFileCorruption);
