@@ -165,11 +165,18 @@ namespace PELVOVAN.Samples.ReportingDemo {
             _reporting.LogOff();
 
             // create devices
-            RecordingDevice recordingDevice = new RecordingDevice(Settings.Default.LastRecordingDeviceName, Settings.Default.LastRecordingDeviceDescription);
-            PlaybackDevice playbackDevice = new PlaybackDevice(Settings.Default.LastPlaybackDeviceName, Settings.Default.LastPlaybackDeviceDescription);
+            try {
+                RecordingDevice recordingDevice = new RecordingDevice(Settings.Default.LastRecordingDeviceName, Settings.Default.LastRecordingDeviceDescription);
+                PlaybackDevice playbackDevice = new PlaybackDevice(Settings.Default.LastPlaybackDeviceName, Settings.Default.LastPlaybackDeviceDescription);
 
-            _reporting.AudioSource = recordingDevice;
-            _reporting.PlaybackDevice = playbackDevice;
+                _reporting.AudioSource = recordingDevice;
+                _reporting.PlaybackDevice = playbackDevice;
+            } catch (PELVOVANAudioDeviceException) {
+                // A saved device that cannot be set (the options dialog saves it before trying it)
+                // is picked again in the options dialog, as at start-up.
+                if (!TryOptionsDialog())
+                    return;
+            }
 
             var dlg = new LoginWindow(_reporting) {Owner = this};
             // Dictation mode cannot be changed when logging on again from an open window.
